@@ -1,0 +1,16 @@
+using UnityEngine;
+using Mst;
+using Data.Player;
+
+/// <summary>
+/// Context carrying the normal party being edited.
+/// </summary>
+public class PartyBandSelectSceneContext : CharacterSceneContextBase
+{
+	public PartyBandSelectSceneContext(CharacterSceneContextBase prev)
+	{
+		InheritAssetsFrom(prev);
+	}
+
+	public Party party { get; set; }
+}
