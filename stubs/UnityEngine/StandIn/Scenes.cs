@@ -1,0 +1,165 @@
+// Stand-in for the game engine (UnityEngine): scenes. Scene files are not written: loading the
+// scene NAME makes a root object NAME holding the behaviour class of that name (or the class
+// registered for it), and fills, as a scene file would, each null field that the engine
+// serializes: a Component or GameObject gets a new child object, a field whose name says
+// "Prefab" gets an object outside the scene, strings, arrays, lists and serializable classes get
+// empty values. Filling goes a few levels deep.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine.StandIn
+{
+	public static class Scenes
+	{
+		const int MaxDepth = 4;
+
+		// Scene names whose root class is named otherwise.
+		public static readonly Dictionary<string, Type> Registered = new Dictionary<string, Type>();
+
+		// Called after a scene is built and filled, before its objects wake.
+		public static event Action<string, GameObject> Built;
+
+		public static readonly List<string> Loaded = new List<string>();
+
+		static Type FindType(string name)
+		{
+			Type type;
+			if (Registered.TryGetValue(name, out type)) return type;
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try { types = asm.GetTypes(); }
+				catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+				type = types.FirstOrDefault(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract);
+				if (type != null) return type;
+			}
+			return null;
+		}
+
+		public static GameObject Load(string name, bool additive)
+		{
+			if (!additive)
+			{
+				foreach (var go in Player.Roots.ToArray())
+				{
+					if (!go.dontDestroy) go.DestroyTree();
+				}
+				Loaded.Clear();
+			}
+			Loaded.Add(name);
+			var root = new GameObject(name, false);
+			var type = FindType(name);
+			if (type != null)
+			{
+				var c = (Component)Activator.CreateInstance(type);
+				c.gameObject = root;
+				root.components.Add(c);
+				Player.Register(c as MonoBehaviour);
+				Fill(c, 1);
+			}
+			if (Built != null) Built(name, root);
+			Player.AddRoot(root);
+			root.AwakeTree();
+			return root;
+		}
+
+		internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+		{
+			for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			{
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) yield return f;
+				}
+			}
+		}
+
+		static void Fill(object owner, int depth)
+		{
+			var component = owner as Component;
+			foreach (var f in SerializedFields(owner.GetType()))
+			{
+				if (f.GetValue(owner) != null) continue;
+				var value = Make(f.FieldType, f.Name, component, depth);
+				if (value != null) f.SetValue(owner, value);
+			}
+		}
+
+		static object Make(Type type, string name, Component owner, int depth)
+		{
+			if (type == typeof(string)) return "";
+			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+			if (depth > MaxDepth || owner == null) return null;
+			bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+			if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
+			{
+				var go = new GameObject(name, false);
+				if (prefab) go.asset = true;
+				else
+				{
+					go.transform.parentTransform = owner.transform;
+					owner.transform.children.Add(go.transform);
+				}
+				if (type == typeof(GameObject)) return go;
+				if (type == typeof(Transform)) return go.transform;
+				var c = (Component)Activator.CreateInstance(type);
+				c.gameObject = go;
+				go.components.Add(c);
+				Player.Register(c as MonoBehaviour);
+				Fill(c, depth + 1);
+				return c;
+			}
+			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+			{
+				var so = ScriptableObject.CreateInstance(type);
+				so.name = name;
+				return so;
+			}
+			if (!type.IsAbstract && !type.IsInterface && type.IsClass && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
+				&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+			{
+				var o = Activator.CreateInstance(type);
+				Fill(o, depth + 1);
+				return o;
+			}
+			return null;
+		}
+
+		// Instantiate: the copy's serialized fields take the original's values, references into the
+		// copied tree pointing at the copies.
+		internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
+		{
+			foreach (var f in SerializedFields(from.GetType()))
+			{
+				f.SetValue(to, Map(f.GetValue(from), map));
+			}
+		}
+
+		static object Map(object v, Dictionary<Object, Object> map)
+		{
+			var o = v as Object;
+			Object mapped;
+			if (o != null) return map.TryGetValue(o, out mapped) ? mapped : o;
+			var array = v as Array;
+			if (array != null)
+			{
+				var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+				for (int i = 0; i < array.Length; i++) copy.SetValue(Map(array.GetValue(i), map), i);
+				return copy;
+			}
+			var list = v as IList;
+			if (list != null && v.GetType().IsGenericType)
+			{
+				var copy = (IList)Activator.CreateInstance(v.GetType());
+				foreach (var x in list) copy.Add(Map(x, map));
+				return copy;
+			}
+			return v;
+		}
+	}
+}
