@@ -2,7 +2,7 @@ using Battle.Main;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using WebAPI.Gen.EndBattle;
+using static WebAPI.Gen.EndBattle;
 
 public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainSceneContext>
 {

@@ -11,7 +11,7 @@ using UniRx;
 using UnityEngine;
 using WebAPI;
 using WebAPI.Gen;
-using WebAPI.Gen.BeginBattle;
+using static WebAPI.Gen.BeginBattle;
 
 /// <summary>
 /// バトルシーンのコンテキスト

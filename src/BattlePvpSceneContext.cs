@@ -11,7 +11,7 @@ using Battle.Pvp;
 using Battle.PvePvp;
 using Battle.ResultData;
 
-using WebAPI.Gen.BeginPvpBattle;
+using static WebAPI.Gen.BeginPvpBattle;
 using Data.Gen;
 using Data.Const;
 

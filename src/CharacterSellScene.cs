@@ -241,7 +241,7 @@ public class CharacterSellScene : MonoBehaviour, IScene, IScene<CharacterSellSce
 			{
 				CardDrop.Save(CardDrop.Type.Sales, card, true);
 
-				PlayerData.Cards.Remove(card.Id);
+				PlayerData.Card.Remove(card.Id);
 				foreach (var party in PlayerData.Party.Values)
 				{
 					party.Remove(card);

@@ -123,7 +123,7 @@ public class CommonUI : MonoBehaviour
 		IDisposable token = Disposable.Empty;
 		if (Instance != null) {
 			// For the life of the lock, a back-button entry with no action is registered.
-			var lockback = CommonUI.BackButton.AddCallback(null, isCancel: false);
+			var lockback = CommonUI.BackButton.AddCallback(null, false);
 			token = Disposable.Create(() => {
 				// The Contains check lets a token be disposed twice without a second removal.
 				if (Instance.lockTokens.Contains(token)) {

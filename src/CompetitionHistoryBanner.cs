@@ -1,5 +1,5 @@
 using System.Collections;
-using WebAPI.Gen.GetPvpBattleHistory;
+using static WebAPI.Gen.GetPvpBattleHistory;
 
 /// <summary>
 /// One row in the battle history; fills the opponent's info, the result sprite and the leader card

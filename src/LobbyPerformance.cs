@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WebAPI.Gen.GetPvpMypageData;
+using static WebAPI.Gen.GetPvpMypageData;
 
 public class LobbyPerformance : MonoBehaviour
 {

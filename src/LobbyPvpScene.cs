@@ -3,7 +3,7 @@ using System.Collections;
 using System.Linq;
 using UniRx;
 using UnityEngine;
-using WebAPI.Gen.GetPvpMypageData;
+using static WebAPI.Gen.GetPvpMypageData;
 using WebAPI.Gen.GetPvpRanking;
 using Data.Gen;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UniRx;
-using WebAPI.Gen.GetMypageInfo;
+using static WebAPI.Gen.GetMypageInfo;
 
 /// <summary> [AT] タイトル、最初から・続きからシーン </summary>
 public class NewGameScene : MonoBehaviour, IScene

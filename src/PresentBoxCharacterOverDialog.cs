@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 using UnityEngine;
-using WebAPI.Gen.GetUserPresentBox;
+using static WebAPI.Gen.GetUserPresentBox;
 
 public class PresentBoxCharacterOverDialog : MonoBehaviour
 {

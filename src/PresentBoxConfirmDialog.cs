@@ -1,5 +1,5 @@
 using UnityEngine;
-using WebAPI.Gen.GetUserPresentBox;
+using static WebAPI.Gen.GetUserPresentBox;
 
 public class PresentBoxConfirmDialog : MonoBehaviour
 {

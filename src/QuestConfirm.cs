@@ -263,7 +263,7 @@ public class QuestConfirm : MonoBehaviour
 
 	public void OnClickSortie()
 	{
-		SoundManager.Play(SoundID.SE_0002, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0002, false);
 		// スタミナが足りていなかったら
 		if (Data.Extension.PlayerStatusExtension.MathAP(PlayerData.Status) < mInfo.consumptionStamina)
 		{
@@ -318,7 +318,7 @@ public class QuestConfirm : MonoBehaviour
 	/// </summary>
 	void OnReleaseDoping()
 	{
-		SoundManager.Play(SoundID.SE_0003, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0003, false);
 		// Taking the item off the button returns it to the owned count.
 		mDopingNumber++;
 		Doping.text = mDopingNumber.ToString();
@@ -330,7 +330,7 @@ public class QuestConfirm : MonoBehaviour
 	/// </summary>
 	void OnAddDoping()
 	{
-		SoundManager.Play(SoundID.SE_0002, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0002, false);
 		// With items left, one moves from the count onto the first button; with none, the player
 		// is offered a purchase that sets mProductId for OnPurchase.
 		if (mDopingNumber > 0)
@@ -353,7 +353,7 @@ public class QuestConfirm : MonoBehaviour
 	/// </summary>
 	void OnReleaseDefenseWall()
 	{
-		SoundManager.Play(SoundID.SE_0003, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0003, false);
 		mDefenseWallNumber++;
 		DefenseWall.text = mDefenseWallNumber.ToString();
 	}
@@ -363,7 +363,7 @@ public class QuestConfirm : MonoBehaviour
 	/// </summary>
 	void OnAddDefenseWall()
 	{
-		SoundManager.Play(SoundID.SE_0002, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0002, false);
 		if (mDefenseWallNumber > 0)
 		{
 			mDefenseWallNumber--;

@@ -349,7 +349,7 @@ public class QuestEventButton : MonoBehaviour
 						case 90752:
 							var dialog = CommonUI.OpenDialog(MessageDialogPrefab, null).GetComponent<MessageDialog>();
 							dialog.SetMessage(string.Empty, "既にクエストが終了しています。");
-							dialog.AddButton("OK");
+							dialog.AddButton("OK", null);
 							yield break;
 					}
 				}

@@ -1,4 +1,4 @@
-using WebAPI.Gen.GetRankingInfo;
+using static WebAPI.Gen.GetRankingInfo;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WebAPI.Gen.GetRankingInfo;
+using static WebAPI.Gen.GetRankingInfo;
 using UnityEngine;
 
 /// <summary>

@@ -79,8 +79,8 @@ public static partial class SceneManager
     }
 
     /// <summary>
-    /// Nothing in these files publishes to this subject; subscribers only receive what other code
-    /// sends.
+    /// ChangeSceneRoutine publishes the next scene's name here once the screen has faded out,
+    /// before the current scenes are unloaded.
     /// </summary>
     private static readonly Subject<string> mChangeSceneEventDispatcher = new Subject<string>();
 

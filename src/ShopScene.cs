@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WebAPI.Gen.GetShopList;
+using static WebAPI.Gen.GetShopList;
 using Schema.Gen;
 
 /** Scene管理クラス */

@@ -81,4 +81,11 @@ public static class SoundID
     public static readonly string SE_0063 = "se_0063";
     public static readonly string SE_0064 = "se_0064";
     public static readonly string SE_0065 = "se_0065";
+
+    /// <summary>
+    /// Sound kinds, passed to SoundManager.Play as its overlapCount: how many sounds of the kind
+    /// may play at once when withoutOverlap is set.
+    /// </summary>
+    public const int TYPE_SE = 1;
+    public const int TYPE_VOICE = 2;
 }

@@ -54,6 +54,14 @@ public class SoundManager
         }
     }
 
+    /// <summary>
+    /// Play modes, passed to Play as its overlapCount.
+    /// </summary>
+    public enum PlayID
+    {
+        FirstPlay = 2,
+    }
+
     //
     // 同時発音数設定
     //

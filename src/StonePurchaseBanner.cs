@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.BuyChargesStone;
+using static WebAPI.Gen.BuyChargesStone;
 using WebAPI.Gen.GetChargesStoneList;
 using UniRx;
 using Schema.Gen;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UniRx;
 using WebAPI;
 using WebAPI.Gen;
-using WebAPI.Gen.BuyChargesStone;
+using static WebAPI.Gen.BuyChargesStone;
 
 public class TitleScene : MonoBehaviour, IScene {
 	public Animator TitleAnimator;
@@ -142,9 +142,8 @@ public class TitleScene : MonoBehaviour, IScene {
 					string url = WebAPIConf.StorageServerPath;
 					url += "/Help/rules/android/agreement_android/index.html";
 					closed = false;
-					// The wait ends when closed is set. Here closed is set only by the web view's
-					// onError.
-					WebViewScene.Open (url, onError: () => closed = true);
+					// The wait ends when the page is closed, or when it could not be opened.
+					WebViewScene.Open (url, onClose: () => closed = true, onError: () => closed = true);
 					while (!closed) {
 						yield return null;
 					}

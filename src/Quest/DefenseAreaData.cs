@@ -1,5 +1,5 @@
 using System;
-using WebAPI.Gen.GetUserAreaList;
+using static WebAPI.Gen.GetUserAreaList;
 
 
 namespace Quest

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UniLinq;
 using UnityEngine;
-using WebAPI.Gen.GetUserQuestList;
+using static WebAPI.Gen.GetUserQuestList;
 using GetUserQuestListResponse = WebAPI.Gen.GetUserQuestList.GetUserQuestListResponse;
 
 namespace Quest

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WebAPI.Gen.GetUserQuestList;
+using static WebAPI.Gen.GetUserQuestList;
 
 using UniLinq;
 

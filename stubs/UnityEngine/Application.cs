@@ -30,7 +30,7 @@ namespace UnityEngine
 
 		public static string loadedLevelName
 		{
-			get { return StandIn.Scenes.Loaded.Count > 0 ? StandIn.Scenes.Loaded[0] : ""; }
+			get { return StandIn.Scenes.Current; }
 		}
 
 		public static void LoadLevel(string name) { StandIn.Scenes.Load(name, false); }

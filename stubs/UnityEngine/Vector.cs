@@ -11,6 +11,9 @@ namespace UnityEngine
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
 		public static Vector2 one { get { return new Vector2(1, 1); } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+		public float sqrMagnitude { get { return x * x + y * y; } }
+		public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
@@ -96,6 +99,7 @@ namespace UnityEngine
 		public static Quaternion Euler(Vector3 e) { return new Quaternion(e.x, e.y, e.z, 1); }
 		public static Quaternion Euler(float x, float y, float z) { return new Quaternion(x, y, z, 1); }
 		public static Quaternion AngleAxis(float angle, Vector3 axis) { return Euler(axis * angle); }
+		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return Euler(Vector3.Lerp(a.eulerAngles, b.eulerAngles, t)); }
 		public static Quaternion operator *(Quaternion a, Quaternion b) { return Euler(a.eulerAngles + b.eulerAngles); }
 		public static Vector3 operator *(Quaternion q, Vector3 v) { return v; }
 	}
@@ -107,6 +111,7 @@ namespace UnityEngine
 		public static Matrix4x4 identity { get { return new Matrix4x4(); } }
 		public Vector3 MultiplyPoint(Vector3 p) { return p + translation; }
 		public Vector3 MultiplyPoint3x4(Vector3 p) { return p + translation; }
+		public static Vector4 operator *(Matrix4x4 m, Vector4 v) { return new Vector4(v.x + m.translation.x * v.w, v.y + m.translation.y * v.w, v.z + m.translation.z * v.w, v.w); }
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) { return new Matrix4x4 { translation = a.translation + b.translation }; }
 	}
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WebAPI.Gen.EndBattle;
+using static WebAPI.Gen.EndBattle;
 using Data.Player;
 using Data.Gen;
 using UniRx;

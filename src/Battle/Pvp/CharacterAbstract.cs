@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UniRx;
 using Data.Master;
 using Data.Gen;
-using WebAPI.Gen.BeginPvpBattle;
+using static WebAPI.Gen.BeginPvpBattle;
 using Data;
 using Data.PvpBattle;
 using UnityEngine;

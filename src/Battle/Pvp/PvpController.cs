@@ -5,8 +5,8 @@ using System.Linq;
 using System.Reflection;
 using UniRx;
 using UnityEngine;
-using WebAPI.Gen.BeginPvpBattle;
-using WebAPI.Gen.EndPvpBattle;
+using static WebAPI.Gen.BeginPvpBattle;
+using static WebAPI.Gen.EndPvpBattle;
 using SE = Battle.Pvp.SoundID;
 using Voice = Battle.Pvp.SystemVoiceID;
 

@@ -18,6 +18,9 @@ namespace UnityEngine.StandIn
 		// Where PlayerPrefs and Application.persistentDataPath keep their files.
 		public static string DataDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-data");
 
+		// Where Resources.Load finds text assets (<path>.txt, .bytes, .xml or .json); null: none.
+		public static string ResourcesDirectory;
+
 		// Set by the back key for one frame.
 		public static bool BackKeyDown;
 

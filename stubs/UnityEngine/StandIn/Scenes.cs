@@ -22,7 +22,16 @@ namespace UnityEngine.StandIn
 		// Called after a scene is built and filled, before its objects wake.
 		public static event Action<string, GameObject> Built;
 
-		public static readonly List<string> Loaded = new List<string>();
+		static readonly List<GameObject> sceneRoots = new List<GameObject>();
+
+		// The last scene loaded alone.
+		public static string Current = "";
+
+		// The scenes whose root still stands.
+		public static IEnumerable<string> Alive
+		{
+			get { return sceneRoots.Where(r => r).Select(r => r.name).ToArray(); }
+		}
 
 		static Type FindType(string name)
 		{
@@ -47,10 +56,11 @@ namespace UnityEngine.StandIn
 				{
 					if (!go.dontDestroy) go.DestroyTree();
 				}
-				Loaded.Clear();
+				Current = name;
 			}
-			Loaded.Add(name);
 			var root = new GameObject(name, false);
+			sceneRoots.RemoveAll(r => !r);
+			sceneRoots.Add(root);
 			var type = FindType(name);
 			if (type != null)
 			{
@@ -72,18 +82,19 @@ namespace UnityEngine.StandIn
 			{
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) yield return f;
 				}
 			}
 		}
 
-		static void Fill(object owner, int depth)
+		internal static void Fill(object owner, int depth)
 		{
 			var component = owner as Component;
 			foreach (var f in SerializedFields(owner.GetType()))
 			{
-				if (f.GetValue(owner) != null) continue;
+				// A library's own references (an atlas, a font) point at assets, not scene objects.
+				if (f.GetValue(owner) != null || (f.DeclaringType.Assembly == typeof(Scenes).Assembly && !f.FieldType.IsArray && f.FieldType != typeof(string))) continue;
 				var value = Make(f.FieldType, f.Name, component, depth);
 				if (value != null) f.SetValue(owner, value);
 			}
@@ -150,6 +161,12 @@ namespace UnityEngine.StandIn
 			{
 				var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
 				for (int i = 0; i < array.Length; i++) copy.SetValue(Map(array.GetValue(i), map), i);
+				return copy;
+			}
+			if (v != null && !(v is string) && v.GetType().IsClass && v.GetType().IsSerializable && !(v is Delegate) && !(v is IList) && v.GetType().GetConstructor(Type.EmptyTypes) != null)
+			{
+				var copy = Activator.CreateInstance(v.GetType());
+				foreach (var f in SerializedFields(v.GetType())) f.SetValue(copy, Map(f.GetValue(v), map));
 				return copy;
 			}
 			var list = v as IList;

@@ -1,0 +1,8 @@
+namespace Data.Player
+{
+	public class Item
+	{
+		public int Id { get; set; }
+		public int Count { get; set; }
+	}
+}

@@ -1,0 +1,258 @@
+// Stand-in for the engine player: one run of the game. It starts the stand-in game server unless
+// one is named, points AppInfo at it, loads BootScene, runs frames, and answers the typed
+// commands: scenes, show, tap, back, wait, quit.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+	public class Session : MarshalByRefObject, IDisposable
+	{
+		public const float FrameSeconds = 1f / 30f;
+		public int FrameMilliseconds { get { return (int)(FrameSeconds * 1000); } }
+
+		public GameServer.Server Server { get; private set; }
+		public bool Quit { get; private set; }
+
+		readonly string apiServer, storageServer;
+		readonly List<string> errors = new List<string>();
+
+		public Session(string server, string dataDirectory)
+		{
+			Player.DataDirectory = Path.GetFullPath(dataDirectory);
+			Directory.CreateDirectory(Player.DataDirectory);
+			if (server == null)
+			{
+				Server = new GameServer.Server();
+				Server.Start();
+				apiServer = Server.ApiUrl;
+				storageServer = Server.StorageUrl;
+			}
+			else
+			{
+				apiServer = server.TrimEnd('/') + "/api";
+				storageServer = server.TrimEnd('/') + "/storage";
+			}
+			UnityEngine.Debug.Logged = (level, e) =>
+			{
+				if (e != null) lock (errors) errors.Add(e.GetType().Name + ": " + e.Message);
+			};
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+
+		public void Boot()
+		{
+			// The boot loads the notes scene as "StartupNotesScene"; its class is StartupNoteScene.
+			Scenes.Registered["StartupNotesScene"] = typeof(StartupNoteScene);
+			Scenes.Built += (name, root) =>
+			{
+				var boot = root.GetComponent<BootScene>();
+				if (boot == null) return;
+				boot.appInfo.APIServer = apiServer;
+				boot.appInfo.S3Server = storageServer;
+			};
+			Application.LoadLevel("BootScene");
+		}
+
+		public void RunFrame()
+		{
+			Player.Tick(FrameSeconds);
+			if (Application.QuitRequested) Quit = true;
+		}
+
+		// Runs frames in real time for the given seconds.
+		public void Run(double seconds)
+		{
+			var clock = Stopwatch.StartNew();
+			var frames = 0;
+			while (clock.Elapsed.TotalSeconds < seconds && !Quit)
+			{
+				RunFrame();
+				frames++;
+				var sleep = (int)(frames * FrameMilliseconds - clock.ElapsedMilliseconds);
+				if (sleep > 0) Thread.Sleep(sleep);
+			}
+		}
+
+		public string Execute(string line)
+		{
+			var words = Split(line);
+			if (words.Count == 0) return "";
+			var args = words.Skip(1).ToArray();
+			try
+			{
+				switch (words[0])
+				{
+					case "scenes": return Scenes_();
+					case "show": return Show();
+					case "tap": return Tap(args);
+					case "back":
+						Player.BackKeyDown = true;
+						RunFrame();
+						return "ok\n";
+					case "wait":
+						Run(double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture));
+						return "ok\n";
+					case "quit":
+						Quit = true;
+						return "ok\n";
+					default:
+						return "unknown command: " + words[0] + "\n";
+				}
+			}
+			catch (Exception e)
+			{
+				return "error: " + e.Message + "\n";
+			}
+		}
+
+		static List<string> Split(string line)
+		{
+			var words = new List<string>();
+			var sb = new StringBuilder();
+			bool quoted = false, any = false;
+			foreach (var ch in line)
+			{
+				if (ch == '"') { quoted = !quoted; any = true; }
+				else if (char.IsWhiteSpace(ch) && !quoted)
+				{
+					if (any) words.Add(sb.ToString());
+					sb.Length = 0;
+					any = false;
+				}
+				else { sb.Append(ch); any = true; }
+			}
+			if (any) words.Add(sb.ToString());
+			return words;
+		}
+
+		static IEnumerable<GameObject> ActiveObjects()
+		{
+			foreach (var root in Player.RootObjects)
+			{
+				foreach (var t in root.GetComponentsInChildren<Transform>())
+				{
+					if (t.gameObject.activeInHierarchy) yield return t.gameObject;
+				}
+			}
+		}
+
+		string Scenes_()
+		{
+			var sb = new StringBuilder();
+			foreach (var name in Scenes.Alive) sb.Append("scene ").Append(name).Append('\n');
+			foreach (var go in ActiveObjects())
+			{
+				if (go.GetComponents<MonoBehaviour>().Any(c => c.GetType().Name.EndsWith("Dialog") && c.enabled)) sb.Append("dialog ").Append(go.name).Append('\n');
+			}
+			return sb.ToString();
+		}
+
+		// The active labels' text and the enabled buttons of the screen, then the errors logged since
+		// the last look.
+		string Show()
+		{
+			var sb = new StringBuilder();
+			foreach (var go in ActiveObjects())
+			{
+				var label = go.GetComponent<UILabel>();
+				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+				{
+					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
+				}
+				var button = go.GetComponent<UIButton>();
+				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
+			}
+			foreach (var web in UnityEngine.Object.FindObjectsOfType<WebViewObject>())
+			{
+				if (web.Visible) sb.Append("webview ").Append(web.Url).Append('\n');
+			}
+			lock (errors)
+			{
+				foreach (var e in errors) sb.Append("error ").Append(e).Append('\n');
+				errors.Clear();
+			}
+			return sb.ToString();
+		}
+
+		// tap NAME [ARGS]: the public method NAME of an active behaviour (OBJECT.NAME where several
+		// have it), else the click of the active object named NAME.
+		string Tap(string[] words)
+		{
+			var name = words[0];
+			var args = words.Skip(1).ToArray();
+			string objectName = null;
+			var dot = name.LastIndexOf('.');
+			if (dot > 0)
+			{
+				objectName = name.Substring(0, dot);
+				name = name.Substring(dot + 1);
+			}
+			var targets = new List<KeyValuePair<MonoBehaviour, MethodInfo>>();
+			foreach (var go in ActiveObjects())
+			{
+				foreach (var mb in go.GetComponents<MonoBehaviour>())
+				{
+					if (!mb.enabled) continue;
+					if (objectName != null && go.name != objectName && mb.GetType().Name != objectName) continue;
+					var m = mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+						.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args.Length && x.DeclaringType.Assembly != typeof(UIButton).Assembly);
+					if (m != null) targets.Add(new KeyValuePair<MonoBehaviour, MethodInfo>(mb, m));
+				}
+			}
+			if (targets.Count > 1 && objectName == null)
+			{
+				return "ambiguous: " + string.Join(", ", targets.Select(t => t.Key.name + "." + name).ToArray()) + "\n";
+			}
+			if (targets.Count >= 1)
+			{
+				var target = targets[0];
+				var parameters = target.Value.GetParameters();
+				var values = new object[args.Length];
+				for (int i = 0; i < args.Length; i++) values[i] = Convert(args[i], parameters[i].ParameterType);
+				var result = target.Value.Invoke(target.Key, values);
+				var routine = result as System.Collections.IEnumerator;
+				if (routine != null) target.Key.StartCoroutine(routine);
+				RunFrame();
+				return "ok\n";
+			}
+			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (go.GetComponent<UIButton>() != null || go.GetComponent<UIEventTrigger>() != null));
+			if (button == null) return "not found: " + words[0] + "\n";
+			var b = button.GetComponent<UIButton>();
+			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
+			button.SendMessage("OnClick");
+			RunFrame();
+			return "ok\n";
+		}
+
+		static object Convert(string word, Type type)
+		{
+			if (type == typeof(string)) return word;
+			if (type == typeof(int)) return int.Parse(word);
+			if (type == typeof(bool)) return bool.Parse(word);
+			if (type == typeof(float)) return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
+			if (type.IsEnum) return Enum.Parse(type, word);
+			var go = ActiveObjects().FirstOrDefault(x => x.name == word);
+			if (go == null) throw new ArgumentException("no object named " + word);
+			if (type == typeof(GameObject)) return go;
+			return go.GetComponent(type);
+		}
+
+		public void Dispose()
+		{
+			if (Server != null) Server.Stop();
+		}
+	}
+}
