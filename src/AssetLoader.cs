@@ -31,6 +31,9 @@ public class AssetLoader : IDisposable
     
     /// <summary>フィルター</summary>
     private BinUtil.Filter mFilter;
+    
+    /// <summary>読込済みアセットバンドル (UnloadAllLoadedAsset まで開いたまま)</summary>
+    private List<AssetBundle> mBundles = new List<AssetBundle>();
 
     /// <summary>
     /// 読込進捗のUI表示を有効にする
@@ -240,6 +243,111 @@ public class AssetLoader : IDisposable
     {
         // Throws a NullReferenceException if Load has not been called yet.
         return mProcessor.ToObservable();
+    }
+    
+    /// <summary>読込済みアセット</summary>
+    public class LoadedAsset
+    {
+        /// <summary>ファイルパス</summary>
+        public string path { private set; get; }
+        
+        /// <summary>アセットオブジェクト (Web からの取得に失敗したときは null)</summary>
+        public UnityEngine.Object asset { private set; get; }
+        
+        /// <summary>初期化</summary>
+        public LoadedAsset(string path, UnityEngine.Object asset)
+        {
+            this.path = path;
+            this.asset = asset;
+        }
+    }
+    
+    /// <summary>アセットの取得リストに追加 (取得時に通知)</summary>
+    /// <param name="path">ファイルパス</param>
+    /// <param name="onLoaded">取得時の通知</param>
+    public void Add(string path, Action<LoadedAsset> onLoaded)
+    {
+        Add(path);
+        // GetAsync answers as soon as the path is in the cache, which is at once when an earlier
+        // load has fetched it already.
+        GetAsync(path).Subscribe(asset => onLoaded(new LoadedAsset(path, asset)));
+    }
+    
+    /// <summary>取得リストのアセット数</summary>
+    public int assetNum
+    {
+        get { return mManifests.Values.Sum(manifest => manifest.Count); }
+    }
+    
+    /// <summary>アセットバンドル読込開始</summary>
+    public void StartLoad()
+    {
+        Load();
+    }
+    
+    /// <summary>完了フラグ</summary>
+    public bool IsComplete()
+    {
+        return isDone;
+    }
+    
+    /// <summary>例外取得</summary>
+    /// <param name="path">ファイルパス (null はロード全体)</param>
+    /// <remarks>
+    /// The first error stops the whole load and is the only one kept, so every path, and null,
+    /// gives that error.
+    /// </remarks>
+    public Exception GetError(string path)
+    {
+        return error;
+    }
+    
+    /// <summary>読込開始して完了まで待機 (コルーチン)</summary>
+    /// <remarks>The load's error is thrown at the end, so the routine that yields this fails with it.</remarks>
+    public IEnumerator While()
+    {
+        Load();
+        while (!isDone) { yield return null; }
+        if (error != null) { throw error; }
+    }
+    
+    /// <summary>非同期読込</summary>
+    /// <param name="onLoaded">完了後、取得したアセットごとに呼ぶ (false を返すと残りは呼ばない)</param>
+    /// <param name="onProgress">読込中、毎フレームの進捗</param>
+    /// <param name="onError">失敗時の例外 (このときは onLoaded を呼ばない)</param>
+    /// <param name="onComplete">最後に、成功でも失敗でも呼ぶ</param>
+    public void LoadAsync(Func<UnityEngine.Object, bool> onLoaded, Action<float> onProgress, Action<Exception> onError, Action onComplete)
+    {
+        Load();
+        MainThreadDispatcher.StartCoroutine(LoadAsyncProcess(onLoaded, onProgress, onError, onComplete));
+    }
+    
+    /// <summary>非同期読込の通知</summary>
+    private IEnumerator LoadAsyncProcess(Func<UnityEngine.Object, bool> onLoaded, Action<float> onProgress, Action<Exception> onError, Action onComplete)
+    {
+        while (!isDone) { onProgress(progress); yield return null; }
+        
+        if (error != null) { onError(error); }
+        else
+        {
+            // Paths that got no cache entry (the other paths of a bundle) are left out.
+            var loaded = mManifests.Values.SelectMany(manifest => manifest.Where(path => GetAssets(manifest.Type).ContainsKey(path)).Select(path => GetAssets(manifest.Type)[path]));
+            foreach (var asset in loaded.ToList()) {
+                if (!onLoaded(asset)) { break; }
+            }
+        }
+        onComplete();
+    }
+    
+    /// <summary>読込済みアセットバンドルの解放</summary>
+    /// <remarks>
+    /// The decoded bundles stay open after loading until this closes them. The assets already
+    /// taken from them stay in the cache, so Get still returns them.
+    /// </remarks>
+    public void UnloadAllLoadedAsset()
+    {
+        foreach (var bundle in mBundles) { bundle.Unload(false); }
+        mBundles.Clear();
     }
     
     /// <summary>ID検査</summary>
@@ -482,6 +590,7 @@ public class AssetLoader : IDisposable
                         loader.GetAssets(type)[item.path] = x;
                         return Unit.Default;
                     }).ToList();
+                    loader.mBundles.Add(bundle);
                 }, observer.OnError, observer.OnCompleted);
             });
         }

@@ -20,6 +20,179 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 	}
 
 	/// <summary>
+	/// シーンの初期化. Takes over what the context built in PreLoad, sets up the field, the
+	/// characters and the effect pools, and starts the battle in the WAIT state.
+	/// </summary>
+	public System.Collections.IEnumerator Init()
+	{
+		var contextResult = mContextResult = mContext.Result;
+		var saveInfos = mSaveInfos = contextResult.SaveInfos;
+		var stageInfo = contextResult.StageInfo;
+
+		mPlayerStatusList = contextResult.PlayerStatusList;
+		mEnemyStatusList = contextResult.EnemyStatusList;
+		mLeaderSkill = stageInfo.LeaderSkill;
+		mSupporterSkill = stageInfo.SupporterSkill;
+		mStageWayLength = stageInfo.Way;
+		// The distance kept between two enemies on the way, as a share of the way.
+		mCharacterLowestDistance = (int)(mStageWayLength * Battle.Const.CHARACTER_LOWEST_DISTANCE);
+		mMaxUnisonPoints = Battle.Const.MAX_UNISON_POINT;
+		// Row n-1 is summon level n (see UpdateSummonParams).
+		mMstSummonLevel = MasterData.All<Data.Gen.MstBattleBondsLevel>().OrderBy(l => l.mbbl_level).ToArray();
+
+		// 使用アイテム
+		mIsUsingItemTablet = contextResult.ItemIdList.ContainsKey(int.Parse(Battle.Const.ITEM_ID_POWERUP));
+		mIsUsingItemProtection = contextResult.ItemIdList.ContainsKey(int.Parse(Battle.Const.ITEM_ID_PROTECTION));
+		mTabletStatusUpValue = Battle.Const.TABLET_ITEM_BONUS;
+
+		// 背景
+		GroundTexture1.mainTexture = stageInfo.BgImage;
+		GroundTexture2.mainTexture = stageInfo.BgImage;
+
+		// キャラクターの初期状態. Everyone starts off the field, ready to sortie, at full HP.
+		mPlayerStatusList.ForEach(p =>
+		{
+			p.Hp = (int)p.MaxHp;
+			p.PositionId = -1;
+			p.CanSortie = true;
+			p.DamageAttrCompatibility = -1;
+		});
+		mEnemyStatusList.ForEach(e => e.Hp = (int)e.MaxHp);
+
+		// 途中再開: the saved arrays are parallel and in the order of the player list.
+		if (saveInfos.IsContinue && null != saveInfos.PlayerHp && saveInfos.PlayerCount == mPlayerStatusList.Count)
+		{
+			for (int i = 0; i < saveInfos.PlayerCount; ++i)
+			{
+				PlayerStatus p = mPlayerStatusList[i];
+				p.Hp = saveInfos.PlayerHp[i];
+				p.StrengthLevel = saveInfos.PlayerStrengthLevel[i];
+				p.ReturnCount = saveInfos.PlayerReturnCount[i];
+				p.CanSortieInterval = saveInfos.PlayerCanSortieInterval[i];
+				p.CanSortie = 0 >= p.ReturnCount;
+				p.UnisonUpCount = saveInfos.PlayerUnisonUpCount[i];
+				p.UnisonUpRate = saveInfos.PlayerUnisonUpRate[i];
+				p.Attack = saveInfos.PlayerAttack[i];
+				p.Defence = saveInfos.PlayerDefence[i];
+				p.Agility = saveInfos.PlayerAgility[i];
+			}
+		}
+		// An enemy HP of -1 means no enemy was on the field when saving.
+		if (saveInfos.IsContinue && 0 < saveInfos.EnemyHp && saveInfos.CurrentEnemyIndex < mEnemyStatusList.Count)
+		{
+			mEnemyStatusList[saveInfos.CurrentEnemyIndex].Hp = saveInfos.EnemyHp;
+		}
+
+		// スキルカットイン
+		foreach (var p in mPlayerStatusList)
+		{
+			p.SkillCutinAnimator = CreateSkillCutin(p.SkillCutinPrefab);
+		}
+		if (null != contextResult.SupporterStatus)
+		{
+			contextResult.SupporterStatus.SkillCutinAnimator = CreateSkillCutin(contextResult.SupporterStatus.SkillCutinPrefab);
+		}
+
+		// エフェクトのプール
+		mDamagePopupManager = new Battle.DamagePopupManager(DamagePopupPrefab, Battle.Const.MAX_DAMAGE_POPUP, BodyObject);
+		for (int i = 0; i < Battle.Const.MAX_DAMAGE_POPUP; ++i)
+		{
+			mDamagePopupManager.CreateObject(i);
+		}
+		mDamageEffectManager = new Battle.DamageEffectManager(DamageEffectPrefab, Battle.Const.MAX_DAMAGE_EFFECT, BodyObject);
+		for (int i = 0; i < Battle.Const.MAX_DAMAGE_EFFECT; ++i)
+		{
+			mDamageEffectManager.CreateObject(i);
+		}
+		mParamFluctuateEffectManager = new Battle.ParamFluctuateEffectManager(ParamFluctuateEffectPrefab, Battle.Const.MAX_PARAM_FLUCTUATE_EFFECT, BodyObject);
+		for (int i = 0; i < Battle.Const.MAX_PARAM_FLUCTUATE_EFFECT; ++i)
+		{
+			mParamFluctuateEffectManager.CreateObject(i);
+		}
+		yield return null;
+
+		// 効果の適用対象
+		SetLeaderSkillEffectFlag();
+		SetSupporterSkillEffectFlag();
+		SetFieldEffectFlag();
+
+		// 出撃フィールド
+		mFieldInfo = new PlayerStatus[Battle.Const.MAX_PLACE];
+		mFieldPlayers = new List<PlayerStatus>();
+
+		// 表示物. The panels and the circles are found here.
+		SetupDisplayObjects();
+		if (null != contextResult.SupporterStatus)
+		{
+			mSupporterButton.SetCost(contextResult.SupporterStatus.SkillCost);
+		}
+		// ドロップ演出: its "BoxIn" event counts the dropped item.
+		var dropDispather = ItemDropEffectAnimator.GetComponent<Battle.AnimationEventDispather>();
+		if (null != dropDispather)
+		{
+			dropDispather.SetCallback(gameObject, ItemDropAnimationEvent);
+		}
+
+		// The characters that were on the field when saving stand on their positions again.
+		if (saveInfos.IsContinue)
+		{
+			for (int i = 0; i < mFieldInfo.Length; ++i)
+			{
+				int id = saveInfos.FieldPlayerIndexes[i];
+				CharacterInfoPanel panel = mCharacterInfoPanelList.FirstOrDefault(c => null != c && c.Id == id);
+				if (-1 != id && null != panel && 0 < mPlayerStatusList[panel.PlayerListId].Hp)
+				{
+					SetFieldInfo(panel, mCircleObject.StandingPositionList[i]);
+				}
+			}
+		}
+
+		UpdateSummonParams(saveInfos.SummonLevel);
+		UpdateUnisonParams();
+		UpdateMovePointDecrease();
+
+		// 再生速度. Stored by SetSpeed as the bytes of its int value.
+		var speed = RunSpeed.NORMAL;
+		var speedData = DataStorage.Prefs.Load(Battle.Const.KEY_CONFIG_PLAY_SPEED);
+		if (null != speedData)
+		{
+			speed = (RunSpeed)System.BitConverter.ToInt32(speedData, 0);
+		}
+		SetSpeed(speed);
+
+		// A battle saved after its loss resumes on the lose screen, with the enemy at the goal.
+		if (saveInfos.IsLoseScreen)
+		{
+			mFieldEnemy = mEnemyStatusList[saveInfos.CurrentEnemyIndex];
+			mFieldEnemy.CurrentPosition = saveInfos.StageCurrentPostion;
+			CreateFieldEnemyObject(mFieldEnemy, true);
+			mGameState = GameState.LOSE;
+		}
+		else
+		{
+			mGameState = GameState.WAIT;
+		}
+
+		// バトル更新. Like the panels, the battle stands still while the menu is open.
+		Observable.EveryUpdate()
+			.Where(_ => !IsMenuOpen)
+			.Subscribe(_ => UpdateBattle())
+			.AddTo(mEventResources);
+
+		yield break;
+	}
+
+	/// <summary>
+	/// スキルカットインを生成する
+	/// </summary>
+	protected Animator CreateSkillCutin(GameObject prefab)
+	{
+		var cutin = NGUITools.AddChild(CutinRoot, prefab);
+		NGUITools.SetChildLayer(cutin.transform, LayerMask.NameToLayer("BattleFront"));
+		return cutin.GetComponent<Animator>();
+	}
+
+	/// <summary>
 	/// シーンをロードする前に必要な処理を記述する.
 	/// </summary>
 	public System.Collections.IEnumerator Unload()
@@ -225,7 +398,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 			// When the app is paused mid-battle the menu is opened, unless the menu is already
 			// open or masked.
 			if (isPause && !mMenuScreen.IsOpen 
-			     && (MaskUI & (uint)FLAG_MASK_UI.MENU) == 0)
+			     && (MaskUI & Battle.Const.MASK_UI_PAUSE_BUTTON) == 0)
 			{
 				OnMenu();
 			}
@@ -276,9 +449,9 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 	public void OnClickMenuButton()
 	{
 		if( !mMenuScreen.IsOpen 
-		   && (MaskUI & (uint)FLAG_MASK_UI.MENU) == 0 
+		   && (MaskUI & Battle.Const.MASK_UI_PAUSE_BUTTON) == 0 
 		   && GameStatus != GameState.WAIT 
-		   && GameStatus != GameState.PREPARE )
+		   && GameStatus != GameState.NOP )
 		{
 			SoundManager.Play(SoundID.SE_0015, false, (int)SoundManager.PlayID.FirstPlay);
 			OnMenu();
@@ -357,7 +530,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 	/// </summary>
 	public void OnClickChangeSpeedButton()
 	{
-		if( (MaskFunction & (uint)FLAG_MASK_FUNC.SPEED) == 0 )
+		if( (MaskFunction & Battle.Const.MASK_FUNCTION_SPEED_CHANGE) == 0 )
 		{
 			int speed = (int)mSpeed;
 			// Speed cycles 1 → 2 → 3 → 1; for example speed 3 gives 3 % 3 = 0 and the next speed
@@ -939,8 +1112,8 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 			 && !IsLockSortie
 			 && mFieldEnemy != null
 			 && GameStatus == GameState.ON_GAME
-			 && status.Status != (int)CHARACTER_STATUS.CHARACTER_STATUS_RESCUE
-			 && (MaskUI & (uint)FLAG_MASK_UI.RANK_UP) == 0
+			 && status.Status != (int)PlayerObject.BattleStatus.DEAD
+			 && (MaskUI & (Battle.Const.MASK_UI_CHARACTER_PANEL_0 << status.Id)) == 0
 			 && cost <= saveInfos.SummonPoints;
 		
 		if(flag)

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+using Battle;
 using Battle.Main;
 
 using UniLinq;
@@ -29,7 +30,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
             null != mFieldInfo[tablewareId] &&
             GameState.ON_GAME == GameStatus &&
             8 != player.Status &&
-            (int)BATTLE_MAIN_SCENE_MASK_FUNCTION.SPECIAL_SKILL != (MaskFunction & (int)BATTLE_MAIN_SCENE_MASK_FUNCTION.SPECIAL_SKILL) &&
+            Battle.Const.MASK_FUNCTION_SPECIAL_ATTACK != (MaskFunction & Battle.Const.MASK_FUNCTION_SPECIAL_ATTACK) &&
             summonPoint <= saveInfos.SummonPoints )
         {
             // A player who meets every check but is off the field gets neither the skill nor the
@@ -285,14 +286,14 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                             // 動けなくするために怯みをいれる
                             enemy.Vitality = 0;
                             enemy.LastAttackTime = Time.time;
-                            eo.FourceChangeState((int)EnemyObjStatus.STAGGER);
+                            eo.FourceChangeState((int)EnemyObject.BattleStatus.STUN);
                         }
                     }
                     else
                     {
-                        if( (int)XIGNCODE_MASK_FUNCTION.TBLDETA_16 != (MaskFunction & (int)XIGNCODE_MASK_FUNCTION.TBLDETA_16) )
+                        if( Battle.Const.MASK_FUNCTION_ENEMY_DIE != (MaskFunction & Battle.Const.MASK_FUNCTION_ENEMY_DIE) )
                         {
-                            eo.FourceChangeState((int)EnemyObjStatus.DEAD);
+                            eo.FourceChangeState((int)EnemyObject.BattleStatus.DEAD);
                         }
                         else
                         {
@@ -343,7 +344,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 				// changes what is charged.
 				var specialSkillCost = player.StrengtheningCostList[player.StrengthLevel];
                 var po = (PlayerObject)player.Controller;
-                po.FourceChangeState((int)PlayerObjStatus.SPECIALSKILL_ATTACK);
+                po.FourceChangeState((int)PlayerObject.BattleStatus.SPECIAL_SKILL);
                 saveInfos.SummonPoints -= specialSkillCost;
                 mIsSpecialSkillAttacking = true;
                 mIsExecSpecialSkillAttack = false;
@@ -381,7 +382,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                     var activeFieldInfo = mFieldPlayers.Where(p => 0f < p.Hp).ToList();
                     // 正直こんな処理いれたくない。ユニゾン技演出時にエフェクトを揺らしてるせいで
                     // 揺れてる最中にキャラを自動移動させるとエフェクトと実際の描画位置がずれるから。
-                    activeFieldInfo.ForEach(p => p.Controller.FourceChangeState((int)Battle.Main.PlayerObjStatus.WAIT));
+                    activeFieldInfo.ForEach(p => p.Controller.FourceChangeState((int)Battle.Main.PlayerObject.BattleStatus.WAIT));
 
                     // The points are emptied only once the attack actually starts, and
                     // SkillChainCount counts only started attacks.
@@ -608,16 +609,16 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                                  () => 3 <= mPlayerStatusList.Where(c => null != c).Select(c => c.Attribute).Distinct().Count(),
                                  () => 1 == mPlayerStatusList.Where(c => null != c).Select(c => c.Race).Distinct().Count(),
                                  () => true,
-                                 () => p.Race == (int)GameDefine.RACE_TYPE.EBITEN,
-                                 () => p.Race == (int)GameDefine.RACE_TYPE.ANIMAL_ELF,
+                                 () => p.Race == (int)Battle.Const.CharaRace.HUMAN,
+                                 () => p.Race == (int)Battle.Const.CharaRace.VAMPIRE,
                                  () => false,
                                  () => false,
                                  () => false,
-                                 () => p.Attribute == (int)RESOURCE_ID_OFFSET.ATR_RED,
-                                 () => p.Attribute == (int)RESOURCE_ID_OFFSET.ATR_BLUE,
-                                 () => p.Attribute == (int)RESOURCE_ID_OFFSET.ATR_YELLOW,
-                                 () => p.Attribute == (int)RESOURCE_ID_OFFSET.ATR_GREEN,
-                                 () => p.Attribute == (int)RESOURCE_ID_OFFSET.ATR_WHITE };
+                                 () => p.Attribute == (int)Battle.Const.CharaAttribute.FIRE,
+                                 () => p.Attribute == (int)Battle.Const.CharaAttribute.WATER,
+                                 () => p.Attribute == (int)Battle.Const.CharaAttribute.TREE,
+                                 () => p.Attribute == (int)Battle.Const.CharaAttribute.LITE,
+                                 () => p.Attribute == (int)Battle.Const.CharaAttribute.DARKNESS };
 
         return checks[cond]();
     }
@@ -669,7 +670,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 
             case 1: // 味方 えびてん全員
                 {
-                    var effectPlayers = mFieldPlayers.Where(p => p.Race == (int)GameDefine.RACE_TYPE.EBITEN);
+                    var effectPlayers = mFieldPlayers.Where(p => p.Race == (int)Battle.Const.CharaRace.HUMAN);
                     SpecialSkillUnisonUp(specialSkill, effectPlayers.Count());
                     effectPlayers.ToList().ForEach(c =>
                         PlayParamFluctuateEffect(c.Controller, "CooperationUp")
@@ -679,7 +680,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 
             case 2: // 味方 けものエルフ全員
                 {
-                    var effectPlayers = mFieldPlayers.Where(p => p.Race == (int)GameDefine.RACE_TYPE.ANIMAL_ELF);
+                    var effectPlayers = mFieldPlayers.Where(p => p.Race == (int)Battle.Const.CharaRace.VAMPIRE);
                     SpecialSkillUnisonUp(specialSkill, effectPlayers.Count());
                     effectPlayers.ToList().ForEach(c =>
                         PlayParamFluctuateEffect(c.Controller, "CooperationUp")
@@ -755,13 +756,13 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                 break;
 
             case 1:
-                mFieldPlayers.Where(p => p.Race == (int)GameDefine.RACE_TYPE.EBITEN).ToList().ForEach(p =>
+                mFieldPlayers.Where(p => p.Race == (int)Battle.Const.CharaRace.HUMAN).ToList().ForEach(p =>
                     SpecialSkillRecovery(p, specialSkill.EffectValue)
                 );
                 break;
 
             case 2:
-                mFieldPlayers.Where(p => p.Race == (int)GameDefine.RACE_TYPE.ANIMAL_ELF).ToList().ForEach(p =>
+                mFieldPlayers.Where(p => p.Race == (int)Battle.Const.CharaRace.VAMPIRE).ToList().ForEach(p =>
                     SpecialSkillRecovery(p, specialSkill.EffectValue)
                 );
                 break;

@@ -25,14 +25,14 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
                 if (enemy.MaxVitality <= enemy.Vitality) {
                     enemy.Vitality = 0;
                     enemy.LastAttackTime = Time.time;
-                    eo.FourceChangeState((int)Battle.Enemy.EnemyPattern.Down);
+                    eo.FourceChangeState((int)Battle.Main.EnemyObject.BattleStatus.STUN);
                 }
             }
             else {
-                // With the ImmortalEnemy mask bit set, a lethal hit leaves the enemy at 1 HP and
-                // it never enters the Damage state.
-                if ((MaskFunction & (uint)Battle.Const.Mask.ImmortalEnemy) == 0) {
-                    eo.FourceChangeState((int)Battle.Enemy.EnemyPattern.Damage);
+                // With the ENEMY_DIE mask bit set, a lethal hit leaves the enemy at 1 HP and it
+                // never enters the DEAD state.
+                if ((MaskFunction & Battle.Const.MASK_FUNCTION_ENEMY_DIE) == 0) {
+                    eo.FourceChangeState((int)Battle.Main.EnemyObject.BattleStatus.DEAD);
                 }
                 else {
                     enemy.Hp = 1.0f;
@@ -42,13 +42,13 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
     }
 
     protected void SpecialSkiilDelegate6(Battle.Main.PlayerStatus player) {
-        this.SetAbnormalState(player, (int)Battle.AbnormalState.Poison);
+        this.SetAbnormalState(player, (int)Battle.Const.SpecialSkillEffect.POISON);
     }
     protected void SpecialSkiilDelegate7(Battle.Main.PlayerStatus player) {
-        this.SetAbnormalState(player, (int)Battle.AbnormalState.Blind);
+        this.SetAbnormalState(player, (int)Battle.Const.SpecialSkillEffect.BLIND);
     }
     protected void SpecialSkiilDelegate8(Battle.Main.PlayerStatus player) {
-        this.SetAbnormalState(player, (int)Battle.AbnormalState.Confusion);
+        this.SetAbnormalState(player, (int)Battle.Const.SpecialSkillEffect.CONFUSION);
     }
     protected void SetAbnormalState(Battle.Main.PlayerStatus player, int state) {
         Battle.SpecialSkill skill = player.SpecialSkill;
@@ -262,12 +262,12 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
                 if (enemy.MaxVitality <= enemy.Vitality) {
                     enemy.Vitality = 0;
                     enemy.LastAttackTime = Time.time;
-                    eo.FourceChangeState((int)Battle.Enemy.EnemyPattern.Down);
+                    eo.FourceChangeState((int)Battle.Main.EnemyObject.BattleStatus.STUN);
                 }
             }
             else {
-                if ((MaskFunction & (uint)Battle.Const.Mask.ImmortalEnemy) == 0) {
-                    eo.FourceChangeState((int)Battle.Enemy.EnemyPattern.Damage);
+                if ((MaskFunction & Battle.Const.MASK_FUNCTION_ENEMY_DIE) == 0) {
+                    eo.FourceChangeState((int)Battle.Main.EnemyObject.BattleStatus.DEAD);
                 }
                 else {
                     enemy.Hp = 1.0f;
@@ -302,7 +302,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
         // is on the field.
         if (UnityEngine.Random.Range(0.0f, 1.0f) <= breakRate || mIsChainAttackCertainty) {
             if (mFieldEnemy != null) {
-                mFieldEnemy.Controller.FourceChangeState((int)Battle.Enemy.EnemyPattern.Down);
+                mFieldEnemy.Controller.FourceChangeState((int)Battle.Main.EnemyObject.BattleStatus.STUN);
                 mFieldEnemy.MovePoint = 0;
                 // ブレイク！
                 ChargeGaugeAnimator.SetTrigger("Break");
@@ -341,10 +341,10 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
             }
             // Every survivor is stunned, even one who took no damage and was shown "miss".
             if (0.0f < p.Hp) {
-                p.Controller.FourceChangeState((int)Battle.Player.PlayerPattern.Stun);
+                p.Controller.FourceChangeState((int)Battle.Main.PlayerObject.BattleStatus.STUN);
             }
             else {
-                p.Controller.FourceChangeState((int)Battle.Player.PlayerPattern.Dead);
+                p.Controller.FourceChangeState((int)Battle.Main.PlayerObject.BattleStatus.DEAD);
             }
         });
     }
@@ -377,9 +377,9 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
             Battle.Main.SaveInfos info = mSaveInfos;
             // The enemy has reached the end of the stage way after landing.
             if (mStageWayLength <= info.StageCurrentPostion) {
-                // Without ImmortalPlayer the battle is lost, all positions are clamped to the way
-                // length, and the state is saved so the game resumes on the lose screen.
-                if ((MaskFunction & (uint)Battle.Const.Mask.ImmortalPlayer) == 0) {
+                // Without the ENEMY_GOAL mask bit the battle is lost, all positions are clamped to
+                // the way length, and the state is saved so the game resumes on the lose screen.
+                if ((MaskFunction & Battle.Const.MASK_FUNCTION_ENEMY_GOAL) == 0) {
                     mFieldEnemy.CurrentPosition = info.StageSavedPosition = info.StageCurrentPostion = mStageWayLength;
                     mFieldEnemy.Controller.GetComponent<Battle.Main.EnemyObject>().LockAnimation = true;
                     mGameState = GameState.LOSE;
@@ -396,8 +396,8 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
 
                 }
                 else {
-                    // With ImmortalPlayer set, the enemy is held one unit short of the end, so the
-                    // lose check never passes.
+                    // With the ENEMY_GOAL bit set, the enemy is held one unit short of the end, so
+                    // the lose check never passes.
                     mFieldEnemy.CurrentPosition = info.StageCurrentPostion = mStageWayLength - 1;
                 }
             }
@@ -439,10 +439,10 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
         if (info.CurrentEnemyIndex == mEnemyStatusList.Count) {
             info.IsSkipPrologue = true;
         }
-        // Saving is skipped while the LocalSaving mask bit is set; the other bookkeeping above
+        // Saving is skipped while the SAVE_DATA mask bit is set; the other bookkeeping above
         // still runs.
-        if ((MaskFunction & (uint)Battle.Const.Mask.LocalSaving) == 0) {
-            this.SaveData(info, this);
+        if ((MaskFunction & Battle.Const.MASK_FUNCTION_SAVE_DATA) == 0) {
+            SaveData(info, this);
         }
         // On a boss stage, once only the last enemy remains, the game state moves to the boss
         // sortie instead of sending out the next enemy here.

@@ -6,7 +6,6 @@ using Battle.Main;
 using UniLinq;
 using UniRx;
 using UnityEngine;
-using WebAPI.Gen.RetireBattle;
 using Math = System.Math;
 
 /// <summary>
@@ -23,12 +22,12 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
         var playerList = mFieldPlayers;
         var enemy = mFieldEnemy;
 
-        // Compares the integer values of the two enums rather than the enum values themselves. An
-        // empty player list counts as all waiting.
-        mIsPlayersStateAllWait = mFieldPlayers.All(s => (int)PlayerState.Standby == (int)s.Status);
+        // Status holds the state number of the character's BattleStatus. An empty player list
+        // counts as all waiting.
+        mIsPlayersStateAllWait = mFieldPlayers.All(s => (int)PlayerObject.BattleStatus.WAIT == s.Status);
         // Counts as waiting only when an enemy is on the field, is still alive and is standing by.
         // A dead or missing enemy never counts as waiting.
-        mIsEnemyStateWait = enemy != null && 0 < enemy.Hp && (int)EnemyState.Standby == (int)enemy.Status;
+        mIsEnemyStateWait = enemy != null && 0 < enemy.Hp && (int)EnemyObject.BattleStatus.WAIT == enemy.Status;
 
         // ======================== 1.味方プレイヤー移動 =========================
         if (null != mPlayerPositionIcon)
@@ -229,11 +228,11 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                                 if (!p.IsOnField && p.Hp < (int)p.MaxHp)
                                 {
                                     float fp = p.Recover;
-                                    // A HealUp leader skill multiplies the heal rate and then
+                                    // A RECOVER_UP leader skill multiplies the heal rate and then
                                     // truncates it to an integer. For example, 15 × 1.5 gives 22.
                                     for(int li=0;li<p.IsAffectedLeaderSkill.Length;++li){
                                         if(p.IsAffectedLeaderSkill[li]
-                                        && mLeaderSkill.Effect[li] == (int)Const.EnumLeaderSkillEffect.HealUp){
+                                        && mLeaderSkill.Effect[li] == (int)Const.LeaderSkillEffect.RECOVER_UP){
                                             fp = (int)((float)fp*mLeaderSkill.EffectParam[li]);
                                         }
                                     }
@@ -286,22 +285,20 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                         {
                             switch (mFieldEnemy.Status)
                             {
-                                case EnemyState.Standby:
-                                case EnemyState.Warning:
-                                case EnemyState.Attention:
-                                case EnemyState.Attack:
-                                case EnemyState.EscaseReady:
+                                case (int)EnemyObject.BattleStatus.WAIT:
+                                case (int)EnemyObject.BattleStatus.ATTACK:
+                                case (int)EnemyObject.BattleStatus.SPECIAL_ATTACK:
+                                case (int)EnemyObject.BattleStatus.MOVE_ATTACK:
                                     // Attribute indexes mEnemyAttributeEffectTrigger. Values at or
-                                    // above ControlAttrID have no attribute effect, so they are
-                                    // skipped.
-                                    if (mFieldEnemy.Attribute < (int)Const.EnumAttribute.ControlAttrID)
+                                    // above NONE have no attribute effect, so they are skipped.
+                                    if (mFieldEnemy.Attribute < (int)Const.CharaAttribute.NONE)
                                     {
                                         mFieldEnemy.AttributeAnimator.SetTrigger(mEnemyAttributeEffectTrigger[mFieldEnemy.Attribute]);
                                     }
                                     break;
 
                                 default:
-                                    if (mFieldEnemy.Attribute < (int)Const.EnumAttribute.ControlAttrID)
+                                    if (mFieldEnemy.Attribute < (int)Const.CharaAttribute.NONE)
                                     {
                                         mFieldEnemy.AttributeAnimator.SetTrigger("Idle");
                                     }
@@ -310,16 +307,16 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 
                             // フィールド更新
                             // ゲージ増加
-                            if( mFieldEnemy.Status	!= EnemyState.Escape
-                            &&	mFieldEnemy.Status	!= EnemyState.EscaseReady
-                            &&	mFieldEnemy.Status	!= EnemyState.Dead
-                            &&	mFieldEnemy.Status	!= EnemyState.Attack
+                            if( mFieldEnemy.Status	!= (int)EnemyObject.BattleStatus.MOVE
+                            &&	mFieldEnemy.Status	!= (int)EnemyObject.BattleStatus.MOVE_ATTACK
+                            &&	mFieldEnemy.Status	!= (int)EnemyObject.BattleStatus.DEAD
+                            &&	mFieldEnemy.Status	!= (int)EnemyObject.BattleStatus.ATTACK
                             &&	!IsLockAction)
                             {
                                 float value = 0;
-                                // The gauge stays at 0 per frame when the MOVE_POINT_TIME mask bit
+                                // The gauge stays at 0 per frame when the ENEMY_JUMP mask bit
                                 // is set.
-                                if(0 == (MaskFunction&(uint)Const.MaskFunction.MOVE_POINT_TIME)){
+                                if(0 == (MaskFunction&Const.MASK_FUNCTION_ENEMY_JUMP)){
                                     value = (mFieldEnemy.MovePointUpSpeed-mMovePointDecreaseValue) * delta;
                                     // Keeps the gauge rising by at least 1 per frame even when the
                                     // decrease cancels out the speed, unless the game is paused.
@@ -360,10 +357,10 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                             // スリップ   移動力ダウン（リーダースキル）
                             for (int i = 0; i < mLeaderSkill.Cond.Count(); ++i)
                             {
-                                // MovePointDown counts only when at least one player is affected
+                                // ENEMY_MOVE_DECRESE counts only when at least one player is affected
                                 // by that leader skill slot. The rates of several such skills
                                 // multiply together.
-                                if (Battle.Const.EnumLeaderSkillEffect.MovePointDown == (Battle.Const.EnumLeaderSkillEffect)mLeaderSkill.Effect[i]
+                                if (Battle.Const.LeaderSkillEffect.ENEMY_MOVE_DECRESE == (Battle.Const.LeaderSkillEffect)mLeaderSkill.Effect[i]
                                 && 0 < mPlayerStatusList.Where(p => true == p.IsAffectedLeaderSkill[i]).Count())
                                 {
                                     rateMovePoint *= mLeaderSkill.EffectParam[i];
@@ -419,20 +416,20 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                             }
 
                             //エネミーのアニメーションがRUNならステージを進める。
-                            if ((mFieldEnemy.Status == EnemyState.Attention || mFieldEnemy.Status == EnemyState.Standby) && !IsLockAction)
+                            if (mFieldEnemy.Status == (int)EnemyObject.BattleStatus.WAIT && !IsLockAction)
                             {
                                 // Stage position advances at 1 unit per second while the enemy
                                 // runs. The same value is written to the enemy's position and to
                                 // the save.
                                 mFieldEnemy.CurrentPosition = saveInfos.StageCurrentPostion += 1f * delta;
 
-                                // The +1 ends the stage one unit early. When NO_STAGE_CLEAR is not
+                                // The +1 ends the stage one unit early. When ENEMY_GOAL is not
                                 // set, reaching the end is a loss. The enemy positions and state
                                 // are saved right away so that a continue can restore them.
                                 if (mStageWayLength <= saveInfos.StageCurrentPostion + 1)
                                 {
                                     // エネミー無限大
-                                    if (0 == (MaskFunction & (uint)Const.MaskFunction.NO_STAGE_CLEAR))
+                                    if (0 == (MaskFunction & Const.MASK_FUNCTION_ENEMY_GOAL))
                                     {
                                         mFieldEnemy.CurrentPosition = saveInfos.StageSavedPosition = saveInfos.StageCurrentPostion = mStageWayLength;
                                         mGameState = GameState.LOSE;
@@ -449,7 +446,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                                     }
                                     else
                                     {
-                                        // When NO_STAGE_CLEAR is set, the position is held one
+                                        // When ENEMY_GOAL is set, the position is held one
                                         // unit short of the end, so the stage never finishes.
                                         mFieldEnemy.CurrentPosition = saveInfos.StageCurrentPostion = mStageWayLength - 1;
                                     }
@@ -464,7 +461,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                                 if (mStageWayLength <= saveInfos.StageCurrentPostion + 1)
                                 {
                                     // エネミー無限大
-                                    if (0 == (MaskFunction & (uint)Battle.Const.MaskFunction.NO_STAGE_CLEAR))
+                                    if (0 == (MaskFunction & Battle.Const.MASK_FUNCTION_ENEMY_GOAL))
                                     {
                                         mFieldEnemy.CurrentPosition = saveInfos.StageCurrentPostion = mStageWayLength;
                                     }
@@ -562,7 +559,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                 // Warnings are skipped in endless mode. A remaining distance of 20% or less is
                 // red, 40% or less is yellow, and anything more is idle. For example, a position
                 // of 70 on a stage of length 100 leaves 0.3, which is yellow.
-                if ((MaskFunction & (uint)Const.MaskFunction.NO_STAGE_CLEAR) == 0)
+                if ((MaskFunction & Const.MASK_FUNCTION_ENEMY_GOAL) == 0)
                 {
                     var logicPositionRate = 1f - (saveInfos.StageCurrentPostion / mStageWayLength);
                     if (logicPositionRate <= 0.2f)
@@ -606,7 +603,38 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
     /// <returns>IEnumerator</returns>
 	protected IEnumerator WinImpl()
 	{
+		TmpPlayerData prevPlayerData = null;
+		using (CommonUI.ShowLoadingIndicator(false)) {
+			//サーバーへ通信
+			var questInfo = mContextResult.QuestInfo;
+			var endBattle = CallEndBattle(questInfo.QuestId, questInfo.AreaManagedId, questInfo.AreaType, mContextResult).ToLazyTask();
+			// As in LoseImpl, a failed call frees the objects and goes to the error handler.
+			yield return endBattle.Start();
+			if(null != endBattle.Exception){
+				FreeObjects();
+				SceneManager.ErrorHandler(endBattle.Exception);
+				yield break;
+			}
+
+			// The result screens read the response from the context.
+			mContextResult.EndBattleResult = endBattle.Result;
+			mResultCompRewardInfo = endBattle.Result.result_comp_reward_info;
+			prevPlayerData = UpdatePlayerStatus(endBattle.Result);
+
+			// The battle is over, so there is nothing left to resume.
+			DeleteData();
+		}
+
+		DeleteAllEnemyIcon();
+		mResult = new BattleResult(mQuestResultScreen, mQuestRewardScreen, prevPlayerData);
 		yield return StartCoroutine(mResult.StartPerformance());
+
+		var changeScene = Observable.FromCoroutine(GotoNextscene).ToLazyTask();
+		yield return changeScene.Start();
+		if(changeScene.Exception != null){
+			FreeObjects();
+			SceneManager.ErrorHandler(changeScene.Exception);
+		}
 	}
 
 	/// <summary>メニュー画面（旧救護院画面）を開く</summary>
@@ -761,6 +789,50 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 		}
 	}
 
+	/// <summary>
+	/// コンティニュー処理. Spends the stones on the server, then sends the enemy back to the start
+	/// of the way and resumes the battle with the continue logo. Without enough stones the
+	/// purchase dialog opens over the continue screen instead.
+	/// </summary>
+	protected IEnumerator ContinueBattle()
+	{
+		SoundManager.Play(SoundID.SE_0002, false, (int)SoundManager.PlayID.FirstPlay);
+
+		using (CommonUI.ShowLoadingIndicator(false)) {
+			var exchangeStone = CallExchangeStone(Const.CONTINUE_EXCHANGE_STONE_TYPE, Const.CONTINUE_CONSUM_STONE_NUM).ToLazyTask();
+			yield return exchangeStone.Start();
+			if(null != exchangeStone.Exception){
+				var error = exchangeStone.Exception as WebAPI.WebAPIException;
+				if(null == error || Const.STONE_SHORTAGE_ERROR != error.ErrorCode){
+					// Any other error goes to the handler of OnClickContinueButton.
+					throw exchangeStone.Exception;
+				}
+
+				// 鬼呪石不足
+				CommonUI.OpenDialog(ShortagePrefab.gameObject).GetComponent<BattleShortageDialog>().Init(BattleScaneCameras);
+				mIsViewContinueDialog = false;
+				yield break;
+			}
+			PlayerData.Status.Stones = exchangeStone.Result.total_stones;
+		}
+
+		mContinueScreen.Close();
+		mIsViewContinueDialog = false;
+
+		var saveInfos = mSaveInfos;
+		saveInfos.IsLoseScreen = false;
+		saveInfos.StageSavedPosition = saveInfos.StageCurrentPostion = mContextResult.StageInfo.StartPoint;
+		if(null != mFieldEnemy){
+			mFieldEnemy.CurrentPosition = saveInfos.StageCurrentPostion;
+			mFieldEnemy.MovePoint = 0;
+		}
+		SaveData(saveInfos, this);
+
+		// DrawLogoEffect plays the continue logo, then returns to ON_GAME and unlocks the UI.
+		mIsDrawEffect = false;
+		mGameState = GameState.CONTINUE;
+	}
+
 	/// <summary>UIマスク処理</summary>
 	protected void UpdateUiMask()
 	{
@@ -779,8 +851,8 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 	{
 		for (int i = 0, iMax = SpeedButton.Length; i < iMax; ++i)
 		{
-			// Shows only the button whose index matches the current BattleSpeed value.
-			SpeedButton[i].SetActive((BattleSpeed)i == mSpeed);
+			// Shows only the button whose index matches the current RunSpeed value.
+			SpeedButton[i].SetActive((RunSpeed)i == mSpeed);
 		}
 	}
 
@@ -815,9 +887,9 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                                 ScreenEffectAnimator.SetTrigger("UnisonAttackFont");
                             }
                         }else{
-                            if(status.AttackAttrCompatibility==(int)Battle.Const.AttackAttrCompatibility.GRAET){
+                            if(status.AttackAttrCompatibility==Battle.Const.ATTR_STRONG_NUM){
                                 seName = SoundID.SE_0048;
-                            }else if(status.AttackAttrCompatibility == (int)Battle.Const.AttackAttrCompatibility.NOT){
+                            }else if(status.AttackAttrCompatibility == Battle.Const.ATTR_WEAK_NUM){
                                 seName = SoundID.SE_0050;
                             }else{
                                 seName = SoundID.SE_0049;
@@ -883,7 +955,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 				mGround.SetScrollSpeed(0,false);
 				var playerList = mFieldPlayers;
 
-				playerList.ForEach(p=>p.Controller.FourceChangeState(PlayerState.Run));
+				playerList.ForEach(p=>p.Controller.FourceChangeState((int)PlayerObject.BattleStatus.MOVE_REVERSE_END));
 
 				// With no field players, the check in ENEMY_SORTIE for at least one player can
 				// never pass, so the round is started here instead.

@@ -1,15 +1,10 @@
 using UniRx;
-using AlneTec;
 using Battle;
-using Star;
-using SRPG;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Effekseer;
-using JsonData;
 
-public partial class BattleMainScene : MonoBehaviour, IScene, Star.IScene<BattleMainSceneContext>
+public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainSceneContext>
 {
 	protected void EnemyAnimationEvent(GameObject go, string message)
 	{
@@ -252,7 +247,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, Star.IScene<Battle
 				foreach (var item in api.result.use_item_info)
 				{
 					WebAPI.Gen.BeginBattle.BeginBattleResponse.UseItemInfo dst	= packer.Unpack<WebAPI.Gen.BeginBattle.BeginBattleResponse.UseItemInfo>(packer.Pack(item.Value));
-					res.use_item_info.Add(item.Key, dst);
+					res.use_item_info[item.Key] = dst;
 				}
 
 				// Without a field effect, the effect list is left as the round-trip produced it.
@@ -293,7 +288,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, Star.IScene<Battle
 		// keys 1 to 3 with the first three enemy ids, and an index of 0 sends an empty list.
 		for (int i = 0;i < saveInfos.CurrentEnemyIndex;i++)
 		{
-			enemyDefeatList.Add(i + 1, Instance.EnemyStatusList[i].Id);
+			enemyDefeatList.Add(i + 1, context.EnemyStatusList[i].Id);
 		}
 
 		// Math.Round rounds halves to even, so a position of 2.5 is sent as 2. The elapsed time is

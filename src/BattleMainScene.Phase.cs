@@ -85,7 +85,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 		    !mIsRotating ){
 			
 			ChargeGaugeAnimator.SetTrigger( "Full" );
-		    status.Controller.FourceChangeState( ( int ) eEnemyStateParam.EnemyAttack );
+		    status.Controller.FourceChangeState( ( int ) Battle.Main.EnemyObject.BattleStatus.MOVE_ATTACK );
 			SetEnemyJumpState( true );
 			mIsExecEnemyMove = false;
 		}
@@ -100,7 +100,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 			    param.StageCurrentPostion - mEnemyStatusList[ param.CurrentEnemyIndex ].CurrentPosition > mCharacterLowestDistance ){
 				
 				mFieldPlayers.ForEach( p => {
-					p.Controller.FourceChangeState( Battle.Main.PlayerObject.GameState.Stop );
+					p.Controller.FourceChangeState( ( int ) Battle.Main.PlayerObject.BattleStatus.MOVE_REVERSE_START );
 				});
 				mGround.SetScrollSpeed( 1.0f, false );
 				mIsMovingReverse = true;
@@ -443,7 +443,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 			int match = p.MatchResist;
 			for( int j = 0; j < p.IsAffectedLeaderSkill.Length; ++j ){
 				if( p.IsAffectedLeaderSkill[ j ] ){
-					if( mLeaderSkill.Effect[ j ] == ( int )Data.Gen.eSkillEffect.RESIST_TARGET_UP ){
+					if( mLeaderSkill.Effect[ j ] == ( int )Battle.Const.LeaderSkillEffect.RESIST_UP ){
 						// Several leader-skill effects can stack by multiplying one after another,
 						// and the value is truncated to an int after each step.
 						match = ( int )( match * mLeaderSkill.EffectParam[ j ] );

@@ -4,13 +4,8 @@ using System.Collections.Generic;
 using Battle;
 using Battle.Main;
 using WebAPI;
-using UISupport;
 
-using BattlePlayerData = WebAPI.Gen.PlayerDeckCharacter;
-using BattleEnemyData = WebAPI.Gen.QuestEnemyCharacter;
-using BattlePlayerSkillSetData = WebAPI.Gen.PlayerActiveSkill;
 using BattleLeaderSkillData = Battle.LeaderSkill;
-using TutorialButtonInfo = Battle.Main.TutorialPlayer.ButtonInfo;
 using UniRx;
 using Data.Gen;
 
@@ -22,6 +17,13 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
 	/// The base depth used when layering enemy display objects.
 	/// </summary>
 	protected const int ENEMY_DEPTH_BASE = 120;
+
+	/// <summary>
+	/// Triggers fired when an enemy attack breaks the formation: the screen effect and the camera
+	/// shake.
+	/// </summary>
+	protected const string ANIM_STATE_TRIGGER_BREAK_FORMATION = "BreakFormation";
+	protected const string ANIM_STATE_TRIGGER_WIGGLE = "Wiggle";
 
 	#endregion
 
@@ -150,6 +152,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
 	protected Battle.Main.RewardResultScreen mQuestRewardScreen = null;
 	protected Battle.Main.BattleRewardScreen mBattleRewardScreen = null;
 	protected Battle.Main.TutorialPlayer mTutorialPlayer = null;
+	protected Battle.Main.BattleResult mResult = null;				// 勝利時のリザルト演出
 	protected System.Action mOnClose = null;
 	protected bool mChangeSceneDone = false;
 	protected bool mIsTutorialLock = false;

@@ -274,14 +274,14 @@ public class BattleMainSceneContext : ISceneContext
 				var ex = beginBattle.Exception as WebAPIException;
 				if (null != ex)
 				{
-					if (ex.ErrorCode == (int)WebErrorCode.BattleSuppliedGreat)
+					if (ex.ErrorCode == Const.BATTLE_END_OF_EVENT_ERROR)
 					{
-						// Error 1 tells the caller the battle could not start for this reason.
+						// Error 1 (Const.ERROR_END_OF_EVENT) tells the caller the event has ended.
 						// Nothing else is built or loaded, and the fields are not cleared.
-						result.Error = 1;
+						result.Error = Const.ERROR_END_OF_EVENT;
 						yield break;
 					}
-					else if (ex.ErrorCode == (int)WebErrorCode.NotFoundBattle)
+					else if (ex.ErrorCode == Const.BATTLE_NO_TMPDATA_ERROR)
 					{
 						// バトル情報が見つからない場合は、セーブデータを削除して再ロード
 						BattleMainScene.DeleteData();
@@ -377,7 +377,7 @@ public class BattleMainSceneContext : ISceneContext
 					var fe = stageInfo.FieldEffects[i];
 
 					//召喚レベル以外はスルー
-					if (fe.EffectID != FieldEffect.EFFECT.SUMMON_LEVEL) { continue; }
+					if (fe.EffectID != (int)BattleMainScene.FieldEffect.SUMMON_LEVEL_SET) { continue; }
 
 					//EffectParamに召喚レベルをもっとる
 					summonLevel = fe.EffectParam;
@@ -400,7 +400,7 @@ public class BattleMainSceneContext : ISceneContext
 				si.SummonPoints = mstSummonLevel.mbbl_max_bonds;
 				si.StageCurrentPostion = stageInfo.StartPoint;
 				si.CurrentEnemyIndex = 0;
-				si.StartTime = Time.time;
+				si.StartTime = UnityEngine.Time.time;
 				si.MaxDamage = 0;
 				si.UseSummonPoints = 0;
 				si.SkillChainCount = 0;
@@ -592,54 +592,112 @@ public class BattleMainSceneContext : ISceneContext
 	{
 		using (var loader = new AssetLoader())
 		{
+			// Paths left empty (a member without a voice, no supporter) are not added: the loader
+			// keys its cache by path.
+			Action<string> add = path => { if (!string.IsNullOrEmpty(path)) { loader.Add(path); } };
+
 			//ステージ背景読込
-			loader.Add(this.mStageBgPath);
+			add(this.mStageBgPath);
 			// プレイヤーパーティ
 			for (int i = 0; i < this.mCardImgPathList.Count; ++i)
 			{
 				// The card, cutin and SD lists get one entry per party member, so they share
 				// indexes.
-				loader.Add(this.mCardImgPathList[i]);
-				loader.Add(this.mSkillCutinPathList[i]);
-				loader.Add(this.mUnisonCutinPathList[i]);
-				loader.Add(this.mPlayerSdCharPathList[i]);
+				add(this.mCardImgPathList[i]);
+				add(this.mSkillCutinPathList[i]);
+				add(this.mUnisonCutinPathList[i]);
+				add(this.mPlayerSdCharPathList[i]);
 				// The voice and panel lists can be shorter than the card list, because the voice
-				// list holds only keys that exist. Missing entries are passed as empty strings.
-				loader.Add((i < this.mPlayerVoicePathList.Count) ? this.mPlayerVoicePathList[i] : string.Empty);
-				loader.Add((i < this.mPanelImgPathList.Count) ? this.mPanelImgPathList[i] : string.Empty);
+				// list holds only keys that exist. Missing entries are passed as empty strings,
+				// which add skips.
+				add((i < this.mPlayerVoicePathList.Count) ? this.mPlayerVoicePathList[i] : string.Empty);
+				add((i < this.mPanelImgPathList.Count) ? this.mPanelImgPathList[i] : string.Empty);
 			}
 			// サポーター
-			loader.Add(this.mSupporterSkillCutinPath);
-			loader.Add(this.mSupporterSdPath);
+			add(this.mSupporterSkillCutinPath);
+			add(this.mSupporterSdPath);
+			add(this.mSupporterCardPath);
 
 			//サポーターのSP攻撃ボイスを追加(存在するなら)
-			loader.Add(this.mSupporterSpecialSkillVoicePath);
+			add(this.mSupporterSpecialSkillVoicePath);
 			//プレイヤーSP攻撃ボイスロード
 			foreach (var voicePath in this.mPlayerSpecialSkillVoiceKey)
 			{
-				loader.Add(voicePath);
+				add(voicePath);
 			}
 
 			// 敵
 			for (int i = 0; i < this.mEnemySdCharPathList.Count; ++i)
 			{
-				loader.Add(this.mEnemySdCharPathList[i]);
+				add(this.mEnemySdCharPathList[i]);
 				// Enemy voice paths are added only when a key exists, so this list can be shorter
 				// than the SD list.
-				loader.Add((i < this.mEnemyVoicePathList.Count) ? this.mEnemyVoicePathList[i] : string.Empty);
-				loader.Add(this.mEnemyIconPathList[i]);
+				add((i < this.mEnemyVoicePathList.Count) ? this.mEnemyVoicePathList[i] : string.Empty);
+				add(this.mEnemyIconPathList[i]);
 			}
 			//各ボイスとのロード
-			foreach (var path in this.mPlayerSortieVoiceKey) { loader.Add(path); }
-			foreach (var path in this.mPlayerFinishVoiceKey) { loader.Add(path); }
-			foreach (var path in this.mPlayerDeathVoiceKey) { loader.Add(path); }
-			foreach (var path in this.mPlayerEscapeVoiceKey) { loader.Add(path); }
-			foreach (var path in this.mPlayerUnisonVoiceKey) { loader.Add(path); }
-			foreach (var path in this.mPlayerSpecialSkillVoiceKey) { loader.Add(path); }
+			foreach (var path in this.mPlayerSortieVoiceKey) { add(path); }
+			foreach (var path in this.mPlayerFinishVoiceKey) { add(path); }
+			foreach (var path in this.mPlayerDeathVoiceKey) { add(path); }
+			foreach (var path in this.mPlayerEscapeVoiceKey) { add(path); }
+			foreach (var path in this.mPlayerUnisonVoiceKey) { add(path); }
+			foreach (var path in this.mPlayerSpecialSkillVoiceKey) { add(path); }
 
-			yield return loader.Load(false);
+			loader.Load();
+			while (!loader.isDone) { yield return null; }
+			if (null != loader.error) { throw loader.error; }
+
+			// The loader is disposed on leaving, so the assets are handed to the statuses now.
+			SetAssets(loader);
 		}
 	}
+
+	/// <summary>
+	/// 読み込んだアセットをステータスに渡す
+	/// </summary>
+	/// <param name="loader">読込済みのローダー</param>
+	protected void SetAssets(AssetLoader loader)
+	{
+		// The path lists were filled in the order of the status lists, so index i of a list
+		// belongs to status i. An empty path (no voice) gives null.
+		Func<string, UnityEngine.Object> get = path => string.IsNullOrEmpty(path) ? null : loader.Get(path);
+
+		mStageInfo.BgImage = get(this.mStageBgPath) as Texture2D;
+
+		for (int i = 0; i < this.mPlayerStatusList.Count; ++i)
+		{
+			var player = this.mPlayerStatusList[i];
+			player.SDCharPrefab = get(this.mPlayerSdCharPathList[i]) as GameObject;
+			player.SkillCutinPrefab = get(this.mSkillCutinPathList[i]) as GameObject;
+			player.FaceIcon = get(this.mCardImgPathList[i]) as Texture2D;
+			player.PanelIcon = get(this.mPanelImgPathList[i]) as Texture2D;
+			player.UnisonCutInImage = get(this.mUnisonCutinPathList[i]) as Texture2D;
+			player.VoiceSortieClip = get(this.mPlayerSortieVoiceKey[i]) as AudioClip;
+			player.VoiceFinishClip = get(this.mPlayerFinishVoiceKey[i]) as AudioClip;
+			player.VoiceDeathClip = get(this.mPlayerDeathVoiceKey[i]) as AudioClip;
+			player.VoiceEscapeClip = get(this.mPlayerEscapeVoiceKey[i]) as AudioClip;
+			player.VoiceUnisonClip = get(this.mPlayerUnisonVoiceKey[i]) as AudioClip;
+			player.VoiceSpecialSkillClip = get(this.mPlayerSpecialSkillVoiceKey[i]) as AudioClip;
+		}
+
+		if (null != this.mSupporterStatus)
+		{
+			this.mSupporterStatus.SDCharPrefab = get(this.mSupporterSdPath) as GameObject;
+			this.mSupporterStatus.SkillCutinPrefab = get(this.mSupporterSkillCutinPath) as GameObject;
+			this.mSupporterStatus.FaceIcon = get(this.mSupporterCardPath) as Texture2D;
+			this.mSupporterStatus.VoiceSpecialSkillClip = get(this.mSupporterSpecialSkillVoicePath) as AudioClip;
+		}
+
+		for (int i = 0; i < this.mEnemyStatusList.Count; ++i)
+		{
+			var enemy = this.mEnemyStatusList[i];
+			enemy.SDCharPrefab = get(this.mEnemySdCharPathList[i]) as GameObject;
+			enemy.FaceIcon = get(this.mEnemyIconPathList[i]) as Texture2D;
+			enemy.VoiceKey = this.mEnemyVoiceKey[i];
+			enemy.VoiceClip = get(this.mEnemyVoiceKey[i]) as AudioClip;
+		}
+	}
+
 
 	/// <summary>
 	/// プレイヤー情報アップデート
@@ -1127,7 +1185,8 @@ public class BattleMainSceneContext : ISceneContext
 		public SupporterStatus SupporterStatus;
 		public Dictionary<int, int> ItemIdList;
 		/// <summary>
-		/// 0 means no error. 1 means the battle could not start for the BattleSuppliedGreat reason.
+		/// 0 means no error. Const.ERROR_END_OF_EVENT (1) means the battle could not start because
+		/// its event has ended.
 		/// </summary>
 		public int Error;
 		public BeginBattleResponse BeginBattleResult;

@@ -304,7 +304,7 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
   public IEnumerator Dispose()
   {
     //最後が２倍速じゃちょっと気持ち悪いので忘れる前に解除しておく
-    Time.timeScale = 1.0f;
+    UnityEngine.Time.timeScale = 1.0f;
 
     // 地面の画像を消す
     GroundTexture.mainTexture = null;
@@ -523,7 +523,7 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
       mIsPaused = true;
 
       // 時間を止める
-      Time.timeScale = 0.0f;
+      UnityEngine.Time.timeScale = 0.0f;
 
       PauseDialog dialog = mPauseDialog = DialogUtil.OpenModalDialogFromInstance<PauseDialog>(Dialogs[0]);
       dialog.Setup(
@@ -569,7 +569,7 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
   //----------------------------------------------------------------------------
   protected void RestoreTimeScale()
   {
-    Time.timeScale = SPEED_TO_TIMESCALE_TABLE[mSpeed];
+    UnityEngine.Time.timeScale = SPEED_TO_TIMESCALE_TABLE[mSpeed];
   }
 
   //----------------------------------------------------------------------------
@@ -959,7 +959,7 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
           new DialogUtil.ButtonAction("OK", () =>
           {
             SoundManager.Play(SoundID.SE_0002, false, 2);
-            SceneManager.ChangeScene<MypageSceneContext>("MypageScane", new MypageSceneContext(), true);
+            SceneManager.ChangeScene<MypageSceneContext>("MypageScene", new MypageSceneContext(), true);
           })
         };
         yield return dialogUtil.OpenMessageDialog(
@@ -976,7 +976,7 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
           new DialogUtil.ButtonAction("OK", () =>
           {
             SoundManager.Play(SoundID.SE_0002, false, 2);
-            SceneManager.ChangeScene<MypageSceneContext>("MypageScane", new MypageSceneContext(), true);
+            SceneManager.ChangeScene<MypageSceneContext>("MypageScene", new MypageSceneContext(), true);
           })
         };
         yield return dialogUtil.OpenMessageDialog(
@@ -991,12 +991,12 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
           new DialogUtil.ButtonAction("キャンセル", () => 
           {
             SoundManager.Play(SoundID.SE_0003, false, 2);
-            SceneManager.ChangeScene<MypageSceneContext>("LobbyPvpScene", new MypageSceneContext(), true);
+            SceneManager.ChangeScene<LobbyPvpSceneContext>("LobbyPvpScene", new LobbyPvpSceneContext(), true);
           }),
           new DialogUtil.ButtonAction("部隊編成へ", () => 
           {
             SoundManager.Play(SoundID.SE_0002, false, 2);
-            SceneManager.ChangeScene<MypageSceneContext>("LobbyPvpScene", new MypageSceneContext(), true);
+            SceneManager.ChangeScene<LobbyPvpSceneContext>("LobbyPvpScene", new LobbyPvpSceneContext(), true);
           })
         };
         yield return dialogUtil.OpenMessageDialog(
@@ -1013,7 +1013,7 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
           new DialogUtil.ButtonAction("OK", () => 
           {
             SoundManager.Play(SoundID.SE_0002, false, 2);
-            SceneManager.ChangeScene<MypageSceneContext>("MypageScane", new MypageSceneContext(), true);
+            SceneManager.ChangeScene<MypageSceneContext>("MypageScene", new MypageSceneContext(), true);
           })
         };
         yield return dialogUtil.OpenMessageDialog(

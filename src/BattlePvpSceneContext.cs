@@ -1,5 +1,4 @@
 using System;
-using Ionic.Zlib;
 
 using System.Collections.Generic;
 using System.Collections;
@@ -8,12 +7,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Battle.Pvp;
-using Battle.PvePvp;
-using Battle.ResultData;
 
 using static WebAPI.Gen.BeginPvpBattle;
 using Data.Gen;
-using Data.Const;
 
 using UniLinq;
 using UniRx;
@@ -103,8 +99,8 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 	/// </summary>
 	public BattlePvpSceneContext( int playerPartyLv, int opponentPartyId, int opponentPartyLv, Dictionary<int,int> itemList, bool usePvpItem = false)
 	{
-		// Only this constructor fills the party and item fields; PreLoad reads mItemList, so a
-		// null item list fails there.
+		// Only this constructor fills the party and item fields, which PreLoad sends to start the
+		// battle.
 		this.mMyPartyLv = playerPartyLv;
 		this.mOpponentPartyId = opponentPartyId;
 		this.mOpponentPartyLv = opponentPartyLv;
@@ -118,7 +114,8 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 	/// </summary>
 	public BattlePvpSceneContext()
 	{
-		// A restart context leaves every party field at zero and the item list null.
+		// A restart context leaves every party field at zero and the item list null; PreLoad
+		// fetches the battle under way instead of starting one.
 		mIsRestart = true;
 	}
 	
@@ -246,12 +243,12 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 	/// <returns>コルーチン用のIEnumerator</returns>
 	public IEnumerator PreLoad()
 	{
-		// バトル開始のAPIを呼び出す
-		LazyTask<BeginPvpBattleResponse> lazyBegin = PvpAPI.BeginPvpBattle(
+		// バトル開始のAPIを呼び出す(再開の場合は一時保存されたバトルを取得する)
+		LazyTask<BeginPvpBattleResponse> lazyBegin = mIsRestart ? BattlePvpScene.CallGetTmpBattle() : BattlePvpScene.CallBeginBattle(
 			mMyPartyLv, 
 			mOpponentPartyId,
 			mOpponentPartyLv, 
-			mItemList.Select(item => new Data.Param(item.Key, item.Value)).ToList(),
+			mItemList,
 			mUsePvpItem
 		);
 
@@ -274,21 +271,18 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 		// succeeded.
 		mBeginPvpBattleResponse = lazyBegin.Result;
 
-		// The player's own party id is taken from the server response, not from the constructor.
-		mMyPartyId = mBeginPvpBattleResponse.player.pvp_party.p_deck_id;
-
 		mErrorCode = 0;	// エラーなし
 
 		using (AssetLoader assetLoader = new AssetLoader())
 		{
 			// 自分のパーティに入っているカードを取得しておく
-			List<Data.Player.Card> playerCards = CreateCardList(mBeginPvpBattleResponse.player.pvp_party); //　自分のパーティに編成されているカードリスト取得
+			List<Data.Player.Card> playerCards = CreateCardList(mBeginPvpBattleResponse.player_battle_info.pvp_party); //　自分のパーティに編成されているカードリスト取得
 			// Both lists keep null slots for empty positions, so indexes stay aligned with party
 			// positions.
-			List<Data.Player.Card> opponentCards = CreateCardList(mBeginPvpBattleResponse.opponent.pvp_party); //　相手のパーティに編成されているカードリスト取得
+			List<Data.Player.Card> opponentCards = CreateCardList(mBeginPvpBattleResponse.rival_battle_info.pvp_party); //　相手のパーティに編成されているカードリスト取得
 
 			// 使用するリソースのロード
-			playerCards.Where(card => null != card).ForEach(card =>
+			playerCards.Where(card => null != card).ToList().ForEach(card =>
 			{
 				MstCardInfo cardInfo = MasterData.Get<MstCardInfo>(card.CardId);
 				MstCardVoice cardVoice = (cardInfo.mci_voice_id != 0u) ? MasterData.Get<MstCardVoice>(cardInfo.mci_voice_id.ToString()) : null;
@@ -323,7 +317,7 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 			});
 		
 		
-			opponentCards.Where(card => null != card).ForEach(card =>
+			opponentCards.Where(card => null != card).ToList().ForEach(card =>
 			{
 				Data.Gen.MstCardInfo cardInfo = MasterData.Get<MstCardInfo>(card.CardId);
 				Data.Gen.MstCardVoice cardVoice = (cardInfo.mci_voice_id != 0u) ? MasterData.Get<MstCardVoice>(cardInfo.mci_voice_id.ToString()) : null;
@@ -388,8 +382,8 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 			assetLoader.UnloadAllLoadedAsset();
 
 			// ステータスの作成
-			mPlayerStatus = CreateStatus(mBeginPvpBattleResponse.player);
-			mOpponentStatus = CreateStatus(mBeginPvpBattleResponse.opponent);
+			mPlayerStatus = CreateStatus(mBeginPvpBattleResponse.player_battle_info);
+			mOpponentStatus = CreateStatus(mBeginPvpBattleResponse.rival_battle_info);
 
 			// キャラクターの生成
 			mPlayerList = null;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UniRx;
 using UniLinq;
-using Extensions;
 using Data.Player;
 
 public class CharacterDetailScene : MonoBehaviour

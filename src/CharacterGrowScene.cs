@@ -8,8 +8,6 @@ using Data.Gen;
 using Data.Player;
 using WebAPI.Gen;
 
-using Extensions;
-
 /// <summary>
 /// The grow scene needs the card's grow image, so it is listed as a required asset.
 /// </summary>

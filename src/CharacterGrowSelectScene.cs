@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using FlowCanvasHelper;
 using UniRx;
-using Extensions;
 
 public class CharacterGrowSelectScene : MonoBehaviour, IScene, IScene<CharacterGrowSelectSceneContext>
 {
@@ -119,9 +117,7 @@ public class CharacterGrowSelectScene : MonoBehaviour, IScene, IScene<CharacterG
 	public void OnTapBack()
 	{
 		SoundManager.Play(SoundID.SE_0003);
-		SceneManager.ChangeScene("CharacterMenuScene",
-				new CharacterMenuSceneContext(mContext),
-		                         stackCurrent: false);
+		SceneManager.ChangeScene("CharacterMenuScene", new CharacterMenuSceneContext(mContext));
 	}
 
 	public void OnTapSort()
@@ -148,8 +144,7 @@ public class CharacterGrowSelectScene : MonoBehaviour, IScene, IScene<CharacterG
 		var context = new CharacterGrowSceneContext(mContext);
 		// The chosen card is handed to the training scene through its context.
 		context.card = card;
-		SceneManager.ChangeScene("CharacterGrowScene", context,
-		                         stackCurrent: false);
+		SceneManager.ChangeScene("CharacterGrowScene", context);
 	}
 
 	public void OpenDetail(Data.Player.Card card)

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System;
-using Mst;
 using System.Collections;
 using Data.Player;
 using UniRx;

@@ -31,8 +31,8 @@ public abstract class CharacterSceneContextBase : ISceneContext {
 	}
 
 	public IEnumerator PreLoad() {
-		// assets is only ever created in InheritAssetsFrom, so that must run first.
-		var list = new HashSet<string>(RequireAssets);
+		// assets starts empty, unless InheritAssetsFrom has copied the previous scene's map.
+		var list = new HashSet<string>(RequireAssets ?? new string[0]);
 		foreach( var card in PlayerData.Card.Values ) {
 			list.Add(card.GetInfo().GetIconPath());
 		}
@@ -46,7 +46,7 @@ public abstract class CharacterSceneContextBase : ISceneContext {
 		}
 	}
 
-	Dictionary<string, Object> assets;
+	Dictionary<string, Object> assets = new Dictionary<string, Object>();
 	public Object Get(string path) {
         return assets[path];
     }

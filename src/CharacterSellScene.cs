@@ -229,18 +229,18 @@ public class CharacterSellScene : MonoBehaviour, IScene, IScene<CharacterSellSce
 
 	IEnumerator ExecSellRoutine()
 	{
-		using (new CircleCommunication())
+		using (CommonUI.ShowLoadingIndicator())
 		{
-			var api = new WebAPI.Gen.CardSell(selection.Select(x => x.Id).ToList());
-			yield return api.Wait();
+			var api = new WebAPI.Gen.CardSell(selection.Select(x => x.Id).ToArray(), totalGold);
+			api.Call();
+			while (!api.isDone) yield return null;
 			if (api.error != null) throw api.error;
 
 			// Local data is changed only after the server confirms the sale; a failure is thrown
 			// to the error handler from execSell.
+			PlayerData.Status.Gold = api.result.total_gold;
 			foreach (var card in selection)
 			{
-				CardDrop.Save(CardDrop.Type.Sales, card, true);
-
 				PlayerData.Card.Remove(card.Id);
 				foreach (var party in PlayerData.Party.Values)
 				{

@@ -165,7 +165,7 @@ public class Footer : MonoBehaviour
 	public void OnTapCharacter ()
 	{
 		SoundManager.Play(SoundID.SE_0002);
-		SceneManager.ChangeScene<CharacterMenuSceneContext>("CharacterMenuScene", new CharacterMenuSceneContext());
+		SceneManager.ChangeScene<CharacterMenuSceneContext>("CharacterMenuScene", new CharacterMenuSceneContext(null));
 	}
 
 	/// <summary>オンイベント: みんなで決定せよ遷移ボタンタップ</summary>

@@ -134,9 +134,9 @@ public class FriendApplicationDialog : MonoBehaviour {
 			}
 		}
 		else {
-			var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+			var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 			dialog.SetMessage(ApplicationCompletionCaption, ApplicationCompletionMessagge);
-			dialog.AddButton(name: YesButtonName, color: "bule");
+			dialog.AddButton(YesButtonName, null, "bule");
 			// On success the server's result replaces the pending list held by the friend manager
 			// shared with the friend scene.
 			mFriendInfoManager.friendPending = gen.result;
@@ -148,38 +148,38 @@ public class FriendApplicationDialog : MonoBehaviour {
 	}
 
 	void SetFriendPending() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(FriendPendingCaption, FriendPendingMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 
 	void SetFriendFellow() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(FriendFellowCaption, FriendFellowMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 
 	void SetFriendApplicationLimit() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(FriendApplicationLimitCaption, FriendApplicationLimitMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 
 	void SetApprovalPendingLimit() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(ApprovalPendingLimitCaption, ApprovalPendingLimitMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 
 	void SetMyFriendLimit() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(MyFriendLimitCaption, MyFriendLimitMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 
 	void SetOpponentFriendLimit() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(OpponentFriendLimitCaption, OpponentFriendLimitMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 }

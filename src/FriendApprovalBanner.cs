@@ -1,9 +1,7 @@
 using AdvUnityPlugin.Safety;
 using Data.Gen;
-using Data.Manager;
-using UI.CommonPopup;
 using UnityEngine;
-using WebAPI.Gen.GetFriendList;
+using static WebAPI.Gen.GetFriendList;
 
 /// <summary>フレンド承認バナー</summary>
 [RequireComponent(typeof(FriendBanner))]

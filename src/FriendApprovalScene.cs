@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using WebAPI;
-using WebAPI.Gen.GetFriendList;
+using static WebAPI.Gen.GetFriendList;
 
 /// <summary>
 /// Screen listing received friend requests, with a button to reject them all at once.

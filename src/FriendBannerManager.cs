@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UniLinq;
-using UI.CommonPopup;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.GetFriendList;
-using WebAPI.Gen.FriendManager;
+using static WebAPI.Gen.GetFriendList;
+using static WebAPI.Gen.FriendManager;
 using Data.Gen;
-using UI.Gen;
 
 
 /// <summary>
@@ -347,6 +345,19 @@ public partial class FriendBannerManager : MonoBehaviour
 
 	private FriendInfoManager mFriendInfoManager;
 
+	/// <summary>表示中のバナーの種類</summary>
+	private enum BannerType
+	{
+		None,
+		ApprovalWait,
+		FriendList,
+		FriendPending,
+	}
+	/// <summary>
+	/// Set by the Set*Banner calls; SetBanner rebuilds the same kind of list from an API Result.
+	/// </summary>
+	private BannerType mBannerType = BannerType.None;
+
 	// スクロールビュー
 	private UIScrollView mScrollView;
 	// スクロールバーが付くスクロールビューの数
@@ -364,6 +375,7 @@ public partial class FriendBannerManager : MonoBehaviour
 	{
 		mFriendInfoManager = friendInfoManager;
 		mFriendList = friendList;
+		mBannerType = BannerType.ApprovalWait;
 
 		StartCoroutine(SetApprovalWait());
 	}
@@ -375,6 +387,7 @@ public partial class FriendBannerManager : MonoBehaviour
 	{
 		mFriendInfoManager = friendInfoManager;
 		mFriendList = friendList;
+		mBannerType = BannerType.FriendList;
 
 		StartCoroutine(SetFriendList());
 	}
@@ -386,6 +399,7 @@ public partial class FriendBannerManager : MonoBehaviour
 	{
 		mFriendInfoManager = friendInfoManager;
 		mResult = result;
+		mBannerType = BannerType.FriendList;
 		StartCoroutine(SetReLoadFriendListBanner());
 	}
 
@@ -396,6 +410,7 @@ public partial class FriendBannerManager : MonoBehaviour
 	{
 		mFriendInfoManager = friendInfoManager;
 		mFriendList = friendList;
+		mBannerType = BannerType.FriendPending;
 
 		StartCoroutine(SetFriendPending());
 	}
@@ -407,6 +422,7 @@ public partial class FriendBannerManager : MonoBehaviour
 	{
 		mFriendInfoManager = friendInfoManager;
 		mResult = result;
+		mBannerType = BannerType.FriendPending;
 		StartCoroutine(SetReLoadFriendPendingBanner());
 	}
 
@@ -594,6 +610,84 @@ public partial class FriendBannerManager : MonoBehaviour
 		}
 		
 		FriendNamberValue.gameObject.SetActive(true);
+	}
+
+	/// <summary>表示中のバナーの再設定をするバナー設置処理</summary>
+	IEnumerator SetReLoadBanner()
+	{
+		switch (mBannerType)
+		{
+		case BannerType.ApprovalWait:
+			// An approval adds a friend, so the friend list screen rebuilds from this result the
+			// next time it is enabled.
+			if (mResult.result.friends != null)
+				mFriendInfoManager.friendList = mResult;
+			yield return StartCoroutine(SetReLoadApprovalWaitBanner());
+			break;
+		case BannerType.FriendList:
+			yield return StartCoroutine(SetReLoadFriendListBanner());
+			break;
+		case BannerType.FriendPending:
+			yield return StartCoroutine(SetReLoadFriendPendingBanner());
+			break;
+		}
+	}
+
+	/// <summary>申請が来たバナーの再設定をするバナー設置処理</summary>
+	IEnumerator SetReLoadApprovalWaitBanner()
+	{
+		InitFriendNumberValue();
+
+		mFriendInfoManager.friendLimit = mResult.friend_limit;
+		mFriendInfoManager.friendCount = mResult.friend_count;
+		// approvalWait is left unset once no request is waiting.
+		mFriendInfoManager.approvalCount = (mResult.result.approvalWait == null) ? 0 : mResult.result.approvalWait.Count;
+
+		FriendNamberValue.text = string.Format(mInitFriendNumberValue, mFriendInfoManager.friendCount, mFriendInfoManager.friendLimit);
+
+		if (mFriendInfoManager.approvalCount == 0)
+		{
+			ScrollView.Delete();
+			UserNone.SetActive(true);
+			ScrollBar.SetActive(false);
+			yield break;
+		}
+
+		UserNone.SetActive(false);
+		ScrollBar.SetActive(true);
+		GameObject[] banners = SetStartScrollView(mResult.result.approvalWait.Count);
+		var iconPathList = new Dictionary<string, string>();
+
+		using (var assetLoader = new AssetLoader())
+		{
+			// カードアイコンの準備
+			foreach (var wait in mResult.result.approvalWait)
+			{
+				AddAssetLoader(wait.Key, wait.Value.leader_card_id, assetLoader, iconPathList);
+			}
+
+			// 準備したアイコンをロードして待つ
+			assetLoader.Load();
+
+			while (!assetLoader.isDone)
+			{
+				yield return null;
+			}
+
+			// バナーデータの設定
+			int count = 0;
+			foreach (var wait in mResult.result.approvalWait)
+			{
+				FriendBanner banner = banners[count].GetComponent<FriendBanner>();
+				MstCardInfo info = MasterData.Get<MstCardInfo>(wait.Value.leader_card_id.ToString());
+				Texture texture = (Texture)assetLoader.Get(iconPathList[wait.Key]);
+				// Init reads the entry back out of result.approvalWait by this same key.
+				banner.Init(int.Parse(wait.Key), mResult.result, info, texture);
+				++count;
+			}
+		}
+
+		SetEndScrollView(banners);
 	}
 
 	/// <summary>フレンドリストを表示するバナーの再設定をするバナー設置処理</summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using WebAPI.Gen.GetFriendList;
+using static WebAPI.Gen.GetFriendList;
 
 
 /// <summary>

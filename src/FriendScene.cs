@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
-using UI.Present;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.GetFriendList;
+using static WebAPI.Gen.GetFriendList;
 
 /// <summary>
 /// Top friend menu, which holds the fetched friend list and the shared FriendInfoManager for the

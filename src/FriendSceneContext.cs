@@ -1,9 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.GetFriendList;
+using static WebAPI.Gen.GetFriendList;
 
 /// <summary>
 /// Context that fetches the friend list before the friend scene loads.

@@ -133,7 +133,7 @@ public class FriendSearchScene : MonoBehaviour {
 
 								while (!assetLoader.isDone) { yield return null; }
 
-								var dialog = CommonUI.OpenDialog(this.FriendApplicationDialog, openAll: true).GetComponent<FriendApplicationDialog>();
+								var dialog = CommonUI.OpenDialog(this.FriendApplicationDialog).GetComponent<FriendApplicationDialog>();
 								var texture = (Texture)assetLoader.Get(iconPath);
 								var id = 0;
 								// A key that does not parse as an int leaves the ID at 0.
@@ -155,14 +155,14 @@ public class FriendSearchScene : MonoBehaviour {
 	}
 
 	void SetSameId() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(SameIdCaption, SameIdMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 
 	void SetNotExistId() {
-		var dialog = CommonUI.OpenDialog(MessageDialogPrefab, openAll: true).GetComponent<MessageDialog>();
+		var dialog = CommonUI.OpenDialog(MessageDialogPrefab).GetComponent<MessageDialog>();
 		dialog.SetMessage(NotExistIdCaption, NotExistIdMessage);
-		dialog.AddButton(name: YesButtonName, color: "bule");
+		dialog.AddButton(YesButtonName, null, "bule");
 	}
 }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.GetPresentRentalConfirmation;
-using WebAPI.Gen.PostPresentRentalConfirmation;
 using TimeSpan = System.TimeSpan;
 using System.Collections;
 

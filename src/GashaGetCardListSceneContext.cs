@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using UniLinq;
 using UniRx;
 using WebAPI.Gen;
-using Data = WebAPI.Gen.ExecGasha.ExecGashaResponse;
+using ExecGashaResponse = WebAPI.Gen.ExecGasha.ExecGashaResponse;
 
 public class GashaGetCardListSceneContext : ISceneContext
 {
     public string gashaID { get; set; }
     public string screenId { get; set; }
     public ExecGasha api { get; set; }
-    public List<Data.GetList> getList { get; set; }
+    public List<ExecGashaResponse.GetList> getList { get; set; }
 
     public Gasha.GashaData gasha { get; private set; }
     public List<GetCardData> cards;
@@ -74,11 +74,11 @@ public class GashaGetCardListSceneContext : ISceneContext
     /// </summary>
     public class GetCardData
     {
-        public GetCardData(Data.GetList data)
+        public GetCardData(ExecGashaResponse.GetList data)
         {
             this.rawData = data;
         }
-        public Data.GetList rawData { get; private set; }
+        public ExecGashaResponse.GetList rawData { get; private set; }
         public global::Data.Gen.MstCardInfo GetInfo()
         {
             return MasterData.Get<global::Data.Gen.MstCardInfo>(rawData.card_id.ToString());

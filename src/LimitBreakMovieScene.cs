@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using FlowCanvasHelper;
 using UniRx;
-using Extensions;
 using Data.Gen;
 
 public class LimitBreakMovieSceneContext : CharacterSceneContextBase
@@ -282,7 +280,6 @@ public class LimitBreakMovieScene : MonoBehaviour, IScene, IScene<LimitBreakMovi
 		// Returns with the same base card and no materials. The materials were used up, so the
 		// context builds an empty list.
 		var context = new LimitBreakSceneContext(mContext, mContext.baseCard, null);
-	    SceneManager.ChangeScene("LimitBreakScene", context,
-	                                  stackCurrent: false);
+	    SceneManager.ChangeScene("LimitBreakScene", context);
 	}
 }

@@ -2,11 +2,9 @@ using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using FlowCanvasHelper;
 using Data.Gen;
 using Data.Player;
 using WebAPI.Gen;
-using Extensions;
 
 public class LimitBreakSceneContext : CharacterSceneContextBase
 {
@@ -118,11 +116,7 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
         var mstCard = mContext.baseCard.GetInfo();
 
         var rarity = mContext.baseCard.GetInfo().mci_rarity;
-        // mstCardStatusはLv1からMaxLevelまでのstatusが記されているらしく
-        // 最初から最後までサーバーから送られてくる
-        // そのため、mstCardStatus[0]が最初のレベルのステータスで
-        // mstCardStatus[mstCardStatus.Length -1]が最後のステータスと対応する
-        var mstCardStatus = mContext.baseCard.GetStatus();
+        var mstCardStatus = mContext.baseCard.GetMaster();
 
         var baseCardInfo = mContext.baseCard.GetInfo();
 
@@ -135,17 +129,17 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
         
         var trig = BaseCharacterTexture.gameObject.AddMissingComponent<UIEventTrigger>();
         var longPress = BaseCharacterTexture.gameObject.AddMissingComponent<UILongPress>();
-        longPress.pressEvent.Callback = () =>
+        EventDelegate.Set(longPress.onLongPress, () =>
         {
             SoundManager.Play(SoundID.SE_0006);
             CharacterDetailScene.Open(mContext.baseCard);
-        };
+        });
 
         for (int i = 0; i < FeedCards.Length; ++i)
         {
-            // Only the slot at index feedCards.Count is shown: with 2 materials, only slot 2 is
-            // active.
-            FeedCards[i].gameObject.SetActive(i == mContext.feedCards.Count);
+            // The chosen materials and the next free slot are shown: with 2 materials, slots 0 to 2
+            // are active.
+            FeedCards[i].gameObject.SetActive(i <= mContext.feedCards.Count);
         }
 
         // 確率
@@ -175,12 +169,9 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
         Rarity.SetRect(Rarity.x, Rarity.y, Rarity.width, rarityStarHeight);
 
         // レベル最大は最大レベルを表示
-        // MaxLevelのindexはLevel - 1なので
-        // Level - 1 を指定する
         if (mContext.baseCard.Level == mContext.baseCard.GetMaster().mcs_maxlevel)
         {
-            // mstCardStatus starts at level 1, so level N is at index N - 1.
-            LevelBeforeLabel.text = mstCardStatus[mContext.baseCard.Level - 1].mcs_maxlevel.ToString();
+            LevelBeforeLabel.text = mstCardStatus.mcs_maxlevel.ToString();
         }
         else
         {
@@ -215,7 +206,7 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
                                   icon.SetEvents((cc) => OnTapAdd());
                               });
             // コストを足す
-            mCost += feed.GetMaterialCost();
+            mCost += LimitBreakSolver.MathProbability(mContext.baseCard, feed).cost;
         }
         GoldLabel.text = mCost.ToString("#,0");
 
@@ -259,8 +250,7 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
         var context = new LimitBreakSelectBaseSceneContext(mContext);
         // The material list goes back to base selection so the choice is kept.
         context.feedCards = mContext.feedCards;
-		SceneManager.ChangeScene("LimitBreakSelectBaseScene", context,
-		                         stackCurrent: false);
+		SceneManager.ChangeScene("LimitBreakSelectBaseScene", context);
     }
 
     public void OnTapOK()
@@ -292,8 +282,7 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
         var context = new LimitBreakMovieSceneContext(mContext);
         context.baseCard = mContext.baseCard;
         context.api = api;
-        SceneManager.ChangeScene("LimitBreakMovieScene", context,
-                                 stackCurrent: false);
+        SceneManager.ChangeScene("LimitBreakMovieScene", context);
     }
 
     public void OnTapAdd()
@@ -302,8 +291,7 @@ public class LimitBreakScene : MonoBehaviour, IScene, IScene<LimitBreakSceneCont
         var context = new LimitBreakSelectFeedSceneContext(mContext);
         context.baseCard = mContext.baseCard;
         context.feedCards = mContext.feedCards;
-        SceneManager.ChangeScene("LimitBreakSelectFeedScene", context,
-                                 stackCurrent: false);
+        SceneManager.ChangeScene("LimitBreakSelectFeedScene", context);
     }
 
     public void OnTapMaxLevelOK()

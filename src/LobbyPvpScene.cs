@@ -4,7 +4,6 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using static WebAPI.Gen.GetPvpMypageData;
-using WebAPI.Gen.GetPvpRanking;
 using Data.Gen;
 
 public partial class LobbyPvpScene : MonoBehaviour, IScene, IScene<LobbyPvpSceneContext>
@@ -318,7 +317,7 @@ public partial class LobbyPvpScene : MonoBehaviour, IScene, IScene<LobbyPvpScene
 								mContext.MypageData.end_date.ToString(Format));
 		if (mContext.MypageData.pvp_status == 1)
 		{
-			if (mContext.MypageData.pvp_attribute_bonus == null || mContext.MypageData.pvp_attribute_bonus.attribute_type == (int)Defines.ElementAttribute.Non)
+			if (mContext.MypageData.pvp_attribute_bonus == null || mContext.MypageData.pvp_attribute_bonus.attribute_type - 1 == (int)Battle.Const.CharaAttribute.NONE)
 			{
 				Title.AttrBonus.gameObject.SetActive(false);
 				Title.AttrBonusText.gameObject.SetActive(false);

@@ -67,7 +67,7 @@ public class MypageBannerView : MonoBehaviour {
 			texture.name = string.Format("Banner_{0}", bannerKey);
 			texture.gameObject.SetActive(true);
 
-			var tex = context.assets.Get(string.Format("{0}{1}", WebAPIConf.StorageServerPath, data.banner_img)) as Texture;
+			var tex = context.assets.Get(string.Format("{0}{1}", WebAPI.WebAPIConf.StorageServerPath, data.banner_img)) as Texture;
 			if (tex != null) {
 				tex.filterMode = FilterMode.Bilinear;
 				tex.wrapMode = TextureWrapMode.Clamp;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Data;
+using Player = Data.Player;
 
 public class MypagePartyView : MonoBehaviour {
 

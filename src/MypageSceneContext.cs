@@ -104,7 +104,7 @@ public class MypageSceneContext : ISceneContext {
 		//    画像読み込み
 		//----------------
 		this.assets = new AssetLoader();
-		this.assets.Add(mypageInfoResponse.mypage_info.banner_list.Values.Select(x => string.Format("{0}{1}", WebAPIConf.StorageServerPath, x.banner_img)).ToArray());
+		this.assets.Add(mypageInfoResponse.mypage_info.banner_list.Values.Select(x => string.Format("{0}{1}", WebAPI.WebAPIConf.StorageServerPath, x.banner_img)).ToArray());
 		// Empty party slots are null and skipped, matching MypagePartyView leaving them blank.
 		this.assets.Add(PlayerData.Status.GetMainParty().GetMembers().Where(x => x != null).Select(x => x.GetInfo().GetMypageImagePath()).ToArray());
 		this.assets.Add(this.GetMypageBackgroundPath());

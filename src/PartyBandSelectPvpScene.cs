@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Data.Player;
-using Mst;
 
 using System.Collections;
 using System.Collections.Generic;
@@ -201,9 +200,8 @@ public class PartyBandSelectPvpScene
 
 	void FixSelection()
 	{
-		// Checked against the player's current party cost and bonus, not the context's limit
-		// values.
-		if (totalCost > PlayerData.Status.PartyCost + PlayerData.Status.GetPartyCostBonus())
+		// Checked against the same limit as CheckState and the cost label.
+		if (totalCost > mContext.LimitCost + mContext.BonusCost)
 		{
 			var dialog = CommonUI.OpenDialog(MessageDialog, null).GetComponent<MessageDialog>();
 			dialog.SetMessage(string.Empty, "上限コストをオーバーしています。");

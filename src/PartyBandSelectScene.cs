@@ -81,21 +81,6 @@ public class PartyBandSelectScene : MonoBehaviour, IScene, IScene<PartyBandSelec
 
             MemberCards[i].SetEvents(card => OnTapCard(card), card => OpenDetail(card));
         }
-        {
-      // Equipment icons are reloaded only for the leader in slot 0; with no leader they are
-      // cleared.
-      var card = Members[0];
-            if (card == null) mContext.ResetResources(ResourceContainer.ResourceType.EquipmentIcon);
-            else mContext.ResetResources(ResourceContainer.ResourceType.EquipmentIcon, MasterData.Get<MstCardInfo>(card.CardId).GetEquipmentIconPaths().ToArray());
-    }
-
-        {
-      // This query is lazy and keeps a reference to Members, so the reset key matches the member
-      // list as it stands when the key is checked, not when it was added.
-      var cardIdArray = Members.Where(x => x != null).Select(x => x.CardId);
-            mContext.AddResetKey(ResourceContainer.ResourceType.EquipmentIcon, conds => conds[ResourceContainer.ResourceType.EquipmentIcon] != null && cardIdArray.Any(contains => contains == (conds[ResourceContainer.ResourceType.EquipmentIcon] as int[])[0]));
-        }
-
     {
         int bonusCost = PlayerData.Status.GetPartyCostBonus();
         // The limit shown is base cost plus bonus, for example 42/50 for a total of 42, a base of

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mst;
 using Data.Player;
 
 /// <summary>

@@ -1,7 +1,4 @@
 using Data.Gen;
-using Data.Util;
-using Ralvivia.Common;
-using Ralvivia;
 
 public class PartyEditPvpSceneContext : CharacterSceneContextBase
 {

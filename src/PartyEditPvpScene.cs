@@ -1,7 +1,6 @@
 using Data;
 using Data.Gen;
 using Data.Player;
-using CommonExtension;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,8 +9,6 @@ using UniLinq;
 using UniRx;
 using UnityEngine;
 using WebAPI.Gen;
-using ServerCore.Utility;
-using Params;
 
 public class PartyEditScene : MonoBehaviour, IScene, IScene<PartyEditSceneContext>
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UniRx;
 using WebAPI.Gen;
+using Data.Gen;
 
 /// <summary>
 /// 大会報酬一覧表示

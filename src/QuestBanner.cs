@@ -113,7 +113,7 @@ public class QuestBanner : MonoBehaviour
 
 		// Rating icons fill from the left: with BestValue 2 and three icons, the first two get the
 		// active sprite.
-		if (StageList.info.state == QuestStageList.State.OK)
+		if (StageList.info.state == Quest.AreaStatus.Open)
 		{
 			for (int i = 0; i < EvalutionIcons.Length; i++)
 			{
@@ -136,10 +136,10 @@ public class QuestBanner : MonoBehaviour
 		}
 
         //常設クエストの時は時間を表示しない.
-        if (mStageListInfo.areaData.Category != Quest.AreaCategory.Scenario
+        if (mStageListInfo.areaData.Category != Quest.AreaCategory.Story
             || (mStageListInfo.areaData.Category == Quest.AreaCategory.Defense
                 && mStageListInfo.state !=
-        	QuestStageList.State.OK))
+        	Quest.AreaStatus.Open))
         {
             SetTime();
         	TimeText.gameObject.SetActive(true);

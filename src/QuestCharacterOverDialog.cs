@@ -37,7 +37,7 @@ public class QuestCharacterOverDialog : MonoBehaviour
 		Destroy(gameObject);
 		SceneManager.ChangeScene<LimitBreakSelectBaseSceneContext>(
 			"LimitBreakSelectBaseScene",
-			new LimitBreakSelectBaseSceneContext(),
+			new LimitBreakSelectBaseSceneContext(null),
 			false);		
 	}
 	
@@ -46,7 +46,7 @@ public class QuestCharacterOverDialog : MonoBehaviour
 		Destroy(gameObject);
 		SceneManager.ChangeScene<CharacterSellSceneContext>(
 			"CharacterSellScene",
-			new CharacterSellSceneContext(),
+			new CharacterSellSceneContext(null),
 			false);
 	}
 }

@@ -6,9 +6,7 @@ using WebAPI;
 using Battle.Main;
 using Data;
 using Quest;
-using Network;
 using WebAPI.Gen;
-using Extension;
 
 /// <summary>
 /// クエスト挑戦確認ページ
@@ -223,7 +221,7 @@ public class QuestConfirm : MonoBehaviour
 	public void SetInfo(Info info)
 	{	
 		// 鬼の加護は防衛（初回以外）の場合のみ使用可能
-		if (StageList.info.areaData.Category == Quest.AreaCategory.Defense && StageList.info.state != QuestStageList.StageVisibleState.FIRST_TIME)
+		if (StageList.info.areaData.Category == Quest.AreaCategory.Defense && StageList.info.state != Quest.AreaStatus.Defense)
 		{
 			DefenseWallOut.SetActive(false);
 			DefenseWallButton.GetComponent<Collider>().enabled = true;
@@ -265,7 +263,7 @@ public class QuestConfirm : MonoBehaviour
 	{
 		SoundManager.Play(SoundID.SE_0002, false);
 		// スタミナが足りていなかったら
-		if (Data.Extension.PlayerStatusExtension.MathAP(PlayerData.Status) < mInfo.consumptionStamina)
+		if (PlayerStatusExtension.MathAP(PlayerData.Status) < mInfo.consumptionStamina)
 		{
 			SetRecoveryDialog();
 		}
@@ -614,7 +612,7 @@ public class QuestConfirm : MonoBehaviour
 	IEnumerator CallBuyProduct(int productId)
 	{
 		var gen = new WebAPI.Gen.BuyProduct(productId);
-		using (CommonUI.ShowLoadingIndicator(isOpaque: false))
+		using (CommonUI.ShowLoadingIndicator(false))
 		{
 			gen.Call();
 			while (!gen.isDone)
@@ -704,7 +702,7 @@ public class QuestConfirm : MonoBehaviour
 		// バトルシーンで使用するクエストデータをセットする
 		var data = new Battle.Main.QuestInfo(
 			mInfo.questId, mInfo.areaManagerId,
-			StageList.info.state == QuestStageList.StageVisibleState.FIRST_TIME ? (int)QuestType.FirstTime : (int)QuestType.General,
+			StageList.info.state == Quest.AreaStatus.Defense ? (int)QuestType.FirstTime : (int)QuestType.General,
 			(int)StageList.info.state, StageList.GetDifficulty(), mInfo.consumptionStamina,
 			StageList.info.areaData.ChapterNo, StageList.info.areaData.ChapterName, mInfo.questName,
 			(mInfo.data.QuestListData.AreaData.Category == AreaCategory.Story) && (mInfo.data.QuestListData.AreaData as AreaData).WorldID == WorldID.Infection
@@ -734,7 +732,7 @@ public class QuestConfirm : MonoBehaviour
 
 	IEnumerator CallGen()
 	{
-		using (CommonUI.ShowLoadingIndicator(isOpaque: false))
+		using (CommonUI.ShowLoadingIndicator(false))
 		{
 			// One stone is exchanged for a full stamina refill; the battle is not started on
 			// success, so the player taps sortie again.

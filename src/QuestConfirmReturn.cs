@@ -31,7 +31,7 @@ public class QuestConfirmReturn : MonoBehaviour
 
 	void OnClick()
 	{
-		SoundManager.Play(SoundID.SE_0003, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0003, false);
 		Confirm.Delete();
 		// Clearing isConnect before reopening support selection; on close, isReturn decides
 		// whether to go back to the quest list or rebuild this page.

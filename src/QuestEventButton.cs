@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using WebAPI.Gen;
 using UniLinq;
-using SerializableTypes;
 
 public class QuestEventButton : MonoBehaviour
 {

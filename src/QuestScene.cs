@@ -1,8 +1,4 @@
-using CommonUI.Gacha;
-using Data.Game;
-using Data.Master;
 using Data.Player;
-using Data.Util;
 using UniLinq;
 using UniRx;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Data.Player;
-using Data.Mst;
 using Quest;
 using UniLinq;
 
@@ -160,8 +159,8 @@ public class QuestSceneContext : ISceneContext
 			loader.StartLoad();
 
 			while (true) {
-				// An error is reported on every frame it is present, but loading keeps waiting
-				// until isDone.
+				// A loader error ends the preload through CommonError; otherwise it waits until
+				// isDone.
 				if (loader.GetError(null) != null) {
 					loader.GetError(null).CommonError();
 				}
@@ -221,11 +220,14 @@ public class QuestSceneContext : ISceneContext
 				result.AddRange(areas.Cast<AbstractAreaData>());
 			}
 		}
-		// Defense areas always come after all story and event areas in the list.
-		if (api.result.defense_area != null && api.result.defense_area.Count > 0) {
-			var defenseAreaDataents = api.result.defense_area.Select(x =>
-				DefenseAreaData.FromAPIResponse(int.Parse(x.Key), x.Value));
-			result.AddRange(defenseAreaDataents.Cast<AbstractAreaData>());
+		// Defense areas always come after all story and event areas in the list. Each world entry
+		// carries its own defense_area beside the keyed groups.
+		foreach (var userAreaList in api.result.user_area_list.Values) {
+			if (userAreaList.defense_area != null && userAreaList.defense_area.Count > 0) {
+				var defenseAreaDataents = userAreaList.defense_area.Select(x =>
+					DefenseAreaData.FromAPIResponse(int.Parse(x.Key), x.Value));
+				result.AddRange(defenseAreaDataents.Cast<AbstractAreaData>());
+			}
 		}
 		return result;
 	}

@@ -96,14 +96,14 @@ public class QuestScrollBanner : MonoBehaviour
 
 	public void OnClickNext()
 	{
-		SoundManager.Play(SoundID.SE_0002, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0002, false);
 		mNowBanner++;
 		SetPage(mNowBanner);
 	}
 
 	public void OnClickPrev()
 	{
-		SoundManager.Play(SoundID.SE_0002, isCrossFade: false);
+		SoundManager.Play(SoundID.SE_0002, false);
 		mNowBanner--;
 		SetPage(mNowBanner);
 	}
@@ -132,7 +132,7 @@ public class QuestScrollBanner : MonoBehaviour
 
 	public void SetPage(int number, bool isInit = false)
 	{
-		if (!isInit) SoundManager.Play(SoundID.SE_0005, isCrossFade: false);
+		if (!isInit) SoundManager.Play(SoundID.SE_0005, false);
 
 		// Out-of-range numbers are clamped without notifying QuestConfirm, so clicks past either
 		// end do not change the party page.

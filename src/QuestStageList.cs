@@ -1,5 +1,3 @@
-using CommonUI.Gacha;
-using Data.Master;
 using System;
 using System.Collections.Generic;
 using System.Linq;

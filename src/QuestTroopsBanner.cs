@@ -1,4 +1,5 @@
 using Data;
+using Player = Data.Player;
 using UnityEngine;
 
 [RequireComponent(typeof(UIWidget))]

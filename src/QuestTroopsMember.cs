@@ -1,5 +1,6 @@
 using Data;
 using Data.Gen;
+using Player = Data.Player;
 using UnityEngine;
 using WebAPI.Gen;
 

@@ -3,8 +3,6 @@ using UnityEngine;
 using UniRx;
 using SmartLocalization;
 
-using Data.Login;
-
 /// <summary>
 /// Drives the forced tutorial on the quest screen. Call SetUp before Init so the current step is
 /// chosen first.

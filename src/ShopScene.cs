@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using static WebAPI.Gen.GetShopList;
-using Schema.Gen;
 
 /** Scene管理クラス */
 public class ShopScene : MonoBehaviour, IScene, IScene<ShopSceneContext>
@@ -143,7 +142,7 @@ public class ShopScene : MonoBehaviour, IScene, IScene<ShopSceneContext>
         SoundManager.Play(SoundID.SE_0002);
 
         CharacterBoxExpansionScene.Open(
-            onOpen: () => {
+            onExpand: () => {
             },
             onClose: () => {
             }

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.RaidBattleResult;
-using Schema.Gen;
 
 public class StaminaRecoveryScene : MonoBehaviour {
 
@@ -83,7 +81,7 @@ public class StaminaRecoveryScene : MonoBehaviour {
             {
                 {
                     var dialog= CommonUI.OpenDialog(ConsumptionPrefab.gameObject, OnClose).GetComponent<StaminaRecoveryConsumptionDialog>();
-                    dialog.Init(OnClose, mShopScene.transform, transform);
+                    dialog.Init(OnClose, transform, mShopScene.transform);
                 }
             }
         }

@@ -3,9 +3,8 @@ using System.Linq;
 using UnityEngine;
 using WebAPI;
 using static WebAPI.Gen.BuyChargesStone;
-using WebAPI.Gen.GetChargesStoneList;
+using static WebAPI.Gen.GetChargesStoneList;
 using UniRx;
-using Schema.Gen;
 
 public class StonePurchaseBanner : MonoBehaviour {
 

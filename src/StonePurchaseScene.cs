@@ -3,7 +3,7 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using WebAPI;
-using WebAPI.Gen.GetChargesStoneList;
+using static WebAPI.Gen.GetChargesStoneList;
 using UniRx;
 
 public class StonePurchaseScene : MonoBehaviour {

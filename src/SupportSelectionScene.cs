@@ -106,11 +106,7 @@ public class SupportSelectionScene : MonoBehaviour {
 
 	IEnumerator CallGen() {
 		using (CommonUI.ShowLoadingIndicator()) {
-			var gen = new WebAPI.Gen.GetSupporterList(
-				ShopScene.mApForQuestInfo.QuestId,
-				ShopScene.mApForQuestInfo.EventQuestId,
-				ShopScene.mApForQuestInfo.SubStoryId
-			);
+			var gen = new WebAPI.Gen.GetSupporterList();
 
 			gen.Call();
 
@@ -122,29 +118,32 @@ public class SupportSelectionScene : MonoBehaviour {
 				throw gen.error;
 			}
 			else {
-				var result = gen.result;
-				var banners = new List<GameObject>();
+				var result = gen.result.supporter_list;
 				var iconPathList = new Dictionary<string, string>();
 
 				// Icon paths for both lists are queued into one loader and waited on together
 				// before any banner is filled.
 				using (var assetLoader = new AssetLoader()) {
-					foreach (var key in gen.result.apple_friends.Keys) {
-						AddAssetLoader(key, result.apple_friends[key].leader_card_id, assetLoader, iconPathList);
+					foreach (var key in result.friend_supporter_list.Keys) {
+						AddAssetLoader(key, result.friend_supporter_list[key].leader_card_id, assetLoader, iconPathList);
 					}
 
-					foreach (var key in gen.result.others.Keys) {
-						AddAssetLoader(key, result.others[key].leader_card_id, assetLoader, iconPathList);
+					foreach (var key in result.other_supporter_list.Keys) {
+						AddAssetLoader(key, result.other_supporter_list[key].leader_card_id, assetLoader, iconPathList);
 					}
 
 					assetLoader.Load();
 
 					while (!assetLoader.isDone) { yield return null; }
 
+					// Banners are created inactive, filled in order, then activated in one pass.
+					var array = SetStartScrollView(result.friend_supporter_list.Count + result.other_supporter_list.Count);
+					var index = 0;
+
 					// Friends come first, highest rarity first, then lowest player level first
 					// within the same rarity; non-friends follow in the same order.
-					foreach (var sort in result.apple_friends.OrderByDescending(value => MasterData.Get<Data.Gen.MstCardInfo>(value.Value.leader_card_id.ToString()).mci_rarity).ThenBy(value => value.Value.player_level)) {
-						var banner = ScrollView.Dequeue().GetComponent<SupportSelectionBanner>();
+					foreach (var sort in result.friend_supporter_list.OrderByDescending(value => MasterData.Get<Data.Gen.MstCardInfo>(value.Value.leader_card_id.ToString()).mci_rarity).ThenBy(value => value.Value.player_level)) {
+						var banner = array[index++].GetComponent<SupportSelectionBanner>();
 						var cardInfo = MasterData.Get<Data.Gen.MstCardInfo>(sort.Value.leader_card_id.ToString());
 						var iconTexture = (Texture)assetLoader.Get(iconPathList[sort.Key]);
 						banner.Init(sort.Key, sort.Value, cardInfo, iconTexture,
@@ -162,11 +161,10 @@ public class SupportSelectionScene : MonoBehaviour {
 											gameObject,
 											mOnClose);
 									});
-						banners.Add(banner.gameObject);
 					}
 
-					foreach (var sort in result.others.OrderByDescending(value => MasterData.Get<Data.Gen.MstCardInfo>(value.Value.leader_card_id.ToString()).mci_rarity).ThenBy(value => value.Value.player_level)) {
-						var banner = ScrollView.Dequeue().GetComponent<SupportSelectionBanner>();
+					foreach (var sort in result.other_supporter_list.OrderByDescending(value => MasterData.Get<Data.Gen.MstCardInfo>(value.Value.leader_card_id.ToString()).mci_rarity).ThenBy(value => value.Value.player_level)) {
+						var banner = array[index++].GetComponent<SupportSelectionBanner>();
 						var cardInfo = MasterData.Get<Data.Gen.MstCardInfo>(sort.Value.leader_card_id.ToString());
 						var iconTexture = (Texture)assetLoader.Get(iconPathList[sort.Key]);
 						banner.Init(sort.Key, sort.Value, cardInfo, iconTexture,
@@ -182,12 +180,7 @@ public class SupportSelectionScene : MonoBehaviour {
 											gameObject,
 											mOnClose);
 									});
-						banners.Add(banner.gameObject);
-
 					}
-
-					// Banners are created inactive and activated in one pass afterwards.
-					var array = SetStartScrollView(banners.Count);
 
 					SetEndScrollView(array);
 				}
@@ -204,6 +197,9 @@ public class SupportSelectionScene : MonoBehaviour {
 	}
 
 	GameObject[] SetStartScrollView(int number) {
+		// Banners of an earlier fetch are removed first.
+		ScrollView.Delete();
+
 		BannerPrefab.SetActive(true);
 		CardInfoPrefab.SetActive(true);
 

@@ -734,7 +734,7 @@ public class TalkScene : MonoBehaviour, IScene, IScene<TalkSceneContext>
 	IEnumerator ShakeScreenEffect(float time, float power)
 	{
 		while (time > 0f) {
-			time -= Time.deltaTime;
+			time -= UnityEngine.Time.deltaTime;
 
 			// 振戦再現
 			BackgroundTexture.transform.localPosition = TalkStage.transform.localPosition = new Vector3(
@@ -763,7 +763,7 @@ public class TalkScene : MonoBehaviour, IScene, IScene<TalkSceneContext>
 						cover.color = color;
 						var remain = time;
 						while (remain > 0f) {
-							remain -= Time.deltaTime;
+							remain -= UnityEngine.Time.deltaTime;
 							// Fades the cover to opaque over 1 second, swaps the background
 							// underneath, then fades it out.
 							color.a = 1f - (remain / time);
@@ -777,7 +777,7 @@ public class TalkScene : MonoBehaviour, IScene, IScene<TalkSceneContext>
 					if (!isHead) {
 						var remain = time;
 						while (remain > 0f) {
-							remain -= Time.deltaTime;
+							remain -= UnityEngine.Time.deltaTime;
 							color.a = remain / time;
 							cover.color = color;
 							yield return null;

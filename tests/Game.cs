@@ -11,13 +11,13 @@ public sealed class Game : IDisposable
 	readonly string data;
 	public readonly Host.Session Session;
 
-	public Game()
+	public Game(bool boot = true)
 	{
 		data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		domain = AppDomain.CreateDomain("game", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 		Session = (Host.Session)domain.CreateInstanceAndUnwrap(typeof(Host.Session).Assembly.FullName, typeof(Host.Session).FullName,
 			false, 0, null, new object[] { null, data }, null, null);
-		Session.Boot();
+		if (boot) Session.Boot();
 	}
 
 	public string Do(string command)

@@ -3,9 +3,6 @@ namespace Battle
 	using UnityEngine;
 	using System.Collections.Generic;
 
-	using BaseProc = ValraLix.Net.Protocol.Procedure;
-	using ValraLix.Net.API;
-
 	// Battle全体で使う定数クラス
 	public static class Const
 	{
@@ -190,6 +187,7 @@ namespace Battle
 		public const int REWARD_ACQUIRED_FLAG = 2;
 
 		public const int CONTINUE_CONSUM_STONE_NUM = 1; 
+		public const int CONTINUE_EXCHANGE_STONE_TYPE = 2;		/// コンティニューでの鬼呪石の使い道 (ExchangeStone の action_type)
 		public const int ITEM_RARYTY_COUNT = 4;
 
 		// ゲージアニメーション関連

@@ -46,7 +46,7 @@ namespace Battle
 				{
 					// The same effect serves quest and PvP battles, so it is returned to the pool
 					// of whichever scene is active.
-					if (BattleContext.Contents == BattleContext.ContentsType.QUEST)
+					if (BattleContext.Contents == BattleContext.ContentType.MAIN)
 					{
 						BattleMainScene.Instance.DamageEffectManager.FreeObject(this);
 					}

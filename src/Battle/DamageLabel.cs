@@ -20,7 +20,7 @@ namespace Battle
 			mIsFinished = false;
 			UISprite sprite = GetComponent<UISprite>();
 
-			if (BattleContext.Contents == BattleContext.ContentsType.QUEST)
+			if (BattleContext.Contents == BattleContext.ContentType.MAIN)
 			{
 				// The atlas is chosen by battle type when the label starts.
 				sprite.atlas.name = "BattleAtlas";

@@ -231,7 +231,7 @@ namespace Battle
 						
 						gameObject.SetActive(false);
 						// Return the popup to the pool of whichever battle scene is active.
-						if (BattleContext.Contents == BattleContext.ContentsType.QUEST)
+						if (BattleContext.Contents == BattleContext.ContentType.MAIN)
 						{
 							BattleMainScene.Instance.DamagePopupManager.FreeObject(this);
 						}

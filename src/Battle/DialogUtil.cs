@@ -212,7 +212,7 @@ namespace Battle
 			}
 			else
 			{
-				dialog = CommonUI.OpenDialog(go, instantiate: true).GetComponent<T>();
+				dialog = CommonUI.OpenDialog(go).GetComponent<T>();
 			}
 
 			return dialog;

@@ -23,7 +23,7 @@ namespace Battle
 		}
 		
 		//オブジェクトのみ再帰探索
-		public static GameObject FindChildRecursively(GameObject obj, string name)
+		public static GameObject FindChildRecursively(this GameObject obj, string name)
 		{
 			// Depth-first search, returning the first match in child order, and checking a child
 			// before its descendants.

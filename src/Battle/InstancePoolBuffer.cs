@@ -116,7 +116,10 @@ namespace Battle
 				// list are reused in round robin order.
 				if(mIsFixedCapacitySize)
 				{
-					obj = CreateObject(mId++);
+					// CreateObject puts the new object into the pool, so it is taken back out of
+					// it here rather than handed out while still pooled.
+					CreateObject(mId++);
+					obj = pool.Pop();
 				}
 				else
 				{

@@ -43,7 +43,7 @@ namespace Battle
 				{
 					// The pool owner depends on the battle mode, so freeing goes to the matching
 					// scene's manager.
-					if(BattleContext.Contents == Battle.Pvp.EContents.PVP)
+					if(BattleContext.Contents == BattleContext.ContentType.PVP)
 					{
 						BattlePvpScene.Instance.ParamFluctuateEffectManager.FreeObject(this);
 					}

@@ -21,7 +21,7 @@ namespace Battle
         {
             // Chooses the camera by battle type. The scene singleton for that type must already
             // exist by Start.
-            if(BattleContext.Contents == BattleBase.eContentsType.MAIN)
+            if(BattleContext.Contents == BattleContext.ContentType.MAIN)
             {
                 mCamera = BattleMainScene.Instance.MainCamera;
             }
@@ -82,7 +82,7 @@ namespace Battle
                 // ends on maps to the scene's rotation direction. A result of 0, when the three
                 // points line up, is still passed on.
                 int ang = CheckPointSide(mCenterVec, mStartMouseVec, mNowMouseVec) * -1;
-                if(BattleContext.Contents == BattleBase.eContentsType.MAIN)
+                if(BattleContext.Contents == BattleContext.ContentType.MAIN)
                 {
                     BattleMainScene.Instance.RotateFieldInfo(ang);
                 }

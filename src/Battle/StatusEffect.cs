@@ -107,7 +107,7 @@ namespace Battle
 				// The badge attaches under a different child transform and prefab depending on the
 				// battle content type, so obj must have the matching child or FindChild returns
 				// null.
-				if (BattleContext.Contents == BattleContentsType.Main)
+				if (BattleContext.Contents == BattleContext.ContentType.MAIN)
 				{
 					newObject = NGUITools.AddChild(obj.transform.FindChild("EnemyTransform").gameObject, BattleMainScene.Instance.BadStatusPrefab);
 				}

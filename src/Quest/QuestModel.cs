@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Data;
-using IO;
 using MiniJSON;
 using WebAPI;
 

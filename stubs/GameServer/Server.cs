@@ -20,7 +20,7 @@ namespace GameServer
 	/// /storage/PATH serves data/storage/PATH from the folder of this dll. Requests are served one at
 	/// a time on a background thread, under Lock, which is also what a test holds to read the state.
 	/// </summary>
-	public partial class Server
+	public partial class Server : MarshalByRefObject
 	{
 		public const string DateFormat = "yyyy-MM-dd HH:mm:ss";
 

@@ -58,7 +58,9 @@ namespace Host
 			Scenes.Registered["StartupNotesScene"] = typeof(StartupNoteScene);
 			Scenes.Built += (name, root) =>
 			{
-				var boot = root.GetComponent<BootScene>();
+				// The CommonUI scene file holds the immersive-mode plug-in's component.
+				if (name == "CommonUI") root.AddComponent<ImmersiveModeEnabler>();
+				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
 				boot.appInfo.S3Server = storageServer;
@@ -167,12 +169,12 @@ namespace Host
 			var sb = new StringBuilder();
 			foreach (var go in ActiveObjects())
 			{
-				var label = go.GetComponent<UILabel>();
+				var label = go.GetComponents<UILabel>().FirstOrDefault();
 				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
-				var button = go.GetComponent<UIButton>();
+				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 			}
 			foreach (var web in UnityEngine.Object.FindObjectsOfType<WebViewObject>())
@@ -228,9 +230,9 @@ namespace Host
 				RunFrame();
 				return "ok\n";
 			}
-			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (go.GetComponent<UIButton>() != null || go.GetComponent<UIEventTrigger>() != null));
+			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
 			if (button == null) return "not found: " + words[0] + "\n";
-			var b = button.GetComponent<UIButton>();
+			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
 			button.SendMessage("OnClick");
 			RunFrame();

@@ -14,6 +14,8 @@ namespace UnityEngine
 		internal bool dontDestroy;
 		// A prefab held by a scene's field: it lives outside the scene, so it never wakes.
 		internal bool asset;
+		// Made by scene filling at this depth (-1: made by the code): see Scenes.Materialize.
+		internal int blankDepth = -1;
 		bool mActiveSelf = true;
 
 		public int layer;
@@ -129,7 +131,7 @@ namespace UnityEngine
 
 		GameObject CloneNode(Transform parent, Dictionary<Object, Object> map)
 		{
-			var clone = new GameObject(name, false) { layer = layer, tag = tag, mActiveSelf = mActiveSelf };
+			var clone = new GameObject(name, false) { layer = layer, tag = tag, mActiveSelf = mActiveSelf, blankDepth = blankDepth };
 			map[this] = clone;
 			var t = clone.transform;
 			t.localPosition = transform.localPosition;
@@ -178,7 +180,7 @@ namespace UnityEngine
 			{
 				if (!c.destroyed && type.IsInstanceOfType(c)) return c;
 			}
-			return null;
+			return StandIn.Scenes.Materialize(this, type);
 		}
 
 		public T GetComponent<T>()
@@ -203,7 +205,7 @@ namespace UnityEngine
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
-			return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+			return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? StandIn.Scenes.Materialize(this, type);
 		}
 
 		public Component GetComponentInChildren(Type type)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UniRx;
 using System;
-using BattleCommon;
 
 namespace Battle.Main
 {

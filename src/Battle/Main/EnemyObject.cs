@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UniLinq;
-using BattleCommon;
 using UnityEngine;
 using UniRx;
 
@@ -189,13 +188,13 @@ namespace Battle.Main
 						e.IsInitialized = true;
 						switch (e.State)
 						{
-							case StatusEffect.EnemyState.ATTACK_DISABLE:
+							case (int)Const.SpecialSkillEffect.CONFUSION:
 							mIsLockAttack = true;
 							break;
-							case StatusEffect.EnemyState.POISON:
+							case (int)Const.SpecialSkillEffect.POISON:
 							mEnemyStatus.IsPoison = true;
 							break;
-							case StatusEffect.EnemyState.BLIND:
+							case (int)Const.SpecialSkillEffect.BLIND:
 							mBlindMissRate = e.Param / 100f;
 							break;
 						}
@@ -207,13 +206,13 @@ namespace Battle.Main
 						e.DestroyObject();
 						switch (e.State)
 						{
-							case StatusEffect.EnemyState.ATTACK_DISABLE:
+							case (int)Const.SpecialSkillEffect.CONFUSION:
 							mIsLockAttack = false;
 							break;
-							case StatusEffect.EnemyState.POISON:
+							case (int)Const.SpecialSkillEffect.POISON:
 							mEnemyStatus.IsPoison = false;
 							break;
-							case StatusEffect.EnemyState.BLIND:
+							case (int)Const.SpecialSkillEffect.BLIND:
 							mBlindMissRate = 0;
 							break;
 						}
@@ -223,13 +222,13 @@ namespace Battle.Main
 						//状態異常付与
 						switch (e.State)
 						{
-							case StatusEffect.EnemyState.ATTACK_DISABLE:
+							case (int)Const.SpecialSkillEffect.CONFUSION:
 							if(false == mIsLockAttack)
 							{
 								mIsLockAttack = true;
 							}
 							break;
-							case StatusEffect.EnemyState.POISON:
+							case (int)Const.SpecialSkillEffect.POISON:
 							if(false == main.IsLockUpPoint
 							   && BattleMainScene.GameState.ON_GAME == main.GameStatus
 							   && !main.IsShuffling)
@@ -249,7 +248,7 @@ namespace Battle.Main
 								enemy.IsPoison = true;
 							}
 							break;
-							case StatusEffect.EnemyState.BLIND:
+							case (int)Const.SpecialSkillEffect.BLIND:
 							if(0 == mBlindMissRate)
 							{
 								mBlindMissRate = e.Param / 100f;
@@ -375,9 +374,9 @@ namespace Battle.Main
 							int targetVitality = player.MaxVitality;
 							for(int j = 0; j < player.IsAffectedLeaderSkill.Length; ++j)
 							{
-								if(player.IsAffectedLeaderSkill[j] && LeaderSkillEffect.STEALTH == leaderSkill.Effect[j])
+								if(player.IsAffectedLeaderSkill[j] && (int)Const.LeaderSkillEffect.VITALITY_UP == leaderSkill.Effect[j])
 								{
-									// Stealth raises the vitality threshold by multiplication for
+									// VITALITY_UP raises the vitality threshold by multiplication for
 									// each matching leader skill.
 									targetVitality = (int)(targetVitality * leaderSkill.EffectParam[j]);
 								}

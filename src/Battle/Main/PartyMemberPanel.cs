@@ -3,7 +3,8 @@ namespace Battle.Main
     using System.Collections.Generic;
     using UnityEngine;
 
-    using Data;
+    using Player = Data.Player;
+    using Gen = Data.Gen;
     using UniLinq;
     using UniRx;
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UniLinq;
-using mos;
 using Battle.Main;
 
 namespace Battle.Main
@@ -98,7 +97,7 @@ namespace Battle.Main
 						// least as many entries as IsAffectedFieldEffect.
 						FieldEffect fieldEffect = main.Context.StageInfo.FieldEffects[i];
 						// 毒・被ダメージUP処理
-						if (player.IsAffectedFieldEffect[i] && fieldEffect.EffectID == (int)FieldEffect.FieldEffectType.POISON && main.FieldEnemy != null && !main.IsLockUpPoint &&
+						if (player.IsAffectedFieldEffect[i] && fieldEffect.EffectID == (int)BattleMainScene.FieldEffect.POISON && main.FieldEnemy != null && !main.IsLockUpPoint &&
 							main.GameStatus == BattleMainScene.GameState.ON_GAME && main.IsShuffling == false)
 						{
 							// 経過時間により体力を減少させる
@@ -185,20 +184,20 @@ namespace Battle.Main
 					for( int i = 0; i < main.Context.StageInfo.FieldEffects.Count(); i++ ) {
 						FieldEffect fieldEffect = main.Context.StageInfo.FieldEffects[i];
 						// 体力増加処理.
-						if (fieldEffect.EffectID == (int)FieldEffect.FieldEffectType.MAX_HP_INC) {
+						if (fieldEffect.EffectID == (int)BattleMainScene.FieldEffect.HP_UP) {
 							if (player.IsAffectedFieldEffect[i]) {
 								// One IsHpIncreasingFieldEffect flag covers both increase and
 								// decrease, so only the first matching max-HP field effect is ever
 								// applied.
 								if (!player.IsHpIncreasingFieldEffect) {
 									// Example: EffectParam 20 scales MaxHp and Hp by 1.2; for
-									// MAX_HP_DEC the same value scales by 0.8.
+									// HP_DOWN the same value scales by 0.8.
 									player.MaxHp = player.MaxHp * ( (float)(100 + fieldEffect.EffectParam) / 100.0f );
 									player.Hp = (int)((float)player.Hp * ( (float)(100 + fieldEffect.EffectParam) / 100.0f ) );
 									player.IsHpIncreasingFieldEffect = true;
 								}
 							}
-						} else if (fieldEffect.EffectID == (int)FieldEffect.FieldEffectType.MAX_HP_DEC) {
+						} else if (fieldEffect.EffectID == (int)BattleMainScene.FieldEffect.HP_DOWN) {
 							if (player.IsAffectedFieldEffect[i]) {
 								if (!player.IsHpIncreasingFieldEffect) {
 									player.MaxHp = player.MaxHp * ( (float)(100 - fieldEffect.EffectParam) / 100.0f );
@@ -450,15 +449,15 @@ namespace Battle.Main
 						enemyInfo.Vitality = 0;
 						enemyInfo.LastAttackTime = Time.time;
 						// ダウン処理.
-						enemyObject.FourceChangeState( (int)EnemyObject.EnemyStatus.DOWN );
+						enemyObject.FourceChangeState( (int)EnemyObject.BattleStatus.STUN );
 					}
 				} else {
-					// Without auto-battle a lethal hit stuns the enemy and records a final-hit
-					// voice; with auto-battle the enemy is held at 1 HP.
-					if( ( main.MaskFunction & (uint)BattleFuncMask.AUTO_BATTLE ) == 0 ) {
+					// Without the ENEMY_DIE mask bit a lethal hit stuns the enemy and records a
+					// final-hit voice; with it the enemy is held at 1 HP.
+					if( ( main.MaskFunction & Const.MASK_FUNCTION_ENEMY_DIE ) == 0 ) {
 						// 気絶させる
 						main.LastAttackVoice[id] = true;
-						enemyObject.FourceChangeState( (int)EnemyObject.EnemyStatus.STUN );
+						enemyObject.FourceChangeState( (int)EnemyObject.BattleStatus.STUN );
 					} else {
 						enemyInfo.Hp = 1;
 					}
@@ -505,19 +504,19 @@ namespace Battle.Main
 				// Agility is the attack interval in seconds, so each boost divides it. Example: a
 				// 2 s interval with leader parameter 1.25 becomes 1.6 s.
 				for (int i = 0, max = playerStatus.IsAffectedLeaderSkill.Length; i < max; i++) {
-					if (playerStatus.IsAffectedLeaderSkill [i] && leader.Effect [i] == (int)LeaderSkill.LeaderSkillType.AGILITY_INC) {
+					if (playerStatus.IsAffectedLeaderSkill [i] && leader.Effect [i] == (int)Const.LeaderSkillEffect.AGILITY_UP) {
 						agility /= (float)leader.EffectParam [i];
 					}
 				}
 				for(int i = 0; i < stageInfo.FieldEffects.Count(); i++ ) {
 					if( playerStatus.IsAffectedFieldEffect[i] ) {
 						// 素早さ増減.
-						if( stageInfo.FieldEffects[i].EffectID == (int)FieldEffect.FieldEffectType.AGILITY_INC ) {
+						if( stageInfo.FieldEffects[i].EffectID == (int)BattleMainScene.FieldEffect.AGILITY_UP ) {
 							// A field param of 20 divides the interval by 1.2 for an increase and
 							// by 0.8 for a decrease, so a decrease lengthens it; a decrease param
 							// of 100 divides by zero.
 							agility /= (float)( 100 + stageInfo.FieldEffects[i].EffectParam ) / 100.0f;
-						} else if( stageInfo.FieldEffects[i].EffectID == (int)FieldEffect.FieldEffectType.AGILITY_DEC ) {
+						} else if( stageInfo.FieldEffects[i].EffectID == (int)BattleMainScene.FieldEffect.AGILITY_DOWN ) {
 							agility /= (float)( 100 - stageInfo.FieldEffects[i].EffectParam ) / 100.0f;
 						}
 					}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Battle.Piece;
 using Battle;
 
 namespace Battle.Main {
@@ -18,8 +17,7 @@ namespace Battle.Main {
         }
         public float Current {
             get { return mCurrent; }
-            // Stores the value, but the computed x goes into a local copy of localPosition that is
-            // never written back to the marker.
+            // Stores the value and moves the marker to it.
             set {
                 mCurrent = value;
                 Transform posTrans = CurrentPositionTrans;
@@ -28,6 +26,7 @@ namespace Battle.Main {
                     // Maps the value onto the sprite width measured from its centre, e.g. width
                     // 200, current 25 of max 100 gives -50 + 100 = 50; max must not be zero.
                     pos.x = mWidth * (mCurrent / mMax) - mOffset;
+                    posTrans.localPosition = pos;
                 }
             }
         }

@@ -393,7 +393,7 @@ namespace Battle.Main
             var addedGold = gainGold;
             // The step is chosen so the count-up lasts about one second at the current frame rate,
             // e.g. 600 gold at 60 fps adds 10 per frame; the minimum step is 1.
-            var addValue = (int)System.Math.Round(gainGold * Time.deltaTime);
+            var addValue = (int)System.Math.Round(gainGold * UnityEngine.Time.deltaTime);
             if (0 >= addValue)
             {
                 addValue = 1;
@@ -421,8 +421,8 @@ namespace Battle.Main
             GainGoldText = string.Format("+{0}", 0);
             TotalGoldText = curStatus.Gold.ToString();
             {
-                float timer = Time.time;
-                while (Time.time - timer < 1f)
+                float timer = UnityEngine.Time.time;
+                while (UnityEngine.Time.time - timer < 1f)
                 {
                     if (mIsClicked)
                     {

@@ -93,6 +93,24 @@ namespace Battle.Main {
             chara.StartListening(0, positionId , chara);
         }
 
+        /// <summary> ドラッグ中のキャラクターパネルがこのポジションに重なった </summary>
+        public void OnDragOver(GameObject dragged) {
+            BattleMainScene main = BattleMainScene.Instance;
+            if(main.IsDraggingCharacter) {
+                main.DraggingHitCircleId = mId;
+            }
+        }
+
+        /// <summary> ドラッグ中のキャラクターパネルがこのポジションから外れた </summary>
+        public void OnDragOut(GameObject dragged) {
+            BattleMainScene main = BattleMainScene.Instance;
+            // Only this position's own hit is cleared, in case the finger already entered the next
+            // one.
+            if(main.DraggingHitCircleId == mId) {
+                main.DraggingHitCircleId = -1;
+            }
+        }
+
         /// <summary> 編成として配置されていたキャラクターが撤退したときのリアクション </summary>
         public void OnWithdrawal(CharacterInfoPanel infoPanel) {
             // Only the character placed here is destroyed; the reference is cleared so Update

@@ -2,9 +2,6 @@ using System;
 using UniRx;
 using UnityEngine;
 using Battle;
-using Battle.Effect;
-using Battle.Attack;
-using Battle.Piece;
 using System.Linq;
 
 using Debug = UnityEngine.Debug;

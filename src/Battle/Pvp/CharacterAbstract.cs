@@ -2,11 +2,9 @@ using System;
 using UniLinq;
 using System.Collections.Generic;
 using UniRx;
-using Data.Master;
 using Data.Gen;
 using static WebAPI.Gen.BeginPvpBattle;
 using Data;
-using Data.PvpBattle;
 using UnityEngine;
 
 namespace Battle.Pvp

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UniLinq;
 using Data;
-using Extensions.Data;
 using UniRx;
 using UnityEngine;
 

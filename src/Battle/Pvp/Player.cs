@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Network;
 using UnityEngine;
-using Data.Battle;
 using WebAPI.Gen;
 
 namespace Battle.Pvp

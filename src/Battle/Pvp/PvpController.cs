@@ -7,8 +7,8 @@ using UniRx;
 using UnityEngine;
 using static WebAPI.Gen.BeginPvpBattle;
 using static WebAPI.Gen.EndPvpBattle;
-using SE = Battle.Pvp.SoundID;
-using Voice = Battle.Pvp.SystemVoiceID;
+using SE = global::SoundID;
+using Voice = global::SystemVoiceID;
 
 namespace Battle.Pvp
 {
@@ -854,7 +854,7 @@ namespace Battle.Pvp
         /// </summary>
         public void RemoveSyncOpCommand()
         {
-	        for ( var _len = mOpCommandList.Count, i = 0; i < _len; ++i ) {
+	        for ( int _len = mOpCommandList.Count, i = 0; i < _len; ++i ) {
 		        var action = mOpCommandList[i];
 		        if ( action.SyncType == OpCommand.Sync.SYNC ) {
 			        mOpCommandList.RemoveAt( i );

@@ -1,4 +1,3 @@
-using Monster;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using Data;
-using Threading;
 using WebAPI.Gen;
 
 namespace Battle.Pvp

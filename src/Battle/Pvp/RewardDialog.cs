@@ -1,10 +1,8 @@
-using Monster;
 using System;
 using System.Collections;
 using UniRx;
 using UnityEngine;
 using Data;
-using Threading;
 using WebAPI.Gen;
 
 namespace Battle.Pvp

@@ -3,7 +3,8 @@
 // registered for it), and fills, as a scene file would, each null field that the engine
 // serializes: a Component or GameObject gets a new child object, a field whose name says
 // "Prefab" gets an object outside the scene, strings, arrays, lists and serializable classes get
-// empty values. Filling goes a few levels deep.
+// empty values. Filling goes a few levels deep. Such an object gets the components that the code
+// asks it for, as the scene file would have given it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -109,7 +110,7 @@ namespace UnityEngine.StandIn
 			bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
 			if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
 			{
-				var go = new GameObject(name, false);
+				var go = new GameObject(name, false) { blankDepth = depth };
 				if (prefab) go.asset = true;
 				else
 				{
@@ -139,6 +140,21 @@ namespace UnityEngine.StandIn
 				return o;
 			}
 			return null;
+		}
+
+		// An object made by filling stands for what the scene or prefab file would hold: a component
+		// that the code asks it for and that it lacks is made then, filled as the scene would be.
+		internal static Component Materialize(GameObject go, Type type)
+		{
+			if (go.blankDepth < 0 || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform)) return null;
+			var c = (Component)Activator.CreateInstance(type);
+			c.gameObject = go;
+			go.components.Add(c);
+			Fill(c, go.blankDepth + 1);
+			var mb = c as MonoBehaviour;
+			Player.Register(mb);
+			if (mb != null && go.activeInHierarchy) mb.Wake();
+			return c;
 		}
 
 		// Instantiate: the copy's serialized fields take the original's values, references into the
