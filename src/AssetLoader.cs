@@ -559,9 +559,9 @@ public class AssetLoader : IDisposable
                     AssetProfile.ClearCRCTable();
                     return profile.GetCRC().SelectMany(crc => LoadFromCacheOrDownload(profile.AssetBundleURL, profile.Version, AssetConf.CheckCRC ? crc : 0, progress));
                 }).Catch((Exception error) => {
-                    // Third attempt adds a random number to the URL, so a stale cached response is
-                    // not reused; the number becomes part of the cache key.
-                    return profile.GetCRC().SelectMany(crc => LoadFromCacheOrDownload(profile.AssetBundleURL + UnityEngine.Random.Range(10000,  99999), profile.Version, AssetConf.CheckCRC ? crc : 0, progress));
+                    // Third attempt adds a random query to the URL, so a stale cached response is
+                    // not reused; the query becomes part of the cache key.
+                    return profile.GetCRC().SelectMany(crc => LoadFromCacheOrDownload(profile.AssetBundleURL + "?" + UnityEngine.Random.Range(10000,  99999), profile.Version, AssetConf.CheckCRC ? crc : 0, progress));
                 }).Select(bundle => {
                     // NOTE: yield return use to use TextAsset type due to android di not deliver bytes[] from LoadAsset
                     var textAsset = (TextAsset)bundle.mainAsset;
@@ -583,10 +583,10 @@ public class AssetLoader : IDisposable
                     // NOTE process to the first item or multiple items in the same asset bundle
                     var item = items.First();
                     var type = item.manifest.Type;
-                    // Only the first request's path is filled, with every asset of the exact
-                    // requested type; if there are several matches, the last one wins. Other paths
-                    // in the same bundle get no cache entry.
-                    bundle.LoadAllAssets().Where(x => x.GetType() == item.manifest.Type).Select(x => {
+                    // Only the first request's path is filled, with every asset of the requested
+                    // type (any asset for an untyped request); if there are several matches, the
+                    // last one wins. Other paths in the same bundle get no cache entry.
+                    bundle.LoadAllAssets().Where(x => item.manifest.Type.IsInstanceOfType(x)).Select(x => {
                         loader.GetAssets(type)[item.path] = x;
                         return Unit.Default;
                     }).ToList();

@@ -3,20 +3,27 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// The games run in real time: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // One run of the game as the host starts it (stand-in server in-process, boot, frames), in an
 // application domain of its own so that each test starts from fresh static state.
 public sealed class Game : IDisposable
 {
 	readonly AppDomain domain;
 	readonly string data;
+	readonly bool ownData;
 	public readonly Host.Session Session;
 
-	public Game(bool boot = true)
+	// data: the saved data of an earlier run to start with (the caller deletes it); by default a
+	// new folder, a new player, deleted afterwards.
+	public Game(bool boot = true, string data = null)
 	{
-		data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		ownData = data == null;
+		this.data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		domain = AppDomain.CreateDomain("game", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 		Session = (Host.Session)domain.CreateInstanceAndUnwrap(typeof(Host.Session).Assembly.FullName, typeof(Host.Session).FullName,
-			false, 0, null, new object[] { null, data }, null, null);
+			false, 0, null, new object[] { null, this.data }, null, null);
 		if (boot) Session.Boot();
 	}
 
@@ -42,6 +49,6 @@ public sealed class Game : IDisposable
 	{
 		Session.Dispose();
 		AppDomain.Unload(domain);
-		try { Directory.Delete(data, true); } catch (IOException) { }
+		if (ownData) try { Directory.Delete(data, true); } catch (IOException) { }
 	}
 }

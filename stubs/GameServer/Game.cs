@@ -20,6 +20,16 @@ namespace GameServer
 			};
 		}
 
+		/// <summary>
+		/// Puts the game into maintenance or opens it again (for a test or the host): while set,
+		/// every reply carries game_status 1, which the client takes as maintenance.
+		/// </summary>
+		public bool Maintenance
+		{
+			get { lock (Lock) return GameStatus != 0; }
+			set { lock (Lock) GameStatus = value ? 1 : 0; }
+		}
+
 		/// <summary>The maintenance screen's reconnect check; game_status is one of the common fields.</summary>
 		[Api("/game/get_game_status.php", Session = false)]
 		Dictionary<string, object> GetGameStatus(ApiRequest request)

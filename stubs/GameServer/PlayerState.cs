@@ -1,11 +1,194 @@
 // Stand-in game server: one player's state, kept in memory.
+using System;
+using System.Collections.Generic;
+
 namespace GameServer
 {
 	/// <summary>
 	/// What the server keeps for one player. It grows with the requests that read or change it.
+	/// Server.StateFile keeps it between runs with the binary formatter, so the classes it holds
+	/// are [Serializable].
 	/// </summary>
+	[Serializable]
 	public class PlayerState
 	{
+		/// <summary>Steps of the tutorial: one character per TutorialFlag (1 to 29), '0' while not done.</summary>
+		public const int TutorialFlagCount = 29;
+
 		public string PlayerId;
+
+		/// <summary>The device id and platform (0 Android, 1 iOS, 2 other) that created or last took over the account; Login checks the device id.</summary>
+		public string PlatformId;
+		public int PlatformType;
+
+		public string Name = string.Empty;
+		public int Level = 1;
+		public int Exp;
+		public int CardExp;
+		public int Grade = 1;
+		public int GradePoint;
+		public int Stones;
+		public int Gold;
+		public int Medal;
+
+		/// <summary>AP is kept as the time it is full again: MaxAP less one point per recovery interval still to run.</summary>
+		public int MaxAP;
+		public DateTime RecoveryTime;
+
+		public int PartyCost;
+		public int CardCapacity = 100;
+		public int FriendCapacity = 20;
+		public int BirthdayRegistFlag;
+		public int InviteCount;
+
+		/// <summary>Flag n is character n-1; see TutorialFlag in the client.</summary>
+		public string TutorialStatus = new string('0', TutorialFlagCount);
+
+		/// <summary>Cards by player card id; NextCardId is the id the next new card gets.</summary>
+		public readonly SortedDictionary<int, CardState> Cards = new SortedDictionary<int, CardState>();
+		public int NextCardId = 1;
+
+		/// <summary>Quest parties by party id.</summary>
+		public readonly SortedDictionary<int, PartyState> Parties = new SortedDictionary<int, PartyState>();
+
+		/// <summary>Item counts by item id (MstItem).</summary>
+		public readonly SortedDictionary<int, int> Items = new SortedDictionary<int, int>();
+
+		/// <summary>The PvP party; null until the player has made one (GetPvpParty answers 100008).</summary>
+		public PvpPartyState PvpParty;
+
+		/// <summary>The day's defense battle periods, as times of day.</summary>
+		public readonly List<DefensePeriod> DefenseSchedule = new List<DefensePeriod>();
+
+		/// <summary>The last day LoginFirstUpdate ran, and how many days the login bonus has counted.</summary>
+		public DateTime LastLoginDate;
+		public int LoginDays;
+
+		/// <summary>Support bonus earned while others used this player as a supporter, not yet given.</summary>
+		public int SupportCount;
+		public int SupportBonus;
+
+		/// <summary>A title (grade) bonus earned and not yet announced by LoginFirstUpdate, or null.</summary>
+		public PresentState TitleBonus;
+
+		/// <summary>The present box: what bonuses and rewards gave, kept until received.</summary>
+		public readonly List<PresentState> Presents = new List<PresentState>();
+		public int NextPresentId = 1;
+
+		/// <summary>A battle left unfinished on the server: 0 none, 1 a quest battle, 2 a PvP battle (CheckTmpBattle's type).</summary>
+		public int TmpBattleType;
+
+		/// <summary>PvP AP, kept like AP as the time it is full again; PvpUnlocked once the quest that opens PvP is cleared.</summary>
+		public DateTime PvpRecoveryTime;
+		public bool PvpUnlocked;
+
+		public bool IsTutorialFinished(int flag)
+		{
+			return flag >= 1 && flag <= TutorialStatus.Length && TutorialStatus[flag - 1] != '0';
+		}
+
+		/// <summary>Marks one tutorial step done.</summary>
+		public void FinishTutorial(int flag)
+		{
+			if (flag < 1 || flag > TutorialStatus.Length)
+			{
+				throw new ApiError(1, "no tutorial flag " + flag);
+			}
+			var chars = TutorialStatus.ToCharArray();
+			chars[flag - 1] = '1';
+			TutorialStatus = new string(chars);
+		}
+
+		/// <summary>A present put into the present box.</summary>
+		public PresentState AddPresent(int category, int itemId, int count, string title, string text, DateTime receiveLimit)
+		{
+			var present = new PresentState { Id = NextPresentId++, Category = category, ItemId = itemId, Count = count, Title = title, Text = text, ReceiveLimit = receiveLimit };
+			Presents.Add(present);
+			return present;
+		}
+
+		/// <summary>A new card of the master card id at level 1, with the skill at level 1.</summary>
+		public CardState AddCard(int masterCardId, int maxLevel)
+		{
+			var card = new CardState { Id = NextCardId++, MasterCardId = masterCardId, Level = 1, MaxLevel = maxLevel, SkillLevel = 1, New = true };
+			Cards.Add(card.Id, card);
+			return card;
+		}
+
+		/// <summary>AP at the time: full from RecoveryTime on, else one point less per interval (seconds) still to run, rounded up.</summary>
+		public int ApAt(DateTime now, int interval)
+		{
+			var remain = (int)Math.Floor((RecoveryTime - now).TotalSeconds);
+			if (remain < 1)
+			{
+				return MaxAP;
+			}
+			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
+		}
+	}
+
+	/// <summary>
+	/// One present: Count of a thing of Category (1 stone, 2 medal, 3 card, 4 item, 5 gold, 6 card
+	/// exp: LIMIT_SHOP_ITEM_TYPE in the client) whose master id is ItemId (cards and items).
+	/// </summary>
+	[Serializable]
+	public class PresentState
+	{
+		public int Id;
+		public int Category;
+		public int ItemId;
+		public int Count;
+		public int Level = 1;
+		public string Title = string.Empty;
+		public string Text = string.Empty;
+		public DateTime ReceiveLimit;
+		/// <summary>Set once received.</summary>
+		public DateTime? ReceiveDate;
+	}
+
+	[Serializable]
+	public class CardState
+	{
+		public int Id;
+		public int MasterCardId;
+		public int Level;
+		public int MaxLevel;
+		public int Exp;
+		public int SkillLevel;
+		public bool Protected;
+		public bool New;
+	}
+
+	/// <summary>A party: player card ids of the leader and four members, 0 for an empty slot.</summary>
+	[Serializable]
+	public class PartyState
+	{
+		public int Id;
+		public string Name;
+		public bool Selected;
+		public int Leader;
+		public int Member1;
+		public int Member2;
+		public int Member3;
+		public int Member4;
+	}
+
+	/// <summary>
+	/// The PvP party: player card ids by position (1 to 5, 0 for an empty one), and the position
+	/// of the leader.
+	/// </summary>
+	[Serializable]
+	public class PvpPartyState
+	{
+		public string Name = string.Empty;
+		public readonly int[] Cards = new int[5];
+		public int LeaderPosition = 1;
+	}
+
+	[Serializable]
+	public class DefensePeriod
+	{
+		public TimeSpan Start;
+		public TimeSpan End;
 	}
 }

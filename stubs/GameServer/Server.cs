@@ -82,6 +82,7 @@ namespace GameServer
 		/// <summary>Starts listening; port 0 picks a free one. Start(Port) after Stop() restarts on the same port.</summary>
 		public void Start(int port = 0)
 		{
+			LoadState();
 			if (port == 0)
 			{
 				var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -193,6 +194,7 @@ namespace GameServer
 			lock (Lock)
 			{
 				reply = Run(handler, request);
+				SaveState();
 			}
 
 			var json = Encoding.UTF8.GetBytes(Json.Serialize(reply));
@@ -207,8 +209,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Runs the handler and adds the common fields. A handler's ApiError becomes a reply with
-		/// result_code 1 and its error_code.
+		/// Runs the handler (none in maintenance) and adds the common fields. A handler's ApiError
+		/// becomes a reply with result_code 1 and its error_code.
 		/// </summary>
 		Dictionary<string, object> Run(MethodInfo handler, ApiRequest request)
 		{
@@ -217,11 +219,19 @@ namespace GameServer
 			var errorCode = 0;
 			try
 			{
-				if (api.Session)
+				if (GameStatus != 0)
 				{
-					request.Player = PlayerOfSession(request.String("session_id"));
+					// In maintenance no request is carried out; the reply only reports the status.
+					reply = new Dictionary<string, object>();
 				}
-				reply = (Dictionary<string, object>)handler.Invoke(this, new object[] { request }) ?? new Dictionary<string, object>();
+				else
+				{
+					if (api.Session)
+					{
+						request.Player = PlayerOfSession(request.String("session_id"));
+					}
+					reply = (Dictionary<string, object>)handler.Invoke(this, new object[] { request }) ?? new Dictionary<string, object>();
+				}
 			}
 			catch (TargetInvocationException ex) when (ex.InnerException is ApiError)
 			{

@@ -1,6 +1,6 @@
 // Stand-in for the engine player: one run of the game. It starts the stand-in game server unless
 // one is named, points AppInfo at it, loads BootScene, runs frames, and answers the typed
-// commands: scenes, show, tap, back, wait, quit.
+// commands: scenes, show, tap, type, back, wait, maintenance, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -32,6 +32,8 @@ namespace Host
 			if (server == null)
 			{
 				Server = new GameServer.Server();
+				// The server keeps its players beside the game's data, so a later run with the same data logs in again.
+				Server.StateFile = Path.Combine(Player.DataDirectory, "server.dat");
 				Server.Start();
 				apiServer = Server.ApiUrl;
 				storageServer = Server.StorageUrl;
@@ -60,6 +62,17 @@ namespace Host
 			{
 				// The CommonUI scene file holds the immersive-mode plug-in's component.
 				if (name == "CommonUI") root.AddComponent<ImmersiveModeEnabler>();
+				// The home scene file's party view holds five member pictures, and five items in its
+				// scroll content whose places they follow.
+				if (name == "MypageScene")
+				{
+					var party = root.GetComponent<MypageScene>().PartyView;
+					for (int i = 0; i < 5; i++)
+					{
+						party.MemberTextures.Add(Scenes.AddFilledChild<UITexture>(party, "MemberTexture" + i));
+						party.ScrollObjects.Add(Scenes.AddFilledChild<Transform>(party.ScrollContent, "Member" + i).gameObject);
+					}
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -100,12 +113,17 @@ namespace Host
 					case "scenes": return Scenes_();
 					case "show": return Show();
 					case "tap": return Tap(args);
+					case "type": return TypeText(args);
 					case "back":
 						Player.BackKeyDown = true;
 						RunFrame();
 						return "ok\n";
 					case "wait":
 						Run(double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture));
+						return "ok\n";
+					case "maintenance":
+						// maintenance on|off: the in-process server's switch (not a server named by --server).
+						Server.Maintenance = args[0] == "on";
 						return "ok\n";
 					case "quit":
 						Quit = true;
@@ -162,8 +180,8 @@ namespace Host
 			return sb.ToString();
 		}
 
-		// The active labels' text and the enabled buttons of the screen, then the errors logged since
-		// the last look.
+		// The active labels' text, the enabled buttons and the text inputs of the screen, then the
+		// errors logged since the last look.
 		string Show()
 		{
 			var sb = new StringBuilder();
@@ -176,6 +194,8 @@ namespace Host
 				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
+				var input = go.GetComponents<UIInput>().FirstOrDefault();
+				if (input != null && input.enabled) sb.Append("input ").Append(go.name).Append(": ").Append(input.value).Append('\n');
 			}
 			foreach (var web in UnityEngine.Object.FindObjectsOfType<WebViewObject>())
 			{
@@ -235,6 +255,16 @@ namespace Host
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
 			button.SendMessage("OnClick");
+			RunFrame();
+			return "ok\n";
+		}
+
+		// type NAME TEXT: what the device's keyboard leaves in the active text field named NAME.
+		string TypeText(string[] words)
+		{
+			var field = ActiveObjects().Where(go => go.name == words[0]).Select(go => go.GetComponents<UIInput>().FirstOrDefault()).FirstOrDefault(x => x != null);
+			if (field == null) return "not found: " + words[0] + "\n";
+			field.value = words.Length > 1 ? words[1] : "";
 			RunFrame();
 			return "ok\n";
 		}

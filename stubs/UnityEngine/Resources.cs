@@ -1,6 +1,6 @@
 // Stand-in for the game engine (UnityEngine): Resources, asset bundles and the bundle cache. Loads
 // finish at once with blank assets (see StandIn.Assets); a downloaded bundle's main asset is a
-// TextAsset of its bytes.
+// TextAsset of its bytes, and so is the one asset of a bundle made from bytes.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -72,10 +72,11 @@ namespace UnityEngine
 			return (T)StandIn.Assets.Blank(typeof(T), name);
 		}
 
-		// The stand-in knows no bundle's contents.
+		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds nothing.
 		public Object[] LoadAllAssets()
 		{
-			return new Object[0];
+			if (data == null || data.Length == 0) return new Object[0];
+			return new Object[] { new TextAsset(data) { name = name } };
 		}
 
 		public void Unload(bool unloadAllLoadedObjects) { }

@@ -119,7 +119,7 @@ namespace UnityEngine
 			var t = this;
 			foreach (var part in path.Split('/'))
 			{
-				t = t.children.FirstOrDefault(c => c.name == part);
+				t = t.children.FirstOrDefault(c => c.name == part) ?? StandIn.Scenes.MaterializeChild(t, part);
 				if (t == null) return null;
 			}
 			return t;

@@ -2,9 +2,11 @@
 // scene NAME makes a root object NAME holding the behaviour class of that name (or the class
 // registered for it), and fills, as a scene file would, each null field that the engine
 // serializes: a Component or GameObject gets a new child object, a field whose name says
-// "Prefab" gets an object outside the scene, strings, arrays, lists and serializable classes get
-// empty values. Filling goes a few levels deep. Such an object gets the components that the code
-// asks it for, as the scene file would have given it.
+// "Prefab" gets an object outside the scene, strings, arrays and lists get empty values, and a
+// serializable class gets an object filled the same way (its objects are children of the
+// component that holds it, or of the first prefab it names). Filling goes a few levels deep.
+// Such an object gets the components and the named children that the code asks it for, as the
+// scene file would have given it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -89,16 +91,28 @@ namespace UnityEngine.StandIn
 			}
 		}
 
-		internal static void Fill(object owner, int depth)
+		// host: the component that holds a serializable class's object, whose objects are its children;
+		// a serializable class that names a prefab (a dialog and its parts) holds parts of its first one.
+		internal static void Fill(object owner, int depth, Component host = null)
 		{
-			var component = owner as Component;
-			foreach (var f in SerializedFields(owner.GetType()))
+			var component = owner as Component ?? host;
+			var fields = SerializedFields(owner.GetType()).OrderBy(f => IsPrefab(f) ? 0 : 1).ToList();
+			foreach (var f in fields)
 			{
 				// A library's own references (an atlas, a font) point at assets, not scene objects.
 				if (f.GetValue(owner) != null || (f.DeclaringType.Assembly == typeof(Scenes).Assembly && !f.FieldType.IsArray && f.FieldType != typeof(string))) continue;
 				var value = Make(f.FieldType, f.Name, component, depth);
 				if (value != null) f.SetValue(owner, value);
+				if (!(owner is Component) && IsPrefab(f) && value != null && component == host)
+				{
+					component = value is GameObject ? ((GameObject)value).transform : (Component)value;
+				}
 			}
+		}
+
+		static bool IsPrefab(FieldInfo f)
+		{
+			return f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType));
 		}
 
 		static object Make(Type type, string name, Component owner, int depth)
@@ -136,10 +150,17 @@ namespace UnityEngine.StandIn
 				&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
 			{
 				var o = Activator.CreateInstance(type);
-				Fill(o, depth + 1);
+				Fill(o, depth + 1, owner);
 				return o;
 			}
 			return null;
+		}
+
+		// A new child of owner holding a T, filled as the scene file's objects are. The host adds with
+		// it what a scene file holds in a number the code does not tell (the members of a list).
+		public static T AddFilledChild<T>(Component owner, string name) where T : Component
+		{
+			return (T)Make(typeof(T), name, owner, Math.Max(owner.gameObject.blankDepth, 0) + 1);
 		}
 
 		// An object made by filling stands for what the scene or prefab file would hold: a component
@@ -155,6 +176,17 @@ namespace UnityEngine.StandIn
 			Player.Register(mb);
 			if (mb != null && go.activeInHierarchy) mb.Wake();
 			return c;
+		}
+
+		// Such an object also has the children that the code looks up by name (Transform.Find), as
+		// the scene or prefab file would have given it.
+		internal static Transform MaterializeChild(Transform parent, string name)
+		{
+			if (parent.gameObject.blankDepth < 0) return null;
+			var go = new GameObject(name, false) { blankDepth = parent.gameObject.blankDepth + 1 };
+			go.transform.parentTransform = parent;
+			parent.children.Add(go.transform);
+			return go.transform;
 		}
 
 		// Instantiate: the copy's serialized fields take the original's values, references into the
