@@ -34,7 +34,8 @@ public class TutorialStartTests
 	}
 
 	// The prologue: a tap advances the text, skip goes on to the name input, and a good name is
-	// registered on the server and in the text; the end of the talk goes on to the quest scene.
+	// registered on the server and in the text; the end of the talk goes on to the quest scene,
+	// which shows the new player's one open story area and starts the quest tutorial's navi.
 	[Fact]
 	public void ThePrologueTakesTheNameAndGoesOnToTheQuestScene()
 	{
@@ -57,6 +58,12 @@ public class TutorialStartTests
 			// scene gives the header back, which shows the new name.
 			TapUntil(game, "label NameLabel: Tester");
 			Assert.Equal("111" + new string('0', 26), Player(game)[0]);
+
+			var shown = game.WaitFor("label Text: Placeholder navi: choose the first area.");
+			Assert.Contains("scene QuestScene", game.Do("scenes"));
+			Assert.Contains("label Title: 第1章　渋谷\nlabel Area: 東京都\nlabel QuestNumber: 3\n", shown);
+			Assert.DoesNotContain("原宿", shown);
+			Assert.DoesNotContain("error ", shown);
 		}
 	}
 

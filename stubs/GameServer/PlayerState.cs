@@ -82,6 +82,12 @@ namespace GameServer
 		public DateTime PvpRecoveryTime;
 		public bool PvpUnlocked;
 
+		/// <summary>The quests cleared, by quest id (data/Areas.json).</summary>
+		public readonly HashSet<int> ClearedQuests = new HashSet<int>();
+
+		/// <summary>The areas that GetUserAreaList has listed to the player; an open area not among them is new.</summary>
+		public readonly HashSet<int> KnownAreas = new HashSet<int>();
+
 		public bool IsTutorialFinished(int flag)
 		{
 			return flag >= 1 && flag <= TutorialStatus.Length && TutorialStatus[flag - 1] != '0';

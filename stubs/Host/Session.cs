@@ -73,12 +73,48 @@ namespace Host
 						party.ScrollObjects.Add(Scenes.AddFilledChild<Transform>(party.ScrollContent, "Member" + i).gameObject);
 					}
 				}
+				// The quest scene file names its three area wheels as the scene looks them up and gives
+				// each five area banners, the middle one the centre banner shown first; it gives the
+				// confirm page its doping item button, the map twelve spots, one a chapter of the story
+				// (the Nagoya lock names chapter 12), and the map's line a sprite. It holds the
+				// background picture (a texture) and the map's character, which the code finds by
+				// their class.
+				if (name == "QuestScene")
+				{
+					Scenes.AddFilledChild<QuestBackground>(root.transform, "Background").GetComponent<UITexture>();
+					Scenes.AddFilledChild<QuestMapCharacter>(root.transform, "MapCharacter");
+					var map = root.GetComponentInChildren<QuestMap>(true);
+					var spots = new QuestMapParts[12];
+					for (int i = 0; i < spots.Length; i++) spots[i] = Scenes.AddFilledChild<QuestMapParts>(map, "MapSpot" + (i + 1));
+					FieldOf(map, "Parts").SetValue(map, spots);
+					((GameObject)FieldOf(map, "LinePrefab").GetValue(map)).GetComponent<UISprite>();
+					foreach (var wheel in root.GetComponentsInChildren<QuestScrollWheel>(true))
+					{
+						wheel.name = "AreaSelection" + wheel.name.Replace("QuestWheel", "");
+						var center = (QuestAreaBanner)FieldOf(wheel, "InitActiveBanner").GetValue(wheel);
+						FieldOf(center, "IsCenter").SetValue(center, true);
+						var banners = new QuestAreaBanner[5];
+						for (int i = 0; i < banners.Length; i++)
+						{
+							banners[i] = i == 2 ? center : Scenes.AddFilledChild<QuestAreaBanner>(wheel, "AreaBanner" + i);
+						}
+						FieldOf(wheel, "Banners").SetValue(wheel, banners);
+					}
+					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
+					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
 				boot.appInfo.S3Server = storageServer;
 			};
 			Application.LoadLevel("BootScene");
+		}
+
+		// A field that a scene file sets and the code keeps private.
+		static FieldInfo FieldOf(object target, string name)
+		{
+			return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		}
 
 		public void RunFrame()

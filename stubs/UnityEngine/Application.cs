@@ -1,5 +1,6 @@
 // Stand-in for the game engine (UnityEngine): Application. Scenes load at once (see
-// StandIn.Scenes); the data folders are under the host's data directory.
+// StandIn.Scenes), an asynchronous load with the loaded objects started; the data folders are
+// under the host's data directory.
 using System.IO;
 
 namespace UnityEngine
@@ -40,12 +41,20 @@ namespace UnityEngine
 		public static AsyncOperation LoadLevelAsync(string name)
 		{
 			StandIn.Scenes.Load(name, false);
-			return new AsyncOperation { isDone = true };
+			return Loaded();
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
 			StandIn.Scenes.Load(name, true);
+			return Loaded();
+		}
+
+		// An asynchronous load is done at once; as with the engine's, which is done from a later
+		// frame on, the loaded objects' Start has run by the time the caller goes on.
+		static AsyncOperation Loaded()
+		{
+			StandIn.Player.StartNew();
 			return new AsyncOperation { isDone = true };
 		}
 

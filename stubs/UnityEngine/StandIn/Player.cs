@@ -89,15 +89,7 @@ namespace UnityEngine.StandIn
 				delayed.Remove(d);
 				d.Value();
 			}
-			var live = behaviours.ToArray();
-			foreach (var mb in live)
-			{
-				if (!mb.started && mb.isActiveAndEnabled)
-				{
-					mb.started = true;
-					Invoke(mb, "Start", null);
-				}
-			}
+			var live = StartNew();
 			foreach (var mb in live)
 			{
 				if (mb.started && mb.isActiveAndEnabled) Invoke(mb, "Update", null);
@@ -108,6 +100,21 @@ namespace UnityEngine.StandIn
 				if (mb.started && mb.isActiveAndEnabled) Invoke(mb, "LateUpdate", null);
 			}
 			BackKeyDown = false;
+		}
+
+		// Start for the live behaviours that have not started; the live behaviours.
+		internal static MonoBehaviour[] StartNew()
+		{
+			var live = behaviours.ToArray();
+			foreach (var mb in live)
+			{
+				if (!mb.started && mb.isActiveAndEnabled)
+				{
+					mb.started = true;
+					Invoke(mb, "Start", null);
+				}
+			}
+			return live;
 		}
 
 		// The device pauses or resumes the application.

@@ -4,9 +4,11 @@
 // serializes: a Component or GameObject gets a new child object, a field whose name says
 // "Prefab" gets an object outside the scene, strings, arrays and lists get empty values, and a
 // serializable class gets an object filled the same way (its objects are children of the
-// component that holds it, or of the first prefab it names). Filling goes a few levels deep.
-// Such an object gets the components and the named children that the code asks it for, as the
-// scene file would have given it.
+// component that holds it, or of the first prefab it names). Filling goes a few levels deep,
+// level by level. A field of the scene's class refers to the root's behaviour, and a field of
+// another class of the game to the object of that class that the scene holds already (see Held).
+// Such an object, and the root, gets the components and the named children that the code asks it
+// for, as the scene file would have given it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,7 +63,8 @@ namespace UnityEngine.StandIn
 				}
 				Current = name;
 			}
-			var root = new GameObject(name, false);
+			// The root is what the scene file holds, as the objects that filling makes are.
+			var root = new GameObject(name, false) { blankDepth = 0 };
 			sceneRoots.RemoveAll(r => !r);
 			sceneRoots.Add(root);
 			var type = FindType(name);
@@ -91,17 +94,39 @@ namespace UnityEngine.StandIn
 			}
 		}
 
+		static readonly Queue<Action> pending = new Queue<Action>();
+		static bool filling;
+
+		// Fills the object's fields, then those of the objects made for them, level by level: a part
+		// that several fields refer to is made where the one nearest the root refers to it.
+		internal static void Fill(object owner, int depth, Component host = null)
+		{
+			pending.Enqueue(() => FillFields(owner, depth, host));
+			if (filling) return;
+			filling = true;
+			try
+			{
+				while (pending.Count > 0) pending.Dequeue()();
+			}
+			finally
+			{
+				pending.Clear();
+				filling = false;
+			}
+		}
+
 		// host: the component that holds a serializable class's object, whose objects are its children;
 		// a serializable class that names a prefab (a dialog and its parts) holds parts of its first one.
-		internal static void Fill(object owner, int depth, Component host = null)
+		static void FillFields(object owner, int depth, Component host)
 		{
 			var component = owner as Component ?? host;
 			var fields = SerializedFields(owner.GetType()).OrderBy(f => IsPrefab(f) ? 0 : 1).ToList();
+			var counts = fields.GroupBy(f => f.FieldType).ToDictionary(g => g.Key, g => g.Count());
 			foreach (var f in fields)
 			{
 				// A library's own references (an atlas, a font) point at assets, not scene objects.
 				if (f.GetValue(owner) != null || (f.DeclaringType.Assembly == typeof(Scenes).Assembly && !f.FieldType.IsArray && f.FieldType != typeof(string))) continue;
-				var value = Make(f.FieldType, f.Name, component, depth);
+				var value = (object)Held(f, owner, component, counts[f.FieldType] == 1) ?? Make(f.FieldType, f.Name, component, depth);
 				if (value != null) f.SetValue(owner, value);
 				if (!(owner is Component) && IsPrefab(f) && value != null && component == host)
 				{
@@ -154,6 +179,22 @@ namespace UnityEngine.StandIn
 				return o;
 			}
 			return null;
+		}
+
+		// A scene file's references to one of its parts point at that part: a field of the scene's
+		// class refers to the root's behaviour, and the one field of another class of the game (in
+		// its owner) refers to the object of that class that the scene holds already, unless another
+		// object of the owner's class holds that one in the same field: then each has its own.
+		static Component Held(FieldInfo f, object holder, Component owner, bool single)
+		{
+			var type = f.FieldType;
+			if (owner == null || IsPrefab(f) || !typeof(MonoBehaviour).IsAssignableFrom(type)) return null;
+			var root = owner.transform.root.gameObject;
+			if (!sceneRoots.Contains(root)) return null;
+			var held = root.components.FirstOrDefault(c => c.GetType() == type);
+			if (held != null || !single || type.Assembly == typeof(Scenes).Assembly) return held;
+			var others = root.GetComponentsInChildren(holder.GetType(), true).Where(c => c != holder).Select(c => f.GetValue(c)).ToList();
+			return root.GetComponentsInChildren(type, true).FirstOrDefault(c => c.GetType() == type && !others.Contains(c));
 		}
 
 		// A new child of owner holding a T, filled as the scene file's objects are. The host adds with

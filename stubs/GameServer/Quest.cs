@@ -1,0 +1,123 @@
+// Stand-in game server: the /quest API of the quest screen (the player's areas).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using MiniJSON;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		List<Dictionary<string, object>> areas;
+
+		/// <summary>
+		/// The areas of the quest screen, from data/Areas.json (no client master table holds them):
+		/// area_id (the client's area manager id), world_id, category (1 story, 2 event), the name,
+		/// recommended rank and background the area list sends, its chapter on the map (chapter_id,
+		/// chapter, prefecture_name), open_area_id (the area whose quests, all cleared, open this
+		/// one; 0 for an area open from the start), the time it is open and its quests. The quest
+		/// screen needs an open event area: its event wheel starts on the last one, and fails with none.
+		/// </summary>
+		List<Dictionary<string, object>> Areas()
+		{
+			if (areas == null)
+			{
+				var file = Path.Combine(Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "data"), "Areas.json");
+				areas = ((List<object>)Json.Deserialize(File.ReadAllText(file, Encoding.UTF8))).Cast<Dictionary<string, object>>().ToList();
+			}
+			return areas;
+		}
+
+		static IEnumerable<int> QuestIds(Dictionary<string, object> area)
+		{
+			return ((List<object>)area["quests"]).Select(quest => ToInt(((Dictionary<string, object>)quest)["quest_id"]));
+		}
+
+		/// <summary>Whether the player has cleared every quest of the area.</summary>
+		bool IsAreaCleared(PlayerState player, int areaId)
+		{
+			var area = Areas().FirstOrDefault(row => ToInt(row["area_id"]) == areaId);
+			return area != null && QuestIds(area).All(player.ClearedQuests.Contains);
+		}
+
+		/// <summary>An area is open to the player inside its time once the area that opens it is cleared.</summary>
+		bool IsAreaOpen(PlayerState player, Dictionary<string, object> area, DateTime now)
+		{
+			var openAreaId = ToInt(area["open_area_id"]);
+			return ParseDate(area["open_datetime"]) <= now && now <= ParseDate(area["close_datetime"])
+				&& (openAreaId == 0 || IsAreaCleared(player, openAreaId));
+		}
+
+		static DateTime ParseDate(object text)
+		{
+			return DateTime.ParseExact((string)text, DateFormat, CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The player's open areas by world, then by category ("1" story, "2" event), then by area
+		/// id, each world with its defense areas beside them (none: the defense battles are not
+		/// kept here). An area is new (new_flg) until a quest of it is cleared; new_area_flg tells
+		/// that an area is listed for the first time.
+		/// </summary>
+		[Api("/quest/get_user_area_list.php")]
+		Dictionary<string, object> GetUserAreaList(ApiRequest request)
+		{
+			var player = request.Player;
+			var now = Now();
+			var worlds = new Dictionary<string, object>();
+			var newArea = false;
+			foreach (var area in Areas().Where(row => IsAreaOpen(player, row, now)))
+			{
+				var areaId = ToInt(area["area_id"]);
+				var quests = QuestIds(area).ToList();
+				var cleared = quests.Count(player.ClearedQuests.Contains);
+				newArea |= player.KnownAreas.Add(areaId);
+
+				var worldKey = Convert.ToString(area["world_id"], CultureInfo.InvariantCulture);
+				object world;
+				if (!worlds.TryGetValue(worldKey, out world))
+				{
+					worlds[worldKey] = world = new Dictionary<string, object> { { "defense_area", new Dictionary<string, object>() } };
+				}
+				var categoryKey = Convert.ToString(area["category"], CultureInfo.InvariantCulture);
+				object category;
+				if (!((Dictionary<string, object>)world).TryGetValue(categoryKey, out category))
+				{
+					((Dictionary<string, object>)world)[categoryKey] = category = new Dictionary<string, object>();
+				}
+				((Dictionary<string, object>)category)[areaId.ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				{
+					{ "area_name", area["area_name"] },
+					{ "recommend_rank", area["recommend_rank"] },
+					{ "open_datetime", area["open_datetime"] },
+					{ "close_datetime", area["close_datetime"] },
+					{ "open_view_datetime", area["open_datetime"] },
+					{ "close_view_datetime", area["close_datetime"] },
+					{ "background_img", area["background_img"] },
+					{ "campaign_info", new Dictionary<string, object> { { "campaign_id", 0 }, { "campaign_value", 0 } } },
+					{ "map_area_info", new Dictionary<string, object>
+						{
+							{ "area_id", area["chapter_id"] },
+							{ "chapter", area["chapter"] },
+							{ "prefecture_name", area["prefecture_name"] },
+						} },
+					{ "new_flg", cleared == 0 ? 1 : 0 },
+					{ "quest_count", quests.Count },
+					{ "clear_quest_count", cleared },
+					{ "area_type", 0 },
+					{ "clear_flg", cleared == quests.Count ? 1 : 0 },
+				};
+			}
+			return new Dictionary<string, object>
+			{
+				{ "user_area_list", worlds },
+				{ "new_area_flg", newArea ? 1 : 0 },
+				{ "defense_status", new Dictionary<string, object> { { "direction_status", 0 }, { "direction_area_id", 0 } } },
+				{ "vampire_call_flg", 0 },
+			};
+		}
+	}
+}
