@@ -12,7 +12,7 @@ public sealed class Game : IDisposable
 {
 	readonly AppDomain domain;
 	readonly string data;
-	readonly bool ownData;
+	bool ownData;
 	public readonly Host.Session Session;
 
 	// data: the saved data of an earlier run to start with (the caller deletes it); by default a
@@ -25,6 +25,30 @@ public sealed class Game : IDisposable
 		Session = (Host.Session)domain.CreateInstanceAndUnwrap(typeof(Host.Session).Assembly.FullName, typeof(Host.Session).FullName,
 			false, 0, null, new object[] { null, this.data }, null, null);
 		if (boot) Session.Boot();
+	}
+
+	// A new player whose tutorial is over, started again and logged in on the home screen: the
+	// first run makes the player and its saved data, the second logs in with them. The data is
+	// deleted with the game.
+	public static Game AtHome()
+	{
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		using (var first = new Game(data: data))
+		{
+			first.WaitFor("一部端末では");
+			first.Do("tap Button01");
+			first.WaitFor("利用規約");
+			first.Do("tap Button02");
+			first.WaitFor("button NewGameButton");
+			first.Do("tap NewGameButton");
+			first.WaitForScene("InitialDownloadScene");
+			first.Session.Server.FinishTutorial(first.Session.Server.PlayerIds()[0], (int)TutorialFlag.EndComment);
+		}
+		var game = new Game(data: data) { ownData = true };
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		game.WaitForScene("MypageScene");
+		return game;
 	}
 
 	public string Do(string command)
@@ -43,6 +67,17 @@ public sealed class Game : IDisposable
 			Session.Run(0.2);
 		}
 		return shown;
+	}
+
+	public void WaitForScene(string scene, double seconds = 30)
+	{
+		var clock = Stopwatch.StartNew();
+		string scenes;
+		while (!(scenes = Do("scenes")).Contains("scene " + scene + "\n"))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the scenes are:\n" + scenes + Do("show"));
+			Session.Run(0.2);
+		}
 	}
 
 	public void Dispose()

@@ -22,7 +22,7 @@ public class LoginTests
 				game.Do("tap Button02");
 				game.WaitFor("button NewGameButton");
 				game.Do("tap NewGameButton");
-				NewPlayerTests.WaitForScene(game, "InitialDownloadScene");
+				game.WaitForScene("InitialDownloadScene");
 				playerId = game.Session.Server.PlayerIds()[0];
 				game.Session.Server.FinishTutorial(playerId, (int)TutorialFlag.EndComment);
 			}
@@ -31,7 +31,7 @@ public class LoginTests
 			{
 				game.WaitFor("プレイヤーID：" + playerId);
 				game.Do("tap GameStart");
-				NewPlayerTests.WaitForScene(game, "MypageScene");
+				game.WaitForScene("MypageScene");
 				var shown = game.WaitFor("label DayLabel: 通算[f8f06d]1[-]日目");
 				Assert.Contains("label LevelLabel: 1\n", shown);
 				Assert.Contains("label GradeLabel: 二等兵\n", shown);

@@ -22,7 +22,7 @@ public class NewPlayerTests
 			Assert.Empty(game.Session.Server.PlayerIds());
 
 			game.Do("tap NewGameButton");
-			WaitForScene(game, "InitialDownloadScene");
+			game.WaitForScene("InitialDownloadScene");
 			var players = game.Session.Server.PlayerIds();
 			Assert.Single(players);
 			// No tutorial step done yet, and the starter cards of the master data.
@@ -30,17 +30,6 @@ public class NewPlayerTests
 			Assert.Equal(new string('0', 29), player[0]);
 			Assert.Equal("3", player[2]);
 			Assert.DoesNotContain("error ", game.Do("show"));
-		}
-	}
-
-	internal static void WaitForScene(Game game, string scene, double seconds = 30)
-	{
-		var clock = Stopwatch.StartNew();
-		string scenes;
-		while (!(scenes = game.Do("scenes")).Contains("scene " + scene + "\n"))
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the scenes are:\n" + scenes + game.Do("show"));
-			game.Session.Run(0.2);
 		}
 	}
 }

@@ -21,7 +21,7 @@ public class TitleTests
 				game.Do("tap Button02");
 				game.WaitFor("button NewGameButton");
 				game.Do("tap NewGameButton");
-				NewPlayerTests.WaitForScene(game, "InitialDownloadScene");
+				game.WaitForScene("InitialDownloadScene");
 			}
 
 			using (var game = new Game(data: data))

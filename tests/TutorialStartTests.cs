@@ -23,7 +23,7 @@ public class TutorialStartTests
 			Assert.DoesNotContain("error ", shown);
 
 			game.Do("tap OKButton");
-			NewPlayerTests.WaitForScene(game, "KeyvisualTitleScene");
+			game.WaitForScene("KeyvisualTitleScene");
 			Assert.Equal("1" + new string('0', 28), Player(game)[0]);
 
 			game.Do("tap Keyvisual");
@@ -101,7 +101,7 @@ public class TutorialStartTests
 		game.Do("tap Button02");
 		game.WaitFor("button NewGameButton");
 		game.Do("tap NewGameButton");
-		NewPlayerTests.WaitForScene(game, "InitialDownloadScene");
+		game.WaitForScene("InitialDownloadScene");
 	}
 
 	static void StartPrologue(Game game)
@@ -109,7 +109,7 @@ public class TutorialStartTests
 		StartNewGame(game);
 		RunUntil(game, "button OKButton");
 		game.Do("tap OKButton");
-		NewPlayerTests.WaitForScene(game, "KeyvisualTitleScene");
+		game.WaitForScene("KeyvisualTitleScene");
 		game.Do("tap Keyvisual");
 		game.WaitFor("Placeholder line 1.");
 	}
