@@ -58,11 +58,10 @@ public class ItemPurchaseScene : MonoBehaviour {
         mShopScene = GameObject.Find("ShopScene").GetComponent<ShopScene>();
 
         ShopMenuBase.Open(mOnOpen);
-
-        BuildBanners();
     }
 
-    void BuildBanners()
+    // The scroll view finds its grid in its own Awake, so the banners are built after every Awake.
+    void Start()
     {
         var context = mShopScene.context;
 

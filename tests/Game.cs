@@ -29,8 +29,8 @@ public sealed class Game : IDisposable
 
 	// A new player whose tutorial is over, started again and logged in on the home screen: the
 	// first run makes the player and its saved data, the second logs in with them. The data is
-	// deleted with the game.
-	public static Game AtHome()
+	// deleted with the game. prepare, if given, may change the player on the server before the login.
+	public static Game AtHome(Action<GameServer.Server, string> prepare = null)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		using (var first = new Game(data: data))
@@ -43,6 +43,7 @@ public sealed class Game : IDisposable
 			first.Do("tap NewGameButton");
 			first.WaitForScene("InitialDownloadScene");
 			first.Session.Server.FinishTutorial(first.Session.Server.PlayerIds()[0], (int)TutorialFlag.EndComment);
+			if (prepare != null) prepare(first.Session.Server, first.Session.Server.PlayerIds()[0]);
 		}
 		var game = new Game(data: data) { ownData = true };
 		game.WaitFor("button GameStart");
@@ -78,6 +79,12 @@ public sealed class Game : IDisposable
 			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the scenes are:\n" + scenes + Do("show"));
 			Session.Run(0.2);
 		}
+	}
+
+	// Runs a test's own call in the game's domain, where the stand-ins are (the store's SetPaid).
+	public void InGame(CrossAppDomainDelegate call)
+	{
+		domain.DoCallBack(call);
 	}
 
 	public void Dispose()

@@ -121,16 +121,26 @@ namespace GameServer
 			return card;
 		}
 
-		/// <summary>AP at the time: full from RecoveryTime on, else one point less per interval (seconds) still to run, rounded up.</summary>
+		/// <summary>AP at the time: full (MaxAP, and ApOver above it) from RecoveryTime on, else one point less per interval (seconds) still to run, rounded up.</summary>
 		public int ApAt(DateTime now, int interval)
 		{
 			var remain = (int)Math.Floor((RecoveryTime - now).TotalSeconds);
 			if (remain < 1)
 			{
-				return MaxAP;
+				return MaxAP + ApOver;
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		// The shop (Shop.cs).
+		/// <summary>AP above MaxAP that stones gave; it counts while AP is full (from RecoveryTime on).</summary>
+		public int ApOver;
+
+		/// <summary>The birthday that the purchase of stones asks for (BirthdayRegistFlag 1 once registered).</summary>
+		public DateTime Birthday;
+
+		/// <summary>The stones bought for money, in the order given.</summary>
+		public readonly List<ChargeState> Charges = new List<ChargeState>();
 	}
 
 	/// <summary>
@@ -196,5 +206,15 @@ namespace GameServer
 	{
 		public TimeSpan Start;
 		public TimeSpan End;
+	}
+
+	/// <summary>A purchase of stones at the store, given by BuyChargesStone: its price in yen and when it was given.</summary>
+	[Serializable]
+	public class ChargeState
+	{
+		public string ProductId;
+		public string TransactionId;
+		public int Price;
+		public DateTime Date;
 	}
 }

@@ -103,6 +103,31 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The shop scene file's stone purchase entry is a button that buys stones.
+				if (name == "ShopScene")
+				{
+					var shop = root.GetComponent<ShopScene>();
+					EventDelegate.Add(((GameObject)FieldOf(shop, "stonePurchaseMenu").GetValue(shop)).AddComponent<UIButton>().onClick, shop.OnTapStonePurchase);
+				}
+				// The age confirmation scene file holds its dialogs' captions, messages and button names.
+				if (name == "AgeConfirmationScene")
+				{
+					var age = root.GetComponent<AgeConfirmationScene>();
+					FieldOf(age, "LastCaptionText").SetValue(age, "生年月日の確認");
+					FieldOf(age, "LastMessageText").SetValue(age, "この生年月日で登録しますか？");
+					FieldOf(age, "FraudCaptionText").SetValue(age, "入力エラー");
+					FieldOf(age, "FraudMessageText").SetValue(age, "正しい生年月日を入力してください。");
+					FieldOf(age, "YesButtonName").SetValue(age, "はい");
+					FieldOf(age, "NoButtonName").SetValue(age, "いいえ");
+				}
+				// The stamina recovery scene file's consumption dialog holds its text, a format of the
+				// stones held and those left.
+				if (name == "StaminaRecoveryScene")
+				{
+					var stamina = root.GetComponent<StaminaRecoveryScene>();
+					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
+					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
