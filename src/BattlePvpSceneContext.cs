@@ -271,6 +271,10 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 		// succeeded.
 		mBeginPvpBattleResponse = lazyBegin.Result;
 
+		// The player's own party id is taken from the server response, not from the constructor:
+		// a PvP party is the player's one, named by the player id as the rival's is.
+		mMyPartyId = mBeginPvpBattleResponse.player_battle_info.player_id;
+
 		mErrorCode = 0;	// エラーなし
 
 		using (AssetLoader assetLoader = new AssetLoader())

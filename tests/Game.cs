@@ -12,7 +12,7 @@ public sealed class Game : IDisposable
 {
 	readonly AppDomain domain;
 	readonly string data;
-	bool ownData;
+	internal bool ownData;
 	public readonly Host.Session Session;
 
 	// data: the saved data of an earlier run to start with (the caller deletes it); by default a

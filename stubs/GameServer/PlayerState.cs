@@ -88,6 +88,20 @@ namespace GameServer
 		/// <summary>The areas that GetUserAreaList has listed to the player; an open area not among them is new.</summary>
 		public readonly HashSet<int> KnownAreas = new HashSet<int>();
 
+		// PvP league play (Pvp.cs).
+		/// <summary>The PvP league (1 E to 5 A) and its ranking points; a league spans PvpLeaguePoints points from 1000 up.</summary>
+		public int PvpLeague = 1;
+		public int PvpPoint = 1000;
+		/// <summary>The season's wins (perfect: by the kill count), losses, enemies defeated and streaks; the totals of all seasons.</summary>
+		public int PvpPerfectWins, PvpWins, PvpLoses, PvpDefeats, PvpWinStreak, PvpBestWinStreak;
+		public int PvpTotalPerfectWins, PvpTotalWins, PvpTotalLoses, PvpTotalDefeats;
+		/// <summary>The league left at the last league change and how (1 down, 3 up), until the lobby is told; 0 for none.</summary>
+		public int PvpLeagueChange;
+		public int PvpPrevLeague;
+		/// <summary>The PvP battles fought, oldest first, and the one begun and not yet ended or retired (or null).</summary>
+		public readonly List<PvpHistoryState> PvpHistory = new List<PvpHistoryState>();
+		public PvpBattleState PvpBattle;
+
 		public bool IsTutorialFinished(int flag)
 		{
 			return flag >= 1 && flag <= TutorialStatus.Length && TutorialStatus[flag - 1] != '0';
@@ -196,5 +210,31 @@ namespace GameServer
 	{
 		public TimeSpan Start;
 		public TimeSpan End;
+	}
+
+	/// <summary>A PvP battle fought: the rival, the result (0 lost, 1 won) and the league it was fought in.</summary>
+	[Serializable]
+	public class PvpHistoryState
+	{
+		public string RivalId;
+		public int Status;
+		public DateTime Date;
+		public int League;
+	}
+
+	/// <summary>A PvP battle begun: the rival, the party levels, the items used and the player's places before it.</summary>
+	[Serializable]
+	public class PvpBattleState
+	{
+		public string RivalId;
+		public int PartyLevel;
+		public int RivalPartyLevel;
+		public DateTime Date;
+		public readonly SortedDictionary<int, int> UsedItems = new SortedDictionary<int, int>();
+		public bool UsedPvpItem;
+		public int PreGrade;
+		public int PreGradePoint;
+		public int PreRank;
+		public int PrePoint;
 	}
 }

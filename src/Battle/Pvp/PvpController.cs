@@ -19,8 +19,8 @@ namespace Battle.Pvp
     {
         public const int ACTION_COMMAND_MAX = 30;
 
-        private const string SAVE_DATA_KEY = "<save-data-key>";
-        private const string SAVE_DATA_SALT = "<save-data-salt>";
+        private const string SAVE_DATA_KEY = "pvpLocalSaveKey1";
+        private const string SAVE_DATA_SALT = "pvpLocalSaveSalt-made-up-32bytes";
 
         /// <summary>
         /// キャラクター状態
