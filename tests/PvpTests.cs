@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -28,12 +29,107 @@ public class PvpTests
 			var id = first.Session.Server.PlayerIds()[0];
 			first.Session.Server.FinishTutorial(id, (int)lastFlag);
 			first.Session.Server.UnlockPvp(id);
+			first.Session.Server.GiveCard(id, 101001102);
+			first.Session.Server.GiveCard(id, 101002201);
 		}
 		var game = new Game(data: data) { ownData = true };
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");
 		game.WaitForScene("MypageScene");
 		return game;
+	}
+
+	static string Lobby(Game game)
+	{
+		game.Do("tap OnTapLobby");
+		game.WaitForScene("LobbyPvpScene");
+		return game.WaitFor("label Caption1: 第1回 特務演習");
+	}
+
+	// Auto selection fills the team, then back and the leader dialog's OK save it.
+	static string SaveTeam(Game game)
+	{
+		game.Do("tap EditTeam");
+		game.WaitFor("button SelectTogether");
+		game.Do("tap AutoSelect");
+		game.WaitFor("button Best");
+		game.Do("tap Best");
+		game.WaitFor("label TotalCost: 33/100");
+		game.Do("tap Back");
+		game.WaitFor("button OK");
+		game.Do("tap OK");
+		game.WaitForScene("LobbyPvpScene");
+		return game.WaitFor("label Caption: Eリーグ");
+	}
+
+	// The lobby from the home screen: the season's title and the player's league (none before a
+	// team is saved) from GetPvpMypageData, and the record window's rows.
+	[Fact]
+	public void TheLobbyShowsTheSeasonTheLeagueAndTheRecord()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			var shown = Lobby(game);
+			Assert.Contains("label Caption2: リーグ戦開催中", shown);
+			Assert.Contains("label Caption: 未所属", shown);
+			Assert.Contains("label Rank: 未参加", shown);
+			game.Do("tap Record");
+			shown = game.WaitFor("label NodeCaption: 累計バトル回数");
+			Assert.Contains("label NodeLabel: 記録なし", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The team edit: auto selection chooses the members, a bad name gets the code's message, and
+	// the leader dialog saves the team with SetPvpPartyData; the server holds it, the lobby shows
+	// the league it entered, and the team edit shows it again from the player's data.
+	[Fact]
+	public void TheTeamIsChosenNamedAndSaved()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			game.Do("tap EditTeam");
+			game.WaitFor("button SelectTogether");
+			game.Do("tap EditName");
+			game.Do("type InputField 部隊!");
+			game.Do("tap OK");
+			game.WaitFor("label MessageLabel: 不正な文字が含まれています。");
+			game.Do("tap Button01");
+			game.Do("back");
+			game.Do("tap Back");
+			game.WaitFor("部隊メンバー不足");
+			game.Do("tap Button01");
+
+			var shown = SaveTeam(game);
+			Assert.Contains("label Rank: 1", shown);
+			Assert.Contains("label Point: 1000 pt", shown);
+			var party = game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]);
+			Assert.Equal("特務部隊", party[0]);
+			Assert.Equal("1", party[1]);
+			Assert.DoesNotContain("0", party.Skip(2).Take(5));
+
+			game.Do("tap EditTeam");
+			shown = game.WaitFor("label TotalCost: 33/100");
+			Assert.Contains("label TotalAttack: 660", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The history with no battle fought: GetPvpBattleHistory answers 100022 and the list stays empty.
+	[Fact]
+	public void TheHistoryWithoutBattlesIsEmpty()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			game.Do("tap History");
+			game.WaitForScene("CompetitionHistoryPvpScene");
+			game.Session.Run(1);
+			var shown = game.Do("show");
+			Assert.DoesNotContain("error ", shown);
+			Assert.DoesNotContain("LoginName", shown);
+		}
 	}
 
 	[Fact]

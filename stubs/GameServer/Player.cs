@@ -421,7 +421,7 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>The PvP party by position; 100008 while the player has never made one.</summary>
+		/// <summary>The PvP party by slot; 100008 while the player has never made one.</summary>
 		[Api("/pvp/get_pvp_party.php")]
 		Dictionary<string, object> GetPvpParty(ApiRequest request)
 		{
@@ -430,30 +430,10 @@ namespace GameServer
 			{
 				throw new ApiError(100008, "no PvP party");
 			}
-			var positions = new Dictionary<string, object>();
-			for (var position = 1; position <= player.PvpParty.Cards.Length; position++)
-			{
-				CardState card;
-				if (!player.Cards.TryGetValue(player.PvpParty.Cards[position - 1], out card))
-				{
-					continue;
-				}
-				positions[position.ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
-				{
-					{ "position_id", position },
-					{ "p_card_id", card.Id },
-					{ "card_id", card.MasterCardId },
-					{ "card_level", card.Level },
-					{ "card_max_level", card.MaxLevel },
-					{ "card_exp", card.Exp },
-					{ "card_special_skill", card.SkillLevel },
-					{ "leader", position == player.PvpParty.LeaderPosition ? 1 : 0 },
-				};
-			}
 			return new Dictionary<string, object>
 			{
 				{ "party_name", player.PvpParty.Name },
-				{ "party_info", positions },
+				{ "party_info", PvpPartyInfo(player) },
 			};
 		}
 

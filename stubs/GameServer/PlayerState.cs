@@ -194,15 +194,16 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// The PvP party: player card ids by position (1 to 5, 0 for an empty one), and the position
-	/// of the leader.
+	/// The PvP party: player card ids by slot (1 to 5, as SetPvpPartyData's p_card_id1 to 5; 0 for
+	/// an empty one), the position (1 to 5) each slot stands at, and the slot of the leader.
 	/// </summary>
 	[Serializable]
 	public class PvpPartyState
 	{
 		public string Name = string.Empty;
 		public readonly int[] Cards = new int[5];
-		public int LeaderPosition = 1;
+		public readonly int[] Positions = { 1, 2, 3, 4, 5 };
+		public int LeaderSlot = 1;
 	}
 
 	[Serializable]

@@ -80,12 +80,13 @@ namespace GameServer
 					var card = rival.AddCard(ToInt(cards[position]["mci_id"]), ToInt(status["mcs_maxlevel"]));
 					card.Level = 1 + i * 5;
 					rival.PvpParty.Cards[position] = card.Id;
+					rival.PvpParty.Positions[position] = position + 1;
 				}
 				Players.Add(rival.PlayerId, rival);
 			}
 		}
 
-		/// <summary>The party by position, in the form of every PvP reply: position_id, the card and its leader flag.</summary>
+		/// <summary>The party by slot, in the form of every PvP reply: position_id, the card and its leader flag.</summary>
 		Dictionary<string, object> PvpPartyInfo(PlayerState player)
 		{
 			var positions = new Dictionary<string, object>();
@@ -93,23 +94,23 @@ namespace GameServer
 			{
 				return positions;
 			}
-			for (var position = 1; position <= player.PvpParty.Cards.Length; position++)
+			for (var slot = 1; slot <= player.PvpParty.Cards.Length; slot++)
 			{
 				CardState card;
-				if (!player.Cards.TryGetValue(player.PvpParty.Cards[position - 1], out card))
+				if (!player.Cards.TryGetValue(player.PvpParty.Cards[slot - 1], out card))
 				{
 					continue;
 				}
-				positions[position.ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				positions[slot.ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
 				{
-					{ "position_id", position },
+					{ "position_id", player.PvpParty.Positions[slot - 1] },
 					{ "p_card_id", card.Id },
 					{ "card_id", card.MasterCardId },
 					{ "card_level", card.Level },
 					{ "card_max_level", card.MaxLevel },
 					{ "card_exp", card.Exp },
 					{ "card_special_skill", card.SkillLevel },
-					{ "leader", position == player.PvpParty.LeaderPosition ? 1 : 0 },
+					{ "leader", slot == player.PvpParty.LeaderSlot ? 1 : 0 },
 				};
 			}
 			return positions;
@@ -275,47 +276,62 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Checks a party name: 1 to 10 characters, none of them a control character or a space
-		/// (else 100010); the name as it will be kept.
+		/// Checks a party name, less the spaces around it: none is 100007, one of more than 12
+		/// characters 90505, one with a character other than letters, digits and spaces (as a
+		/// player name) 90101. Replies the name as it will be kept.
 		/// </summary>
 		[Api("/pvp/resist_pvp_party_name.php")]
 		Dictionary<string, object> ResistPvpPartyName(ApiRequest request)
 		{
 			var name = (request.String("party_name") ?? string.Empty).Trim();
-			if (name.Length == 0 || name.Length > 10 || name.Any(c => char.IsControl(c) || char.IsWhiteSpace(c)))
+			if (name.Length == 0)
 			{
-				throw new ApiError(100010, "bad party name");
+				throw new ApiError(100007, "no party name");
+			}
+			if (name.Length > 12)
+			{
+				throw new ApiError(90505, "party name too long");
+			}
+			if (!name.All(IsNameCharacter))
+			{
+				throw new ApiError(90101, "party name has a forbidden character");
 			}
 			return new Dictionary<string, object> { { "new_party_name", name } };
 		}
 
+		/// <summary>For tests: gives the player a new card of the master card id.</summary>
+		public void GiveCard(string playerId, int masterCardId)
+		{
+			lock (Lock)
+			{
+				Players[playerId].AddCard(masterCardId, ToInt(MasterRow("MstCardStatus", "mcs_id", masterCardId)["mcs_maxlevel"]));
+				SaveState();
+			}
+		}
+
 		/// <summary>
-		/// Saves the PvP party: five of the player's cards (0 for an empty place) at positions 1 to
-		/// 5, the leader the position given. Saving enters the player in the season.
+		/// Saves the PvP party: five of the player's cards (p_card_id1 to 5, 0 for an empty slot),
+		/// each at its position (position_id1 to 5, each of 1 to 5 once), and the slot of the
+		/// leader. Saving enters the player in the season.
 		/// </summary>
 		[Api("/pvp/set_pvp_party_data.php")]
 		Dictionary<string, object> SetPvpPartyData(ApiRequest request)
 		{
 			var player = request.Player;
-			var party = new PvpPartyState { Name = request.String("party_name") ?? string.Empty };
-			for (var i = 1; i <= 5; i++)
+			var party = new PvpPartyState { Name = request.String("party_name") ?? string.Empty, LeaderSlot = request.Int("leader") };
+			for (var slot = 1; slot <= 5; slot++)
 			{
-				var cardId = request.Int("p_card_id" + i);
-				var position = request.Int("position_id" + i);
-				if (cardId == 0)
+				party.Cards[slot - 1] = request.Int("p_card_id" + slot);
+				party.Positions[slot - 1] = request.Int("position_id" + slot);
+				if (party.Cards[slot - 1] != 0 && !player.Cards.ContainsKey(party.Cards[slot - 1]))
 				{
-					continue;
+					throw new ApiError(100009, "not the player's card");
 				}
-				if (!player.Cards.ContainsKey(cardId) || position < 1 || position > 5 || party.Cards[position - 1] != 0)
-				{
-					throw new ApiError(100009, "bad PvP party member");
-				}
-				party.Cards[position - 1] = cardId;
 			}
-			party.LeaderPosition = request.Int("leader");
-			if (party.LeaderPosition < 1 || party.LeaderPosition > 5 || party.Cards[party.LeaderPosition - 1] == 0)
+			if (party.Positions.Distinct().Count() != 5 || party.Positions.Any(position => position < 1 || position > 5)
+				|| party.LeaderSlot < 1 || party.LeaderSlot > 5 || party.Cards[party.LeaderSlot - 1] == 0)
 			{
-				throw new ApiError(100009, "no PvP party leader");
+				throw new ApiError(100009, "bad PvP party");
 			}
 			player.PvpParty = party;
 			return new Dictionary<string, object>();
@@ -590,7 +606,7 @@ namespace GameServer
 					continue;
 				}
 				CardState leader;
-				rival.Cards.TryGetValue(rival.PvpParty.Cards[rival.PvpParty.LeaderPosition - 1], out leader);
+				rival.Cards.TryGetValue(rival.PvpParty.Cards[rival.PvpParty.LeaderSlot - 1], out leader);
 				list[(++index).ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
 				{
 					{ "player_id", ToInt(rival.PlayerId) },
@@ -634,14 +650,14 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>For tests: the player's PvP party (name, leader position, then player card ids by position), league, ranking points and battles fought.</summary>
+		/// <summary>For tests: the player's PvP party (name, leader slot, then player card ids by slot), league, ranking points and battles fought.</summary>
 		public string[] PvpSummary(string playerId)
 		{
 			lock (Lock)
 			{
 				var player = Players[playerId];
 				var party = player.PvpParty == null ? new string[0]
-					: new[] { player.PvpParty.Name, player.PvpParty.LeaderPosition.ToString(CultureInfo.InvariantCulture) }.Concat(player.PvpParty.Cards.Select(id => id.ToString(CultureInfo.InvariantCulture)));
+					: new[] { player.PvpParty.Name, player.PvpParty.LeaderSlot.ToString(CultureInfo.InvariantCulture) }.Concat(player.PvpParty.Cards.Select(id => id.ToString(CultureInfo.InvariantCulture)));
 				return party.Concat(new[] { "league " + player.PvpLeague, "point " + player.PvpPoint, "battles " + player.PvpHistory.Count }).ToArray();
 			}
 		}

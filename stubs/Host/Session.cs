@@ -103,12 +103,73 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The PvP lobby's scene file holds the record window's row (its caption and label under
+				// the row) and, hidden, the window, the league change panel (with its close button)
+				// and the tutorial's entry notice.
+				if (name == "LobbyPvpScene")
+				{
+					var lobby = root.GetComponent<LobbyPvpScene>();
+					var record = FieldOf(lobby, "RecordWindow").GetValue(lobby);
+					var node = (Transform)FieldOf(record, "NodeRoot").GetValue(record);
+					((UILabel)FieldOf(record, "NodeCaption").GetValue(record)).transform.parent = node;
+					((UILabel)FieldOf(record, "NodeLabel").GetValue(record)).transform.parent = node;
+					((Transform)FieldOf(record, "Root").GetValue(record)).gameObject.SetActive(false);
+					var panel = (Animator)FieldOf(lobby, "RankChangeEffectAnimator").GetValue(lobby);
+					Scenes.AddFilledChild<UIButton>(panel, "RankChangeClose");
+					panel.gameObject.SetActive(false);
+					var tutorial = FieldOf(lobby, "Tutorial").GetValue(lobby);
+					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
+				}
+				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
+				// holds the five members' icons.
+				if (name == "PartyEditPvpScene")
+				{
+					var edit = root.GetComponent<PartyEditPvpScene>();
+					var dialogs = FieldOf(edit, "Dialogs").GetValue(edit);
+					foreach (var field in dialogs.GetType().GetFields()) ((Component)field.GetValue(dialogs)).gameObject.SetActive(false);
+					var leader = (SelectPartyLeaderDialog)dialogs.GetType().GetField("SelectLeader").GetValue(dialogs);
+					leader.Members = new PlayerCardIcon[5];
+					for (int i = 0; i < 5; i++)
+					{
+						leader.Members[i] = Scenes.AddFilledChild<PlayerCardIcon>(leader, "Member" + i);
+						leader.Members[i].CardIcon = CardIcon(leader.Members[i]);
+					}
+					var members = FieldOf(edit, "Members").GetValue(edit);
+					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
+					column.Icon.CardIcon = CardIcon(column.Icon);
+				}
+				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
+				if (name == "PartyBandSelectPvpScene")
+				{
+					var band = root.GetComponent<PartyBandSelectPvpScene>();
+					band.MemberCards = new PlayerCardIcon[5];
+					band.LeaderMarkPositions = new Transform[5];
+					for (int i = 0; i < 5; i++)
+					{
+						band.MemberCards[i] = Scenes.AddFilledChild<PlayerCardIcon>(band, "Member" + i);
+						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
+					}
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
 				boot.appInfo.S3Server = storageServer;
 			};
 			Application.LoadLevel("BootScene");
+		}
+
+		// A card icon's picture and sprites, which a prefab file holds deeper than scene filling goes.
+		static CharacterCardIcon CardIcon(Component owner)
+		{
+			var icon = new GameObject("CardIcon").AddComponent<CharacterCardIcon>();
+			icon.transform.parent = owner.transform;
+			foreach (var field in typeof(CharacterCardIcon).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			{
+				var part = new GameObject(field.Name);
+				part.transform.parent = icon.transform;
+				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
+			}
+			return icon;
 		}
 
 		// A field that a scene file sets and the code keeps private.

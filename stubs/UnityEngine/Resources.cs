@@ -72,10 +72,11 @@ namespace UnityEngine
 			return (T)StandIn.Assets.Blank(typeof(T), name);
 		}
 
-		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds nothing.
+		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds a blank
+		// prefab, which an untyped load gets (as a texture it is none).
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[0];
+			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(GameObject), name) };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
 
