@@ -155,6 +155,10 @@ namespace GameServer
 
 		/// <summary>The stones bought for money, in the order given.</summary>
 		public readonly List<ChargeState> Charges = new List<ChargeState>();
+
+		// The rankings (Ranking.cs).
+		/// <summary>The player's points by ranking id (Server.Rankings); a player with points in a ranking is its entrant.</summary>
+		public readonly SortedDictionary<int, int> RankingPoints = new SortedDictionary<int, int>();
 	}
 
 	/// <summary>

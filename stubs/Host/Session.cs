@@ -175,6 +175,29 @@ namespace Host
 						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
 					}
 				}
+				// The ranking scenes' row prefabs hold a card icon with its picture and sprites.
+				if (name == "RankingScene")
+				{
+					var list = root.GetComponentInChildren<RankingListView>(true);
+					var column = ((GameObject)FieldOf(list, "ColumnPrefab").GetValue(list)).GetComponent<RankingListColumn>();
+					FieldOf(column, "icon").SetValue(column, CardIcon(column));
+				}
+				// The PvP ranking's league selector holds the centre button and its button prefab holds
+				// one: a collider as wide as the selector's NormalSpace with its button, sprite and
+				// league column, under a holder that also holds the league's name.
+				if (name == "RankingPvpScene")
+				{
+					var list = root.GetComponentInChildren<RankingPvpListView>(true);
+					var column = ((GameObject)FieldOf(list, "ColumnPrefab").GetValue(list)).GetComponent<RankingPvpListColumn>();
+					FieldOf(column, "icon").SetValue(column, CardIcon(column));
+					var leagues = root.GetComponentInChildren<RankingLeagueScrollView>(true);
+					var center = (BoxCollider)FieldOf(leagues, "CenterButton").GetValue(leagues);
+					center.transform.parent = Scenes.AddFilledChild<Transform>(leagues, "League");
+					LeagueButton(center, leagues);
+					var button = new GameObject("LeagueButton").AddComponent<BoxCollider>();
+					button.transform.parent = ((GameObject)FieldOf(leagues, "ButtonPrefab").GetValue(leagues)).transform;
+					LeagueButton(button, leagues);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -195,6 +218,16 @@ namespace Host
 				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
 			}
 			return icon;
+		}
+
+		// A league button of the PvP ranking's selector, beside the label of its league.
+		static void LeagueButton(BoxCollider button, RankingLeagueScrollView leagues)
+		{
+			button.size = new Vector3((int)FieldOf(leagues, "NormalSpace").GetValue(leagues), 60, 0);
+			button.gameObject.AddComponent<UIButton>();
+			button.gameObject.AddComponent<UISprite>();
+			FieldOf(button.gameObject.AddComponent<RankingLeagueColumn>(), "ScrollView").SetValue(button.GetComponent<RankingLeagueColumn>(), leagues);
+			new GameObject("LeagueName").AddComponent<UILabel>().transform.parent = button.transform.parent;
 		}
 
 		// A field that a scene file sets and the code keeps private.
