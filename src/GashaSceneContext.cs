@@ -27,6 +27,20 @@ public class GashaSceneContext : ISceneContext
 	public IEnumerator PreLoad()
 	{
 		WebAPI.Gen.GetGashaList gacha = new WebAPI.Gen.GetGashaList();
+		gacha.ToObservable().Subscribe(delegate (WebAPI.Gen.GetGashaList.GetGashaListResponse res)
+		{
+			if (res.gasha_list != null)
+			{
+				// Entries are sorted by DisplayOrder, ascending, so the order of the response
+				// dictionary does not matter. A response with a null list leaves the previous
+				// list unchanged.
+				this.GashaList = UniLinq.Enumerable.ToList<Gasha.GashaData>(
+					UniLinq.Enumerable.OrderBy<Gasha.GashaData, int>(
+						UniLinq.Enumerable.Select<KeyValuePair<string, WebAPI.Gen.GetGashaList.GetGashaListResponse.GashaList>, Gasha.GashaData>(
+							res.gasha_list, (KeyValuePair<string, WebAPI.Gen.GetGashaList.GetGashaListResponse.GashaList> x) => Gasha.GashaData.FromAPIResponse(x.Key, x.Value)),
+						(Gasha.GashaData x) => x.DisplayOrder));
+			}
+		}, ex => { });
 
 		// 利用可能な期間ボックスを未取得の場合は取得が必要
 		// APIがエラーを返した場合は、次回シーン遷移時に再度取得する
@@ -44,18 +58,11 @@ public class GashaSceneContext : ISceneContext
 			{
 				yield return null;
 			}
-			if (gacha.error != null)
+			// With no list at all the screen has nothing to show, so the error ends the load.
+			if (gacha.error != null && this.GashaList == null)
 			{
 				throw gacha.error;
 			}
-
-			// Entries are sorted by DisplayOrder, ascending, so the order of the response
-			// dictionary does not matter.
-			this.GashaList = UniLinq.Enumerable.ToList<Gasha.GashaData>(
-				UniLinq.Enumerable.OrderBy<Gasha.GashaData, int>(
-					UniLinq.Enumerable.Select<KeyValuePair<string, WebAPI.Gen.GetGashaList.GetGashaListResponse.GashaList>, Gasha.GashaData>(
-						gacha.result.gasha_list, (KeyValuePair<string, WebAPI.Gen.GetGashaList.GetGashaListResponse.GashaList> x) => Gasha.GashaData.FromAPIResponse(x.Key, x.Value)),
-					(Gasha.GashaData x) => x.DisplayOrder));
 		}
 
 		// リセットする期間BOXが複数ある場合は、リセットキーに複数指定しておく
@@ -69,16 +76,19 @@ public class GashaSceneContext : ISceneContext
 				// has no buttons.
 				string first = UniLinq.Enumerable.First<Gasha.GashaButtonData>(item.Buttons).GashaID;
 				reset = new WebAPI.Gen.ResetBoxGasha(int.Parse(first));
+				reset.ToObservable().Subscribe(delegate (WebAPI.Gen.ResetBoxGasha.ResetBoxGashaResponse res)
+				{
+					if (res != null)
+					{
+						// A key is added only for a successful reset, so failed resets add nothing
+						// and resetKeys follows the list order.
+						this.resetKeys.Add(res.reset_key);
+					}
+				}, ex => { });
 				reset.Call();
 				while (!reset.isDone)
 				{
 					yield return null;
-				}
-				if (reset.error == null)
-				{
-					// A key is added only for a successful reset, so failed resets add nothing
-					// and resetKeys follows the list order.
-					this.resetKeys.Add(reset.result.reset_key);
 				}
 			}
 		}
@@ -107,15 +117,19 @@ public class GashaSceneContext : ISceneContext
 		}
 
 		this.assets.Load();
-		while (!this.assets.isDone)
+		// Errors are checked only after the progress reaches 1.
+		while (this.assets.progress < 1f)
 		{
-			yield return null;
+			yield return this.yieldWaitForEndOfFrame;
 		}
 		if (this.assets.error != null)
 		{
 			// On error the scene still opens, without the images that did not arrive.
 			Debug.LogError("Download Failed!");
+			yield break;
 		}
 		yield break;
 	}
+
+	private readonly WaitForEndOfFrame yieldWaitForEndOfFrame = new WaitForEndOfFrame();
 }

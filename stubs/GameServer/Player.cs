@@ -199,10 +199,10 @@ namespace GameServer
 			var cards = player.Cards.Keys.ToArray();
 			for (var id = 1; id <= PartyCount; id++)
 			{
-				player.Parties.Add(id, new PartyState { Id = id, Name = "パーティ" + id, Selected = id == 1 });
+				// Every party has a leader (the editor keeps one in each); the first party the first five cards.
+				player.Parties.Add(id, new PartyState { Id = id, Name = "パーティ" + id, Selected = id == 1, Leader = cards.Length > 0 ? cards[0] : 0 });
 			}
 			var first = player.Parties[1];
-			first.Leader = cards.Length > 0 ? cards[0] : 0;
 			first.Member1 = cards.Length > 1 ? cards[1] : 0;
 			first.Member2 = cards.Length > 2 ? cards[2] : 0;
 			first.Member3 = cards.Length > 3 ? cards[3] : 0;

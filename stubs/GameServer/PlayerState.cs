@@ -131,6 +131,9 @@ namespace GameServer
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
+		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
 	}
 
 	/// <summary>

@@ -72,10 +72,11 @@ namespace UnityEngine
 			return (T)StandIn.Assets.Blank(typeof(T), name);
 		}
 
-		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds nothing.
+		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds blank art
+		// and sound: a sound clip and, last (what an untyped load keeps), a texture.
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[0];
+			if (data == null || data.Length == 0) return new Object[] { new AudioClip { name = name }, new Texture2D { name = name } };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
 
