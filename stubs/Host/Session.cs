@@ -103,6 +103,12 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The party editor's name dialog holds its text field as a child; the dialog's OK button
+				// hands that field to OnTapEditNameOK.
+				if (name == "PartyEditScene")
+				{
+					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
