@@ -91,7 +91,7 @@ public class GashaMovieSceneContext : ISceneContext
                                 - MasterData.Get<Data.Gen.MstCardInfo>(x.card_id.ToString()).mci_rarity);
             if (diffRarity != 0) return diffRarity;
 
-            int diffNew = y.new_flg - x.new_flg;  // new_flg: 1: NEW 2:既存
+            int diffNew = x.new_flg - y.new_flg;  // new_flg: 1: NEW 2:既存
             if (diffNew != 0) return diffNew;
 
             return x.serial_no - y.serial_no;

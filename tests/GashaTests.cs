@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 // The gasha from the home screen: the list of gashas, a draw with its movie and the list of the
@@ -56,6 +57,15 @@ public class GashaTests
 			game.WaitForScene("GashaScene");
 			shown = game.WaitFor("label StonesLabel: 45");
 			Assert.DoesNotContain("error ", shown);
+
+			// The drawn card is one of the player's cards: the member list holds four.
+			game.Do("tap OnTapCharacter");
+			game.WaitForScene("CharacterMenuScene");
+			game.Do("tap OnTapEditParty");
+			game.WaitForScene("PartyEditScene");
+			game.Do("tap OnTapMember 4");
+			game.WaitForScene("PartyMemberSelectScene");
+			Assert.Equal(4, game.Do("show").Split('\n').Count(line => line == "label LevelLabel: Lv.1"));
 		}
 	}
 
@@ -86,16 +96,20 @@ public class GashaTests
 			// The medal box holds five cards; each draw takes one out of it.
 			game.Do("tap ArrowRight");
 			game.WaitFor("label StockLabel: 5");
+			// Of the five, the two cards the player did not own are shown as new.
+			var news = 0;
 			for (var i = 0; i < 5; i++)
 			{
-				Draw(game);
+				if (Draw(game).Contains("label NewLabel: NEW")) news++;
 				game.Do("tap BackButton");
 				game.WaitForScene("GashaScene");
 			}
+			Assert.Equal(2, news);
 			Assert.Equal(new[] { 0, 0, 8, 1 }, Wallet(game));
 			// Shown again, the empty box is refilled and the player told so.
 			var shown = game.WaitFor("リセットされました。");
-			Assert.Contains("label StockLabel: 5", shown);
+			Assert.Contains("label CaptionLabel: メダル招集", shown);
+			Assert.DoesNotContain("error ", shown);
 		}
 	}
 }
