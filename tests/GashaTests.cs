@@ -84,6 +84,26 @@ public class GashaTests
 	}
 
 	[Fact]
+	public void ElevenDrawIntoAFullCardBoxGoesToThePresentBox()
+	{
+		using (var game = AtGasha(100, 0))
+		{
+			game.Session.Server.SetCardCapacity(game.Session.Server.PlayerIds()[0], 5);
+			game.WaitFor("label CostLabel: ×50");
+			game.Do("tap GashaButton_102.Texture");
+			Assert.Contains("※キャラクターBOX所持上限を超えた場合、", game.WaitFor("button Button02"));
+			game.Do("tap Button02");
+			game.WaitForScene("GashaMovieScene");
+			game.WaitFor("label NameLabel");
+			game.Do("tap OnTapSkip");
+			game.WaitForScene("GashaGetCardListScene");
+			Assert.Equal(11, game.Do("show").Split('\n').Count(line => line == "label LevelLabel: Lv.1"));
+			// Two cards fill the box; the other nine wait in the present box beside the login bonus.
+			Assert.Equal(new[] { 50, 0, 5, 10 }, Wallet(game));
+		}
+	}
+
+	[Fact]
 	public void PrizeListAndTheBoxGashaRefill()
 	{
 		using (var game = AtGasha(0, 500))

@@ -258,6 +258,16 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>For tests: sets how many cards the player's card box holds.</summary>
+		public void SetCardCapacity(string playerId, int capacity)
+		{
+			lock (Lock)
+			{
+				Players[playerId].CardCapacity = capacity;
+				SaveState();
+			}
+		}
+
 		/// <summary>For tests: the player's stones, medals, card count and present count.</summary>
 		public int[] Wallet(string playerId)
 		{

@@ -292,7 +292,9 @@ namespace Host
 				RunFrame();
 				return "ok\n";
 			}
-			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
+			// OBJECT.NAME: the button named NAME inside the object named OBJECT.
+			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (objectName == null || go.transform.parent != null && go.transform.parent.name == objectName)
+				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
