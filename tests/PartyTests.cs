@@ -79,6 +79,15 @@ public class PartyTests
 			game.Do("tap \"Card 0002.OnClick\"");
 			game.WaitFor("label TotalCostLabel: 18/30");
 			Assert.Equal(string.Join(",", slots[0], slots[1], "0", "0", slots[2]), Party(game, 1)[2]);
+
+			// A member chosen for the leader's slot changes places with the leader.
+			game.Do("tap OnTapMember 0");
+			game.WaitForScene("PartyMemberSelectScene");
+			game.Do("tap \"Card 0001.OnClick\"");
+			game.WaitForScene("PartyEditScene");
+			var after = Party(game, 1)[2].Split(',');
+			Assert.NotEqual(slots[0], after[0]);
+			Assert.Equal(slots[0], after[System.Array.IndexOf(new[] { slots[0], slots[1], "0", "0", slots[2] }, after[0])]);
 			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}
