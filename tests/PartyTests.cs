@@ -37,6 +37,14 @@ public class PartyTests
 			Assert.Contains("部隊名が入力されていません。", game.Do("show"));
 			game.Do("tap Button01");
 
+			// Twelve full-width letters are too wide for the server.
+			game.Do("tap OnTapEditName");
+			game.Do("type NameInput 第一部隊第一部隊第一部隊");
+			game.Do("tap OnTapEditNameOK NameInput");
+			game.WaitFor("20文字以内で入力してください。");
+			game.Do("tap Button01");
+			Assert.Equal("パーティ1", Party(game, 1)[0]);
+
 			// A name longer than 12 is cut to 12 before it is sent.
 			game.Do("tap OnTapEditName");
 			game.Do("type NameInput \"Alpha Team Sixteen\"");

@@ -7,8 +7,16 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		/// <summary>The longest party name the server takes (SetPartyName's 90505).</summary>
+		/// <summary>
+		/// The longest party name the server takes (SetPartyName's 90505), in half-width letters: a
+		/// full-width letter counts two.
+		/// </summary>
 		public int PartyNameLimit = 20;
+
+		static int NameWidth(string name)
+		{
+			return name.Sum(c => c < 0x100 || (c >= 0xFF61 && c <= 0xFF9F) ? 1 : 2);
+		}
 
 		static PartyState PartyOf(PlayerState player, int partyId)
 		{
@@ -56,7 +64,7 @@ namespace GameServer
 			return new Dictionary<string, object>();
 		}
 
-		/// <summary>Renames a party: an empty name is 90102, one longer than PartyNameLimit 90505.</summary>
+		/// <summary>Renames a party: an empty name is 90102, one wider than PartyNameLimit 90505.</summary>
 		[Api("/card/set_party_name.php")]
 		Dictionary<string, object> SetPartyName(ApiRequest request)
 		{
@@ -66,7 +74,7 @@ namespace GameServer
 			{
 				throw new ApiError(90102, "empty party name");
 			}
-			if (name.Length > PartyNameLimit)
+			if (NameWidth(name) > PartyNameLimit)
 			{
 				throw new ApiError(90505, "party name too long");
 			}
