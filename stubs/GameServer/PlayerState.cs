@@ -156,6 +156,9 @@ namespace GameServer
 		/// <summary>The stones bought for money, in the order given.</summary>
 		public readonly List<ChargeState> Charges = new List<ChargeState>();
 
+		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
+		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
+
 		// The rankings (Ranking.cs).
 		/// <summary>The player's points by ranking id (Server.Rankings); a player with points in a ranking is its entrant.</summary>
 		public readonly SortedDictionary<int, int> RankingPoints = new SortedDictionary<int, int>();

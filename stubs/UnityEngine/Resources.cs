@@ -72,11 +72,12 @@ namespace UnityEngine
 			return (T)StandIn.Assets.Blank(typeof(T), name);
 		}
 
-		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds a blank
-		// prefab, which an untyped load gets (as a texture it is none).
+		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds blank art
+		// and sound and a blank prefab: a sound clip, a prefab and, last (what an untyped load
+		// keeps), a texture.
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(GameObject), name) };
+			if (data == null || data.Length == 0) return new Object[] { new AudioClip { name = name }, StandIn.Assets.Blank(typeof(GameObject), name), new Texture2D { name = name } };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
 
