@@ -239,20 +239,33 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>For tests: a new player of the name, whose party (the selected one, its leader first) and PvP party hold the rarity 1 cards of MstCardInfo.</summary>
-		public string AddPlayer(string name)
+		/// <summary>
+		/// For tests: count new players, name1 to nameN, each with a party (the selected one, its
+		/// leader first) and a PvP party of the rarity 1 cards of MstCardInfo; the first has point
+		/// points in the ranking (none for ranking 0), each next one a point fewer.
+		/// </summary>
+		public string[] AddPlayers(string name, int count, int rankingId, int point)
 		{
 			lock (Lock)
 			{
-				var player = new PlayerState { PlayerId = (++lastPlayerId).ToString(CultureInfo.InvariantCulture), Name = name, LastLoginDate = Now().Date };
-				var cards = Master("MstCardInfo").Where(row => ToInt(row["mci_rarity"]) == 1).Take(5)
-					.Select(row => player.AddCard(ToInt(row["mci_id"]), ToInt(MasterRow("MstCardStatus", "mcs_id", row["mci_id"])["mcs_maxlevel"])).Id).ToList();
-				player.Parties.Add(1, new PartyState { Id = 1, Name = "パーティ1", Selected = true, Leader = cards[0] });
-				player.PvpParty = new PvpPartyState { Name = name + "隊" };
-				cards.CopyTo(player.PvpParty.Cards, 0);
-				Players.Add(player.PlayerId, player);
+				var ids = new string[count];
+				for (var i = 0; i < count; i++)
+				{
+					var player = new PlayerState { PlayerId = (++lastPlayerId).ToString(CultureInfo.InvariantCulture), Name = name + (i + 1), LastLoginDate = Now().Date };
+					var cards = Master("MstCardInfo").Where(row => ToInt(row["mci_rarity"]) == 1).Take(5)
+						.Select(row => player.AddCard(ToInt(row["mci_id"]), ToInt(MasterRow("MstCardStatus", "mcs_id", row["mci_id"])["mcs_maxlevel"])).Id).ToList();
+					player.Parties.Add(1, new PartyState { Id = 1, Name = "パーティ1", Selected = true, Leader = cards[0] });
+					player.PvpParty = new PvpPartyState { Name = player.Name + "隊" };
+					cards.CopyTo(player.PvpParty.Cards, 0);
+					if (rankingId != 0)
+					{
+						player.RankingPoints[rankingId] = point - i;
+					}
+					Players.Add(player.PlayerId, player);
+					ids[i] = player.PlayerId;
+				}
 				SaveState();
-				return player.PlayerId;
+				return ids;
 			}
 		}
 

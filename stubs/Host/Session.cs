@@ -175,6 +175,14 @@ namespace Host
 						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
 					}
 				}
+				// The quest scene file's ranking button is a button holding QuestRankingButton.
+				if (name == "QuestScene")
+				{
+					var events = root.GetComponentInChildren<QuestEventButton>(true);
+					var ranking = (GameObject)FieldOf(events, "RankingButton").GetValue(events);
+					ranking.AddComponent<UIButton>();
+					ranking.AddComponent<QuestRankingButton>();
+				}
 				// The ranking scenes' row prefabs hold a card icon with its picture and sprites.
 				if (name == "RankingScene")
 				{
