@@ -100,6 +100,10 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The ranking button is a button of its own.
+					var rankingButton = (GameObject)FieldOf(root.GetComponentInChildren<QuestEventButton>(true), "RankingButton").GetValue(root.GetComponentInChildren<QuestEventButton>(true));
+					rankingButton.AddComponent<UIButton>();
+					rankingButton.AddComponent<QuestRankingButton>();
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
@@ -174,14 +178,6 @@ namespace Host
 						band.MemberCards[i] = Scenes.AddFilledChild<PlayerCardIcon>(band, "Member" + i);
 						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
 					}
-				}
-				// The quest scene file's ranking button is a button holding QuestRankingButton.
-				if (name == "QuestScene")
-				{
-					var events = root.GetComponentInChildren<QuestEventButton>(true);
-					var ranking = (GameObject)FieldOf(events, "RankingButton").GetValue(events);
-					ranking.AddComponent<UIButton>();
-					ranking.AddComponent<QuestRankingButton>();
 				}
 				// The ranking scenes' row prefabs hold a card icon with its picture and sprites.
 				if (name == "RankingScene")
