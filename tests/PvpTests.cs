@@ -2,17 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
-using Xunit.Abstractions;
 
 public class PvpTests
 {
-	readonly ITestOutputHelper output;
-
-	public PvpTests(ITestOutputHelper output)
-	{
-		this.output = output;
-	}
-
 	// A player on the home screen with PvP unlocked and the tutorial steps up to lastFlag done.
 	static Game AtHome(TutorialFlag lastFlag)
 	{
@@ -129,25 +121,6 @@ public class PvpTests
 			var shown = game.Do("show");
 			Assert.DoesNotContain("error ", shown);
 			Assert.DoesNotContain("LoginName", shown);
-		}
-	}
-
-	[Fact]
-	public void Explore()
-	{
-		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
-		{
-			game.Do("tap OnTapLobby");
-			game.Session.Run(5);
-			output.WriteLine(game.Do("scenes"));
-			output.WriteLine(game.Do("show"));
-			foreach (var cmd in (Environment.GetEnvironmentVariable("PVP_CMDS") ?? "").Split(';'))
-			{
-				if (cmd == "") continue;
-				output.WriteLine("> " + cmd);
-				if (cmd.StartsWith("run ")) { game.Session.Run(double.Parse(cmd.Substring(4))); continue; }
-				output.WriteLine(game.Do(cmd));
-			}
 		}
 	}
 }

@@ -150,6 +150,29 @@ namespace Host
 						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
 					}
 				}
+				// The rival selection's scene file holds the party's five members (an icon and a
+				// leader mark each), the rival banner's card icon and, hidden, its dialogs.
+				if (name == "OpponentSelectionPvpScene")
+				{
+					var selection = root.GetComponent<OpponentSelectionPvpScene>();
+					var field = FieldOf(selection, "Members");
+					var members = Array.CreateInstance(field.FieldType.GetElementType(), 5);
+					for (int i = 0; i < 5; i++)
+					{
+						var member = Activator.CreateInstance(field.FieldType.GetElementType());
+						var icon = Scenes.AddFilledChild<PlayerCardIcon>(selection, "Member" + i);
+						icon.CardIcon = CardIcon(icon);
+						member.GetType().GetField("Icon").SetValue(member, icon);
+						member.GetType().GetField("LeaderMark").SetValue(member, Scenes.AddFilledChild<Transform>(icon, "LeaderMark"));
+						members.SetValue(member, i);
+					}
+					field.SetValue(selection, members);
+					var rivals = FieldOf(selection, "Rivals").GetValue(selection);
+					var banner = (OpponentSelectionBanner)rivals.GetType().GetField("BannerPrefab").GetValue(rivals);
+					banner.Icon.CardIcon = CardIcon(banner.Icon);
+					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
+					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
