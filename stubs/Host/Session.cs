@@ -151,7 +151,8 @@ namespace Host
 					}
 				}
 				// The rival selection's scene file holds the party's five members (an icon and a
-				// leader mark each), the rival banner's card icon and, hidden, its dialogs.
+				// leader mark each), the rival banner's card icon, the rivals' own grid and, hidden, its
+				// dialogs.
 				if (name == "OpponentSelectionPvpScene")
 				{
 					var selection = root.GetComponent<OpponentSelectionPvpScene>();
@@ -170,6 +171,7 @@ namespace Host
 					var rivals = FieldOf(selection, "Rivals").GetValue(selection);
 					var banner = (OpponentSelectionBanner)rivals.GetType().GetField("BannerPrefab").GetValue(rivals);
 					banner.Icon.CardIcon = CardIcon(banner.Icon);
+					rivals.GetType().GetField("Grid").SetValue(rivals, Scenes.AddFilledChild<UIGrid>(selection, "RivalGrid"));
 					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
 					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
 				}
