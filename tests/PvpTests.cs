@@ -6,7 +6,7 @@ using Xunit;
 public class PvpTests
 {
 	// A player on the home screen with PvP unlocked and the tutorial steps up to lastFlag done.
-	static Game AtHome(TutorialFlag lastFlag)
+	internal static Game AtHome(TutorialFlag lastFlag)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		using (var first = new Game(data: data))
@@ -31,7 +31,7 @@ public class PvpTests
 		return game;
 	}
 
-	static string Lobby(Game game)
+	internal static string Lobby(Game game)
 	{
 		game.Do("tap OnTapLobby");
 		game.WaitForScene("LobbyPvpScene");
@@ -39,7 +39,7 @@ public class PvpTests
 	}
 
 	// Auto selection fills the team, then back and the leader dialog's OK save it.
-	static string SaveTeam(Game game)
+	internal static string SaveTeam(Game game)
 	{
 		game.Do("tap EditTeam");
 		game.WaitFor("button SelectTogether");
@@ -121,6 +121,29 @@ public class PvpTests
 			var shown = game.Do("show");
 			Assert.DoesNotContain("error ", shown);
 			Assert.DoesNotContain("LoginName", shown);
+		}
+	}
+}
+public class PvpExplore
+{
+	readonly Xunit.Abstractions.ITestOutputHelper output;
+	public PvpExplore(Xunit.Abstractions.ITestOutputHelper output) { this.output = output; }
+
+	[Fact]
+	public void Explore()
+	{
+		using (var game = PvpTests.AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			PvpTests.Lobby(game);
+			PvpTests.SaveTeam(game);
+			foreach (var cmd in (Environment.GetEnvironmentVariable("PVP_CMDS") ?? "").Split(';'))
+			{
+				if (cmd == "") continue;
+				output.WriteLine("> " + cmd);
+				if (cmd.StartsWith("run ")) { game.Session.Run(double.Parse(cmd.Substring(4))); continue; }
+				output.WriteLine(game.Do(cmd));
+			}
+			output.WriteLine(string.Join(" | ", game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0])));
 		}
 	}
 }

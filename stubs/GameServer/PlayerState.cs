@@ -101,6 +101,8 @@ namespace GameServer
 		/// <summary>The PvP battles fought, oldest first, and the one begun and not yet ended or retired (or null).</summary>
 		public readonly List<PvpHistoryState> PvpHistory = new List<PvpHistoryState>();
 		public PvpBattleState PvpBattle;
+		/// <summary>How many times the PvP item (団結力アップ) was used since its count was last reset; each use costs more gold.</summary>
+		public int PvpItemUseCount;
 
 		public bool IsTutorialFinished(int flag)
 		{

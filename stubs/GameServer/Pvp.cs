@@ -22,6 +22,14 @@ namespace GameServer
 		/// <summary>Ranking points of a win (a perfect win by the kill count gives more) and of a loss; each enemy defeated adds PvpDefeatPoint.</summary>
 		public int PvpWinPoint = 50, PvpPerfectWinPoint = 80, PvpLosePoint = -20, PvpDefeatPoint = 5;
 
+		/// <summary>The gold the PvP item (団結力アップ) costs: PvpItemCost more for each use since the count was reset.</summary>
+		public int PvpItemCost = 500;
+
+		int PvpItemUseCost(PlayerState player)
+		{
+			return PvpItemCost * (player.PvpItemUseCount + 1);
+		}
+
 		/// <summary>The time of a PvP battle (seconds) and its background under Battle/BattlePvp.</summary>
 		public int PvpTimeLimit = 180;
 		public string PvpBackground = "bg_pvp_01";
@@ -227,8 +235,8 @@ namespace GameServer
 						{ "defeat_count", player.PvpDefeats },
 						{ "win_streak", player.PvpWinStreak },
 						{ "best_win_streak", player.PvpBestWinStreak },
-						{ "item_use_count", 0 },
-						{ "item_use_cost", 0 },
+						{ "item_use_count", player.PvpItemUseCount },
+						{ "item_use_cost", PvpItemUseCost(player) },
 						{ "total_perfect_win_count", player.PvpTotalPerfectWins },
 						{ "total_win_count", player.PvpTotalWins },
 						{ "total_lose_count", player.PvpTotalLoses },
@@ -364,8 +372,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Starts a battle with a rival: takes PVP_BATTLE_USE_AP PvP AP (100005 when short) and the
-		/// items used (100006 when not owned), keeps the battle as the unfinished one, and sends both
+		/// Starts a battle with a rival: takes PVP_BATTLE_USE_AP PvP AP (100005 when short), the
+		/// items used (100006 when not owned) and the PvP item's gold (100006 when short), keeps the battle as the unfinished one, and sends both
 		/// parties.
 		/// </summary>
 		[Api("/pvp/begin_pvp_battle.php")]
@@ -410,9 +418,18 @@ namespace GameServer
 				}
 				battle.UsedItems[id] = count;
 			}
+			if (battle.UsedPvpItem && player.Gold < PvpItemUseCost(player))
+			{
+				throw new ApiError(100006, "gold short for the PvP item");
+			}
 			foreach (var item in battle.UsedItems)
 			{
 				player.Items[item.Key] -= item.Value;
+			}
+			if (battle.UsedPvpItem)
+			{
+				player.Gold -= PvpItemUseCost(player);
+				player.PvpItemUseCount++;
 			}
 			var interval = PvpSettingInt("PVP_BATTLE_AP_RECOVERY_INTERVAL");
 			player.PvpRecoveryTime = (player.PvpRecoveryTime > now ? player.PvpRecoveryTime : now).AddSeconds(interval * use);
@@ -650,7 +667,18 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>For tests: the player's PvP party (name, leader slot, then player card ids by slot), league, ranking points and battles fought.</summary>
+		/// <summary>For tests: spends the player's PvP AP, as battles do.</summary>
+		public void SpendPvpAp(string playerId)
+		{
+			lock (Lock)
+			{
+				var player = Players[playerId];
+				player.PvpRecoveryTime = Now().AddSeconds(PvpSettingInt("PVP_BATTLE_AP_RECOVERY_INTERVAL") * PvpSettingInt("PVP_MAX_BATTLE_AP"));
+				SaveState();
+			}
+		}
+
+		/// <summary>For tests: the player's PvP party (name, leader slot, then player card ids by slot), league, ranking points, battles fought, the unfinished battle's type, PvP item uses, stones and gold.</summary>
 		public string[] PvpSummary(string playerId)
 		{
 			lock (Lock)
@@ -658,7 +686,8 @@ namespace GameServer
 				var player = Players[playerId];
 				var party = player.PvpParty == null ? new string[0]
 					: new[] { player.PvpParty.Name, player.PvpParty.LeaderSlot.ToString(CultureInfo.InvariantCulture) }.Concat(player.PvpParty.Cards.Select(id => id.ToString(CultureInfo.InvariantCulture)));
-				return party.Concat(new[] { "league " + player.PvpLeague, "point " + player.PvpPoint, "battles " + player.PvpHistory.Count }).ToArray();
+				return party.Concat(new[] { "league " + player.PvpLeague, "point " + player.PvpPoint, "battles " + player.PvpHistory.Count, "tmp " + player.TmpBattleType,
+					"items " + player.PvpItemUseCount, "stones " + player.Stones, "gold " + player.Gold }).ToArray();
 			}
 		}
 	}

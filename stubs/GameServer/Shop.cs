@@ -147,7 +147,7 @@ namespace GameServer
 		/// Spends use_count stones on use_count times the action_type: 1 AP (91006 while AP is
 		/// full; each use adds MaxAP, above MaxAP too), 2 a battle's continue, 3 the card box
 		/// (CardBoxExpansion each), 4 the friend limit (FriendExpansion each), 6 PvP AP back to
-		/// full. Too few stones is 90303.
+		/// full, 7 the PvP item's use count back to 0. Too few stones is 90303.
 		/// </summary>
 		[Api("/exchange/exchange_stone.php")]
 		Dictionary<string, object> ExchangeStone(ApiRequest request)
@@ -181,6 +181,10 @@ namespace GameServer
 			case 6:
 				SpendStones(player, count);
 				player.PvpRecoveryTime = now;
+				break;
+			case 7:
+				SpendStones(player, count);
+				player.PvpItemUseCount = 0;
 				break;
 			default:
 				throw new ApiError(90002, "unknown action_type");

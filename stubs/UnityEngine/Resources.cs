@@ -73,10 +73,10 @@ namespace UnityEngine
 		}
 
 		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds a blank
-		// prefab, which an untyped load gets (as a texture it is none).
+		// picture, which an untyped load gets.
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(GameObject), name) };
+			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(Texture2D), name) };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
 
