@@ -123,7 +123,113 @@ public class PvpTests
 			Assert.DoesNotContain("LoginName", shown);
 		}
 	}
+	static string Rivals(Game game)
+	{
+		game.Do("tap Entry");
+		game.WaitForScene("OpponentSelectionPvpScene");
+		return game.WaitFor("label Name: 演習兵C");
+	}
+
+	static string[] Summary(Game game)
+	{
+		return game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]);
+	}
+
+	// The rival selection: GetPvpRivalList's rivals above, level with and below the player; the
+	// doping item bought with BuyProduct when none is owned and then used, the PvP item's dialog;
+	// choosing a rival begins the battle on the server, which takes the AP, the item and the gold.
+	[Fact]
+	public void RivalsAreListedItemsChosenAndTheBattleBegun()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			var shown = Rivals(game);
+			Assert.Contains("label Point: 1150", shown);
+			Assert.Contains("label Point: 1000", shown);
+			Assert.Contains("label Point: 850", shown);
+			Assert.Contains("label DopingCount: 0", shown);
+
+			game.Do("tap Doping");
+			game.WaitFor("《鬼呪》促進薬が不足しています。");
+			game.Do("tap Button02");
+			game.WaitFor("label DopingCount: 1");
+			game.Do("tap Doping");
+			game.WaitFor("label DopingCount: 0");
+			game.Do("tap PVPItem");
+			game.WaitFor("ゴールドを[FF0000]500[-]消費して");
+			game.Do("tap OK");
+			shown = game.WaitFor("label PVPItemCount: 1");
+			Assert.Contains("stones 49", Summary(game));
+			Assert.DoesNotContain("error ", shown);
+
+			game.Do("tap Entry");
+			game.WaitForScene("BattlePvpScene");
+			var summary = Summary(game);
+			Assert.Contains("tmp 2", summary);
+			Assert.Contains("items 1", summary);
+			Assert.Contains("gold 9500", summary);
+		}
+	}
+
+	// With no PvP AP left, choosing a rival offers the refill: one stone (ExchangeStone) fills it.
+	[Fact]
+	public void ShortApIsRefilledWithAStone()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			game.Session.Server.SpendPvpAp(game.Session.Server.PlayerIds()[0]);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			Lobby(game);
+			Rivals(game);
+			game.Do("tap Entry");
+			game.WaitFor("挑戦状が不足しています。");
+			game.Do("tap Button02");
+			var shown = game.WaitFor("label APLabel: 5/5");
+			Assert.Contains("stones 49", Summary(game));
+			Assert.Contains("scene OpponentSelectionPvpScene", game.Do("scenes"));
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A PvP battle left unfinished: the title offers to resume it; cancelling retires it
+	// (RetirePvpBattle), a loss that the lobby counts and the history lists with the rival.
+	[Fact]
+	public void TheTitleOffersAnUnfinishedBattleAndItsRetireIsInTheHistory()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			Rivals(game);
+			game.Do("tap Entry");
+			game.WaitForScene("BattlePvpScene");
+			game.Session.Run(1);
+			game.Do("tap Button01");
+			game.WaitFor("button GameStart");
+			game.Do("tap GameStart");
+			game.WaitFor("中断状態から再開しますか？");
+			game.Do("tap Button01");
+			game.WaitForScene("MypageScene");
+			Assert.Contains("tmp 0", Summary(game));
+			Assert.Contains("battles 1", Summary(game));
+
+			var shown = Lobby(game);
+			Assert.Contains("label BattleCount: 0勝　1敗", shown);
+			Assert.Contains("label Point: 980 pt", shown);
+			game.Do("tap History");
+			game.WaitForScene("CompetitionHistoryPvpScene");
+			shown = game.WaitFor("label PlayerName: 演習兵A");
+			Assert.Contains("label TeamName: 演習兵A隊", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
 }
+
 public class PvpExplore
 {
 	readonly Xunit.Abstractions.ITestOutputHelper output;

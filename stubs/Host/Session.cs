@@ -175,6 +175,15 @@ namespace Host
 					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
 					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
 				}
+				// The PvP history's banner template is a history banner holding the leader's card icon.
+				if (name == "CompetitionHistoryPvpScene")
+				{
+					var history = root.GetComponent<CompetitionHistoryPvpScene>();
+					var banner = Scenes.AddFilledChild<CompetitionHistoryBanner>(history, "Banner");
+					var icon = Scenes.AddFilledChild<PlayerCardIcon>(banner, "LeaderIcon");
+					icon.CardIcon = CardIcon(icon);
+					FieldOf(history, "BannerPrefab").SetValue(history, banner.gameObject);
+				}
 				// The shop scene file's stone purchase entry is a button that buys stones.
 				if (name == "ShopScene")
 				{
