@@ -228,28 +228,66 @@ public class PvpTests
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
-}
-
-public class PvpExplore
-{
-	readonly Xunit.Abstractions.ITestOutputHelper output;
-	public PvpExplore(Xunit.Abstractions.ITestOutputHelper output) { this.output = output; }
-
+	// The lobby's first visit: the slides and messages lead to the team edit, the saved team sends
+	// the lobby's tutorial step, and back in the lobby the entry tutorial follows.
 	[Fact]
-	public void Explore()
+	public void TheLobbyTutorialLeadsToTheTeamAndTheEntry()
 	{
-		using (var game = PvpTests.AtHome(TutorialFlag.SlideshowPvpEntry))
+		using (var game = AtHome(TutorialFlag.EndComment))
 		{
-			PvpTests.Lobby(game);
-			PvpTests.SaveTeam(game);
-			foreach (var cmd in (Environment.GetEnvironmentVariable("PVP_CMDS") ?? "").Split(';'))
-			{
-				if (cmd == "") continue;
-				output.WriteLine("> " + cmd);
-				if (cmd.StartsWith("run ")) { game.Session.Run(double.Parse(cmd.Substring(4))); continue; }
-				output.WriteLine(game.Do(cmd));
-			}
-			output.WriteLine(string.Join(" | ", game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0])));
+			Lobby(game);
+			game.WaitFor("label Text: ここは「日本帝鬼軍・特務演習」のロビーです。");
+			game.Do("tap Lock");
+			game.WaitFor("専用の特務部隊が必要です。");
+			game.Do("tap Lock");
+			game.WaitFor("「特務部隊編成」をタップしましょう。");
+			game.Do("tap EditTeam");
+			game.WaitFor("「まとめて選択」で部隊に入れるキャラクターを５体選びましょう。");
+			game.Do("tap SelectTogether");
+			game.WaitForScene("PartyBandSelectPvpScene");
+			game.Do("tap OnTapBack");
+			game.WaitForScene("PartyEditPvpScene");
+			SaveTeam(game);
+			var shown = game.WaitFor("特務部隊の編成が完了し、演習へのエントリーが済みました。");
+			Assert.Equal('1', game.Session.Server.PlayerSummary(game.Session.Server.PlayerIds()[0])[0][(int)TutorialFlag.SlideshowLobby - 1]);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A league change plays its panel with the league left and the new one, once; the help's
+	// slides and the reward dialog with a tab a league, the player's chosen.
+	[Fact]
+	public void ALeagueChangePlaysItsPanelOnceAndHelpAndRewardsOpen()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			game.Session.Server.MovePvpLeague(game.Session.Server.PlayerIds()[0], 2);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			var shown = Lobby(game);
+			Assert.Contains("label PrevRank: Eリーグ", shown);
+			Assert.Contains("label CurrentRank: Dリーグ", shown);
+			game.Session.Run(3);
+			game.Do("tap RankChangeClose");
+			game.Session.Run(0.5);
+			var closed = game.Do("show");
+			Assert.False(closed.Contains("RankChangeClose"), closed);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			shown = Lobby(game);
+			Assert.Contains("label Caption: Dリーグ", shown);
+			Assert.False(shown.Contains("PrevRank"), shown);
+
+			game.Do("tap Help");
+			game.WaitForScene("TutorialScene");
+			game.Do("tap Reward");
+			game.WaitFor("button Tab_04");
+			game.Session.Run(0.5);
+			shown = game.Do("show");
+			Assert.Contains("button Tab_00", shown);
+			Assert.DoesNotContain("button Tab_01", shown);
 		}
 	}
 }

@@ -667,6 +667,20 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>For tests: moves the player to a league, as the season's league change does; the lobby is told once.</summary>
+		public void MovePvpLeague(string playerId, int league)
+		{
+			lock (Lock)
+			{
+				var player = Players[playerId];
+				player.PvpPrevLeague = player.PvpLeague;
+				player.PvpLeagueChange = league > player.PvpLeague ? 3 : league < player.PvpLeague ? 1 : 2;
+				player.PvpLeague = league;
+				player.PvpPoint = 1000 + (league - 1) * PvpLeaguePoints;
+				SaveState();
+			}
+		}
+
 		/// <summary>For tests: spends the player's PvP AP, as battles do.</summary>
 		public void SpendPvpAp(string playerId)
 		{

@@ -104,7 +104,8 @@ namespace Host
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
 				// The PvP lobby's scene file holds the record window's row (its caption and label under
-				// the row) and, hidden, the window, the league change panel (with its close button)
+				// the row) and, hidden, the window, the league change panel (with its close button and
+				// the two leagues' names)
 				// and the tutorial's entry notice.
 				if (name == "LobbyPvpScene")
 				{
@@ -116,6 +117,8 @@ namespace Host
 					((Transform)FieldOf(record, "Root").GetValue(record)).gameObject.SetActive(false);
 					var panel = (Animator)FieldOf(lobby, "RankChangeEffectAnimator").GetValue(lobby);
 					Scenes.AddFilledChild<UIButton>(panel, "RankChangeClose");
+					FieldOf(lobby, "PrevRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "PrevRank") });
+					FieldOf(lobby, "CurrentRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "CurrentRank") });
 					panel.gameObject.SetActive(false);
 					var tutorial = FieldOf(lobby, "Tutorial").GetValue(lobby);
 					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
