@@ -2,19 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
-using Xunit.Abstractions;
 
 public class PvpTests
 {
-	readonly ITestOutputHelper output;
-
-	public PvpTests(ITestOutputHelper output)
-	{
-		this.output = output;
-	}
-
 	// A player on the home screen with PvP unlocked and the tutorial steps up to lastFlag done.
-	static Game AtHome(TutorialFlag lastFlag)
+	internal static Game AtHome(TutorialFlag lastFlag)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		using (var first = new Game(data: data))
@@ -39,7 +31,7 @@ public class PvpTests
 		return game;
 	}
 
-	static string Lobby(Game game)
+	internal static string Lobby(Game game)
 	{
 		game.Do("tap OnTapLobby");
 		game.WaitForScene("LobbyPvpScene");
@@ -47,7 +39,7 @@ public class PvpTests
 	}
 
 	// Auto selection fills the team, then back and the leader dialog's OK save it.
-	static string SaveTeam(Game game)
+	internal static string SaveTeam(Game game)
 	{
 		game.Do("tap EditTeam");
 		game.WaitFor("button SelectTogether");
@@ -131,23 +123,171 @@ public class PvpTests
 			Assert.DoesNotContain("LoginName", shown);
 		}
 	}
+	static string Rivals(Game game)
+	{
+		game.Do("tap Entry");
+		game.WaitForScene("OpponentSelectionPvpScene");
+		return game.WaitFor("label Name: 演習兵C");
+	}
 
+	static string[] Summary(Game game)
+	{
+		return game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]);
+	}
+
+	// The rival selection: GetPvpRivalList's rivals above, level with and below the player; the
+	// doping item bought with BuyProduct when none is owned and then used, the PvP item's dialog;
+	// choosing a rival begins the battle on the server, which takes the AP, the item and the gold.
 	[Fact]
-	public void Explore()
+	public void RivalsAreListedItemsChosenAndTheBattleBegun()
 	{
 		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
 		{
-			game.Do("tap OnTapLobby");
-			game.Session.Run(5);
-			output.WriteLine(game.Do("scenes"));
-			output.WriteLine(game.Do("show"));
-			foreach (var cmd in (Environment.GetEnvironmentVariable("PVP_CMDS") ?? "").Split(';'))
-			{
-				if (cmd == "") continue;
-				output.WriteLine("> " + cmd);
-				if (cmd.StartsWith("run ")) { game.Session.Run(double.Parse(cmd.Substring(4))); continue; }
-				output.WriteLine(game.Do(cmd));
-			}
+			Lobby(game);
+			SaveTeam(game);
+			var shown = Rivals(game);
+			Assert.Contains("label Point: 1150", shown);
+			Assert.Contains("label Point: 1000", shown);
+			Assert.Contains("label Point: 850", shown);
+			Assert.Contains("label DopingCount: 0", shown);
+
+			game.Do("tap Doping");
+			game.WaitFor("《鬼呪》促進薬が不足しています。");
+			game.Do("tap Button02");
+			game.WaitFor("label DopingCount: 1");
+			game.Do("tap Doping");
+			game.WaitFor("label DopingCount: 0");
+			game.Do("tap PVPItem");
+			game.WaitFor("ゴールドを[FF0000]500[-]消費して");
+			game.Do("tap OK");
+			shown = game.WaitFor("label PVPItemCount: 1");
+			Assert.Contains("stones 49", Summary(game));
+			Assert.DoesNotContain("error ", shown);
+
+			game.Do("tap Entry");
+			game.WaitForScene("BattlePvpScene");
+			var summary = Summary(game);
+			Assert.Contains("tmp 2", summary);
+			Assert.Contains("items 1", summary);
+			Assert.Contains("gold 9500", summary);
+		}
+	}
+
+	// With no PvP AP left, choosing a rival offers the refill: one stone (ExchangeStone) fills it.
+	[Fact]
+	public void ShortApIsRefilledWithAStone()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			game.Session.Server.SpendPvpAp(game.Session.Server.PlayerIds()[0]);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			Lobby(game);
+			Rivals(game);
+			game.Do("tap Entry");
+			game.WaitFor("挑戦状が不足しています。");
+			game.Do("tap Button02");
+			var shown = game.WaitFor("label APLabel: 5/5");
+			Assert.Contains("stones 49", Summary(game));
+			Assert.Contains("scene OpponentSelectionPvpScene", game.Do("scenes"));
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A PvP battle left unfinished: the title offers to resume it; cancelling retires it
+	// (RetirePvpBattle), a loss that the lobby counts and the history lists with the rival.
+	[Fact]
+	public void TheTitleOffersAnUnfinishedBattleAndItsRetireIsInTheHistory()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			Rivals(game);
+			game.Do("tap Entry");
+			game.WaitForScene("BattlePvpScene");
+			game.Session.Run(1);
+			game.Do("tap Button01");
+			game.WaitFor("button GameStart");
+			game.Do("tap GameStart");
+			game.WaitFor("中断状態から再開しますか？");
+			game.Do("tap Button01");
+			game.WaitForScene("MypageScene");
+			Assert.Contains("tmp 0", Summary(game));
+			Assert.Contains("battles 1", Summary(game));
+
+			var shown = Lobby(game);
+			Assert.Contains("label BattleCount: 0勝　1敗", shown);
+			Assert.Contains("label Point: 980 pt", shown);
+			game.Do("tap History");
+			game.WaitForScene("CompetitionHistoryPvpScene");
+			shown = game.WaitFor("label PlayerName: 演習兵A");
+			Assert.Contains("label TeamName: 演習兵A隊", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+	// The lobby's first visit: the slides and messages lead to the team edit, the saved team sends
+	// the lobby's tutorial step, and back in the lobby the entry tutorial follows.
+	[Fact]
+	public void TheLobbyTutorialLeadsToTheTeamAndTheEntry()
+	{
+		using (var game = AtHome(TutorialFlag.EndComment))
+		{
+			Lobby(game);
+			game.WaitFor("label Text: ここは「日本帝鬼軍・特務演習」のロビーです。");
+			game.Do("tap Lock");
+			game.WaitFor("専用の特務部隊が必要です。");
+			game.Do("tap Lock");
+			game.WaitFor("「特務部隊編成」をタップしましょう。");
+			game.Do("tap EditTeam");
+			game.WaitFor("「まとめて選択」で部隊に入れるキャラクターを５体選びましょう。");
+			game.Do("tap SelectTogether");
+			game.WaitForScene("PartyBandSelectPvpScene");
+			game.Do("tap OnTapBack");
+			game.WaitForScene("PartyEditPvpScene");
+			SaveTeam(game);
+			var shown = game.WaitFor("特務部隊の編成が完了し、演習へのエントリーが済みました。");
+			Assert.Equal('1', game.Session.Server.PlayerSummary(game.Session.Server.PlayerIds()[0])[0][(int)TutorialFlag.SlideshowLobby - 1]);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A league change plays its panel with the league left and the new one, once; the help's
+	// slides and the reward dialog with a tab a league, the player's chosen.
+	[Fact]
+	public void ALeagueChangePlaysItsPanelOnceAndHelpAndRewardsOpen()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			game.Session.Server.MovePvpLeague(game.Session.Server.PlayerIds()[0], 2);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			var shown = Lobby(game);
+			Assert.Contains("label PrevRank: Eリーグ", shown);
+			Assert.Contains("label CurrentRank: Dリーグ", shown);
+			game.Session.Run(3);
+			game.Do("tap RankChangeClose");
+			game.Session.Run(0.5);
+			var closed = game.Do("show");
+			Assert.False(closed.Contains("RankChangeClose"), closed);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			shown = Lobby(game);
+			Assert.Contains("label Caption: Dリーグ", shown);
+			Assert.False(shown.Contains("PrevRank"), shown);
+
+			game.Do("tap Help");
+			game.WaitForScene("TutorialScene");
+			game.Do("tap Reward");
+			game.WaitFor("button Tab_04");
+			game.Session.Run(0.5);
+			shown = game.Do("show");
+			Assert.Contains("button Tab_00", shown);
+			Assert.DoesNotContain("button Tab_01", shown);
 		}
 	}
 }

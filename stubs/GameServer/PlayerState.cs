@@ -101,6 +101,8 @@ namespace GameServer
 		/// <summary>The PvP battles fought, oldest first, and the one begun and not yet ended or retired (or null).</summary>
 		public readonly List<PvpHistoryState> PvpHistory = new List<PvpHistoryState>();
 		public PvpBattleState PvpBattle;
+		/// <summary>How many times the PvP item (団結力アップ) was used since its count was last reset; each use costs more gold.</summary>
+		public int PvpItemUseCount;
 
 		public bool IsTutorialFinished(int flag)
 		{
@@ -230,16 +232,6 @@ namespace GameServer
 		public TimeSpan End;
 	}
 
-	/// <summary>A purchase of stones at the store, given by BuyChargesStone: its price in yen and when it was given.</summary>
-	[Serializable]
-	public class ChargeState
-	{
-		public string ProductId;
-		public string TransactionId;
-		public int Price;
-		public DateTime Date;
-	}
-
 	/// <summary>A PvP battle fought: the rival, the result (0 lost, 1 won) and the league it was fought in.</summary>
 	[Serializable]
 	public class PvpHistoryState
@@ -264,5 +256,15 @@ namespace GameServer
 		public int PreGradePoint;
 		public int PreRank;
 		public int PrePoint;
+	}
+
+	/// <summary>A purchase of stones at the store, given by BuyChargesStone: its price in yen and when it was given.</summary>
+	[Serializable]
+	public class ChargeState
+	{
+		public string ProductId;
+		public string TransactionId;
+		public int Price;
+		public DateTime Date;
 	}
 }

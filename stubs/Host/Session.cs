@@ -107,33 +107,9 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
-				// The shop scene file's stone purchase entry is a button that buys stones.
-				if (name == "ShopScene")
-				{
-					var shop = root.GetComponent<ShopScene>();
-					EventDelegate.Add(((GameObject)FieldOf(shop, "stonePurchaseMenu").GetValue(shop)).AddComponent<UIButton>().onClick, shop.OnTapStonePurchase);
-				}
-				// The age confirmation scene file holds its dialogs' captions, messages and button names.
-				if (name == "AgeConfirmationScene")
-				{
-					var age = root.GetComponent<AgeConfirmationScene>();
-					FieldOf(age, "LastCaptionText").SetValue(age, "生年月日の確認");
-					FieldOf(age, "LastMessageText").SetValue(age, "この生年月日で登録しますか？");
-					FieldOf(age, "FraudCaptionText").SetValue(age, "入力エラー");
-					FieldOf(age, "FraudMessageText").SetValue(age, "正しい生年月日を入力してください。");
-					FieldOf(age, "YesButtonName").SetValue(age, "はい");
-					FieldOf(age, "NoButtonName").SetValue(age, "いいえ");
-				}
-				// The stamina recovery scene file's consumption dialog holds its text, a format of the
-				// stones held and those left.
-				if (name == "StaminaRecoveryScene")
-				{
-					var stamina = root.GetComponent<StaminaRecoveryScene>();
-					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
-					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
-				}
 				// The PvP lobby's scene file holds the record window's row (its caption and label under
-				// the row) and, hidden, the window, the league change panel (with its close button)
+				// the row) and, hidden, the window, the league change panel (with its close button and
+				// the two leagues' names)
 				// and the tutorial's entry notice.
 				if (name == "LobbyPvpScene")
 				{
@@ -145,6 +121,8 @@ namespace Host
 					((Transform)FieldOf(record, "Root").GetValue(record)).gameObject.SetActive(false);
 					var panel = (Animator)FieldOf(lobby, "RankChangeEffectAnimator").GetValue(lobby);
 					Scenes.AddFilledChild<UIButton>(panel, "RankChangeClose");
+					FieldOf(lobby, "PrevRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "PrevRank") });
+					FieldOf(lobby, "CurrentRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "CurrentRank") });
 					panel.gameObject.SetActive(false);
 					var tutorial = FieldOf(lobby, "Tutorial").GetValue(lobby);
 					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
@@ -178,6 +156,65 @@ namespace Host
 						band.MemberCards[i] = Scenes.AddFilledChild<PlayerCardIcon>(band, "Member" + i);
 						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
 					}
+				}
+				// The rival selection's scene file holds the party's five members (an icon and a
+				// leader mark each), the rival banner's card icon, the rivals' own grid and, hidden, its
+				// dialogs.
+				if (name == "OpponentSelectionPvpScene")
+				{
+					var selection = root.GetComponent<OpponentSelectionPvpScene>();
+					var field = FieldOf(selection, "Members");
+					var members = Array.CreateInstance(field.FieldType.GetElementType(), 5);
+					for (int i = 0; i < 5; i++)
+					{
+						var member = Activator.CreateInstance(field.FieldType.GetElementType());
+						var icon = Scenes.AddFilledChild<PlayerCardIcon>(selection, "Member" + i);
+						icon.CardIcon = CardIcon(icon);
+						member.GetType().GetField("Icon").SetValue(member, icon);
+						member.GetType().GetField("LeaderMark").SetValue(member, Scenes.AddFilledChild<Transform>(icon, "LeaderMark"));
+						members.SetValue(member, i);
+					}
+					field.SetValue(selection, members);
+					var rivals = FieldOf(selection, "Rivals").GetValue(selection);
+					var banner = (OpponentSelectionBanner)rivals.GetType().GetField("BannerPrefab").GetValue(rivals);
+					banner.Icon.CardIcon = CardIcon(banner.Icon);
+					rivals.GetType().GetField("Grid").SetValue(rivals, Scenes.AddFilledChild<UIGrid>(selection, "RivalGrid"));
+					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
+					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
+				}
+				// The PvP history's banner template is a history banner holding the leader's card icon.
+				if (name == "CompetitionHistoryPvpScene")
+				{
+					var history = root.GetComponent<CompetitionHistoryPvpScene>();
+					var banner = Scenes.AddFilledChild<CompetitionHistoryBanner>(history, "Banner");
+					var icon = Scenes.AddFilledChild<PlayerCardIcon>(banner, "LeaderIcon");
+					icon.CardIcon = CardIcon(icon);
+					FieldOf(history, "BannerPrefab").SetValue(history, banner.gameObject);
+				}
+				// The shop scene file's stone purchase entry is a button that buys stones.
+				if (name == "ShopScene")
+				{
+					var shop = root.GetComponent<ShopScene>();
+					EventDelegate.Add(((GameObject)FieldOf(shop, "stonePurchaseMenu").GetValue(shop)).AddComponent<UIButton>().onClick, shop.OnTapStonePurchase);
+				}
+				// The age confirmation scene file holds its dialogs' captions, messages and button names.
+				if (name == "AgeConfirmationScene")
+				{
+					var age = root.GetComponent<AgeConfirmationScene>();
+					FieldOf(age, "LastCaptionText").SetValue(age, "生年月日の確認");
+					FieldOf(age, "LastMessageText").SetValue(age, "この生年月日で登録しますか？");
+					FieldOf(age, "FraudCaptionText").SetValue(age, "入力エラー");
+					FieldOf(age, "FraudMessageText").SetValue(age, "正しい生年月日を入力してください。");
+					FieldOf(age, "YesButtonName").SetValue(age, "はい");
+					FieldOf(age, "NoButtonName").SetValue(age, "いいえ");
+				}
+				// The stamina recovery scene file's consumption dialog holds its text, a format of the
+				// stones held and those left.
+				if (name == "StaminaRecoveryScene")
+				{
+					var stamina = root.GetComponent<StaminaRecoveryScene>();
+					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
+					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
 				// The ranking scenes' row prefabs hold a card icon with its picture and sprites.
 				if (name == "RankingScene")
