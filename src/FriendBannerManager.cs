@@ -625,6 +625,8 @@ public partial class FriendBannerManager : MonoBehaviour
 			yield return StartCoroutine(SetReLoadApprovalWaitBanner());
 			break;
 		case BannerType.FriendList:
+			// The friend list screen opened again rebuilds from this result too.
+			mFriendInfoManager.friendList = mResult;
 			yield return StartCoroutine(SetReLoadFriendListBanner());
 			break;
 		case BannerType.FriendPending:

@@ -20,6 +20,7 @@ public class PresentBoxScene : MonoBehaviour, IScene, IScene<PresentBoxSceneeCon
 	/// </summary>
 	public const int MODE_RECEIVE = 1;
 	public const int MODE_DELETE = 2;
+	public const int MODE_RECEIVE_ALL = 3;
 
 	[SerializeField]
 	private PresentBoxListView presentListView;
@@ -113,7 +114,17 @@ public class PresentBoxScene : MonoBehaviour, IScene, IScene<PresentBoxSceneeCon
 			return;
 		}
 
-		StartCoroutine(ReceiveRoutine(int.Parse(presentId)));
+		StartCoroutine(ReceiveRoutine(MODE_RECEIVE, int.Parse(presentId)));
+	}
+
+	/// <summary>
+	/// Claims every pending present. Cards the card box has no room for stay in the box, and the
+	/// received dialog says so.
+	/// </summary>
+	public void OnTapReceiveAll()
+	{
+		SoundManager.Play(SoundID.SE_0002);
+		StartCoroutine(ReceiveRoutine(MODE_RECEIVE_ALL, 0));
 	}
 
 	/// <summary>
@@ -141,9 +152,9 @@ public class PresentBoxScene : MonoBehaviour, IScene, IScene<PresentBoxSceneeCon
 		CharacterBoxExpansionScene.Open(null, null, transform.root);
 	}
 
-	IEnumerator ReceiveRoutine(int presentId)
+	IEnumerator ReceiveRoutine(int mode, int presentId)
 	{
-		var api = new PresentManager(MODE_RECEIVE, presentId);
+		var api = new PresentManager(mode, presentId);
 		using (CommonUI.ShowLoadingIndicator())
 		{
 			api.Call();
@@ -329,25 +340,12 @@ public class PresentBoxScene : MonoBehaviour, IScene, IScene<PresentBoxSceneeCon
 		return string.Empty;
 	}
 
+	/// <summary>
+	/// The unit of a category, as the login bonus names it.
+	/// </summary>
 	public static string GetItemUnit(int category)
 	{
-		switch (category)
-		{
-		case (int)LIMIT_SHOP_ITEM_TYPE.STONE:
-			return "個";
-		case (int)LIMIT_SHOP_ITEM_TYPE.MEDAL:
-			return "枚";
-		case (int)LIMIT_SHOP_ITEM_TYPE.CARD:
-			return "体";
-		case (int)LIMIT_SHOP_ITEM_TYPE.ITEM:
-			return "個";
-		case (int)LIMIT_SHOP_ITEM_TYPE.GOLD:
-			return "G";
-		case (int)LIMIT_SHOP_ITEM_TYPE.PARTY_EXP:
-			return "pt";
-		}
-
-		return string.Empty;
+		return new MypageSceneContext.BonusInfo { category = category }.GetUnitName();
 	}
 	#endregion
 }

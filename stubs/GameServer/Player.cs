@@ -354,10 +354,10 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>Friend requests waiting for this player's answer; friends are kept by the friend API, if any.</summary>
+		/// <summary>Friend requests waiting for this player's answer (Friend.cs).</summary>
 		int FriendApprovingCount(PlayerState player)
 		{
-			return 0;
+			return ApprovalWait(player).Count();
 		}
 
 		/// <summary>

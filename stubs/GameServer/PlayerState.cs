@@ -131,6 +131,12 @@ namespace GameServer
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		// Friends (Friend.cs): the time of the last session start, the player ids of the friends (on
+		// both sides) and of the players this one has asked to be friends, in the order asked.
+		public DateTime LastLoginTime;
+		public readonly List<string> Friends = new List<string>();
+		public readonly List<string> Applying = new List<string>();
 	}
 
 	/// <summary>

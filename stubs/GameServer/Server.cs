@@ -260,11 +260,12 @@ namespace GameServer
 			return reply;
 		}
 
-		/// <summary>A new session for the player; the reply that starts it carries it as session_id.</summary>
+		/// <summary>A new session for the player (its last login); the reply that starts it carries it as session_id.</summary>
 		public string StartSession(PlayerState player)
 		{
 			var id = Guid.NewGuid().ToString("N");
 			sessions[id] = player.PlayerId;
+			player.LastLoginTime = Now();
 			return id;
 		}
 

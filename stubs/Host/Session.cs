@@ -103,12 +103,72 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The friend screens' banner prefab holds the banner and the part that opens the
+				// screen's dialogs, which the scene holds inactive beside the banner manager (and bulk
+				// denial button) they refer to. Labels hold the formats that the code fills: the friend
+				// count, a banner's level and last login; the search dialog holds a banner too. The
+				// messages of the screens and dialogs stand as their fields' names.
+				if (name == "FriendListScene" || name == "FriendPendingScene" || name == "FriendApprovalScene")
+				{
+					var manager = root.GetComponentInChildren<FriendBannerManager>(true);
+					((UILabel)FieldOf(manager, "FriendNamberValue").GetValue(manager)).text = "{0}/{1}";
+					var prefab = (GameObject)FieldOf(manager, "BannerPrefab").GetValue(manager);
+					FriendBannerLayout(prefab.GetComponent<FriendBanner>());
+					var part = prefab.GetComponent(name == "FriendListScene" ? typeof(FriendListBanner) : name == "FriendPendingScene" ? typeof(FriendPendingBanner) : typeof(FriendApprovalBanner));
+					foreach (var field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(GameObject)))
+					{
+						var stray = (GameObject)field.GetValue(part);
+						stray.transform.parent = null;
+						UnityEngine.Object.Destroy(stray);
+						var dialog = (MonoBehaviour)Scenes.AddFilledChild<Transform>(root.transform, field.Name).gameObject.GetComponent(typeof(FriendBanner).Assembly.GetType(field.Name));
+						dialog.gameObject.SetActive(false);
+						field.SetValue(part, dialog.gameObject);
+						var denial = FieldOf(dialog, "CollectiveDenialButton");
+						if (denial != null) denial.SetValue(dialog, FieldOf(root.GetComponent<FriendApprovalScene>(), "CollectiveDenialButton").GetValue(root.GetComponent<FriendApprovalScene>()));
+						FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+						NamedTexts(dialog);
+					}
+					NamedTexts(root.GetComponent<MonoBehaviour>());
+					// The project's script execution order wakes the scroll view before the screen,
+					// whose OnEnable may build banners from a dialog's result at once.
+					typeof(MonoBehaviour).GetMethod("Wake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FieldOf(manager, "ScrollView").GetValue(manager), null);
+				}
+				if (name == "FriendSearchScene")
+				{
+					var search = root.GetComponent<FriendSearchScene>();
+					var dialog = ((GameObject)FieldOf(search, "FriendApplicationDialog").GetValue(search)).GetComponent<FriendApplicationDialog>();
+					dialog.gameObject.SetActive(false);
+					FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+					NamedTexts(dialog);
+					NamedTexts(search);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
 				boot.appInfo.S3Server = storageServer;
 			};
 			Application.LoadLevel("BootScene");
+		}
+
+		// A friend banner's layout texts: its level and last login labels, and the words of the time
+		// since the last login.
+		static void FriendBannerLayout(FriendBanner banner)
+		{
+			((UILabel)FieldOf(banner, "Level").GetValue(banner)).text = "Lv.{0}";
+			((UILabel)FieldOf(banner, "LastLoginDate").GetValue(banner)).text = "最終ログイン {0}";
+			FieldOf(banner, "TimeBeforeText").SetValue(banner, "時間前");
+			FieldOf(banner, "DaysAgoText").SetValue(banner, "日前");
+			FieldOf(banner, "DayOrMoreBeforeText").SetValue(banner, "日以上前");
+		}
+
+		// Texts that a scene file gives a behaviour's string fields (messages, captions, button
+		// names), where empty, stand as the fields' names.
+		static void NamedTexts(MonoBehaviour behaviour)
+		{
+			foreach (var field in behaviour.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.FieldType == typeof(string) && string.IsNullOrEmpty((string)field.GetValue(behaviour))) field.SetValue(behaviour, field.Name);
+			}
 		}
 
 		// A field that a scene file sets and the code keeps private.

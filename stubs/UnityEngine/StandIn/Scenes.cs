@@ -188,11 +188,11 @@ namespace UnityEngine.StandIn
 		static Component Held(FieldInfo f, object holder, Component owner, bool single)
 		{
 			var type = f.FieldType;
-			if (owner == null || IsPrefab(f) || !typeof(MonoBehaviour).IsAssignableFrom(type)) return null;
+			if (owner == null || IsPrefab(f) || !typeof(MonoBehaviour).IsAssignableFrom(type) || type.Assembly == typeof(Scenes).Assembly) return null;
 			var root = owner.transform.root.gameObject;
 			if (!sceneRoots.Contains(root)) return null;
 			var held = root.components.FirstOrDefault(c => c.GetType() == type);
-			if (held != null || !single || type.Assembly == typeof(Scenes).Assembly) return held;
+			if (held != null || !single) return held;
 			var others = root.GetComponentsInChildren(holder.GetType(), true).Where(c => c != holder).Select(c => f.GetValue(c)).ToList();
 			return root.GetComponentsInChildren(type, true).FirstOrDefault(c => c.GetType() == type && !others.Contains(c));
 		}
