@@ -122,6 +122,7 @@ public class FriendApprovalScene : MonoBehaviour
 
     private IEnumerator CallGen()
     {
+        WebAPI.Gen.FriendManager.FriendManagerResponse last = null;
         using (CommonUI.ShowLoadingIndicator(false))
         {
             // One ignore call is made per waiting request, in sequence; each key is parsed as the
@@ -165,8 +166,15 @@ public class FriendApprovalScene : MonoBehaviour
                 {
                     // The badge is set to zero after every success, not counted down.
                     CommonUI.Instance.Footer.UpdateFriendApprovingCount(0);
+                    last = generator.result;
                 }
             }
+        }
+        // The banners reload from the last reply, which holds the requests still waiting.
+        if (last != null)
+        {
+            CollectiveDenialButton.SetActive(last.result.approvalWait != null);
+            FriendBannerManager.SetBanner(last);
         }
         yield break;
     }

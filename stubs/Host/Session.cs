@@ -103,6 +103,17 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The footer's and the friend screen's approval count label sits on their badge.
+				if (name == "CommonUI")
+				{
+					var footer = root.GetComponentInChildren<Footer>(true);
+					footer.FriendBadgeLabel.transform.parent = footer.FriendBadge.transform;
+				}
+				if (name == "FriendScene")
+				{
+					var friend = root.GetComponent<FriendScene>();
+					((UILabel)FieldOf(friend, "FriendBadgeLabel").GetValue(friend)).transform.parent = ((GameObject)FieldOf(friend, "FriendBadge").GetValue(friend)).transform;
+				}
 				// The friend screens' banner prefab holds the banner and the part that opens the
 				// screen's dialogs, which the scene holds inactive beside the banner manager (and bulk
 				// denial button) they refer to. Labels hold the formats that the code fills: the friend
@@ -141,6 +152,27 @@ namespace Host
 					FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
 					NamedTexts(dialog);
 					NamedTexts(search);
+				}
+				// The present box: a list's grid is its scroll view's object, which holds the rows, and
+				// a row's card icon holds its pictures; the card box dialog's label holds the $count
+				// that the code fills.
+				if (name == "PresentBoxScene")
+				{
+					foreach (var view in root.GetComponentsInChildren<PresentBoxListView>(true))
+					{
+						FieldOf(view, "grid").SetValue(view, ((UIScrollView)FieldOf(view, "scrollView").GetValue(view)).GetComponent<UIGrid>());
+						var column = FieldOf(view, "columnPrefab").GetValue(view);
+						var icon = FieldOf(column, "icon").GetValue(column);
+						var card = (CharacterCardIcon)FieldOf(icon, "cardIcon").GetValue(icon);
+						foreach (var field in typeof(CharacterCardIcon).GetFields().Where(f => f.GetValue(card) == null))
+						{
+							var picture = new GameObject(field.Name);
+							picture.transform.parent = card.transform;
+							field.SetValue(card, picture.AddComponent(field.FieldType));
+						}
+					}
+					var over = FieldOf(root.GetComponent<PresentBoxScene>(), "characterOverDialogPrefab").GetValue(root.GetComponent<PresentBoxScene>());
+					((UILabel)FieldOf(over, "text").GetValue(over)).text = "$count";
 				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
