@@ -167,6 +167,7 @@ public class RankingTests
 			var e = server.AddPlayers("E兵", 2, 0, 0);
 			server.SetPvpPoint(e[0], 1, 1150);
 			server.SetPvpPoint(id, 1, 1100);
+			server.SetPvpPoint(e[1], 1, 1000);
 			var b = server.AddPlayers("B兵", 1, 0, 0);
 			server.SetPvpPoint(b[0], 4, 1700);
 		}))

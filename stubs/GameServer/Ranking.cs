@@ -240,9 +240,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// For tests: count new players, name1 to nameN, each with a party (the selected one, its
-		/// leader first) and a PvP party of the rarity 1 cards of MstCardInfo; the first has point
-		/// points in the ranking (none for ranking 0), each next one a point fewer.
+		/// For tests: count new players, name1 to nameN, made as CreateUser makes one (AddPlayer one
+		/// at a time saves the state each time, which is slow for many); the first has point points
+		/// in the ranking (none for ranking 0), each next one a point fewer.
 		/// </summary>
 		public string[] AddPlayers(string name, int count, int rankingId, int point)
 		{
@@ -251,17 +251,13 @@ namespace GameServer
 				var ids = new string[count];
 				for (var i = 0; i < count; i++)
 				{
-					var player = new PlayerState { PlayerId = (++lastPlayerId).ToString(CultureInfo.InvariantCulture), Name = name + (i + 1), LastLoginDate = Now().Date };
-					var cards = Master("MstCardInfo").Where(row => ToInt(row["mci_rarity"]) == 1).Take(5)
-						.Select(row => player.AddCard(ToInt(row["mci_id"]), ToInt(MasterRow("MstCardStatus", "mcs_id", row["mci_id"])["mcs_maxlevel"])).Id).ToList();
-					player.Parties.Add(1, new PartyState { Id = 1, Name = "パーティ1", Selected = true, Leader = cards[0] });
-					player.PvpParty = new PvpPartyState { Name = player.Name + "隊" };
-					cards.CopyTo(player.PvpParty.Cards, 0);
+					var form = new Dictionary<string, object> { { "nonce_data", (string)GetNonce(null)["nonce_data"] }, { "platform_id", Guid.NewGuid().ToString("N") }, { "platform_type", "2" } };
+					var player = Players[(string)CreateUser(new ApiRequest { Form = form })["player_id"]];
+					player.Name = name + (i + 1);
 					if (rankingId != 0)
 					{
 						player.RankingPoints[rankingId] = point - i;
 					}
-					Players.Add(player.PlayerId, player);
 					ids[i] = player.PlayerId;
 				}
 				SaveState();
