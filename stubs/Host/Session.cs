@@ -212,6 +212,12 @@ namespace Host
 					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
 					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
+				// The party editor's name dialog holds its text field as a child; the dialog's OK button
+				// hands that field to OnTapEditNameOK.
+				if (name == "PartyEditScene")
+				{
+					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -409,7 +415,9 @@ namespace Host
 				RunFrame();
 				return "ok\n";
 			}
-			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
+			// OBJECT.NAME: the button named NAME inside the object named OBJECT.
+			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (objectName == null || go.transform.parent != null && go.transform.parent.name == objectName)
+				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
