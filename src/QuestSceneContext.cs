@@ -120,8 +120,7 @@ public class QuestSceneContext : ISceneContext
 		// 表示エリアリストを作成
 		AreaDataList = MakeAreaDataListFromAPI(api);
 
-		// プリロードアセットリスト作成
-		var party = Party;
+		// プリロードアセットリスト作成: the confirm panel shows every party's members and the two items
 
 		// Frees assets from the previous scene before the new set is loaded.
 		Resources.UnloadUnusedAssets();
@@ -132,12 +131,15 @@ public class QuestSceneContext : ISceneContext
 		var paths = new HashSet<string>(new string[]{
 				paperPath,
 			}
-			.Concat(party != null ? party.GetMembers()
+			.Concat(PlayerData.Party.Values.SelectMany(x => x.GetMembers())
 					.Where(x => x != null)
 					.Select(x => x.GetInfo().GetIconPath())
 					.ToList()
-					.Distinct() :
-					new List<string>())
+					.Distinct())
+			.Concat(new string[]{
+					QuestConst.GetDopingItem().GetIconPath(),
+					QuestConst.GetDefenseItem().GetIconPath(),
+				})
 			.Concat(AreaDataList
 					.Select(x => x.GetBgPath())
 					.ToList()
@@ -145,6 +147,12 @@ public class QuestSceneContext : ISceneContext
 			.Concat(new string[]{
 					bgCommonPath,
 				}));
+
+		// 使用アイテム: a zero-count entry when none is owned, so the battle can take one off
+		if (!PlayerData.Item.ContainsKey(QuestConst.DopingItemID)) PlayerData.Item[QuestConst.DopingItemID] = new Item() { Id = QuestConst.DopingItemID, Count = 0 };
+		if (!PlayerData.Item.ContainsKey(QuestConst.DefenseItemID)) PlayerData.Item[QuestConst.DefenseItemID] = new Item() { Id = QuestConst.DefenseItemID, Count = 0 };
+		DopingItem = PlayerData.Item[QuestConst.DopingItemID];
+		DefenseItem = PlayerData.Item[QuestConst.DefenseItemID];
 
 		// プリロード処理
 		using (var loader = new AssetLoader()) {

@@ -119,5 +119,120 @@ namespace GameServer
 				{ "vampire_call_flg", 0 },
 			};
 		}
+
+		/// <summary>
+		/// The quests of an open area (else 90752: the quest is over), each with its state for the
+		/// player: cleared (clear_count 1) or new; per difficulty the share of quests cleared
+		/// (area_rate, in percent) and the area's recommended rank. Quest fields that
+		/// data/Areas.json leaves out are 0.
+		/// </summary>
+		[Api("/quest/get_user_quest_list.php")]
+		Dictionary<string, object> GetUserQuestList(ApiRequest request)
+		{
+			var player = request.Player;
+			var areaId = request.Int("area_manager_id");
+			var area = Areas().FirstOrDefault(row => ToInt(row["area_id"]) == areaId);
+			if (area == null || !IsAreaOpen(player, area, Now()))
+			{
+				throw new ApiError(90752, "the area is not open");
+			}
+			var quests = ((List<object>)area["quests"]).Cast<Dictionary<string, object>>().ToList();
+			var list = new List<object>();
+			foreach (var quest in quests)
+			{
+				var cleared = player.ClearedQuests.Contains(ToInt(quest["quest_id"]));
+				list.Add(new Dictionary<string, object>
+				{
+					{ "quest_id", quest["quest_id"] },
+					{ "difficulity", quest["difficulity"] },
+					{ "quest_name", quest["quest_name"] },
+					{ "attribute", QuestValue(quest, "attribute") },
+					{ "cond_id", QuestValue(quest, "cond_id") },
+					{ "cond_param", QuestValue(quest, "cond_param") },
+					{ "consume_stamina", QuestValue(quest, "consume_stamina") },
+					{ "arrival_enemy_count", QuestValue(quest, "arrival_enemy_count") },
+					{ "best_value", cleared ? 1 : 0 },
+					{ "clear_count", cleared ? 1 : 0 },
+					{ "new_flg", cleared ? 0 : 1 },
+					{ "clear_limit", 0 },
+					{ "enabled", 1 },
+					{ "field_effect", quest.ContainsKey("field_effect") ? quest["field_effect"] : null },
+				});
+			}
+			var rates = new Dictionary<string, object>();
+			var ranks = new Dictionary<string, object>();
+			foreach (var group in quests.GroupBy(quest => ToInt(quest["difficulity"])))
+			{
+				var key = group.Key.ToString(CultureInfo.InvariantCulture);
+				rates[key] = group.Count(quest => player.ClearedQuests.Contains(ToInt(quest["quest_id"]))) * 100 / group.Count();
+				ranks[key] = area["recommend_rank"];
+			}
+			return new Dictionary<string, object>
+			{
+				{ "area_status", 0 },
+				{ "user_quest_list", new Dictionary<string, object>
+					{
+						{ "quest_list", list },
+						{ "area_rate", rates },
+						{ "recommend_rank", ranks },
+					} },
+			};
+		}
+
+		static int QuestValue(Dictionary<string, object> quest, string name)
+		{
+			return quest.ContainsKey(name) ? ToInt(quest[name]) : 0;
+		}
+	
+		/// <summary>
+		/// The players who can support a quest: the other players of the server, each with the
+		/// leader of its selected party (none while the player has no such card), by player id.
+		/// The friends are the players of friend_supporter_list; none are kept here yet.
+		/// </summary>
+		[Api("/quest/get_supporter_list.php")]
+		Dictionary<string, object> GetSupporterList(ApiRequest request)
+		{
+			var others = new Dictionary<string, object>();
+			foreach (var other in Players.Values.Where(other => other != request.Player))
+			{
+				var supporter = Supporter(other);
+				if (supporter != null)
+				{
+					others[other.PlayerId] = supporter;
+				}
+			}
+			return new Dictionary<string, object>
+			{
+				{ "supporter_list", new Dictionary<string, object>
+					{
+						{ "friend_supporter_list", new Dictionary<string, object>() },
+						{ "other_supporter_list", others },
+					} },
+			};
+		}
+
+		/// <summary>A supporter entry of the player: its selected party's leader card; null without one.</summary>
+		static Dictionary<string, object> Supporter(PlayerState player)
+		{
+			var party = player.Parties.Values.FirstOrDefault(row => row.Selected);
+			CardState card;
+			if (party == null || !player.Cards.TryGetValue(party.Leader, out card))
+			{
+				return null;
+			}
+			return new Dictionary<string, object>
+			{
+				{ "player_name", player.Name },
+				{ "player_level", player.Level },
+				{ "player_grade", player.Grade },
+				{ "last_login_date", Date(player.LastLoginDate) },
+				{ "leader_card_id", card.MasterCardId },
+				{ "card_level", card.Level },
+				{ "card_max_level", card.MaxLevel },
+				{ "card_exp", card.Exp },
+				{ "card_special_skill_level", card.SkillLevel },
+				{ "point", 0 },
+			};
+		}
 	}
 }

@@ -100,8 +100,35 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The support selection screen finds the quest tutorial by this name.
+					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
+					// The stage banners' scroll view is a part of the stage list.
+					var stageList = root.GetComponentInChildren<QuestStageList>(true);
+					root.GetComponentInChildren<QuestScrollView>(true).transform.parent = stageList.transform;
+					// The stage banner prefab leaves the parts that the stage list hands each copy empty.
+					var stageBanner = ((GameObject)FieldOf(stageList, "QuestBannerPrefab").GetValue(stageList)).GetComponent<QuestBanner>();
+					foreach (var part in new[] { stageBanner.Confirm.gameObject, stageBanner.StageList.gameObject, stageBanner.QuestObject })
+					{
+						part.SetActive(false);
+						part.transform.parent = null;
+						UnityEngine.Object.DestroyImmediate(part);
+					}
+					stageBanner.Confirm = null;
+					stageBanner.StageList = null;
+					stageBanner.QuestObject = null;
+					// Its button is the banner itself, which gets the button's OnClick message.
+					var bannerButton = (UIButton)FieldOf(stageBanner, "mButton").GetValue(stageBanner);
+					bannerButton.gameObject.SetActive(false);
+					bannerButton.transform.parent = null;
+					FieldOf(stageBanner, "mButton").SetValue(stageBanner, stageBanner.gameObject.AddComponent<UIButton>());
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
+					// A party page's light dot is a sprite.
+					((GameObject)FieldOf(confirm, "LightPrefab").GetValue(confirm)).AddComponent<UISprite>();
+					// A party member's card icon, filled as its prefab is (deeper than scene filling goes).
+					var troops = ((GameObject)FieldOf(confirm, "BannerPrefab").GetValue(confirm)).GetComponent<QuestTroopsBanner>();
+					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
+					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
