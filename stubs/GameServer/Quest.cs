@@ -234,5 +234,15 @@ namespace GameServer
 				{ "point", 0 },
 			};
 		}
+	
+		/// <summary>For tests: marks the quests cleared for the player.</summary>
+		public void ClearQuests(string playerId, params int[] questIds)
+		{
+			lock (Lock)
+			{
+				Players[playerId].ClearedQuests.UnionWith(questIds);
+				SaveState();
+			}
+		}
 	}
 }

@@ -105,6 +105,13 @@ namespace Host
 					// The stage banners' scroll view is a part of the stage list.
 					var stageList = root.GetComponentInChildren<QuestStageList>(true);
 					root.GetComponentInChildren<QuestScrollView>(true).transform.parent = stageList.transform;
+					// The field effect dialog's rows: three (the host's choice).
+					var effectDialog = stageList.QuestFieldEffectDialogPrefab;
+					for (int i = 0; i < 3; i++)
+					{
+						var row = Scenes.AddFilledChild<Transform>(effectDialog, "EffectBanner" + i);
+						effectDialog.Banners.Add(new QuestFieldEffectDialog.EffectBanner { DisplayRoot = row, NameLabel = Scenes.AddFilledChild<UILabel>(row, "NameLabel"), TextLabel = Scenes.AddFilledChild<UILabel>(row, "TextLabel") });
+					}
 					// The stage banner prefab leaves the parts that the stage list hands each copy empty.
 					var stageBanner = ((GameObject)FieldOf(stageList, "QuestBannerPrefab").GetValue(stageList)).GetComponent<QuestBanner>();
 					foreach (var part in new[] { stageBanner.Confirm.gameObject, stageBanner.StageList.gameObject, stageBanner.QuestObject })
@@ -123,6 +130,8 @@ namespace Host
 					FieldOf(stageBanner, "mButton").SetValue(stageBanner, stageBanner.gameObject.AddComponent<UIButton>());
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
+					// The item buttons take a tap or a long press.
+					foreach (var itemButton in confirm.GetComponentsInChildren<QuestItemButton>(true)) itemButton.gameObject.AddComponent<QuestLongPress>();
 					// A party page's light dot is a sprite.
 					((GameObject)FieldOf(confirm, "LightPrefab").GetValue(confirm)).AddComponent<UISprite>();
 					// A party member's card icon, filled as its prefab is (deeper than scene filling goes).
@@ -341,7 +350,14 @@ namespace Host
 			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
-			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
+			// A disabled button leaves the click to an event trigger beside it.
+			if (b != null && !b.isEnabled && !button.GetComponents<UIEventTrigger>().Any()) return "disabled: " + name + "\n";
+			// A button that nothing listens to acts through NGUI's messages: the press and release, then the click.
+			if (b != null && b.onClick.Count == 0)
+			{
+				button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+				button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			}
 			button.SendMessage("OnClick");
 			RunFrame();
 			return "ok\n";
