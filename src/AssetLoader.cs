@@ -581,15 +581,16 @@ public class AssetLoader : IDisposable
                     return creation.assetBundle;
                 }).Retry(2)).Subscribe(bundle => {
                     // NOTE process to the first item or multiple items in the same asset bundle
-                    var item = items.First();
+                    foreach (var item in items) {
                     var type = item.manifest.Type;
-                    // Only the first request's path is filled, with every asset of the requested
-                    // type (any asset for an untyped request); if there are several matches, the
-                    // last one wins. Other paths in the same bundle get no cache entry.
+                    // Each request's path is filled with an asset of its requested type (any
+                    // asset for an untyped request); if there are several matches, the last one
+                    // wins.
                     bundle.LoadAllAssets().Where(x => item.manifest.Type.IsInstanceOfType(x)).Select(x => {
                         loader.GetAssets(type)[item.path] = x;
                         return Unit.Default;
                     }).ToList();
+                    }
                     loader.mBundles.Add(bundle);
                 }, observer.OnError, observer.OnCompleted);
             });

@@ -593,8 +593,10 @@ public class BattleMainSceneContext : ISceneContext
 		using (var loader = new AssetLoader())
 		{
 			// Paths left empty (a member without a voice, no supporter) are not added: the loader
-			// keys its cache by path.
-			Action<string> add = path => { if (!string.IsNullOrEmpty(path)) { loader.Add(path); } };
+			// keys its cache by path. Each is loaded as the type its status keeps.
+			Action<string> add = path => { if (!string.IsNullOrEmpty(path)) { loader.Add<Texture2D>(path); } };
+			Action<string> addPrefab = path => { if (!string.IsNullOrEmpty(path)) { loader.Add<GameObject>(path); } };
+			Action<string> addVoice = path => { if (!string.IsNullOrEmpty(path)) { loader.Add<AudioClip>(path); } };
 
 			//ステージ背景読込
 			add(this.mStageBgPath);
@@ -604,44 +606,44 @@ public class BattleMainSceneContext : ISceneContext
 				// The card, cutin and SD lists get one entry per party member, so they share
 				// indexes.
 				add(this.mCardImgPathList[i]);
-				add(this.mSkillCutinPathList[i]);
+				addPrefab(this.mSkillCutinPathList[i]);
 				add(this.mUnisonCutinPathList[i]);
-				add(this.mPlayerSdCharPathList[i]);
+				addPrefab(this.mPlayerSdCharPathList[i]);
 				// The voice and panel lists can be shorter than the card list, because the voice
 				// list holds only keys that exist. Missing entries are passed as empty strings,
 				// which add skips.
-				add((i < this.mPlayerVoicePathList.Count) ? this.mPlayerVoicePathList[i] : string.Empty);
+				addVoice((i < this.mPlayerVoicePathList.Count) ? this.mPlayerVoicePathList[i] : string.Empty);
 				add((i < this.mPanelImgPathList.Count) ? this.mPanelImgPathList[i] : string.Empty);
 			}
 			// サポーター
-			add(this.mSupporterSkillCutinPath);
-			add(this.mSupporterSdPath);
+			addPrefab(this.mSupporterSkillCutinPath);
+			addPrefab(this.mSupporterSdPath);
 			add(this.mSupporterCardPath);
 
 			//サポーターのSP攻撃ボイスを追加(存在するなら)
-			add(this.mSupporterSpecialSkillVoicePath);
+			addVoice(this.mSupporterSpecialSkillVoicePath);
 			//プレイヤーSP攻撃ボイスロード
 			foreach (var voicePath in this.mPlayerSpecialSkillVoiceKey)
 			{
-				add(voicePath);
+				addVoice(voicePath);
 			}
 
 			// 敵
 			for (int i = 0; i < this.mEnemySdCharPathList.Count; ++i)
 			{
-				add(this.mEnemySdCharPathList[i]);
+				addPrefab(this.mEnemySdCharPathList[i]);
 				// Enemy voice paths are added only when a key exists, so this list can be shorter
 				// than the SD list.
-				add((i < this.mEnemyVoicePathList.Count) ? this.mEnemyVoicePathList[i] : string.Empty);
+				addVoice((i < this.mEnemyVoicePathList.Count) ? this.mEnemyVoicePathList[i] : string.Empty);
 				add(this.mEnemyIconPathList[i]);
 			}
 			//各ボイスとのロード
-			foreach (var path in this.mPlayerSortieVoiceKey) { add(path); }
-			foreach (var path in this.mPlayerFinishVoiceKey) { add(path); }
-			foreach (var path in this.mPlayerDeathVoiceKey) { add(path); }
-			foreach (var path in this.mPlayerEscapeVoiceKey) { add(path); }
-			foreach (var path in this.mPlayerUnisonVoiceKey) { add(path); }
-			foreach (var path in this.mPlayerSpecialSkillVoiceKey) { add(path); }
+			foreach (var path in this.mPlayerSortieVoiceKey) { addVoice(path); }
+			foreach (var path in this.mPlayerFinishVoiceKey) { addVoice(path); }
+			foreach (var path in this.mPlayerDeathVoiceKey) { addVoice(path); }
+			foreach (var path in this.mPlayerEscapeVoiceKey) { addVoice(path); }
+			foreach (var path in this.mPlayerUnisonVoiceKey) { addVoice(path); }
+			foreach (var path in this.mPlayerSpecialSkillVoiceKey) { addVoice(path); }
 
 			loader.Load();
 			while (!loader.isDone) { yield return null; }
@@ -660,41 +662,43 @@ public class BattleMainSceneContext : ISceneContext
 	{
 		// The path lists were filled in the order of the status lists, so index i of a list
 		// belongs to status i. An empty path (no voice) gives null.
-		Func<string, UnityEngine.Object> get = path => string.IsNullOrEmpty(path) ? null : loader.Get(path);
+		Func<string, Texture2D> get = path => string.IsNullOrEmpty(path) ? null : loader.Get<Texture2D>(path) as Texture2D;
+		Func<string, GameObject> getPrefab = path => string.IsNullOrEmpty(path) ? null : loader.Get<GameObject>(path) as GameObject;
+		Func<string, AudioClip> getVoice = path => string.IsNullOrEmpty(path) ? null : loader.Get<AudioClip>(path) as AudioClip;
 
-		mStageInfo.BgImage = get(this.mStageBgPath) as Texture2D;
+		mStageInfo.BgImage = get(this.mStageBgPath);
 
 		for (int i = 0; i < this.mPlayerStatusList.Count; ++i)
 		{
 			var player = this.mPlayerStatusList[i];
-			player.SDCharPrefab = get(this.mPlayerSdCharPathList[i]) as GameObject;
-			player.SkillCutinPrefab = get(this.mSkillCutinPathList[i]) as GameObject;
-			player.FaceIcon = get(this.mCardImgPathList[i]) as Texture2D;
-			player.PanelIcon = get(this.mPanelImgPathList[i]) as Texture2D;
-			player.UnisonCutInImage = get(this.mUnisonCutinPathList[i]) as Texture2D;
-			player.VoiceSortieClip = get(this.mPlayerSortieVoiceKey[i]) as AudioClip;
-			player.VoiceFinishClip = get(this.mPlayerFinishVoiceKey[i]) as AudioClip;
-			player.VoiceDeathClip = get(this.mPlayerDeathVoiceKey[i]) as AudioClip;
-			player.VoiceEscapeClip = get(this.mPlayerEscapeVoiceKey[i]) as AudioClip;
-			player.VoiceUnisonClip = get(this.mPlayerUnisonVoiceKey[i]) as AudioClip;
-			player.VoiceSpecialSkillClip = get(this.mPlayerSpecialSkillVoiceKey[i]) as AudioClip;
+			player.SDCharPrefab = getPrefab(this.mPlayerSdCharPathList[i]);
+			player.SkillCutinPrefab = getPrefab(this.mSkillCutinPathList[i]);
+			player.FaceIcon = get(this.mCardImgPathList[i]);
+			player.PanelIcon = get(this.mPanelImgPathList[i]);
+			player.UnisonCutInImage = get(this.mUnisonCutinPathList[i]);
+			player.VoiceSortieClip = getVoice(this.mPlayerSortieVoiceKey[i]);
+			player.VoiceFinishClip = getVoice(this.mPlayerFinishVoiceKey[i]);
+			player.VoiceDeathClip = getVoice(this.mPlayerDeathVoiceKey[i]);
+			player.VoiceEscapeClip = getVoice(this.mPlayerEscapeVoiceKey[i]);
+			player.VoiceUnisonClip = getVoice(this.mPlayerUnisonVoiceKey[i]);
+			player.VoiceSpecialSkillClip = getVoice(this.mPlayerSpecialSkillVoiceKey[i]);
 		}
 
 		if (null != this.mSupporterStatus)
 		{
-			this.mSupporterStatus.SDCharPrefab = get(this.mSupporterSdPath) as GameObject;
-			this.mSupporterStatus.SkillCutinPrefab = get(this.mSupporterSkillCutinPath) as GameObject;
-			this.mSupporterStatus.FaceIcon = get(this.mSupporterCardPath) as Texture2D;
-			this.mSupporterStatus.VoiceSpecialSkillClip = get(this.mSupporterSpecialSkillVoicePath) as AudioClip;
+			this.mSupporterStatus.SDCharPrefab = getPrefab(this.mSupporterSdPath);
+			this.mSupporterStatus.SkillCutinPrefab = getPrefab(this.mSupporterSkillCutinPath);
+			this.mSupporterStatus.FaceIcon = get(this.mSupporterCardPath);
+			this.mSupporterStatus.VoiceSpecialSkillClip = getVoice(this.mSupporterSpecialSkillVoicePath);
 		}
 
 		for (int i = 0; i < this.mEnemyStatusList.Count; ++i)
 		{
 			var enemy = this.mEnemyStatusList[i];
-			enemy.SDCharPrefab = get(this.mEnemySdCharPathList[i]) as GameObject;
-			enemy.FaceIcon = get(this.mEnemyIconPathList[i]) as Texture2D;
+			enemy.SDCharPrefab = getPrefab(this.mEnemySdCharPathList[i]);
+			enemy.FaceIcon = get(this.mEnemyIconPathList[i]);
 			enemy.VoiceKey = this.mEnemyVoiceKey[i];
-			enemy.VoiceClip = get(this.mEnemyVoiceKey[i]) as AudioClip;
+			enemy.VoiceClip = getVoice(this.mEnemyVoiceKey[i]);
 		}
 	}
 

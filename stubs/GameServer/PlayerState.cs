@@ -131,6 +131,9 @@ namespace GameServer
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		/// <summary>The quest battle under way (Battle.cs): what BeginBattle started, until it is retired or ended; null for none.</summary>
+		public QuestBattleState QuestBattle;
 	}
 
 	/// <summary>
@@ -196,5 +199,17 @@ namespace GameServer
 	{
 		public TimeSpan Start;
 		public TimeSpan End;
+	}
+
+	/// <summary>A quest battle begun and not yet ended (Battle.cs): its quest, party, supporter and the items it uses.</summary>
+	[Serializable]
+	public class QuestBattleState
+	{
+		public int QuestId;
+		public int AreaManagerId;
+		public int AreaType;
+		public int PartyId;
+		public int SupporterId;
+		public readonly SortedDictionary<int, int> Items = new SortedDictionary<int, int>();
 	}
 }

@@ -72,10 +72,11 @@ namespace UnityEngine
 			return (T)StandIn.Assets.Blank(typeof(T), name);
 		}
 
-		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) holds nothing.
+		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) is blank art: a
+		// sound, a prefab that has what the code asks it for, and a texture (an untyped load's).
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[0];
+			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(AudioClip), name), StandIn.Assets.BlankPrefab(name), StandIn.Assets.Blank(typeof(Texture2D), name) };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
 

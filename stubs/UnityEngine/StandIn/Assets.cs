@@ -39,6 +39,13 @@ namespace UnityEngine.StandIn
 			return new GameObject(name, false) { asset = true };
 		}
 
+		// A prefab of a blank bundle, standing for the prefab file: it gets the components and
+		// children that the code asks it for.
+		internal static GameObject BlankPrefab(string name)
+		{
+			return new GameObject(name, false) { asset = true, blankDepth = 0 };
+		}
+
 		// An untyped load of a data asset: the ScriptableObject class named like the file.
 		static Type FindScriptableObject(string name)
 		{

@@ -1,0 +1,247 @@
+// Stand-in game server: the quest battle API (begin, retire, end) and the stages it plays.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using MiniJSON;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		Dictionary<string, object> battles;
+
+		/// <summary>
+		/// The quest battles, from data/Battles.json (no client master table holds them): "stages"
+		/// by quest_id, each with its AP cost, the stage_info fields that BeginBattle sends and its
+		/// enemies in the order they come, as ids of "enemies", the enemy_info rows (the attack's six
+		/// sides as front1 ... behind2).
+		/// </summary>
+		Dictionary<string, object> Battles()
+		{
+			if (battles == null)
+			{
+				var file = Path.Combine(Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "data"), "Battles.json");
+				battles = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(file, Encoding.UTF8));
+			}
+			return battles;
+		}
+
+		Dictionary<string, object> Stage(int questId)
+		{
+			var stage = ((List<object>)Battles()["stages"]).Cast<Dictionary<string, object>>().FirstOrDefault(row => ToInt(row["quest_id"]) == questId);
+			if (stage == null)
+			{
+				throw new ApiError(1, "no quest " + questId);
+			}
+			return stage;
+		}
+
+		/// <summary>
+		/// Starts a battle of the quest with the player's party, supporter and items: the player
+		/// pays the quest's AP and the items, the server keeps the battle as the one under way, and
+		/// answers with the stage, its enemies in order, the party, the supporter (another player's
+		/// leader card) and the player's AP after paying.
+		/// </summary>
+		[Api("/quest/begin_battle.php")]
+		Dictionary<string, object> BeginBattle(ApiRequest request)
+		{
+			var player = request.Player;
+			var battle = new QuestBattleState
+			{
+				QuestId = request.Int("quest_id"),
+				AreaManagerId = request.Int("area_manager_id"),
+				AreaType = request.Int("area_type"),
+				PartyId = request.Int("party_id"),
+				SupporterId = request.Int("supporter_id"),
+			};
+			var stage = Stage(battle.QuestId);
+			PartyState party;
+			if (!player.Parties.TryGetValue(battle.PartyId, out party) || party.Leader == 0)
+			{
+				throw new ApiError(1, "no party " + battle.PartyId);
+			}
+			var items = request.Get("item_list") as Dictionary<string, object>;
+			if (items != null)
+			{
+				foreach (var item in items)
+				{
+					var id = int.Parse(item.Key, CultureInfo.InvariantCulture);
+					var count = ToInt(item.Value);
+					int owned;
+					if (count <= 0)
+					{
+						continue;
+					}
+					if (!player.Items.TryGetValue(id, out owned) || owned < count)
+					{
+						throw new ApiError(1, "not enough of item " + id);
+					}
+					battle.Items[id] = count;
+				}
+			}
+
+			// AP: RecoveryTime moves on by one interval a point spent.
+			var now = Now();
+			var interval = Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME");
+			var cost = ToInt(stage["ap"]);
+			if (player.ApAt(now, interval) < cost)
+			{
+				throw new ApiError(1, "not enough AP");
+			}
+			player.RecoveryTime = (player.RecoveryTime > now ? player.RecoveryTime : now).AddSeconds(cost * interval);
+			foreach (var item in battle.Items)
+			{
+				player.Items[item.Key] -= item.Value;
+			}
+			player.QuestBattle = battle;
+			player.TmpBattleType = 1;
+			return BattleInfo(player, battle, now, interval);
+		}
+
+		/// <summary>The reply of BeginBattle for the battle under way.</summary>
+		Dictionary<string, object> BattleInfo(PlayerState player, QuestBattleState battle, DateTime now, int interval)
+		{
+			var stage = Stage(battle.QuestId);
+			var party = player.Parties[battle.PartyId];
+			var enemyRows = ((List<object>)Battles()["enemies"]).Cast<Dictionary<string, object>>().ToList();
+			var enemies = new Dictionary<string, object>();
+			foreach (var enemyId in ((List<object>)stage["enemies"]).Select(ToInt))
+			{
+				var row = enemyRows.First(e => ToInt(e["enemy_id"]) == enemyId);
+				enemies[(enemies.Count + 1).ToString(CultureInfo.InvariantCulture)] = EnemyInfo(row);
+			}
+			var useItems = new Dictionary<string, object>();
+			foreach (var item in battle.Items)
+			{
+				useItems[item.Key.ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				{
+					{ "use_item_count", item.Value },
+					{ "total_item_count", player.Items[item.Key] },
+				};
+			}
+			var reply = new Dictionary<string, object>
+			{
+				{ "quest_id", battle.QuestId },
+				{ "area_manager_id", battle.AreaManagerId },
+				{ "area_type", battle.AreaType },
+				{ "enemy_info", enemies },
+				{ "stage_info", new Dictionary<string, object>
+					{
+						{ "name", stage["name"] },
+						{ "way", stage["way"] },
+						{ "start_point", stage["start_point"] },
+						{ "boss_flag", stage["boss_flag"] },
+						{ "lose_grade_point", stage["lose_grade_point"] },
+						{ "battle_background_img", stage["battle_background_img"] },
+						{ "lose_ranking_point", stage["lose_ranking_point"] },
+						{ "prologue_scenario_path", stage["prologue_scenario_path"] },
+						{ "epilogue_scenario_path", stage["epilogue_scenario_path"] },
+					} },
+				{ "player_info", new Dictionary<string, object>
+					{
+						{ "ap", player.ApAt(now, interval) },
+						{ "recovery_time", Date(player.RecoveryTime) },
+						{ "grade_id", player.Grade },
+						{ "grade_point", player.GradePoint },
+					} },
+				{ "party_info", new Dictionary<string, object>
+					{
+						{ "party_id", party.Id },
+						{ "party_name", party.Name },
+						{ "leader_id", party.Leader },
+						{ "member_id1", party.Member1 },
+						{ "member_id2", party.Member2 },
+						{ "member_id3", party.Member3 },
+						{ "member_id4", party.Member4 },
+					} },
+				{ "use_item_info", useItems },
+			};
+			PlayerState supporter;
+			if (battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter))
+			{
+				var leader = supporter.Parties.Values.Where(p => p.Selected).Select(p => p.Leader).FirstOrDefault();
+				CardState card;
+				if (supporter.Cards.TryGetValue(leader, out card))
+				{
+					reply["supporter_info"] = new Dictionary<string, object>
+					{
+						{ "player_id", battle.SupporterId },
+						{ "player_name", supporter.Name },
+						{ "player_level", supporter.Level },
+						{ "player_grade", supporter.Grade },
+						{ "last_login_date", Date(supporter.LastLoginDate) },
+						{ "leader_card_id", card.MasterCardId },
+						{ "card_level", card.Level },
+						{ "card_max_level", card.MaxLevel },
+						{ "card_exp", card.Exp },
+						{ "card_special_skill_level", card.SkillLevel },
+						{ "point", 0 },
+						{ "friend_flag", 0 },
+					};
+				}
+			}
+			return reply;
+		}
+
+		static Dictionary<string, object> EnemyInfo(Dictionary<string, object> row)
+		{
+			var attacks = new Dictionary<string, object>();
+			foreach (var attack in ((List<object>)row["attacks"]).Cast<Dictionary<string, object>>())
+			{
+				attacks[(attacks.Count + 1).ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				{
+					{ "attack_weight", attack["attack_weight"] },
+					{ "attack_rate", attack["attack_rate"] },
+					{ "attack_hit", attack["attack_hit"] },
+					{ "attack_attribute", attack["attack_attribute"] },
+					{ "attack_flont1", attack["front1"] },
+					{ "attack_flont2", attack["front2"] },
+					{ "attack_side1", attack["side1"] },
+					{ "attack_side2", attack["side2"] },
+					{ "attack_behind1", attack["behind1"] },
+					{ "attack_behind2", attack["behind2"] },
+					{ "attack_change_rate", attack["attack_change_rate"] },
+					{ "attack_special_flag", 0 },
+					{ "attack_special_voice_key", string.Empty },
+					{ "attack_motion_key", attack["attack_motion_key"] },
+				};
+			}
+			var info = new Dictionary<string, object>();
+			foreach (var key in new[] { "enemy_id", "name", "level", "race", "attribute", "attack", "defense", "recover", "hitpoint", "agility", "vitality", "icon",
+				"voice_key", "drop_item_rank", "drop_gold", "drop_card_exp", "sortie_wait_time" })
+			{
+				info[key] = row[key];
+			}
+			info["attack_info"] = attacks;
+			info["move_attack_info"] = new Dictionary<string, object>
+			{
+				{ "move_attack_time", row["move_attack_time"] },
+				{ "move_attack_rate", row["move_attack_rate"] },
+				{ "move_attack_move_distance", row["move_attack_move_distance"] },
+			};
+			foreach (var motion in new[] { "sortie", "wait", "charge", "move", "down", "death" })
+			{
+				info[motion + "_motion_key"] = motion;
+			}
+			return info;
+		}
+
+		/// <summary>Gives up the battle under way: it is a loss, and the stage's lose_grade_point (0 or less) is taken from the grade points.</summary>
+		[Api("/quest/retire_battle.php")]
+		Dictionary<string, object> RetireBattle(ApiRequest request)
+		{
+			var player = request.Player;
+			if (player.QuestBattle == null)
+			{
+				throw new ApiError(90428, "no battle under way");
+			}
+			player.GradePoint = Math.Max(0, player.GradePoint + ToInt(Stage(player.QuestBattle.QuestId)["lose_grade_point"]));
+			player.QuestBattle = null;
+			player.TmpBattleType = 0;
+			return new Dictionary<string, object>();
+		}
+	}
+}
