@@ -103,6 +103,41 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The battle scene file holds the field's six standing positions (their names start
+				// with their ids) in its circle, the five character panels (named likewise), the
+				// enemies' place, the ground, the HUD parts and the menu, continue and result screens,
+				// which the code finds by their class; the colliders of its UI mask (the menu button,
+				// the six positions, the five panels, the summon, skill chain and supporter buttons),
+				// the three speed buttons, and the digits of the damage popup prefab.
+				if (name == "BattleMainScene")
+				{
+					var scene = root.GetComponent<BattleMainScene>();
+					var circle = Scenes.AddFilledChild<Battle.Main.Circle>(scene, "Circle");
+					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<Battle.Main.StandingPosition>(circle, i + "_Position");
+					for (int i = 0; i < 5; i++)
+					{
+						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
+						for (int j = 0; j < 6; j++)
+						{
+							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
+							panel.NowPlaceIcons[j] = Scenes.AddFilledChild<TweenAlpha>(panel, "NowPlaceIcon" + j);
+						}
+					}
+					foreach (var type in new[] { typeof(Battle.Main.EnemyStandingPositionObject), typeof(Battle.Main.Ground), typeof(Battle.Main.MenuScreen),
+						typeof(Battle.Main.ContinueScreen), typeof(Battle.Main.ExpResultScreen), typeof(Battle.Main.RewardResultScreen), typeof(Battle.Main.BattleRewardScreen),
+						typeof(Battle.UnisonCutin), typeof(Battle.Main.TutorialPlayer), typeof(Battle.Main.SummonPoints), typeof(Battle.Main.SkillChainButton),
+						typeof(Battle.Main.EnemyInfoPanel), typeof(Battle.Main.WayInfoPanel), typeof(Battle.Main.ChargeGauge), typeof(Battle.Main.SummonRankButton),
+						typeof(Battle.Main.FieldEffectInfoDisplay), typeof(Battle.Main.SupportButton) })
+					{
+						typeof(Scenes).GetMethod("AddFilledChild").MakeGenericMethod(type).Invoke(null, new object[] { scene, type.Name });
+					}
+					var colliders = new Collider[15];
+					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
+					FieldOf(scene, "Colliders").SetValue(scene, colliders);
+					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 3).Select(i => Scenes.AddFilledChild<Transform>(scene, "SpeedButton" + i).gameObject).ToArray());
+					var popup = (GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene);
+					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<UISprite>(popup.transform, "Column" + i);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
