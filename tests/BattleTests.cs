@@ -1,23 +1,68 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Xunit;
 
 public class BattleTests
 {
+	// BeginBattle: the server answers with the stage of the quest and its enemies and takes the
+	// quest's AP; the scene is set up from what the context built, and its menu shows the stage's
+	// win condition (way and enemy count from the server) and the quest's AP.
 	[Fact]
-	public void Explore()
+	public void BeginBattleSetsUpTheStageFromTheServer()
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game);
-			for (int i = 0; i < 20; i++)
-			{
-				Run(game, 1);
-				Console.WriteLine("---- " + i + "\n" + game.Do("scenes") + game.Do("show"));
-			}
+			ToBattle(game, 1010101);
+			Assert.Equal(1010101, Battle(game)[0]);
+			var shown = RunUntil(game, "label MaxLabel: 100\n");
+			Assert.Contains("button MenuButton\n", shown);
+			Assert.DoesNotContain("error ", shown);
+
+			game.Do("tap OnClickBattleStartTap");
+			shown = RunUntil(game, "label NameLabel: 吸血鬼兵");
+			game.Do("tap OnClickMenuButton");
+			shown = RunUntil(game, "label VictoryNecessary: ");
+			Assert.Contains("label VictoryNecessary: 60m進行される前に、敵を1体倒せ！\n", shown);
+			Assert.Contains("label ApCost: 5\n", shown);
+			Assert.Contains("label QuestName: 渋谷 1\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The menu pauses the battle and its back button resumes it; retire asks first, then sends
+	// RetireBattle (the server ends the battle and takes the stage's grade points) and goes back
+	// to the quest screen.
+	[Fact]
+	public void TheMenuPausesAndRetireEndsTheBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 1010102);
+			game.WaitFor("button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "label NameLabel: 吸血鬼兵");
+
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label QuestName: 渋谷 2");
+			game.Do("tap OnClickBackToBattleButton");
+			Run(game, 1);
+			Assert.DoesNotContain("QuestName", game.Do("show"));
+
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label QuestName: 渋谷 2");
+			game.Do("tap OnClickRetirementButton");
+			var shown = RunUntil(game, "label CaptionLabel: リタイアしますか？");
+			Assert.Contains("階級ポイント[ff0000]10[-]", shown);
+			Assert.Equal(1010102, Battle(game)[0]);
+
+			game.Do("tap Button02");
+			shown = RunUntil(game, "階級ポイント　[FF0000]10pt[-]");
+			Assert.Equal(0, Battle(game)[0]);
+			game.Do("tap Button01");
+			game.WaitForScene("QuestScene");
+			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}
 
@@ -27,17 +72,41 @@ public class BattleTests
 		for (int i = 0; i < seconds * 30; i++) game.Session.RunFrame();
 	}
 
-	static void ToBattle(Game game)
+	// Runs frames as fast as they come until `show` holds the text.
+	static string RunUntil(Game game, string text, double seconds = 60)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		string shown;
+		while (!(shown = game.Do("show")).Contains(text))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for '" + text + "'; the screen shows:\n" + shown);
+			Run(game, 1);
+		}
+		return shown;
+	}
+
+	// The server's battle under way: its quest (0 for none) and the player's grade points.
+	static int[] Battle(Game game)
+	{
+		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);
+	}
+
+	// The quest selection (QuestConfirm) starts the battle of a quest with the selected party and
+	// no supporter; until that flow runs here, the test makes the same scene change.
+	static void ToBattle(Game game, int questId)
 	{
 		var domain = (AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+		domain.SetData("questId", questId);
 		domain.DoCallBack(StartBattle);
 		game.WaitForScene("BattleMainScene");
 	}
 
 	static void StartBattle()
 	{
+		var questId = (int)AppDomain.CurrentDomain.GetData("questId");
 		var party = PlayerData.Party.Values.First(p => p.SelectFlag == 1);
+		var name = questId == 1010101 ? "渋谷 1" : "渋谷 2";
 		SceneManager.ChangeScene<BattleMainSceneContext>("BattleMainScene", new BattleMainSceneContext(
-			new Battle.Main.QuestInfo(1010101, 101, 0, 0, 1, 5, 1, "渋谷", "渋谷 1", false), party.Id, 0, new Dictionary<int, int>()));
+			new Battle.Main.QuestInfo(questId, 101, 0, 0, 1, 5, 1, "渋谷", name, false), party.Id, 0, new Dictionary<int, int>()));
 	}
 }

@@ -229,6 +229,16 @@ namespace GameServer
 			return info;
 		}
 
+		/// <summary>For tests: the quest of the player's battle under way (0 for none) and the player's grade points.</summary>
+		public int[] QuestBattleOf(string playerId)
+		{
+			lock (Lock)
+			{
+				var player = Players[playerId];
+				return new[] { player.QuestBattle == null ? 0 : player.QuestBattle.QuestId, player.GradePoint };
+			}
+		}
+
 		/// <summary>Gives up the battle under way: it is a loss, and the stage's lose_grade_point (0 or less) is taken from the grade points.</summary>
 		[Api("/quest/retire_battle.php")]
 		Dictionary<string, object> RetireBattle(ApiRequest request)

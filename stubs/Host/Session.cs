@@ -108,7 +108,7 @@ namespace Host
 				// enemies' place, the ground, the HUD parts and the menu, continue and result screens,
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
-				// the three speed buttons, and the digits of the damage popup prefab.
+				// the three speed buttons, the digits of the damage popup prefab and the two ends of the way.
 				if (name == "BattleMainScene")
 				{
 					var scene = root.GetComponent<BattleMainScene>();
@@ -131,6 +131,9 @@ namespace Host
 					{
 						typeof(Scenes).GetMethod("AddFilledChild").MakeGenericMethod(type).Invoke(null, new object[] { scene, type.Name });
 					}
+					// The way's two ends, between which the position icons move.
+					Scenes.AddFilledChild<Transform>(scene, "StartPosition");
+					Scenes.AddFilledChild<Transform>(scene, "EndPosition").position = new Vector3(1, 0, 0);
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);

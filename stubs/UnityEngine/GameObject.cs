@@ -100,9 +100,14 @@ namespace UnityEngine
 			}
 		}
 
+		// Set while the tree is destroyed: an OnDestroy that destroys its own object again does
+		// nothing, as the engine's deferred Destroy does.
+		bool destroying;
+
 		internal void DestroyTree()
 		{
-			if (destroyed) return;
+			if (destroyed || destroying) return;
+			destroying = true;
 			if (activeInHierarchy) DisableTree();
 			foreach (var t in transform.children.ToArray()) t.gameObject.DestroyTree();
 			foreach (var c in components.ToArray())
