@@ -66,6 +66,41 @@ public class BattleTests
 		}
 	}
 
+	// The speed button cycles the play speed (normal, fast, very fast, normal), showing the button
+	// of the speed; the speed chosen is kept and read back when the next battle starts.
+	[Fact]
+	public void TheChosenSpeedIsReadBackInTheNextBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 1010101);
+			var shown = RunUntil(game, "button MenuButton");
+			Assert.Contains("button SpeedButton1\n", shown);
+			game.Do("tap OnClickChangeSpeedButton");
+			Assert.Contains("button SpeedButton2\n", game.Do("show"));
+			game.Do("tap OnClickChangeSpeedButton");
+			game.Do("tap OnClickChangeSpeedButton");
+			game.Do("tap OnClickChangeSpeedButton");
+			shown = game.Do("show");
+			Assert.Contains("button SpeedButton2\n", shown);
+			Assert.DoesNotContain("button SpeedButton1\n", shown);
+
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "label NameLabel: 吸血鬼兵");
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label QuestName: 渋谷 1");
+			game.Do("tap OnClickRetirementButton");
+			RunUntil(game, "label CaptionLabel: リタイアしますか？");
+			game.Do("tap Button02");
+			game.WaitForScene("QuestScene");
+
+			ToBattle(game, 1010102);
+			shown = RunUntil(game, "button MenuButton");
+			Assert.Contains("button SpeedButton2\n", shown);
+			Assert.DoesNotContain("button SpeedButton1\n", shown);
+		}
+	}
+
 	// Runs frames as fast as they come for the given game seconds.
 	static void Run(Game game, double seconds)
 	{

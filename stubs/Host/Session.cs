@@ -108,7 +108,7 @@ namespace Host
 				// enemies' place, the ground, the HUD parts and the menu, continue and result screens,
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
-				// the three speed buttons, the digits of the damage popup prefab and the two ends of the way.
+				// a speed button for each play speed (RunSpeed, which indexes them), the digits of the damage popup prefab and the two ends of the way.
 				if (name == "BattleMainScene")
 				{
 					var scene = root.GetComponent<BattleMainScene>();
@@ -137,7 +137,7 @@ namespace Host
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
-					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 3).Select(i => Scenes.AddFilledChild<Transform>(scene, "SpeedButton" + i).gameObject).ToArray());
+					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UIButton>(scene, "SpeedButton" + i).gameObject).ToArray());
 					var popup = (GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene);
 					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<UISprite>(popup.transform, "Column" + i);
 				}
