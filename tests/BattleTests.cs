@@ -101,6 +101,29 @@ public class BattleTests
 		}
 	}
 
+	[Fact]
+	public void Explore()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 1010101);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			Console.WriteLine("==== after start\n" + game.Do("show"));
+			foreach (var c in new[] { "tap 0_CharacterInfoPanel.OnDragStart", "tap 3_Position.OnDragOver 0_CharacterInfoPanel", "tap 0_CharacterInfoPanel.OnDragEnd", "tap 1_CharacterInfoPanel.OnDragStart", "tap 2_Position.OnDragOver 1_CharacterInfoPanel", "tap 1_CharacterInfoPanel.OnDragEnd" })
+			{
+				Console.WriteLine("> " + c + "\n" + game.Do(c));
+			}
+			for (int i = 0; i < 15; i++)
+			{
+				Run(game, i < 8 ? 0.5 : 4);
+				Console.WriteLine("==== " + i + "\n" + game.Do("scenes") + game.Do("show"));
+				((AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game)).DoCallBack(Dump);
+			}
+		}
+	}
+
 	// Runs frames as fast as they come for the given game seconds.
 	static void Run(Game game, double seconds)
 	{
@@ -134,6 +157,15 @@ public class BattleTests
 		domain.SetData("questId", questId);
 		domain.DoCallBack(StartBattle);
 		game.WaitForScene("BattleMainScene");
+	}
+
+	static void Dump()
+	{
+		var m = BattleMainScene.Instance;
+		if (m == null) { Console.WriteLine("no scene"); return; }
+		Console.WriteLine("state " + m.GameStatus + " pos " + m.SaveInfos.StageCurrentPostion + " summon " + m.SaveInfos.SummonPoints + " time " + UnityEngine.Time.time + " scale " + UnityEngine.Time.timeScale);
+		foreach (var e in m.EnemyStatusList) Console.WriteLine(" enemy " + e.Name + " hp " + e.Hp + "/" + e.MaxHp + " status " + e.Status + " move " + e.MovePoint + " pos " + e.CurrentPosition);
+		foreach (var p in m.PlayerStatusList) Console.WriteLine(" player " + p.Name + " hp " + p.Hp + "/" + p.MaxHp + " status " + p.Status + " field " + p.IsOnField + " pos " + p.PositionId + " str " + p.StrengthLevel);
 	}
 
 	static void StartBattle()

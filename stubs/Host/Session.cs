@@ -108,7 +108,8 @@ namespace Host
 				// enemies' place, the ground, the HUD parts and the menu, continue and result screens,
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
-				// a speed button for each play speed (RunSpeed, which indexes them), the digits of the damage popup prefab and the two ends of the way.
+				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
+				// the way.
 				if (name == "BattleMainScene")
 				{
 					var scene = root.GetComponent<BattleMainScene>();
@@ -138,15 +139,56 @@ namespace Host
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
 					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UIButton>(scene, "SpeedButton" + i).gameObject).ToArray());
-					var popup = (GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene);
-					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<UISprite>(popup.transform, "Column" + i);
+					var popup = ((GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene)).GetComponent<Battle.DamagePopup>();
+					popup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(popup, "Column" + i).gameObject).ToArray();
+					foreach (var column in popup.Columns)
+					{
+						var digit = Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel");
+						digit.atlas = Scenes.AddFilledChild<UIAtlas>(digit, "Atlas");
+					}
+					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
 				}
+				if (name == "BattleMainScene" && !Animator.ClipEvents.Any(e => e.Message == "EnemyAnimationEvent")) AddBattleClipEvents();
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
 				boot.appInfo.S3Server = storageServer;
 			};
 			Application.LoadLevel("BootScene");
+		}
+
+		// The events of the battle's clips, as its prefabs and controllers hold them: an enemy lands
+		// and ends its sortie, starts its charge and hits in an attack, hits in its running attack,
+		// starts and ends its move, dies (then the boss's slow motion ends); a character or the
+		// supporter hits in an attack, a skill chain attack and a special skill; the ground's
+		// reverse scroll passes its middle and loops every second. The states are the motion keys
+		// of the stand-in server's enemies and of MstCardMotion and MstSpecialSkill.
+		static void AddBattleClipEvents()
+		{
+			Func<Animator, bool> enemy = a => a.GetComponents<Battle.Main.EnemyObject>().Length > 0;
+			Func<Animator, bool> character = a => a.GetComponents<Battle.Main.PlayerObject>().Length > 0 || a.GetComponents<Battle.Main.SuppoterObject>().Length > 0;
+			Func<Animator, bool> ground = a => a.GetComponents<Battle.Main.Ground>().Length > 0;
+			var events = new[]
+			{
+				new { Of = enemy, State = "sortie", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "Landing" },
+				new { Of = enemy, State = "sortie", At = 0.5f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "SortieEnd" },
+				new { Of = enemy, State = "attack", At = 0f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "ChargeAttackStart" },
+				new { Of = enemy, State = "attack", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "AttackHit" },
+				new { Of = enemy, State = "MoveAttack", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "RunAttackHit" },
+				new { Of = enemy, State = "MoveStart", At = 0f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "MoveStart" },
+				new { Of = enemy, State = "MoveStart", At = 1.75f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "MoveEnd" },
+				new { Of = enemy, State = "death", At = 0.5f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "Dead" },
+				new { Of = enemy, State = "death", At = 1f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "EndSlow" },
+				new { Of = character, State = "attack", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "AttackHit" },
+				new { Of = character, State = "unison_attack", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "AttackHit" },
+				new { Of = character, State = "skill", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "SpecialAttackHit" },
+				new { Of = ground, State = "ReverseSpeed", At = 0.5f, Loop = 1f, Message = "GroundAnimationEvent", Parameter = "ReverseMid" },
+				new { Of = ground, State = "ReverseSpeed", At = 1f, Loop = 1f, Message = "GroundAnimationEvent", Parameter = "ReverseLoop" },
+			};
+			foreach (var e in events)
+			{
+				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
+			}
 		}
 
 		// A field that a scene file sets and the code keeps private.

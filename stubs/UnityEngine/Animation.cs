@@ -1,7 +1,10 @@
 // Stand-in for the game engine (UnityEngine): Animator and Animation, which play nothing. Every state
 // has played through at once; the Animator's current state is the last one asked for (SetTrigger or
-// Play), and parameters keep their values.
+// Play), and parameters keep their values. The events that the game's clips hold (Animator.ClipEvents,
+// which the host fills as the prefab and controller files would) are sent to the animator's object.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -50,19 +53,65 @@ namespace UnityEngine
 		}
 
 		// A trigger is taken at once: the state named after it has played through.
-		public void SetTrigger(string name) { state = name; }
+		public void SetTrigger(string name) { state = name; SendEvents(name, 0f); }
 
 		public void ResetTrigger(string name) { }
 
-		public void Play(string stateName) { state = stateName; }
+		public void Play(string stateName) { state = stateName; SendEvents(stateName, 0f); }
 
-		public void Play(string stateName, int layer) { state = stateName; }
+		public void Play(string stateName, int layer) { Play(stateName); }
 
 		public void SetBool(string name, bool value) { parameters[name] = value; }
 
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 
-		public void SetFloat(string name, float value) { parameters[name] = value; }
+		// A float above 0 plays the looping state of its name (a scroll, say) until it is 0 again.
+		public void SetFloat(string name, float value)
+		{
+			var playing = GetFloat(name) > 0f;
+			parameters[name] = value;
+			if (value > 0f && !playing) SendEvents(name, 0f);
+		}
+
+		/// <summary>
+		/// An event of a clip: Message(Parameter) is sent to the object of an animator that Of holds
+		/// true for, At seconds after the state of the clip is entered; a looping state (a float
+		/// parameter's) sends its events again every Loop seconds while the float stays above 0.
+		/// </summary>
+		public class ClipEvent
+		{
+			public Func<Animator, bool> Of;
+			public string State;
+			public float At;
+			public float Loop;
+			public string Message;
+			public string Parameter;
+		}
+
+		public static readonly List<ClipEvent> ClipEvents = new List<ClipEvent>();
+
+		void SendEvents(string stateName, float start)
+		{
+			foreach (var e in ClipEvents.ToArray())
+			{
+				if (e.State != stateName || !e.Of(this)) continue;
+				var clip = e;
+				StandIn.Player.Delay(start + clip.At, () =>
+				{
+					if (destroyed || gameObject == null || !gameObject.activeInHierarchy) return;
+					if (clip.Loop > 0f && !(GetFloat(stateName) > 0f)) return;
+					gameObject.SendMessage(clip.Message, clip.Parameter, SendMessageOptions.DontRequireReceiver);
+				});
+			}
+			var loop = ClipEvents.Where(e => e.State == stateName && e.Loop > 0f && e.Of(this)).Select(e => e.Loop).FirstOrDefault();
+			if (loop > 0f)
+			{
+				StandIn.Player.Delay(start + loop, () =>
+				{
+					if (!destroyed && GetFloat(stateName) > 0f) SendEvents(stateName, 0f);
+				});
+			}
+		}
 
 		public bool GetBool(string name) { return Get<bool>(name); }
 
