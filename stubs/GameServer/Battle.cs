@@ -15,7 +15,7 @@ namespace GameServer
 
 		/// <summary>
 		/// The quest battles, from data/Battles.json (no client master table holds them): "stages"
-		/// by quest_id, each with its AP cost, the stage_info fields that BeginBattle sends and its
+		/// by quest_id, each with its AP cost, the player exp of a win, the stage_info fields that BeginBattle sends and its
 		/// enemies in the order they come, as ids of "enemies", the enemy_info rows (the attack's six
 		/// sides as front1 ... behind2).
 		/// </summary>
@@ -227,6 +227,92 @@ namespace GameServer
 				info[motion + "_motion_key"] = motion;
 			}
 			return info;
+		}
+
+		/// <summary>
+		/// Ends the battle under way as a win: the quest is cleared, the player gets the stage's exp
+		/// (levelling up by MstPlayerLevel up to PLAYER_LIMIT_LEVEL, with AP filled to the new
+		/// maximum) and the gold and card exp that the defeated enemies (confirm_params[enemy_info],
+		/// enemy ids by order) drop.
+		/// </summary>
+		[Api("/quest/end_battle.php")]
+		Dictionary<string, object> EndBattle(ApiRequest request)
+		{
+			var player = request.Player;
+			var battle = player.QuestBattle;
+			if (battle == null || battle.QuestId != request.Int("quest_id"))
+			{
+				throw new ApiError(90428, "no battle under way");
+			}
+			var stage = Stage(battle.QuestId);
+			var enemyRows = ((List<object>)Battles()["enemies"]).Cast<Dictionary<string, object>>().ToList();
+			var defeated = request.Get("confirm_params", "enemy_info") as Dictionary<string, object>;
+			var drops = (defeated ?? new Dictionary<string, object>()).Values
+				.Select(id => enemyRows.First(e => ToInt(e["enemy_id"]) == ToInt(id))).ToList();
+			var exp = ToInt(stage["exp"]);
+			var gold = drops.Sum(e => ToInt(e["drop_gold"]));
+			var cardExp = drops.Sum(e => ToInt(e["drop_card_exp"]));
+
+			var now = Now();
+			var interval = Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME");
+			var level = player.Level;
+			player.Exp += exp;
+			player.Gold += gold;
+			player.CardExp += cardExp;
+			var levels = Master("MstPlayerLevel").Where(row => ToInt(row["mpl_level"]) <= Setting("PLAYER_LIMIT_LEVEL")).ToList();
+			foreach (var row in levels.Where(row => ToInt(row["mpl_level"]) > level && ToInt(row["mpl_exp"]) <= player.Exp))
+			{
+				player.Level = ToInt(row["mpl_level"]);
+				player.MaxAP = ToInt(row["mpl_ap"]);
+				player.PartyCost = ToInt(row["mpl_cost"]);
+				player.RecoveryTime = now;
+			}
+			var next = levels.FirstOrDefault(row => ToInt(row["mpl_level"]) == player.Level + 1);
+			var playerInfo = new Dictionary<string, object>
+			{
+				{ "exp", exp },
+				{ "total_exp", player.Exp },
+				{ "next_level_exp", next == null ? player.Exp : ToInt(next["mpl_exp"]) },
+				{ "card_exp", cardExp },
+				{ "total_card_exp", player.CardExp },
+				{ "gold", gold },
+				{ "total_gold", player.Gold },
+				{ "grade_point", 0 },
+				{ "total_grade_point", player.GradePoint },
+				{ "next_grade_point", player.GradePoint },
+			};
+			if (player.Level != level)
+			{
+				playerInfo["level_up_info"] = new Dictionary<string, object>
+				{
+					{ "new_level", player.Level },
+					{ "new_ap", player.ApAt(now, interval) },
+					{ "new_max_ap", player.MaxAP },
+					{ "new_party_cost", player.PartyCost },
+					{ "recovery_time", Date(player.RecoveryTime) },
+				};
+			}
+			var party = player.Parties[battle.PartyId];
+			var members = new Dictionary<string, object>();
+			foreach (var id in new[] { party.Leader, party.Member1, party.Member2, party.Member3, party.Member4 }.Where(player.Cards.ContainsKey))
+			{
+				members[id.ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object> { { "level", player.Cards[id].Level }, { "total_exp", player.Cards[id].Exp } };
+			}
+
+			player.ClearedQuests.Add(battle.QuestId);
+			player.QuestBattle = null;
+			player.TmpBattleType = 0;
+			return new Dictionary<string, object>
+			{
+				{ "result_player_info", playerInfo },
+				{ "result_party_info", new Dictionary<string, object> { { "party_exp", 0 }, { "party_info", members } } },
+				{ "result_drop_card_list", new Dictionary<string, object>() },
+				{ "result_drop_item_list", new Dictionary<string, object>() },
+				{ "result_point_info", new Dictionary<string, object> { { "grade_point", 0 }, { "defense_point", 0 }, { "event_point", 0 } } },
+				{ "result_value", 0 },
+				{ "reward_value_info", new Dictionary<string, object>() },
+				{ "result_support_info", new Dictionary<string, object> { { "support_point", 0 }, { "total_card_exp", player.CardExp } } },
+			};
 		}
 
 		/// <summary>For tests: the quest of the player's battle under way (0 for none) and the player's grade points.</summary>
