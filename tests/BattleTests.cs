@@ -101,6 +101,51 @@ public class BattleTests
 		}
 	}
 
+	// A win: two characters sent onto the field beat the stage's one enemy; the battle ends on the
+	// server through EndBattle (the quest cleared, the enemy's gold given), the result flow runs and
+	// the quest screen shows the new gold.
+	[Fact]
+	public void SendingCharactersWinsTheBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 1010101);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			Sortie(game, 0, 3);
+			Sortie(game, 1, 2);
+			RunUntilScene(game, "QuestScene");
+			Assert.Equal(new[] { 0, 0 }, Battle(game));
+			var shown = game.Do("show");
+			Assert.Contains("label GoldLabel: 10100\n", shown);
+		}
+	}
+
+	// A loss: with no character sent, the enemy walks the whole way; the battle is lost and the
+	// continue screen opens, and giving up there retires the battle.
+	[Fact]
+	public void TheEnemyAtTheGoalLosesTheBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 1010101);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			var shown = RunUntil(game, "button ContinueButton", 120);
+			Assert.Contains("button EliminatedBattleButton\n", shown);
+			Assert.Contains("label QuestName: 渋谷 1\n", shown);
+			Assert.Equal(1010101, Battle(game)[0]);
+
+			game.Do("tap EliminatedBattleButton");
+			RunUntil(game, "label CaptionLabel: リタイアしますか？");
+			game.Do("tap Button02");
+			RunUntilScene(game, "QuestScene");
+			Assert.Equal(0, Battle(game)[0]);
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
 	[Fact]
 	public void Explore()
 	{
@@ -141,6 +186,25 @@ public class BattleTests
 			Run(game, 1);
 		}
 		return shown;
+	}
+
+	// Drags a character's panel onto a standing position, as a finger does: the panel's drag
+	// starts, passes over the position and ends there.
+	static void Sortie(Game game, int panel, int position)
+	{
+		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
+		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");
+		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragEnd");
+	}
+
+	static void RunUntilScene(Game game, string scene, double seconds = 60)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!game.Do("scenes").Contains("scene " + scene + "\n"))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the screen shows:\n" + game.Do("scenes") + game.Do("show"));
+			Run(game, 1);
+		}
 	}
 
 	// The server's battle under way: its quest (0 for none) and the player's grade points.

@@ -105,7 +105,7 @@ namespace Host
 				}
 				// The battle scene file holds the field's six standing positions (their names start
 				// with their ids) in its circle, the five character panels (named likewise), the
-				// enemies' place, the ground, the HUD parts and the menu, continue and result screens,
+				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens,
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
 				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
@@ -135,6 +135,10 @@ namespace Host
 					// The way's two ends, between which the position icons move.
 					Scenes.AddFilledChild<Transform>(scene, "StartPosition");
 					Scenes.AddFilledChild<Transform>(scene, "EndPosition").position = new Vector3(1, 0, 0);
+					// The continue screen's two buttons call the scene's continue and give-up.
+					var continueScreen = root.GetComponentInChildren<Battle.Main.ContinueScreen>(true);
+					Scenes.AddFilledChild<UIButton>(continueScreen, "ContinueButton").onClick.Add(new EventDelegate(scene, "OnClickContinueButton"));
+					Scenes.AddFilledChild<UIButton>(continueScreen, "EliminatedBattleButton").onClick.Add(new EventDelegate(scene, "OnClickEliminatedBattle"));
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
