@@ -141,6 +141,9 @@ namespace GameServer
 
 		/// <summary>The stones bought for money, in the order given.</summary>
 		public readonly List<ChargeState> Charges = new List<ChargeState>();
+
+		/// <summary>The quest battle under way (Battle.cs): what BeginBattle started, until it is retired or ended; null for none.</summary>
+		public QuestBattleState QuestBattle;
 	}
 
 	/// <summary>
@@ -216,5 +219,17 @@ namespace GameServer
 		public string TransactionId;
 		public int Price;
 		public DateTime Date;
+	}
+
+	/// <summary>A quest battle begun and not yet ended (Battle.cs): its quest, party, supporter and the items it uses.</summary>
+	[Serializable]
+	public class QuestBattleState
+	{
+		public int QuestId;
+		public int AreaManagerId;
+		public int AreaType;
+		public int PartyId;
+		public int SupporterId;
+		public readonly SortedDictionary<int, int> Items = new SortedDictionary<int, int>();
 	}
 }
