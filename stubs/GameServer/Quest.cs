@@ -18,7 +18,8 @@ namespace GameServer
 		/// area_id (the client's area manager id), world_id, category (1 story, 2 event), the name,
 		/// recommended rank and background the area list sends, its chapter on the map (chapter_id,
 		/// chapter, prefecture_name), open_area_id (the area whose quests, all cleared, open this
-		/// one; 0 for an area open from the start), the time it is open and its quests. The quest
+		/// one; 0 for an area open from the start), the time it is open and its quests (id, name,
+		/// difficulty, attribute bits, an optional field_effect). The quest
 		/// screen needs an open event area: its event wheel starts on the last one, and fails with none.
 		/// </summary>
 		List<Dictionary<string, object>> Areas()
@@ -122,9 +123,9 @@ namespace GameServer
 
 		/// <summary>
 		/// The quests of an open area (else 90752: the quest is over), each with its state for the
-		/// player: cleared (clear_count 1) or new; per difficulty the share of quests cleared
-		/// (area_rate, in percent) and the area's recommended rank. Quest fields that
-		/// data/Areas.json leaves out are 0.
+		/// player: cleared (clear_count 1) or new, its AP cost and enemy count from its battle
+		/// stage (Battle.cs); per difficulty the share of quests cleared (area_rate, in percent) and
+		/// the area's recommended rank. Quest fields that data/Areas.json leaves out are 0.
 		/// </summary>
 		[Api("/quest/get_user_quest_list.php")]
 		Dictionary<string, object> GetUserQuestList(ApiRequest request)
@@ -141,6 +142,7 @@ namespace GameServer
 			foreach (var quest in quests)
 			{
 				var cleared = player.ClearedQuests.Contains(ToInt(quest["quest_id"]));
+				var stage = Stage(ToInt(quest["quest_id"]));
 				list.Add(new Dictionary<string, object>
 				{
 					{ "quest_id", quest["quest_id"] },
@@ -149,8 +151,8 @@ namespace GameServer
 					{ "attribute", QuestValue(quest, "attribute") },
 					{ "cond_id", QuestValue(quest, "cond_id") },
 					{ "cond_param", QuestValue(quest, "cond_param") },
-					{ "consume_stamina", QuestValue(quest, "consume_stamina") },
-					{ "arrival_enemy_count", QuestValue(quest, "arrival_enemy_count") },
+					{ "consume_stamina", stage["ap"] },
+					{ "arrival_enemy_count", ((List<object>)stage["enemies"]).Count },
 					{ "best_value", cleared ? 1 : 0 },
 					{ "clear_count", cleared ? 1 : 0 },
 					{ "new_flg", cleared ? 0 : 1 },
@@ -242,6 +244,22 @@ namespace GameServer
 			{
 				Players[playerId].ClearedQuests.UnionWith(questIds);
 				SaveState();
+			}
+		}
+	
+		/// <summary>For tests: the quest, party, supporter and doping items (501001) of the player's battle under way; null for none.</summary>
+		public int[] QuestBattleStart(string playerId)
+		{
+			lock (Lock)
+			{
+				var battle = Players[playerId].QuestBattle;
+				if (battle == null)
+				{
+					return null;
+				}
+				int items;
+				battle.Items.TryGetValue(501001, out items);
+				return new[] { battle.QuestId, battle.PartyId, battle.SupporterId, items };
 			}
 		}
 	}

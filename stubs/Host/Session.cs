@@ -100,6 +100,10 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The ranking button is a button of its own.
+					var rankingButton = (GameObject)FieldOf(root.GetComponentInChildren<QuestEventButton>(true), "RankingButton").GetValue(root.GetComponentInChildren<QuestEventButton>(true));
+					rankingButton.AddComponent<UIButton>();
+					rankingButton.AddComponent<QuestRankingButton>();
 					// The support selection screen finds the quest tutorial by this name.
 					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
 					// The stage banners' scroll view is a part of the stage list.

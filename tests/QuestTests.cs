@@ -1,0 +1,200 @@
+using System;
+using System.IO;
+using Xunit;
+
+public class QuestTests
+{
+	// The quest screen from the footer with the first area cleared: the story wheel starts on the
+	// last open area and scrolls back to the first, the event tab shows the event area, the locked
+	// second-world tab gets its dialog; the selection comes back after a restart.
+	[Fact]
+	public void TheQuestScreenShowsTheWheelsAndTabsAndKeepsTheSelectionAcrossARestart()
+	{
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			using (var game = Start(data, (server, id) => server.ClearQuests(id, 1010101, 1010102, 1010103)))
+			{
+				var shown = OpenQuest(game, "label Title: 第2章　原宿\n");
+				Assert.Contains("label Area: 東京都\n", shown);
+				game.Do("tap AreaSelectionStory.SetTarget 0");
+				game.WaitFor("label Title: 第1章　渋谷\n");
+
+				game.Do("tap EventButton");
+				shown = game.WaitFor("label Title: 吸血鬼討伐\n");
+				Assert.DoesNotContain("第1章", shown);
+				game.Do("tap NagoyaButton");
+				shown = game.WaitFor("label CaptionLabel: シナリオロック中\n");
+				Assert.Contains("dialog MessageDialogPrefab\n", game.Do("scenes"));
+				game.Do("tap Button01");
+				game.Do("back");
+				game.WaitForScene("MypageScene");
+				Assert.DoesNotContain("error ", game.Do("show"));
+			}
+			using (var game = Start(data, null))
+			{
+				OpenQuest(game, "label Title: 吸血鬼討伐\n");
+				game.Do("tap StoryButton");
+				var shown = game.WaitFor("label Title: 第1章　渋谷\n");
+				Assert.DoesNotContain("原宿", shown);
+			}
+		}
+		finally
+		{
+			try { Directory.Delete(data, true); } catch (IOException) { }
+		}
+	}
+
+	// An area's stages from GetUserQuestList: names, AP costs, enemy counts and the cleared share;
+	// a stage's field effects in their dialog; back closes the list, back again goes home.
+	[Fact]
+	public void AnAreaListsItsStagesAndBackClosesTheListThenGoesHome()
+	{
+		using (var game = Game.AtHome((server, id) => server.ClearQuests(id, 1010101)))
+		{
+			var shown = OpenStages(game);
+			Assert.Contains("label Title: 渋谷 1\nlabel BattleNumber: 1\nlabel ConsumptionStamina: 5\n", shown);
+			Assert.Contains("label Title: 渋谷 3\nlabel BattleNumber: 2\nlabel ConsumptionStamina: 6\n", shown);
+			Assert.Contains("label UsuallyAchievementRate: 達成率33%\n", shown);
+
+			game.Do("tap FieldEffectButton");
+			shown = game.WaitFor("label NameLabel: 攻撃力アップ\n");
+			Assert.Contains("label TextLabel: [fa2b30]火属性[-]\n", shown);
+			game.Do("tap OKButton");
+
+			game.Do("back");
+			game.Session.Run(0.5);
+			shown = game.Do("show");
+			Assert.DoesNotContain("推奨部隊", shown);
+			Assert.Contains("label Title: 第1章　渋谷\n", shown);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// The confirm panel with 3 AP for a 5 AP stage: the party and cost shown; the doping item
+	// bought for a stone (BuyProduct), then the sortie takes the AP recovery path (ExchangeStone).
+	[Fact]
+	public void TheConfirmPanelBuysADopingItemAndRecoversApForTheSortie()
+	{
+		using (var game = Game.AtHome((server, id) => server.SetStonesAndAp(id, 2, 3)))
+		{
+			var shown = OpenConfirm(game);
+			Assert.Contains("label Page: 1/5\nlabel Name: パーティ1\n", shown);
+			Assert.Contains("label ConsumptionStaminaNumber: 5\n", shown);
+			Assert.Contains("label Doping: 0\n", shown);
+
+			game.Do("tap DopingButton");
+			game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
+			game.Do("tap Button02");
+			shown = game.WaitFor("label Doping: 1\n");
+			Assert.Contains("label StonesLabel: 1\n", shown);
+			Assert.Equal(new[] { 1, 3, 1 }, Summary(game));
+
+			game.Do("tap OnClickSortie");
+			game.WaitFor("label CaptionLabel: スタミナ回復\n");
+			game.Do("tap Button02");
+			game.Session.Run(1);
+			Assert.Equal(new[] { 0, 23, 1 }, Summary(game));
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// A stage's sortie: support selection (GetSupporterList), then the battle scene's context
+	// starts the battle of that quest with the shown party and the doping item set on it.
+	[Fact]
+	public void ASortieAfterSupportSelectionStartsTheBattleOfTheQuest()
+	{
+		using (var game = Game.AtHome((server, id) => server.SetStonesAndAp(id, 5, 20)))
+		{
+			OpenConfirm(game);
+			game.Do("tap DopingButton");
+			game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
+			game.Do("tap Button02");
+			game.WaitFor("label Doping: 1\n");
+			game.Do("tap DopingButton");
+			game.WaitFor("label Doping: 0\n");
+
+			game.Do("tap OnClickSortie");
+			game.WaitForScene("BattleMainScene");
+			var server = game.Session.Server;
+			Assert.Equal(new[] { 1010101, 1, 0, 1 }, server.QuestBattleStart(server.PlayerIds()[0]));
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// The event buttons: the grey vampire call only sounds; ranking opens the ranking screens.
+	[Fact]
+	public void TheRankingButtonOpensTheRankingScreens()
+	{
+		using (var game = Game.AtHome())
+		{
+			OpenQuest(game, "label Title: 第1章　渋谷\n");
+			game.Do("tap VampireMakie");
+			Assert.DoesNotContain("dialog ", game.Do("scenes"));
+			game.Do("tap RankingButton");
+			game.WaitForScene("RankingSelectScene");
+		}
+	}
+
+	static string OpenQuest(Game game, string text)
+	{
+		game.Do("tap OnTapQuest");
+		game.WaitForScene("QuestScene");
+		return game.WaitFor(text);
+	}
+
+	// The first story area's stage list.
+	static string OpenStages(Game game)
+	{
+		OpenQuest(game, "label Title: 第1章　渋谷\n");
+		game.Do("tap InitActiveBanner");
+		return game.WaitFor("推奨部隊Lv.E");
+	}
+
+	// The confirm panel of the stage 渋谷 1 without a supporter.
+	static string OpenConfirm(Game game)
+	{
+		OpenStages(game);
+		game.Do("tap QuestBanner2");
+		game.WaitForScene("SupportSelectionScene");
+		game.Do("tap OnTapSupportUnnecessary");
+		return game.WaitFor("label ConsumptionStaminaNumber");
+	}
+
+	// The server's stones, AP and doping items.
+	static int[] Summary(Game game)
+	{
+		var server = game.Session.Server;
+		var summary = server.ShopSummary(server.PlayerIds()[0], 501001);
+		return new[] { summary[0], summary[1], summary[4] };
+	}
+
+	// A start on the home screen with the data folder (a new player the first time, prepared as
+	// Game.AtHome prepares one).
+	static Game Start(string data, Action<GameServer.Server, string> prepare)
+	{
+		if (prepare != null)
+		{
+			using (var first = new Game(data: data))
+			{
+				first.WaitFor("一部端末では");
+				first.Do("tap Button01");
+				first.WaitFor("利用規約");
+				first.Do("tap Button02");
+				first.WaitFor("button NewGameButton");
+				first.Do("tap NewGameButton");
+				first.WaitForScene("InitialDownloadScene");
+				var id = first.Session.Server.PlayerIds()[0];
+				first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
+				prepare(first.Session.Server, id);
+			}
+		}
+		var game = new Game(data: data);
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		game.WaitForScene("MypageScene");
+		return game;
+	}
+}
