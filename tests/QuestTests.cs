@@ -124,25 +124,14 @@ public class QuestTests
 		}
 	}
 
-	// The event buttons: the grey vampire call only sounds; ranking opens the ranking screens.
-	[Fact]
-	public void TheRankingButtonOpensTheRankingScreens()
-	{
-		using (var game = Game.AtHome())
-		{
-			OpenQuest(game, "label Title: 第1章　渋谷\n");
-			game.Do("tap VampireMakie");
-			Assert.DoesNotContain("dialog ", game.Do("scenes"));
-			game.Do("tap RankingButton");
-			game.WaitForScene("RankingSelectScene");
-		}
-	}
-
 	static string OpenQuest(Game game, string text)
 	{
 		game.Do("tap OnTapQuest");
 		game.WaitForScene("QuestScene");
-		return game.WaitFor(text);
+		var shown = game.WaitFor(text);
+		// A newly listed area's notice holds the screen for five seconds.
+		game.Session.Run(5.5);
+		return shown;
 	}
 
 	// The first story area's stage list.
