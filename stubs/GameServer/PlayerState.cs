@@ -144,6 +144,9 @@ namespace GameServer
 
 		/// <summary>The quest battle under way (Battle.cs): what BeginBattle started, until it is retired or ended; null for none.</summary>
 		public QuestBattleState QuestBattle;
+
+		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
+		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
 	}
 
 	/// <summary>
