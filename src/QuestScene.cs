@@ -62,7 +62,8 @@ public class QuestScene : MonoBehaviour, IScene, IScene<QuestSceneContext>
 
         EventDelegate.Set(ReturnButton.onClick, OnTapReturn);
         // The hardware back key is bound only after the EndComment tutorial is finished, and it
-        // only works while the on-screen return button is active.
+        // only works while the on-screen return button is active. It stays bound (back closes the
+        // stage list, then goes home); a scene change clears it.
         if (TutorialController.IsFinished(TutorialFlag.EndComment))
         {
             CommonUI.BackButton.AddCallback(() =>
@@ -71,7 +72,7 @@ public class QuestScene : MonoBehaviour, IScene, IScene<QuestSceneContext>
                 {
                     OnTapReturn();
                 }
-            });
+            }, false);
         }
         yield break;
     }

@@ -35,8 +35,7 @@ public class QuestTests
 			{
 				OpenQuest(game, "label Title: 吸血鬼討伐\n");
 				game.Do("tap StoryButton");
-				var shown = game.WaitFor("label Title: 第1章　渋谷\n");
-				Assert.DoesNotContain("原宿", shown);
+				Assert.Contains("button InitActiveBanner\nlabel Title: 第1章　渋谷\n", game.WaitFor("label Title: 第1章　渋谷\n"));
 			}
 		}
 		finally
