@@ -54,16 +54,18 @@ public static class ShopMenuBase
 	}
 
 	/// <summary>
-	/// Unloads the screen whose behaviour is on go, forgets it and runs onClose.
+	/// Forgets the screen whose behaviour is on go, runs onClose and unloads the screen: as the
+	/// engine destroys at the end of the frame, onClose still reads the screen's choice.
 	/// </summary>
 	public static void Close<T>(ref T scene, GameObject go, Action onClose) where T : MonoBehaviour
 	{
 		scene = null;
-		UnityEngine.Object.Destroy(go.transform.root.gameObject);
+		var root = go.transform.root.gameObject;
 
 		if (onClose != null)
 		{
 			onClose();
 		}
+		UnityEngine.Object.Destroy(root);
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 public class QuestTests
@@ -100,26 +101,45 @@ public class QuestTests
 		}
 	}
 
-	// A stage's sortie: support selection (GetSupporterList), then the battle scene's context
-	// starts the battle of that quest with the shown party and the doping item set on it.
+	// A stage's sortie: GetSupporterList lists the other player, whose leader's skill the confirm
+	// panel shows once chosen; the battle scene's context starts the battle of that quest with the
+	// shown party and the doping item set on it.
 	[Fact]
-	public void ASortieAfterSupportSelectionStartsTheBattleOfTheQuest()
+	public void ASortieWithAChosenSupporterStartsTheBattleOfTheQuest()
 	{
-		using (var game = Game.AtHome((server, id) => server.SetStonesAndAp(id, 5, 20)))
+		var supporter = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		try
 		{
-			OpenConfirm(game);
-			game.Do("tap DopingButton");
-			game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
-			game.Do("tap Button02");
-			game.WaitFor("label Doping: 1\n");
-			game.Do("tap DopingButton");
-			game.WaitFor("label Doping: 0\n");
+			NewPlayer(supporter, null, (server, id) => { });
+			using (var game = Start(data, (server, id) => server.SetStonesAndAp(id, 5, 20), supporter))
+			{
+				OpenStages(game);
+				game.Do("tap QuestBanner2");
+				game.WaitForScene("SupportSelectionScene");
+				var shown = game.WaitFor("label CharacterEXPValue: 0\n");
+				Assert.Contains("label SpecialName: 斬撃\n", shown);
+				game.Do("tap OnTap");
+				shown = game.WaitFor("label ConsumptionStaminaNumber");
+				Assert.Contains("label SupportSkillsName: 斬撃\n", shown);
+				game.Do("tap DopingButton");
+				game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
+				game.Do("tap Button02");
+				game.WaitFor("label Doping: 1\n");
+				game.Do("tap DopingButton");
+				game.WaitFor("label Doping: 0\n");
 
-			game.Do("tap OnClickSortie");
-			game.WaitForScene("BattleMainScene");
-			var server = game.Session.Server;
-			Assert.Equal(new[] { 1010101, 1, 0, 1 }, server.QuestBattleStart(server.PlayerIds()[0]));
-			Assert.DoesNotContain("error ", game.Do("show"));
+				game.Do("tap OnClickSortie");
+				game.WaitForScene("BattleMainScene");
+				var server = game.Session.Server;
+				var battle = server.QuestBattleStart(server.PlayerIds().OrderBy(x => int.Parse(x)).Last());
+				Assert.Equal(new[] { 1010101, 1, 1 }, new[] { battle[0], battle[1], battle[3] });
+				Assert.DoesNotContain("error ", game.Do("show"));
+			}
+		}
+		finally
+		{
+			foreach (var dir in new[] { supporter, data }) try { Directory.Delete(dir, true); } catch (IOException) { }
 		}
 	}
 
@@ -160,29 +180,40 @@ public class QuestTests
 	}
 
 	// A start on the home screen with the data folder (a new player the first time, prepared as
-	// Game.AtHome prepares one).
-	static Game Start(string data, Action<GameServer.Server, string> prepare)
+	// Game.AtHome prepares one, on the server of another folder if given).
+	static Game Start(string data, Action<GameServer.Server, string> prepare, string serverOf = null)
 	{
 		if (prepare != null)
 		{
-			using (var first = new Game(data: data))
-			{
-				first.WaitFor("一部端末では");
-				first.Do("tap Button01");
-				first.WaitFor("利用規約");
-				first.Do("tap Button02");
-				first.WaitFor("button NewGameButton");
-				first.Do("tap NewGameButton");
-				first.WaitForScene("InitialDownloadScene");
-				var id = first.Session.Server.PlayerIds()[0];
-				first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
-				prepare(first.Session.Server, id);
-			}
+			NewPlayer(data, serverOf, prepare);
 		}
 		var game = new Game(data: data);
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");
 		game.WaitForScene("MypageScene");
 		return game;
+	}
+
+	// A new player in the data folder whose tutorial is over (the newest player of the server).
+	static void NewPlayer(string data, string serverOf, Action<GameServer.Server, string> prepare)
+	{
+		if (serverOf != null)
+		{
+			Directory.CreateDirectory(data);
+			File.Copy(Path.Combine(serverOf, "server.dat"), Path.Combine(data, "server.dat"));
+		}
+		using (var first = new Game(data: data))
+		{
+			first.WaitFor("一部端末では");
+			first.Do("tap Button01");
+			first.WaitFor("利用規約");
+			first.Do("tap Button02");
+			first.WaitFor("button NewGameButton");
+			first.Do("tap NewGameButton");
+			first.WaitForScene("InitialDownloadScene");
+			var id = first.Session.Server.PlayerIds().OrderBy(x => int.Parse(x)).Last();
+			first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
+			prepare(first.Session.Server, id);
+		}
 	}
 }

@@ -224,6 +224,18 @@ namespace Host
 				{
 					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
 				}
+				// The supporter banner prefab holds its banner, whose level labels are the formats that it fills.
+				if (name == "SupportSelectionScene")
+				{
+					var support = root.GetComponent<SupportSelectionScene>();
+					var supportBanner = ((GameObject)FieldOf(support, "BannerPrefab").GetValue(support)).GetComponent<SupportSelectionBanner>();
+					((UILabel)FieldOf(supportBanner, "PlayerLevel").GetValue(supportBanner)).text = "Lv.{0}";
+					((UILabel)FieldOf(supportBanner, "SpecialLevel").GetValue(supportBanner)).text = "Lv.{0}";
+					// Its card icon, filled as the icon's prefab is (deeper than scene filling goes).
+					var supportIcon = Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab");
+					supportIcon.transform.parent = ((Transform)FieldOf(supportBanner, "CardIcon").GetValue(supportBanner)).parent;
+					FieldOf(supportBanner, "CardIcon").SetValue(supportBanner, supportIcon.transform);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
