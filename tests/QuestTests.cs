@@ -101,45 +101,41 @@ public class QuestTests
 		}
 	}
 
-	// A stage's sortie: GetSupporterList lists the other player, whose leader's skill the confirm
-	// panel shows once chosen; the battle scene's context starts the battle of that quest with the
-	// shown party and the doping item set on it.
+	// A stage's sortie: GetSupporterList lists the friend and then the other player; the chosen
+	// friend's leader skill shows on the confirm panel, and the battle scene's context starts the
+	// battle of that quest with the shown party and the doping item set on it.
 	[Fact]
 	public void ASortieWithAChosenSupporterStartsTheBattleOfTheQuest()
 	{
-		var supporter = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		try
-		{
-			NewPlayer(supporter, null, (server, id) => { });
-			using (var game = Start(data, (server, id) => server.SetStonesAndAp(id, 5, 20), supporter))
+		using (var game = Game.AtHome((server, id) =>
 			{
-				OpenStages(game);
-				game.Do("tap QuestBanner2");
-				game.WaitForScene("SupportSelectionScene");
-				var shown = game.WaitFor("label CharacterEXPValue: 0\n");
-				Assert.Contains("label SpecialName: 斬撃\n", shown);
-				game.Do("tap OnTap");
-				shown = game.WaitFor("label ConsumptionStaminaNumber");
-				Assert.Contains("label SupportSkillsName: 斬撃\n", shown);
-				game.Do("tap DopingButton");
-				game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
-				game.Do("tap Button02");
-				game.WaitFor("label Doping: 1\n");
-				game.Do("tap DopingButton");
-				game.WaitFor("label Doping: 0\n");
-
-				game.Do("tap OnClickSortie");
-				game.WaitForScene("BattleMainScene");
-				var server = game.Session.Server;
-				var battle = server.QuestBattleStart(server.PlayerIds().OrderBy(x => int.Parse(x)).Last());
-				Assert.Equal(new[] { 1010101, 1, 1 }, new[] { battle[0], battle[1], battle[3] });
-				Assert.DoesNotContain("error ", game.Do("show"));
-			}
-		}
-		finally
+				server.SetStonesAndAp(id, 5, 20);
+				server.Befriend(id, server.AddPlayer("ミカ"), true);
+				server.AddPlayer("グレン");
+			}))
 		{
-			foreach (var dir in new[] { supporter, data }) try { Directory.Delete(dir, true); } catch (IOException) { }
+			OpenStages(game);
+			game.Do("tap QuestBanner2");
+			game.WaitForScene("SupportSelectionScene");
+			var shown = game.WaitFor("label PlayerName: グレン\n");
+			Assert.True(shown.IndexOf("label PlayerName: ミカ\n") < shown.IndexOf("label PlayerName: グレン\n"));
+			Assert.Contains("label SpecialName: 斬撃\n", shown);
+			game.Do("tap SupportSelectionBanner.OnTap");
+			shown = game.WaitFor("label ConsumptionStaminaNumber");
+			Assert.Contains("label SupportSkillsName: 斬撃\n", shown);
+			game.Do("tap DopingButton");
+			game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
+			game.Do("tap Button02");
+			game.WaitFor("label Doping: 1\n");
+			game.Do("tap DopingButton");
+			game.WaitFor("label Doping: 0\n");
+
+			game.Do("tap OnClickSortie");
+			game.WaitForScene("BattleMainScene");
+			var server = game.Session.Server;
+			var battle = server.QuestBattleStart(server.PlayerIds().OrderBy(x => int.Parse(x)).First());
+			Assert.Equal(new[] { 1010101, 1, 1 }, new[] { battle[0], battle[1], battle[3] });
+			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}
 
@@ -180,12 +176,12 @@ public class QuestTests
 	}
 
 	// A start on the home screen with the data folder (a new player the first time, prepared as
-	// Game.AtHome prepares one, on the server of another folder if given).
-	static Game Start(string data, Action<GameServer.Server, string> prepare, string serverOf = null)
+	// Game.AtHome prepares one).
+	static Game Start(string data, Action<GameServer.Server, string> prepare)
 	{
 		if (prepare != null)
 		{
-			NewPlayer(data, serverOf, prepare);
+			NewPlayer(data, prepare);
 		}
 		var game = new Game(data: data);
 		game.WaitFor("button GameStart");
@@ -194,14 +190,9 @@ public class QuestTests
 		return game;
 	}
 
-	// A new player in the data folder whose tutorial is over (the newest player of the server).
-	static void NewPlayer(string data, string serverOf, Action<GameServer.Server, string> prepare)
+	// A new player in the data folder whose tutorial is over.
+	static void NewPlayer(string data, Action<GameServer.Server, string> prepare)
 	{
-		if (serverOf != null)
-		{
-			Directory.CreateDirectory(data);
-			File.Copy(Path.Combine(serverOf, "server.dat"), Path.Combine(data, "server.dat"));
-		}
 		using (var first = new Game(data: data))
 		{
 			first.WaitFor("一部端末では");
@@ -211,7 +202,7 @@ public class QuestTests
 			first.WaitFor("button NewGameButton");
 			first.Do("tap NewGameButton");
 			first.WaitForScene("InitialDownloadScene");
-			var id = first.Session.Server.PlayerIds().OrderBy(x => int.Parse(x)).Last();
+			var id = first.Session.Server.PlayerIds()[0];
 			first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
 			prepare(first.Session.Server, id);
 		}

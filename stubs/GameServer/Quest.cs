@@ -187,27 +187,28 @@ namespace GameServer
 		}
 	
 		/// <summary>
-		/// The players who can support a quest: the other players of the server, each with the
-		/// leader of its selected party (none while the player has no such card), by player id.
-		/// The friends are the players of friend_supporter_list; none are kept here yet.
+		/// The players who can support a quest, by player id, each with the leader of its selected
+		/// party (none while the player has no such card): the player's friends, and the other
+		/// players of the server.
 		/// </summary>
 		[Api("/quest/get_supporter_list.php")]
 		Dictionary<string, object> GetSupporterList(ApiRequest request)
 		{
+			var friends = new Dictionary<string, object>();
 			var others = new Dictionary<string, object>();
 			foreach (var other in Players.Values.Where(other => other != request.Player))
 			{
 				var supporter = Supporter(other);
 				if (supporter != null)
 				{
-					others[other.PlayerId] = supporter;
+					(request.Player.Friends.Contains(other.PlayerId) ? friends : others)[other.PlayerId] = supporter;
 				}
 			}
 			return new Dictionary<string, object>
 			{
 				{ "supporter_list", new Dictionary<string, object>
 					{
-						{ "friend_supporter_list", new Dictionary<string, object>() },
+						{ "friend_supporter_list", friends },
 						{ "other_supporter_list", others },
 					} },
 			};
