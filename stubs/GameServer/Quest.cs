@@ -185,7 +185,7 @@ namespace GameServer
 		{
 			return quest.ContainsKey(name) ? ToInt(quest[name]) : 0;
 		}
-	
+
 		/// <summary>
 		/// The players who can support a quest, by player id, each with the leader of its selected
 		/// party (none while the player has no such card): the player's friends, and the other
@@ -228,7 +228,7 @@ namespace GameServer
 				{ "player_name", player.Name },
 				{ "player_level", player.Level },
 				{ "player_grade", player.Grade },
-				{ "last_login_date", Date(player.LastLoginDate) },
+				{ "last_login_date", Date(player.LastLoginTime) },
 				{ "leader_card_id", card.MasterCardId },
 				{ "card_level", card.Level },
 				{ "card_max_level", card.MaxLevel },
@@ -237,7 +237,7 @@ namespace GameServer
 				{ "point", 0 },
 			};
 		}
-	
+
 		/// <summary>For tests: marks the quests cleared for the player.</summary>
 		public void ClearQuests(string playerId, params int[] questIds)
 		{
@@ -247,7 +247,7 @@ namespace GameServer
 				SaveState();
 			}
 		}
-	
+
 		/// <summary>For tests: the quest, party, supporter and doping items (501001) of the player's battle under way; null for none.</summary>
 		public int[] QuestBattleStart(string playerId)
 		{
