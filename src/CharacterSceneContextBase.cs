@@ -47,8 +47,13 @@ public abstract class CharacterSceneContextBase : ISceneContext {
 	}
 
 	Dictionary<string, Object> assets = new Dictionary<string, Object>();
+	/// <summary>
+	/// Null for a path that did not load (a bundle without the asset), as AssetLoader.Get.
+	/// </summary>
 	public Object Get(string path) {
-        return assets[path];
+		Object asset;
+		assets.TryGetValue(path, out asset);
+		return asset;
     }
 
     /// <summary>

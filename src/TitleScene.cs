@@ -380,7 +380,8 @@ public class TitleScene : MonoBehaviour, IScene {
 						PlayerDataManager.InfoKey.Item
 					}).Select(_ => Unit.Default).Concat(new [] {
 						PlayerDataManager.GetDefenseSchedule(),
-						PlayerDataManager.GetPvpParty()
+						PlayerDataManager.GetPvpParty(),
+						CardSpecialForce.Init()
 					}).ToLazyTask();
 				yield return getInfoTask.Start();
 				if (getInfoTask.Exception != null) {

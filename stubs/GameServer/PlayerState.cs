@@ -131,6 +131,9 @@ namespace GameServer
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		/// <summary>Character screens: the master card ids the player has held, with the highest skill level each reached (GetCardCollectionList; cards held now count too).</summary>
+		public readonly SortedDictionary<int, int> Collection = new SortedDictionary<int, int>();
 	}
 
 	/// <summary>

@@ -103,6 +103,41 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The character scenes' card icons (and their prefabs) hold the party, PvP party, lock
+				// and new markers' sprites; their sort dialogs are hidden templates.
+				if (name.StartsWith("Character") || name.StartsWith("LimitBreak"))
+				{
+					foreach (var dialog in root.GetComponentsInChildren<CardListSortDialog>(true)) dialog.gameObject.SetActive(false);
+					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
+					foreach (var field in root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields().Select(f => f.GetValue(c))))
+					{
+						if (field is PlayerCardIcon) icons.Add((PlayerCardIcon)field);
+					}
+					foreach (var icon in icons)
+					{
+						icon.PartyIcon.spriteName = "party_icon";
+						icon.PvpPartyIcon.spriteName = "pvp_party_icon";
+						icon.LockIcon.spriteName = "lock_icon";
+						icon.NewIcon.spriteName = "new_icon";
+					}
+				}
+				// The card detail scene's camera is an object of its own under its UI root. The spec,
+				// skill and description tabs' parts are in their panels, hidden in the detail panel
+				// until a tab opens; the skill tab marks the card's skill level at one of four places.
+				if (name == "CharacterDetailScene")
+				{
+					Scenes.AddFilledChild<UICamera>(root.transform, "Camera");
+					var detail = root.GetComponent<CharacterDetailScene>();
+					var tabs = new Dictionary<object, Transform> { { detail.Spec, detail.SpecPanel }, { detail.Skill, detail.SkillPanel }, { detail.Description, detail.DescriptionPanel } };
+					foreach (var tab in tabs)
+					{
+						foreach (var part in tab.Key.GetType().GetFields().Select(f => f.GetValue(tab.Key)).OfType<Component>()) part.transform.parent = tab.Value;
+						tab.Value.parent = detail.DetailPanel;
+						tab.Value.gameObject.SetActive(false);
+					}
+					detail.DetailPanel.gameObject.SetActive(false);
+					for (int i = 1; i <= 4; i++) detail.Skill.SelectTransforms.Add(Scenes.AddFilledChild<Transform>(detail.Skill.SelectBg, "SkillLevel" + i));
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -149,6 +184,8 @@ namespace Host
 					case "scenes": return Scenes_();
 					case "show": return Show();
 					case "tap": return Tap(args);
+					case "press": return Press(args[0], true);
+					case "release": return Press(args[0], false);
 					case "type": return TypeText(args);
 					case "back":
 						Player.BackKeyDown = true;
@@ -228,6 +265,8 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
+				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
@@ -291,6 +330,17 @@ namespace Host
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
 			button.SendMessage("OnClick");
+			RunFrame();
+			return "ok\n";
+		}
+
+		// press NAME, release NAME: a finger put on or lifted from the active object named NAME (the
+		// OnPress message the touch sends).
+		string Press(string name, bool down)
+		{
+			var target = ActiveObjects().FirstOrDefault(go => go.name == name);
+			if (target == null) return "not found: " + name + "\n";
+			target.SendMessage("OnPress", down);
 			RunFrame();
 			return "ok\n";
 		}
