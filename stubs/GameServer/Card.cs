@@ -8,13 +8,19 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		/// <summary>For tests: gives the player a new card of the master card id (MstCardInfo) and answers its player card id.</summary>
-		public int GiveCard(string playerId, int masterCardId)
+		/// <summary>
+		/// For tests: gives the player a new card of the master card id (MstCardInfo) at the level,
+		/// with the exp of that level (MstCardExpPattern), and answers its player card id.
+		/// </summary>
+		public int GiveCard(string playerId, int masterCardId, int level = 1)
 		{
 			lock (Lock)
 			{
 				var status = MasterRow("MstCardStatus", "mcs_id", masterCardId);
 				var card = Players[playerId].AddCard(masterCardId, ToInt(status["mcs_maxlevel"]));
+				var pattern = ToInt(MasterRow("MstCardInfo", "mci_id", masterCardId)["mci_exppattern_id"]);
+				card.Level = level;
+				card.Exp = Master("MstCardExpPattern").Where(row => ToInt(row["mcep_id"]) == pattern && ToInt(row["mcep_level"]) == level).Select(row => ToInt(row["mcep_exp"])).FirstOrDefault();
 				SaveState();
 				return card.Id;
 			}

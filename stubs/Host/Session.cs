@@ -103,11 +103,29 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The limit break scene holds five material slots and a skill level gauge of four steps.
+				if (name == "LimitBreakScene")
+				{
+					var limitBreak = root.GetComponent<LimitBreakScene>();
+					limitBreak.FeedCards = Enumerable.Range(1, 5).Select(i => Scenes.AddFilledChild<PlayerCardIcon>(root.transform, "FeedCard" + i)).ToArray();
+					limitBreak.SkillLevelGauge = Enumerable.Range(1, 4).Select(i => Scenes.AddFilledChild<UISprite>(root.transform, "SkillLevelGauge" + i)).ToArray();
+				}
+				// The limit break movie's animator controller: the success frame waits for a tap, which
+				// closes it, or goes on to the skill cut-in when the skill opened; the failure frame
+				// closes on a tap.
+				if (name == "LimitBreakMovieScene")
+				{
+					var transitions = root.GetComponent<LimitBreakMovieScene>().LimitBreakAnimator.transitions;
+					transitions["LimitBreakSuccess"] = "Waiting";
+					transitions["Waiting/TapScreen"] = "End";
+					transitions["Waiting/TapScreen/SkillOpen"] = "SkillOpen";
+					transitions["LimitBreakFailure/TapScreen"] = "End";
+				}
 				// The character scenes' card icons (and their prefabs) hold the party, PvP party, lock
-				// and new markers' sprites; their sort dialogs are hidden templates.
+				// and new markers' sprites; their dialogs are hidden templates.
 				if (name.StartsWith("Character") || name.StartsWith("LimitBreak"))
 				{
-					foreach (var dialog in root.GetComponentsInChildren<CardListSortDialog>(true)) dialog.gameObject.SetActive(false);
+					foreach (var dialog in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Dialog"))) dialog.gameObject.SetActive(false);
 					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
 					foreach (var field in root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields().Select(f => f.GetValue(c))))
 					{
@@ -119,6 +137,7 @@ namespace Host
 						icon.PvpPartyIcon.spriteName = "pvp_party_icon";
 						icon.LockIcon.spriteName = "lock_icon";
 						icon.NewIcon.spriteName = "new_icon";
+						foreach (var marker in new[] { icon.PartyIcon, icon.PvpPartyIcon, icon.LockIcon, icon.NewIcon }) marker.gameObject.SetActive(false);
 					}
 				}
 				// The card detail scene's camera is an object of its own under its UI root. The spec,

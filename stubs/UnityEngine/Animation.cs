@@ -44,13 +44,32 @@ namespace UnityEngine
 			}
 		}
 
+		// The controller's transitions, as its asset holds them (empty: none): "STATE" to the state
+		// that follows once STATE has played through, "STATE/TRIGGER" to the state that the trigger
+		// leads to, and "STATE/TRIGGER/BOOL" to the one it leads to while that bool is set.
+		public readonly Dictionary<string, string> transitions = new Dictionary<string, string>();
+
+		// A state is seen playing once, and has played through by the next look.
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo { stateName = state };
+			var info = new AnimatorStateInfo { stateName = state };
+			string next;
+			if (transitions.TryGetValue(state, out next)) state = next;
+			return info;
 		}
 
-		// A trigger is taken at once: the state named after it has played through.
-		public void SetTrigger(string name) { state = name; }
+		// A trigger is taken at once: the state it leads to (else the state named after it) has
+		// played through.
+		public void SetTrigger(string name)
+		{
+			string next = null;
+			foreach (var p in parameters)
+			{
+				if (p.Value is bool && (bool)p.Value && transitions.TryGetValue(state + "/" + name + "/" + p.Key, out next)) break;
+			}
+			if (next == null && !transitions.TryGetValue(state + "/" + name, out next)) next = name;
+			state = next;
+		}
 
 		public void ResetTrigger(string name) { }
 
