@@ -121,9 +121,11 @@ namespace Host
 					transitions["Waiting/TapScreen/SkillOpen"] = "SkillOpen";
 					transitions["LimitBreakFailure/TapScreen"] = "End";
 				}
-				// The character scenes' card icons (and their prefabs) hold the party, PvP party, lock
+				// The collection scene's card prefab holds its entry's parts (icon, number, question mark).
+				if (name == "CollectionScene") ((GameObject)FieldOf(root.GetComponent<CollectionScene>(), "CardPrefab").GetValue(root.GetComponent<CollectionScene>())).GetComponent<CollectionListCard>();
+				// The character and collection scenes' card icons (and their prefabs) hold the party, PvP party, lock
 				// and new markers' sprites; their dialogs are hidden templates.
-				if (name.StartsWith("Character") || name.StartsWith("LimitBreak"))
+				if (name.StartsWith("Character") || name.StartsWith("LimitBreak") || name == "CollectionScene")
 				{
 					foreach (var dialog in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Dialog"))) dialog.gameObject.SetActive(false);
 					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
