@@ -10,9 +10,9 @@ namespace GameServer
 	{
 		/// <summary>
 		/// For tests: gives the player a new card of the master card id (MstCardInfo) at the level,
-		/// with the exp of that level (MstCardExpPattern), and answers its player card id.
+		/// with the exp of that level (MstCardExpPattern), locked or not, and answers its player card id.
 		/// </summary>
-		public int GiveCard(string playerId, int masterCardId, int level = 1)
+		public int GiveCharacterCard(string playerId, int masterCardId, int level = 1, bool locked = false)
 		{
 			lock (Lock)
 			{
@@ -20,24 +20,29 @@ namespace GameServer
 				var card = Players[playerId].AddCard(masterCardId, ToInt(status["mcs_maxlevel"]));
 				var pattern = ToInt(MasterRow("MstCardInfo", "mci_id", masterCardId)["mci_exppattern_id"]);
 				card.Level = level;
+				card.Protected = locked;
 				card.Exp = Master("MstCardExpPattern").Where(row => ToInt(row["mcep_id"]) == pattern && ToInt(row["mcep_level"]) == level).Select(row => ToInt(row["mcep_exp"])).FirstOrDefault();
 				SaveState();
 				return card.Id;
 			}
 		}
 
-		/// <summary>For tests: adds card exp (what growth spends) to the player's pool.</summary>
-		public void GiveCardExp(string playerId, int cardExp)
+		/// <summary>For tests: adds card exp (what growth spends) and count of the item (MstItem) to the player's.</summary>
+		public void GiveCharacterExpAndItem(string playerId, int cardExp, int itemId, int count)
 		{
 			lock (Lock)
 			{
-				Players[playerId].CardExp += cardExp;
+				var player = Players[playerId];
+				player.CardExp += cardExp;
+				int held;
+				player.Items.TryGetValue(itemId, out held);
+				player.Items[itemId] = held + count;
 				SaveState();
 			}
 		}
 
 		/// <summary>For tests: the player's card ids with their master id, level, max level, exp, skill level and lock, and the player's gold and card exp.</summary>
-		public string CardSummary(string playerId)
+		public string CharacterCardSummary(string playerId)
 		{
 			lock (Lock)
 			{
