@@ -189,6 +189,43 @@ public class CharacterTests
 		}
 	}
 
+	// Growth's limits: a card at its max level is refused in the selection; growing a card to its
+	// max level stops the meter, sends CardGrowth and shows the max-level dialog, whose close goes
+	// back to the selection.
+	[Fact]
+	public void AMaxLevelCardIsRefusedAndGrowingToTheMaxShowsTheMaxLevelDialog()
+	{
+		using (var game = Start((server, id) =>
+		{
+			server.GiveCharacterCard(id, Yoichi, 29);
+			server.GiveCharacterCard(id, Kimizuki, 30);
+			server.GiveCharacterExpAndItem(id, 2000, 501001, 0);
+		}))
+		{
+			Enter(game, "OnTapCharacter", "CharacterMenuScene", "button ListButton");
+			var shown = Enter(game, "OnTapGrow", "CharacterGrowSelectScene", "label CardExpLabel: 2000");
+			Assert.Equal(1, Count(shown, "sprite Overlay: levelmax_icon"));
+			game.Do("tap \"Card 0004.OnClick\"");
+			game.Do("wait 2");
+			Assert.Contains("scene CharacterGrowSelectScene\n", game.Do("scenes"));
+
+			Enter(game, "\"Card 0003.OnClick\"", "CharacterGrowScene", "label cardLevel: 29/30");
+			game.Do("press meterButton");
+			WaitUntil(game, "scenes", x => x.Contains("dialog maxLevelDialog\n"));
+			game.Do("release meterButton");
+			shown = game.WaitFor("label cardLevel: 30/30");
+			Assert.Contains("label newLevel: [FFF000]30[-]\n", shown);
+			Assert.Contains("4:101004101:30/30:23200:1", Cards(game));
+			Assert.Contains("card_exp 500", Cards(game));
+
+			game.Do("tap OnYes");
+			game.WaitForScene("CharacterGrowSelectScene");
+			shown = WaitUntil(game, "show", x => Count(x, "sprite Overlay: levelmax_icon") == 2);
+			Assert.Contains("label CardExpLabel: 500\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// Sale: nothing chosen gets the code's message; party members and locked cards can't be
 	// chosen; a rare card asks again; the sale removes the cards, pays their price and shows them.
 	[Fact]
