@@ -125,7 +125,7 @@ namespace Host
 				if (name == "CollectionScene") ((GameObject)FieldOf(root.GetComponent<CollectionScene>(), "CardPrefab").GetValue(root.GetComponent<CollectionScene>())).GetComponent<CollectionListCard>();
 				// The character and collection scenes' card icons (and their prefabs) hold the party, PvP party, lock
 				// and new markers' sprites; their dialogs are hidden templates.
-				if (name.StartsWith("Character") || name.StartsWith("LimitBreak") || name == "CollectionScene")
+				if (name.StartsWith("CharacterList") || name.StartsWith("CharacterGrow") || name.StartsWith("CharacterSell") || name.StartsWith("LimitBreak") || name == "CollectionScene")
 				{
 					foreach (var dialog in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Dialog"))) dialog.gameObject.SetActive(false);
 					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
