@@ -143,6 +143,146 @@ namespace Host
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
+				// The limit break scene holds five material slots and a skill level gauge of four steps.
+				if (name == "LimitBreakScene")
+				{
+					var limitBreak = root.GetComponent<LimitBreakScene>();
+					limitBreak.FeedCards = Enumerable.Range(1, 5).Select(i => Scenes.AddFilledChild<PlayerCardIcon>(root.transform, "FeedCard" + i)).ToArray();
+					limitBreak.SkillLevelGauge = Enumerable.Range(1, 4).Select(i => Scenes.AddFilledChild<UISprite>(root.transform, "SkillLevelGauge" + i)).ToArray();
+				}
+				// The limit break movie's animator controller: the success frame waits for a tap, which
+				// closes it, or goes on to the skill cut-in when the skill opened; the failure frame
+				// closes on a tap.
+				if (name == "LimitBreakMovieScene")
+				{
+					var transitions = root.GetComponent<LimitBreakMovieScene>().LimitBreakAnimator.transitions;
+					transitions["LimitBreakSuccess"] = "Waiting";
+					transitions["Waiting/TapScreen"] = "End";
+					transitions["Waiting/TapScreen/SkillOpen"] = "SkillOpen";
+					transitions["LimitBreakFailure/TapScreen"] = "End";
+				}
+				// The collection scene's card prefab holds its entry's parts (icon, number, question mark).
+				if (name == "CollectionScene") ((GameObject)FieldOf(root.GetComponent<CollectionScene>(), "CardPrefab").GetValue(root.GetComponent<CollectionScene>())).GetComponent<CollectionListCard>();
+				// The character and collection scenes' card icons (and their prefabs) hold the party, PvP party, lock
+				// and new markers' sprites; their dialogs are hidden templates.
+				if (name.StartsWith("CharacterList") || name.StartsWith("CharacterGrow") || name.StartsWith("CharacterSell") || name.StartsWith("LimitBreak") || name == "CollectionScene")
+				{
+					foreach (var dialog in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Dialog"))) dialog.gameObject.SetActive(false);
+					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
+					foreach (var field in root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields().Select(f => f.GetValue(c))))
+					{
+						if (field is PlayerCardIcon) icons.Add((PlayerCardIcon)field);
+					}
+					foreach (var icon in icons)
+					{
+						icon.PartyIcon.spriteName = "party_icon";
+						icon.PvpPartyIcon.spriteName = "pvp_party_icon";
+						icon.LockIcon.spriteName = "lock_icon";
+						icon.NewIcon.spriteName = "new_icon";
+						foreach (var marker in new[] { icon.PartyIcon, icon.PvpPartyIcon, icon.LockIcon, icon.NewIcon }) marker.gameObject.SetActive(false);
+					}
+				}
+				// The card detail scene's camera is an object of its own under its UI root. The spec,
+				// skill and description tabs' parts are in their panels, hidden in the detail panel
+				// until a tab opens; the skill tab marks the card's skill level at one of four places.
+				if (name == "CharacterDetailScene")
+				{
+					Scenes.AddFilledChild<UICamera>(root.transform, "Camera");
+					var detail = root.GetComponent<CharacterDetailScene>();
+					var tabs = new Dictionary<object, Transform> { { detail.Spec, detail.SpecPanel }, { detail.Skill, detail.SkillPanel }, { detail.Description, detail.DescriptionPanel } };
+					foreach (var tab in tabs)
+					{
+						foreach (var part in tab.Key.GetType().GetFields().Select(f => f.GetValue(tab.Key)).OfType<Component>()) part.transform.parent = tab.Value;
+						tab.Value.parent = detail.DetailPanel;
+						tab.Value.gameObject.SetActive(false);
+					}
+					detail.DetailPanel.gameObject.SetActive(false);
+					for (int i = 1; i <= 4; i++) detail.Skill.SelectTransforms.Add(Scenes.AddFilledChild<Transform>(detail.Skill.SelectBg, "SkillLevel" + i));
+				}
+				// The PvP lobby's scene file holds the record window's row (its caption and label under
+				// the row) and, hidden, the window, the league change panel (with its close button and
+				// the two leagues' names)
+				// and the tutorial's entry notice.
+				if (name == "LobbyPvpScene")
+				{
+					var lobby = root.GetComponent<LobbyPvpScene>();
+					var record = FieldOf(lobby, "RecordWindow").GetValue(lobby);
+					var node = (Transform)FieldOf(record, "NodeRoot").GetValue(record);
+					((UILabel)FieldOf(record, "NodeCaption").GetValue(record)).transform.parent = node;
+					((UILabel)FieldOf(record, "NodeLabel").GetValue(record)).transform.parent = node;
+					((Transform)FieldOf(record, "Root").GetValue(record)).gameObject.SetActive(false);
+					var panel = (Animator)FieldOf(lobby, "RankChangeEffectAnimator").GetValue(lobby);
+					Scenes.AddFilledChild<UIButton>(panel, "RankChangeClose");
+					FieldOf(lobby, "PrevRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "PrevRank") });
+					FieldOf(lobby, "CurrentRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "CurrentRank") });
+					panel.gameObject.SetActive(false);
+					var tutorial = FieldOf(lobby, "Tutorial").GetValue(lobby);
+					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
+				}
+				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
+				// holds the five members' icons.
+				if (name == "PartyEditPvpScene")
+				{
+					var edit = root.GetComponent<PartyEditPvpScene>();
+					var dialogs = FieldOf(edit, "Dialogs").GetValue(edit);
+					foreach (var field in dialogs.GetType().GetFields()) ((Component)field.GetValue(dialogs)).gameObject.SetActive(false);
+					var leader = (SelectPartyLeaderDialog)dialogs.GetType().GetField("SelectLeader").GetValue(dialogs);
+					leader.Members = new PlayerCardIcon[5];
+					for (int i = 0; i < 5; i++)
+					{
+						leader.Members[i] = Scenes.AddFilledChild<PlayerCardIcon>(leader, "Member" + i);
+						leader.Members[i].CardIcon = CardIcon(leader.Members[i]);
+					}
+					var members = FieldOf(edit, "Members").GetValue(edit);
+					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
+					column.Icon.CardIcon = CardIcon(column.Icon);
+				}
+				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
+				if (name == "PartyBandSelectPvpScene")
+				{
+					var band = root.GetComponent<PartyBandSelectPvpScene>();
+					band.MemberCards = new PlayerCardIcon[5];
+					band.LeaderMarkPositions = new Transform[5];
+					for (int i = 0; i < 5; i++)
+					{
+						band.MemberCards[i] = Scenes.AddFilledChild<PlayerCardIcon>(band, "Member" + i);
+						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
+					}
+				}
+				// The rival selection's scene file holds the party's five members (an icon and a
+				// leader mark each), the rival banner's card icon, the rivals' own grid and, hidden, its
+				// dialogs.
+				if (name == "OpponentSelectionPvpScene")
+				{
+					var selection = root.GetComponent<OpponentSelectionPvpScene>();
+					var field = FieldOf(selection, "Members");
+					var members = Array.CreateInstance(field.FieldType.GetElementType(), 5);
+					for (int i = 0; i < 5; i++)
+					{
+						var member = Activator.CreateInstance(field.FieldType.GetElementType());
+						var icon = Scenes.AddFilledChild<PlayerCardIcon>(selection, "Member" + i);
+						icon.CardIcon = CardIcon(icon);
+						member.GetType().GetField("Icon").SetValue(member, icon);
+						member.GetType().GetField("LeaderMark").SetValue(member, Scenes.AddFilledChild<Transform>(icon, "LeaderMark"));
+						members.SetValue(member, i);
+					}
+					field.SetValue(selection, members);
+					var rivals = FieldOf(selection, "Rivals").GetValue(selection);
+					var banner = (OpponentSelectionBanner)rivals.GetType().GetField("BannerPrefab").GetValue(rivals);
+					banner.Icon.CardIcon = CardIcon(banner.Icon);
+					rivals.GetType().GetField("Grid").SetValue(rivals, Scenes.AddFilledChild<UIGrid>(selection, "RivalGrid"));
+					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
+					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
+				}
+				// The PvP history's banner template is a history banner holding the leader's card icon.
+				if (name == "CompetitionHistoryPvpScene")
+				{
+					var history = root.GetComponent<CompetitionHistoryPvpScene>();
+					var banner = Scenes.AddFilledChild<CompetitionHistoryBanner>(history, "Banner");
+					var icon = Scenes.AddFilledChild<PlayerCardIcon>(banner, "LeaderIcon");
+					icon.CardIcon = CardIcon(icon);
+					FieldOf(history, "BannerPrefab").SetValue(history, banner.gameObject);
+				}
 				// The footer's and the friend screen's approval count label sits on their badge.
 				if (name == "CommonUI")
 				{
@@ -349,6 +489,20 @@ namespace Host
 			}
 		}
 
+		// A card icon's picture and sprites, which a prefab file holds deeper than scene filling goes.
+		static CharacterCardIcon CardIcon(Component owner)
+		{
+			var icon = new GameObject("CardIcon").AddComponent<CharacterCardIcon>();
+			icon.transform.parent = owner.transform;
+			foreach (var field in typeof(CharacterCardIcon).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			{
+				var part = new GameObject(field.Name);
+				part.transform.parent = icon.transform;
+				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
+			}
+			return icon;
+		}
+
 		// A friend banner's layout texts: its level and last login labels, and the words of the time
 		// since the last login.
 		static void FriendBannerLayout(FriendBanner banner)
@@ -408,6 +562,8 @@ namespace Host
 					case "scenes": return Scenes_();
 					case "show": return Show();
 					case "tap": return Tap(args);
+					case "press": return Press(args[0], true);
+					case "release": return Press(args[0], false);
 					case "type": return TypeText(args);
 					case "back":
 						Player.BackKeyDown = true;
@@ -487,6 +643,8 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
+				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
@@ -559,6 +717,17 @@ namespace Host
 				button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			}
 			button.SendMessage("OnClick");
+			RunFrame();
+			return "ok\n";
+		}
+
+		// press NAME, release NAME: a finger put on or lifted from the active object named NAME (the
+		// OnPress message the touch sends).
+		string Press(string name, bool down)
+		{
+			var target = ActiveObjects().FirstOrDefault(go => go.name == name);
+			if (target == null) return "not found: " + name + "\n";
+			target.SendMessage("OnPress", down);
 			RunFrame();
 			return "ok\n";
 		}
