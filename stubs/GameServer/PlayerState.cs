@@ -148,6 +148,8 @@ namespace GameServer
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
 
+		/// <summary>Character screens: the master card ids the player has held, with the highest skill level each reached (GetCardCollectionList; cards held now count too).</summary>
+		public readonly SortedDictionary<int, int> Collection = new SortedDictionary<int, int>();
 		// Friends (Friend.cs): the time of the last session start, the player ids of the friends (on
 		// both sides) and of the players this one has asked to be friends, in the order asked.
 		public DateTime LastLoginTime;
@@ -163,6 +165,9 @@ namespace GameServer
 
 		/// <summary>The stones bought for money, in the order given.</summary>
 		public readonly List<ChargeState> Charges = new List<ChargeState>();
+
+		/// <summary>The quest battle under way (Battle.cs): what BeginBattle started, until it is retired or ended; null for none.</summary>
+		public QuestBattleState QuestBattle;
 
 		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
 		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
@@ -272,5 +277,17 @@ namespace GameServer
 		public string TransactionId;
 		public int Price;
 		public DateTime Date;
+	}
+
+	/// <summary>A quest battle begun and not yet ended (Battle.cs): its quest, party, supporter and the items it uses.</summary>
+	[Serializable]
+	public class QuestBattleState
+	{
+		public int QuestId;
+		public int AreaManagerId;
+		public int AreaType;
+		public int PartyId;
+		public int SupporterId;
+		public readonly SortedDictionary<int, int> Items = new SortedDictionary<int, int>();
 	}
 }

@@ -18,7 +18,8 @@ namespace GameServer
 		/// area_id (the client's area manager id), world_id, category (1 story, 2 event), the name,
 		/// recommended rank and background the area list sends, its chapter on the map (chapter_id,
 		/// chapter, prefecture_name), open_area_id (the area whose quests, all cleared, open this
-		/// one; 0 for an area open from the start), the time it is open and its quests. The quest
+		/// one; 0 for an area open from the start), the time it is open and its quests (id, name,
+		/// difficulty, attribute bits, an optional field_effect). The quest
 		/// screen needs an open event area: its event wheel starts on the last one, and fails with none.
 		/// </summary>
 		List<Dictionary<string, object>> Areas()
@@ -118,6 +119,149 @@ namespace GameServer
 				{ "defense_status", new Dictionary<string, object> { { "direction_status", 0 }, { "direction_area_id", 0 } } },
 				{ "vampire_call_flg", 0 },
 			};
+		}
+
+		/// <summary>
+		/// The quests of an open area (else 90752: the quest is over), each with its state for the
+		/// player: cleared (clear_count 1) or new, its AP cost and enemy count from its battle
+		/// stage (Battle.cs); per difficulty the share of quests cleared (area_rate, in percent) and
+		/// the area's recommended rank. Quest fields that data/Areas.json leaves out are 0.
+		/// </summary>
+		[Api("/quest/get_user_quest_list.php")]
+		Dictionary<string, object> GetUserQuestList(ApiRequest request)
+		{
+			var player = request.Player;
+			var areaId = request.Int("area_manager_id");
+			var area = Areas().FirstOrDefault(row => ToInt(row["area_id"]) == areaId);
+			if (area == null || !IsAreaOpen(player, area, Now()))
+			{
+				throw new ApiError(90752, "the area is not open");
+			}
+			var quests = ((List<object>)area["quests"]).Cast<Dictionary<string, object>>().ToList();
+			var list = new List<object>();
+			foreach (var quest in quests)
+			{
+				var cleared = player.ClearedQuests.Contains(ToInt(quest["quest_id"]));
+				var stage = Stage(ToInt(quest["quest_id"]));
+				list.Add(new Dictionary<string, object>
+				{
+					{ "quest_id", quest["quest_id"] },
+					{ "difficulity", quest["difficulity"] },
+					{ "quest_name", quest["quest_name"] },
+					{ "attribute", QuestValue(quest, "attribute") },
+					{ "cond_id", QuestValue(quest, "cond_id") },
+					{ "cond_param", QuestValue(quest, "cond_param") },
+					{ "consume_stamina", stage["ap"] },
+					{ "arrival_enemy_count", ((List<object>)stage["enemies"]).Count },
+					{ "best_value", cleared ? 1 : 0 },
+					{ "clear_count", cleared ? 1 : 0 },
+					{ "new_flg", cleared ? 0 : 1 },
+					{ "clear_limit", 0 },
+					{ "enabled", 1 },
+					{ "field_effect", quest.ContainsKey("field_effect") ? quest["field_effect"] : null },
+				});
+			}
+			var rates = new Dictionary<string, object>();
+			var ranks = new Dictionary<string, object>();
+			foreach (var group in quests.GroupBy(quest => ToInt(quest["difficulity"])))
+			{
+				var key = group.Key.ToString(CultureInfo.InvariantCulture);
+				rates[key] = group.Count(quest => player.ClearedQuests.Contains(ToInt(quest["quest_id"]))) * 100 / group.Count();
+				ranks[key] = area["recommend_rank"];
+			}
+			return new Dictionary<string, object>
+			{
+				{ "area_status", 0 },
+				{ "user_quest_list", new Dictionary<string, object>
+					{
+						{ "quest_list", list },
+						{ "area_rate", rates },
+						{ "recommend_rank", ranks },
+					} },
+			};
+		}
+
+		static int QuestValue(Dictionary<string, object> quest, string name)
+		{
+			return quest.ContainsKey(name) ? ToInt(quest[name]) : 0;
+		}
+
+		/// <summary>
+		/// The players who can support a quest, by player id, each with the leader of its selected
+		/// party (none while the player has no such card): the player's friends, and the other
+		/// players of the server.
+		/// </summary>
+		[Api("/quest/get_supporter_list.php")]
+		Dictionary<string, object> GetSupporterList(ApiRequest request)
+		{
+			var friends = new Dictionary<string, object>();
+			var others = new Dictionary<string, object>();
+			foreach (var other in Players.Values.Where(other => other != request.Player))
+			{
+				var supporter = Supporter(other);
+				if (supporter != null)
+				{
+					(request.Player.Friends.Contains(other.PlayerId) ? friends : others)[other.PlayerId] = supporter;
+				}
+			}
+			return new Dictionary<string, object>
+			{
+				{ "supporter_list", new Dictionary<string, object>
+					{
+						{ "friend_supporter_list", friends },
+						{ "other_supporter_list", others },
+					} },
+			};
+		}
+
+		/// <summary>A supporter entry of the player: its selected party's leader card; null without one.</summary>
+		static Dictionary<string, object> Supporter(PlayerState player)
+		{
+			var party = player.Parties.Values.FirstOrDefault(row => row.Selected);
+			CardState card;
+			if (party == null || !player.Cards.TryGetValue(party.Leader, out card))
+			{
+				return null;
+			}
+			return new Dictionary<string, object>
+			{
+				{ "player_name", player.Name },
+				{ "player_level", player.Level },
+				{ "player_grade", player.Grade },
+				{ "last_login_date", Date(player.LastLoginTime) },
+				{ "leader_card_id", card.MasterCardId },
+				{ "card_level", card.Level },
+				{ "card_max_level", card.MaxLevel },
+				{ "card_exp", card.Exp },
+				{ "card_special_skill_level", card.SkillLevel },
+				{ "point", 0 },
+			};
+		}
+
+		/// <summary>For tests: marks the quests cleared for the player.</summary>
+		public void ClearQuests(string playerId, params int[] questIds)
+		{
+			lock (Lock)
+			{
+				Players[playerId].ClearedQuests.UnionWith(questIds);
+				SaveState();
+			}
+		}
+
+		/// <summary>For tests: the quest, party, supporter and doping items (501001) of the player's battle under way; null for none.</summary>
+		public int[] QuestBattleStart(string playerId)
+		{
+			lock (Lock)
+			{
+				var battle = Players[playerId].QuestBattle;
+				if (battle == null)
+				{
+					return null;
+				}
+				int items;
+				battle.Items.TryGetValue(501001, out items);
+				return new[] { battle.QuestId, battle.PartyId, battle.SupporterId, items };
+			}
 		}
 	}
 }
