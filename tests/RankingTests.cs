@@ -83,8 +83,9 @@ public class RankingTests
 		}
 	}
 
-	// The running event ranking from GetRankingInfo: the entrants by points with the player in
-	// third place, its reward page in the web view, and the finished ranking with the player first.
+	// The running event ranking from GetRankingInfo: the entrants by points with the player's row
+	// in third place, its reward page in the web view, the finished ranking with the player first,
+	// and a leader card's detail.
 	[Fact]
 	public void TheCurrentAndLastRankingsShowThePlayersPlace()
 	{
@@ -104,6 +105,7 @@ public class RankingTests
 			Assert.True(shown.IndexOf("label nameLabel: 上位2") < shown.IndexOf("label rankLabel: 3位"));
 			Assert.True(shown.IndexOf("label rankLabel: 3位") < shown.IndexOf("label pointLabel: 450"));
 			Assert.True(shown.IndexOf("label pointLabel: 450") < shown.IndexOf("label nameLabel: 下位1"));
+			Assert.Equal(1, Count(shown, "sprite background: ranking_list_player"));
 
 			game.Do("tap OnClickReward");
 			shown = game.WaitFor("webview ");
@@ -119,6 +121,11 @@ public class RankingTests
 			shown = game.WaitFor("label titleLabel: 第1回 吸血鬼討伐ランキング");
 			Assert.True(shown.IndexOf("label rankLabel: 1位") < shown.IndexOf("label pointLabel: 1000"));
 			Assert.True(shown.IndexOf("label pointLabel: 1000") < shown.IndexOf("label nameLabel: 前回1"));
+
+			// The first row's leader card opens its detail.
+			game.Do("tap RankingListColumn.OnClick");
+			game.WaitForScene("CharacterDetailScene");
+			shown = game.WaitFor("label NameLabel: ");
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
