@@ -189,6 +189,7 @@ namespace GameServer
 				Gold = StarterGold,
 				MaxAP = ToInt(level["mpl_ap"]),
 				RecoveryTime = now,
+				InformationReadDate = now,
 				PartyCost = ToInt(level["mpl_cost"]),
 			};
 			foreach (var info in Master("MstCardInfo").Where(row => ToInt(row["mci_rarity"]) == 1))
@@ -305,7 +306,7 @@ namespace GameServer
 						{ "friend_approving_count", FriendApprovingCount(player) },
 						{ "present_count", player.Presents.Count(present => present.ReceiveDate == null && present.ReceiveLimit > now) },
 						{ "defense_area_flg", player.DefenseSchedule.Any(period => now.TimeOfDay >= period.Start && now.TimeOfDay < period.End) },
-						{ "information_flg", 0 },
+						{ "information_flg", HasNewInformation(player, now) ? 1 : 0 },
 					};
 					break;
 				case "banner":
@@ -546,7 +547,7 @@ namespace GameServer
 			return new Dictionary<string, object>
 			{
 				{ "login_bonus_info", new Dictionary<string, object> { { "now_days", nowDays }, { "sheat", sheet } } },
-				{ "new_information_flg", 0 },
+				{ "new_information_flg", HasNewInformation(player, now) ? 1 : 0 },
 				{ "title_bonus_info", title },
 			};
 		}

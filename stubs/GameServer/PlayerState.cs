@@ -131,6 +131,21 @@ namespace GameServer
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		// The home screen's menus and the data transfer (Home.cs).
+
+		/// <summary>When the player last read the news list; news opened later is new to the player.</summary>
+		public DateTime InformationReadDate;
+
+		/// <summary>The birthday as "Y-M-D", empty while none is registered; ChargesStones is the part of Stones that was bought.</summary>
+		public string Birthday = string.Empty;
+		public int ChargesStones;
+
+		/// <summary>The player's transfer code (null when none is open) and until when it can be used; how many were made on TransferCodeDay.</summary>
+		public string TransferCode;
+		public DateTime TransferCodeLimit;
+		public DateTime TransferCodeDay;
+		public int TransferCodesToday;
 	}
 
 	/// <summary>

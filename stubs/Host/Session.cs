@@ -103,6 +103,14 @@ namespace Host
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
 				}
+				// The settings scene file gives each of its sliders a background sprite, and hooks the
+				// BGM slider's change to OnChangeBgm (the code hooks the others).
+				if (name == "SettingScene")
+				{
+					foreach (var slider in root.GetComponentsInChildren<UISlider>(true)) slider.backgroundWidget = Scenes.AddFilledChild<UISprite>(slider, "Background");
+					var setting = root.GetComponent<SettingScene>();
+					EventDelegate.Add(((UISlider)FieldOf(setting, "bgmSlider").GetValue(setting)).onChange, setting.OnChangeBgm);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -150,6 +158,7 @@ namespace Host
 					case "show": return Show();
 					case "tap": return Tap(args);
 					case "type": return TypeText(args);
+					case "drag": return Drag(args);
 					case "back":
 						Player.BackKeyDown = true;
 						RunFrame();
@@ -230,6 +239,9 @@ namespace Host
 				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
+				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("on ").Append(go.name).Append('\n');
+				var slider = go.GetComponents<UISlider>().FirstOrDefault();
+				if (slider != null && slider.enabled) sb.Append("slider ").Append(go.name).Append(": ").Append(slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
 				if (input != null && input.enabled) sb.Append("input ").Append(go.name).Append(": ").Append(input.value).Append('\n');
 			}
@@ -301,6 +313,17 @@ namespace Host
 			var field = ActiveObjects().Where(go => go.name == words[0]).Select(go => go.GetComponents<UIInput>().FirstOrDefault()).FirstOrDefault(x => x != null);
 			if (field == null) return "not found: " + words[0] + "\n";
 			field.value = words.Length > 1 ? words[1] : "";
+			RunFrame();
+			return "ok\n";
+		}
+
+		// drag NAME VALUE: a finger moves the active slider named NAME to VALUE (0 to 1) and lets go.
+		string Drag(string[] words)
+		{
+			var slider = ActiveObjects().Select(go => go.name == words[0] ? go.GetComponents<UISlider>().FirstOrDefault() : null).FirstOrDefault(x => x != null);
+			if (slider == null) return "not found: " + words[0] + "\n";
+			slider.value = float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+			if (slider.onDragFinished != null) slider.onDragFinished();
 			RunFrame();
 			return "ok\n";
 		}
