@@ -78,16 +78,22 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>The birthday ("Y-M-D", empty while none is registered) and the stones split into free and bought ones.</summary>
+		/// <summary>
+		/// The birthday ("Y-M-D", empty while none is registered) and the stones split into free and
+		/// bought ones: the stones of the player's purchases, as far as they are still held (those
+		/// spent are taken from the free ones first).
+		/// </summary>
 		[Api("/player/get_profile.php")]
 		Dictionary<string, object> GetProfile(ApiRequest request)
 		{
 			var player = request.Player;
+			var bought = player.Charges.Sum(charge => ChargesStones.Where(stone => stone.ProductId == charge.ProductId).Sum(stone => stone.Stones));
+			var charges = Math.Min(player.Stones, bought);
 			return new Dictionary<string, object>
 			{
-				{ "birthday", player.Birthday },
-				{ "free_stones", player.Stones - player.ChargesStones },
-				{ "charges_stones", player.ChargesStones },
+				{ "birthday", player.BirthdayRegistFlag == 1 ? player.Birthday.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : string.Empty },
+				{ "free_stones", player.Stones - charges },
+				{ "charges_stones", charges },
 			};
 		}
 

@@ -121,25 +121,31 @@ namespace GameServer
 			return card;
 		}
 
-		/// <summary>AP at the time: full from RecoveryTime on, else one point less per interval (seconds) still to run, rounded up.</summary>
+		/// <summary>AP at the time: full (MaxAP, and ApOver above it) from RecoveryTime on, else one point less per interval (seconds) still to run, rounded up.</summary>
 		public int ApAt(DateTime now, int interval)
 		{
 			var remain = (int)Math.Floor((RecoveryTime - now).TotalSeconds);
 			if (remain < 1)
 			{
-				return MaxAP;
+				return MaxAP + ApOver;
 			}
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
+
+		// The shop (Shop.cs).
+		/// <summary>AP above MaxAP that stones gave; it counts while AP is full (from RecoveryTime on).</summary>
+		public int ApOver;
+
+		/// <summary>The birthday that the purchase of stones asks for (BirthdayRegistFlag 1 once registered).</summary>
+		public DateTime Birthday;
+
+		/// <summary>The stones bought for money, in the order given.</summary>
+		public readonly List<ChargeState> Charges = new List<ChargeState>();
 
 		// The home screen's menus and the data transfer (Home.cs).
 
 		/// <summary>When the player last read the news list; news opened later is new to the player.</summary>
 		public DateTime InformationReadDate;
-
-		/// <summary>The birthday as "Y-M-D", empty while none is registered; ChargesStones is the part of Stones that was bought.</summary>
-		public string Birthday = string.Empty;
-		public int ChargesStones;
 
 		/// <summary>The player's transfer code (null when none is open) and until when it can be used; how many were made on TransferCodeDay.</summary>
 		public string TransferCode;
@@ -211,5 +217,15 @@ namespace GameServer
 	{
 		public TimeSpan Start;
 		public TimeSpan End;
+	}
+
+	/// <summary>A purchase of stones at the store, given by BuyChargesStone: its price in yen and when it was given.</summary>
+	[Serializable]
+	public class ChargeState
+	{
+		public string ProductId;
+		public string TransactionId;
+		public int Price;
+		public DateTime Date;
 	}
 }

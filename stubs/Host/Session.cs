@@ -62,6 +62,17 @@ namespace Host
 			{
 				// The CommonUI scene file holds the immersive-mode plug-in's component.
 				if (name == "CommonUI") root.AddComponent<ImmersiveModeEnabler>();
+				// The CommonUI scene file hooks the footer's buttons to the footer's handlers.
+				if (name == "CommonUI")
+				{
+					var footer = root.GetComponentInChildren<Footer>(true);
+					EventDelegate.Add(footer.MypageButton.onClick, footer.OnTapMypage);
+					EventDelegate.Add(footer.CharacterButton.onClick, footer.OnTapCharacter);
+					EventDelegate.Add(footer.QuestButton.onClick, footer.OnTapQuest);
+					EventDelegate.Add(footer.GashaButton.onClick, footer.OnTapGasha);
+					EventDelegate.Add(footer.ShopButton.onClick, footer.OnTapShop);
+					EventDelegate.Add(footer.FriendButton.onClick, footer.onTapFriend);
+				}
 				// The home scene file's party view holds five member pictures, and five items in its
 				// scroll content whose places they follow.
 				if (name == "MypageScene")
@@ -110,6 +121,31 @@ namespace Host
 					foreach (var slider in root.GetComponentsInChildren<UISlider>(true)) slider.backgroundWidget = Scenes.AddFilledChild<UISprite>(slider, "Background");
 					var setting = root.GetComponent<SettingScene>();
 					EventDelegate.Add(((UISlider)FieldOf(setting, "bgmSlider").GetValue(setting)).onChange, setting.OnChangeBgm);
+				}
+				// The shop scene file's stone purchase entry is a button that buys stones.
+				if (name == "ShopScene")
+				{
+					var shop = root.GetComponent<ShopScene>();
+					EventDelegate.Add(((GameObject)FieldOf(shop, "stonePurchaseMenu").GetValue(shop)).AddComponent<UIButton>().onClick, shop.OnTapStonePurchase);
+				}
+				// The age confirmation scene file holds its dialogs' captions, messages and button names.
+				if (name == "AgeConfirmationScene")
+				{
+					var age = root.GetComponent<AgeConfirmationScene>();
+					FieldOf(age, "LastCaptionText").SetValue(age, "生年月日の確認");
+					FieldOf(age, "LastMessageText").SetValue(age, "この生年月日で登録しますか？");
+					FieldOf(age, "FraudCaptionText").SetValue(age, "入力エラー");
+					FieldOf(age, "FraudMessageText").SetValue(age, "正しい生年月日を入力してください。");
+					FieldOf(age, "YesButtonName").SetValue(age, "はい");
+					FieldOf(age, "NoButtonName").SetValue(age, "いいえ");
+				}
+				// The stamina recovery scene file's consumption dialog holds its text, a format of the
+				// stones held and those left.
+				if (name == "StaminaRecoveryScene")
+				{
+					var stamina = root.GetComponent<StaminaRecoveryScene>();
+					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
+					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
