@@ -275,7 +275,7 @@ namespace Host
 				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
-				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("on ").Append(go.name).Append('\n');
+				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("marked ").Append(go.name).Append('\n');
 				var slider = go.GetComponents<UISlider>().FirstOrDefault();
 				if (slider != null && slider.enabled) sb.Append("slider ").Append(go.name).Append(": ").Append(slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();

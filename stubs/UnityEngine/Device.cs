@@ -1,5 +1,6 @@
 // Stand-in for the game engine (UnityEngine): the device. A fixed 1280x720 screen, no mouse or touch
-// pressed; the back key (Escape) is the host's `back` (StandIn.Player.BackKeyDown).
+// pressed; the back key (Escape) is the host's `back` (StandIn.Player.BackKeyDown). Each data
+// folder is a device of its own.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,7 +21,18 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
-		public static string deviceUniqueIdentifier { get { return "stand-in-device"; } }
+		// Each data folder is a device of its own: a run with a new folder is another device.
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				using (var md5 = System.Security.Cryptography.MD5.Create())
+				{
+					var hash = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(StandIn.Player.DataDirectory));
+					return "stand-in-device-" + System.BitConverter.ToString(hash, 0, 8).Replace("-", "").ToLowerInvariant();
+				}
+			}
+		}
 		public static string deviceModel { get { return "stand-in"; } }
 		public static int systemMemorySize { get { return 2048; } }
 		public static string graphicsDeviceName { get { return "stand-in"; } }
