@@ -67,6 +67,28 @@ public class HomeTests
 		}
 	}
 
+	// The login bonus comes with the first visit of a day only: back to the title from the menu and
+	// started again, the home screen opens with no bonus dialog and the same present count.
+	[Fact]
+	public void TheLoginBonusComesOnceADay()
+	{
+		using (var game = Game.AtHome())
+		{
+			game.WaitFor("label DayLabel: ");
+			game.Do("tap OnTapCloseButton");
+			game.Do("tap OnTapOthersMenu");
+			game.WaitForScene("MenuScene");
+			game.Do("tap OnTapTitle");
+			game.WaitFor("button GameStart");
+			game.Do("tap GameStart");
+			game.WaitForScene("MypageScene");
+			var shown = game.WaitFor("label PresentBadgeLabel: 1\n");
+			game.Session.Run(1);
+			Assert.DoesNotContain("DayLabel", game.Do("show"));
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// The header shows the server's AP with the countdown to the next point (the master's
 	// interval); the footer's buttons change scenes and mark the current one.
 	[Fact]
