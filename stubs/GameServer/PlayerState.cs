@@ -142,6 +142,9 @@ namespace GameServer
 		/// <summary>The stones bought for money, in the order given.</summary>
 		public readonly List<ChargeState> Charges = new List<ChargeState>();
 
+		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
+		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
+
 		// The home screen's menus and the data transfer (Home.cs).
 
 		/// <summary>When the player last read the news list; news opened later is new to the player.</summary>
