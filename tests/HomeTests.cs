@@ -54,9 +54,11 @@ public class HomeTests
 			game.Do("tap ColumnPrefab0001.OnClick");
 			Assert.EndsWith("/storage/Information/1/index.html\n", game.WaitFor("webview "));
 			game.Do("tap OnTapClose");
+			game.Session.Run(0.5);
 			game.Do("tap ColumnPrefab0003.OnClick");
 			Assert.EndsWith("/storage/Information/2/index.html\n", game.WaitFor("webview "));
 			game.Do("tap OnTapClose");
+			game.Session.Run(0.5);
 			Assert.Contains("not found", game.Do("tap ColumnPrefab0004.OnClick"));
 
 			game.Do("back");
