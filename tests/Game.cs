@@ -12,7 +12,7 @@ public sealed class Game : IDisposable
 {
 	readonly AppDomain domain;
 	readonly string data;
-	bool ownData;
+	internal bool ownData;
 	public readonly Host.Session Session;
 	public string DataDirectory { get { return data; } }
 

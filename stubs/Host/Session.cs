@@ -111,8 +111,188 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The ranking button is a button of its own.
+					var rankingButton = (GameObject)FieldOf(root.GetComponentInChildren<QuestEventButton>(true), "RankingButton").GetValue(root.GetComponentInChildren<QuestEventButton>(true));
+					rankingButton.AddComponent<UIButton>();
+					rankingButton.AddComponent<QuestRankingButton>();
+					// The support selection screen finds the quest tutorial by this name.
+					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
+					// The stage banners' scroll view is a part of the stage list.
+					var stageList = root.GetComponentInChildren<QuestStageList>(true);
+					root.GetComponentInChildren<QuestScrollView>(true).transform.parent = stageList.transform;
+					// The field effect dialog's rows: three (the host's choice).
+					var effectDialog = stageList.QuestFieldEffectDialogPrefab;
+					for (int i = 0; i < 3; i++)
+					{
+						var row = Scenes.AddFilledChild<Transform>(effectDialog, "EffectBanner" + i);
+						effectDialog.Banners.Add(new QuestFieldEffectDialog.EffectBanner { DisplayRoot = row, NameLabel = Scenes.AddFilledChild<UILabel>(row, "NameLabel"), TextLabel = Scenes.AddFilledChild<UILabel>(row, "TextLabel") });
+					}
+					// The stage banner prefab leaves the parts that the stage list hands each copy empty.
+					var stageBanner = ((GameObject)FieldOf(stageList, "QuestBannerPrefab").GetValue(stageList)).GetComponent<QuestBanner>();
+					foreach (var part in new[] { stageBanner.Confirm.gameObject, stageBanner.StageList.gameObject, stageBanner.QuestObject })
+					{
+						part.SetActive(false);
+						part.transform.parent = null;
+						UnityEngine.Object.DestroyImmediate(part);
+					}
+					stageBanner.Confirm = null;
+					stageBanner.StageList = null;
+					stageBanner.QuestObject = null;
+					// Its button is the banner itself, which gets the button's OnClick message.
+					var bannerButton = (UIButton)FieldOf(stageBanner, "mButton").GetValue(stageBanner);
+					bannerButton.gameObject.SetActive(false);
+					bannerButton.transform.parent = null;
+					FieldOf(stageBanner, "mButton").SetValue(stageBanner, stageBanner.gameObject.AddComponent<UIButton>());
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
+					// The item buttons take a tap or a long press.
+					foreach (var itemButton in confirm.GetComponentsInChildren<QuestItemButton>(true)) itemButton.gameObject.AddComponent<QuestLongPress>();
+					// A party page's light dot is a sprite.
+					((GameObject)FieldOf(confirm, "LightPrefab").GetValue(confirm)).AddComponent<UISprite>();
+					// A party member's card icon, filled as its prefab is (deeper than scene filling goes).
+					var troops = ((GameObject)FieldOf(confirm, "BannerPrefab").GetValue(confirm)).GetComponent<QuestTroopsBanner>();
+					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
+					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
+				}
+				// The limit break scene holds five material slots and a skill level gauge of four steps.
+				if (name == "LimitBreakScene")
+				{
+					var limitBreak = root.GetComponent<LimitBreakScene>();
+					limitBreak.FeedCards = Enumerable.Range(1, 5).Select(i => Scenes.AddFilledChild<PlayerCardIcon>(root.transform, "FeedCard" + i)).ToArray();
+					limitBreak.SkillLevelGauge = Enumerable.Range(1, 4).Select(i => Scenes.AddFilledChild<UISprite>(root.transform, "SkillLevelGauge" + i)).ToArray();
+				}
+				// The limit break movie's animator controller: the success frame waits for a tap, which
+				// closes it, or goes on to the skill cut-in when the skill opened; the failure frame
+				// closes on a tap.
+				if (name == "LimitBreakMovieScene")
+				{
+					var transitions = root.GetComponent<LimitBreakMovieScene>().LimitBreakAnimator.transitions;
+					transitions["LimitBreakSuccess"] = "Waiting";
+					transitions["Waiting/TapScreen"] = "End";
+					transitions["Waiting/TapScreen/SkillOpen"] = "SkillOpen";
+					transitions["LimitBreakFailure/TapScreen"] = "End";
+				}
+				// The collection scene's card prefab holds its entry's parts (icon, number, question mark).
+				if (name == "CollectionScene") ((GameObject)FieldOf(root.GetComponent<CollectionScene>(), "CardPrefab").GetValue(root.GetComponent<CollectionScene>())).GetComponent<CollectionListCard>();
+				// The character and collection scenes' card icons (and their prefabs) hold the party, PvP party, lock
+				// and new markers' sprites; their dialogs are hidden templates.
+				if (name.StartsWith("CharacterList") || name.StartsWith("CharacterGrow") || name.StartsWith("CharacterSell") || name.StartsWith("LimitBreak") || name == "CollectionScene")
+				{
+					foreach (var dialog in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Dialog"))) dialog.gameObject.SetActive(false);
+					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
+					foreach (var field in root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields().Select(f => f.GetValue(c))))
+					{
+						if (field is PlayerCardIcon) icons.Add((PlayerCardIcon)field);
+					}
+					foreach (var icon in icons)
+					{
+						icon.PartyIcon.spriteName = "party_icon";
+						icon.PvpPartyIcon.spriteName = "pvp_party_icon";
+						icon.LockIcon.spriteName = "lock_icon";
+						icon.NewIcon.spriteName = "new_icon";
+						foreach (var marker in new[] { icon.PartyIcon, icon.PvpPartyIcon, icon.LockIcon, icon.NewIcon }) marker.gameObject.SetActive(false);
+					}
+				}
+				// The card detail scene's camera is an object of its own under its UI root. The spec,
+				// skill and description tabs' parts are in their panels, hidden in the detail panel
+				// until a tab opens; the skill tab marks the card's skill level at one of four places.
+				if (name == "CharacterDetailScene")
+				{
+					Scenes.AddFilledChild<UICamera>(root.transform, "Camera");
+					var detail = root.GetComponent<CharacterDetailScene>();
+					var tabs = new Dictionary<object, Transform> { { detail.Spec, detail.SpecPanel }, { detail.Skill, detail.SkillPanel }, { detail.Description, detail.DescriptionPanel } };
+					foreach (var tab in tabs)
+					{
+						foreach (var part in tab.Key.GetType().GetFields().Select(f => f.GetValue(tab.Key)).OfType<Component>()) part.transform.parent = tab.Value;
+						tab.Value.parent = detail.DetailPanel;
+						tab.Value.gameObject.SetActive(false);
+					}
+					detail.DetailPanel.gameObject.SetActive(false);
+					for (int i = 1; i <= 4; i++) detail.Skill.SelectTransforms.Add(Scenes.AddFilledChild<Transform>(detail.Skill.SelectBg, "SkillLevel" + i));
+				}
+				// The PvP lobby's scene file holds the record window's row (its caption and label under
+				// the row) and, hidden, the window, the league change panel (with its close button and
+				// the two leagues' names)
+				// and the tutorial's entry notice.
+				if (name == "LobbyPvpScene")
+				{
+					var lobby = root.GetComponent<LobbyPvpScene>();
+					var record = FieldOf(lobby, "RecordWindow").GetValue(lobby);
+					var node = (Transform)FieldOf(record, "NodeRoot").GetValue(record);
+					((UILabel)FieldOf(record, "NodeCaption").GetValue(record)).transform.parent = node;
+					((UILabel)FieldOf(record, "NodeLabel").GetValue(record)).transform.parent = node;
+					((Transform)FieldOf(record, "Root").GetValue(record)).gameObject.SetActive(false);
+					var panel = (Animator)FieldOf(lobby, "RankChangeEffectAnimator").GetValue(lobby);
+					Scenes.AddFilledChild<UIButton>(panel, "RankChangeClose");
+					FieldOf(lobby, "PrevRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "PrevRank") });
+					FieldOf(lobby, "CurrentRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "CurrentRank") });
+					panel.gameObject.SetActive(false);
+					var tutorial = FieldOf(lobby, "Tutorial").GetValue(lobby);
+					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
+				}
+				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
+				// holds the five members' icons.
+				if (name == "PartyEditPvpScene")
+				{
+					var edit = root.GetComponent<PartyEditPvpScene>();
+					var dialogs = FieldOf(edit, "Dialogs").GetValue(edit);
+					foreach (var field in dialogs.GetType().GetFields()) ((Component)field.GetValue(dialogs)).gameObject.SetActive(false);
+					var leader = (SelectPartyLeaderDialog)dialogs.GetType().GetField("SelectLeader").GetValue(dialogs);
+					leader.Members = new PlayerCardIcon[5];
+					for (int i = 0; i < 5; i++)
+					{
+						leader.Members[i] = Scenes.AddFilledChild<PlayerCardIcon>(leader, "Member" + i);
+						leader.Members[i].CardIcon = CardIcon(leader.Members[i]);
+					}
+					var members = FieldOf(edit, "Members").GetValue(edit);
+					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
+					column.Icon.CardIcon = CardIcon(column.Icon);
+				}
+				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
+				if (name == "PartyBandSelectPvpScene")
+				{
+					var band = root.GetComponent<PartyBandSelectPvpScene>();
+					band.MemberCards = new PlayerCardIcon[5];
+					band.LeaderMarkPositions = new Transform[5];
+					for (int i = 0; i < 5; i++)
+					{
+						band.MemberCards[i] = Scenes.AddFilledChild<PlayerCardIcon>(band, "Member" + i);
+						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
+					}
+				}
+				// The rival selection's scene file holds the party's five members (an icon and a
+				// leader mark each), the rival banner's card icon, the rivals' own grid and, hidden, its
+				// dialogs.
+				if (name == "OpponentSelectionPvpScene")
+				{
+					var selection = root.GetComponent<OpponentSelectionPvpScene>();
+					var field = FieldOf(selection, "Members");
+					var members = Array.CreateInstance(field.FieldType.GetElementType(), 5);
+					for (int i = 0; i < 5; i++)
+					{
+						var member = Activator.CreateInstance(field.FieldType.GetElementType());
+						var icon = Scenes.AddFilledChild<PlayerCardIcon>(selection, "Member" + i);
+						icon.CardIcon = CardIcon(icon);
+						member.GetType().GetField("Icon").SetValue(member, icon);
+						member.GetType().GetField("LeaderMark").SetValue(member, Scenes.AddFilledChild<Transform>(icon, "LeaderMark"));
+						members.SetValue(member, i);
+					}
+					field.SetValue(selection, members);
+					var rivals = FieldOf(selection, "Rivals").GetValue(selection);
+					var banner = (OpponentSelectionBanner)rivals.GetType().GetField("BannerPrefab").GetValue(rivals);
+					banner.Icon.CardIcon = CardIcon(banner.Icon);
+					rivals.GetType().GetField("Grid").SetValue(rivals, Scenes.AddFilledChild<UIGrid>(selection, "RivalGrid"));
+					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
+					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
+				}
+				// The PvP history's banner template is a history banner holding the leader's card icon.
+				if (name == "CompetitionHistoryPvpScene")
+				{
+					var history = root.GetComponent<CompetitionHistoryPvpScene>();
+					var banner = Scenes.AddFilledChild<CompetitionHistoryBanner>(history, "Banner");
+					var icon = Scenes.AddFilledChild<PlayerCardIcon>(banner, "LeaderIcon");
+					icon.CardIcon = CardIcon(icon);
+					FieldOf(history, "BannerPrefab").SetValue(history, banner.gameObject);
 				}
 				// The settings scene file gives each of its sliders a background sprite, and hooks the
 				// BGM slider's change to OnChangeBgm (the code hooks the others).
@@ -218,11 +398,73 @@ namespace Host
 					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
 					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
+				// The battle scene file holds the field's six standing positions (their names start
+				// with their ids) in its circle, the five character panels (named likewise), the
+				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens,
+				// which the code finds by their class; the colliders of its UI mask (the menu button,
+				// the six positions, the five panels, the summon, skill chain and supporter buttons),
+				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
+				// the way.
+				if (name == "BattleMainScene")
+				{
+					var scene = root.GetComponent<BattleMainScene>();
+					var circle = Scenes.AddFilledChild<Battle.Main.Circle>(scene, "Circle");
+					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<Battle.Main.StandingPosition>(circle, i + "_Position");
+					for (int i = 0; i < 5; i++)
+					{
+						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
+						for (int j = 0; j < 6; j++)
+						{
+							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
+							panel.NowPlaceIcons[j] = Scenes.AddFilledChild<TweenAlpha>(panel, "NowPlaceIcon" + j);
+						}
+					}
+					foreach (var type in new[] { typeof(Battle.Main.EnemyStandingPositionObject), typeof(Battle.Main.Ground), typeof(Battle.Main.MenuScreen),
+						typeof(Battle.Main.ContinueScreen), typeof(Battle.Main.ExpResultScreen), typeof(Battle.Main.RewardResultScreen), typeof(Battle.Main.BattleRewardScreen),
+						typeof(Battle.UnisonCutin), typeof(Battle.Main.TutorialPlayer), typeof(Battle.Main.SummonPoints), typeof(Battle.Main.SkillChainButton),
+						typeof(Battle.Main.EnemyInfoPanel), typeof(Battle.Main.WayInfoPanel), typeof(Battle.Main.ChargeGauge), typeof(Battle.Main.SummonRankButton),
+						typeof(Battle.Main.FieldEffectInfoDisplay), typeof(Battle.Main.SupportButton) })
+					{
+						typeof(Scenes).GetMethod("AddFilledChild").MakeGenericMethod(type).Invoke(null, new object[] { scene, type.Name });
+					}
+					// The way's two ends, between which the position icons move.
+					Scenes.AddFilledChild<Transform>(scene, "StartPosition");
+					Scenes.AddFilledChild<Transform>(scene, "EndPosition").position = new Vector3(1, 0, 0);
+					// The continue screen's two buttons call the scene's continue and give-up.
+					var continueScreen = root.GetComponentInChildren<Battle.Main.ContinueScreen>(true);
+					Scenes.AddFilledChild<UIButton>(continueScreen, "ContinueButton").onClick.Add(new EventDelegate(scene, "OnClickContinueButton"));
+					Scenes.AddFilledChild<UIButton>(continueScreen, "EliminatedBattleButton").onClick.Add(new EventDelegate(scene, "OnClickEliminatedBattle"));
+					var colliders = new Collider[15];
+					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
+					FieldOf(scene, "Colliders").SetValue(scene, colliders);
+					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UIButton>(scene, "SpeedButton" + i).gameObject).ToArray());
+					var popup = ((GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene)).GetComponent<Battle.DamagePopup>();
+					popup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(popup, "Column" + i).gameObject).ToArray();
+					foreach (var column in popup.Columns)
+					{
+						var digit = Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel");
+						digit.atlas = Scenes.AddFilledChild<UIAtlas>(digit, "Atlas");
+					}
+					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
+				}
+				if (name == "BattleMainScene" && !Animator.ClipEvents.Any(e => e.Message == "EnemyAnimationEvent")) AddBattleClipEvents();
 				// The party editor's name dialog holds its text field as a child; the dialog's OK button
 				// hands that field to OnTapEditNameOK.
 				if (name == "PartyEditScene")
 				{
 					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
+				}
+				// The supporter banner prefab holds its banner, whose level labels are the formats that it fills.
+				if (name == "SupportSelectionScene")
+				{
+					var support = root.GetComponent<SupportSelectionScene>();
+					var supportBanner = ((GameObject)FieldOf(support, "BannerPrefab").GetValue(support)).GetComponent<SupportSelectionBanner>();
+					((UILabel)FieldOf(supportBanner, "PlayerLevel").GetValue(supportBanner)).text = "Lv.{0}";
+					((UILabel)FieldOf(supportBanner, "SpecialLevel").GetValue(supportBanner)).text = "Lv.{0}";
+					// Its card icon, filled as the icon's prefab is (deeper than scene filling goes).
+					var supportIcon = Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab");
+					supportIcon.transform.parent = ((Transform)FieldOf(supportBanner, "CardIcon").GetValue(supportBanner)).parent;
+					FieldOf(supportBanner, "CardIcon").SetValue(supportBanner, supportIcon.transform);
 				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
@@ -230,6 +472,54 @@ namespace Host
 				boot.appInfo.S3Server = storageServer;
 			};
 			Application.LoadLevel("BootScene");
+		}
+
+		// The events of the battle's clips, as its prefabs and controllers hold them: an enemy lands
+		// and ends its sortie, starts its charge and hits in an attack, hits in its running attack,
+		// starts and ends its move, dies (then the boss's slow motion ends); a character or the
+		// supporter hits in an attack, a skill chain attack and a special skill; the ground's
+		// reverse scroll passes its middle and loops every second. The states are the motion keys
+		// of the stand-in server's enemies and of MstCardMotion and MstSpecialSkill.
+		static void AddBattleClipEvents()
+		{
+			Func<Animator, bool> enemy = a => a.GetComponents<Battle.Main.EnemyObject>().Length > 0;
+			Func<Animator, bool> character = a => a.GetComponents<Battle.Main.PlayerObject>().Length > 0 || a.GetComponents<Battle.Main.SuppoterObject>().Length > 0;
+			Func<Animator, bool> ground = a => a.GetComponents<Battle.Main.Ground>().Length > 0;
+			var events = new[]
+			{
+				new { Of = enemy, State = "sortie", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "Landing" },
+				new { Of = enemy, State = "sortie", At = 0.5f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "SortieEnd" },
+				new { Of = enemy, State = "attack", At = 0f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "ChargeAttackStart" },
+				new { Of = enemy, State = "attack", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "AttackHit" },
+				new { Of = enemy, State = "MoveAttack", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "RunAttackHit" },
+				new { Of = enemy, State = "MoveStart", At = 0f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "MoveStart" },
+				new { Of = enemy, State = "MoveStart", At = 1.75f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "MoveEnd" },
+				new { Of = enemy, State = "death", At = 0.5f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "Dead" },
+				new { Of = enemy, State = "death", At = 1f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "EndSlow" },
+				new { Of = character, State = "attack", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "AttackHit" },
+				new { Of = character, State = "unison_attack", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "AttackHit" },
+				new { Of = character, State = "skill", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "SpecialAttackHit" },
+				new { Of = ground, State = "ReverseSpeed", At = 0.5f, Loop = 1f, Message = "GroundAnimationEvent", Parameter = "ReverseMid" },
+				new { Of = ground, State = "ReverseSpeed", At = 1f, Loop = 1f, Message = "GroundAnimationEvent", Parameter = "ReverseLoop" },
+			};
+			foreach (var e in events)
+			{
+				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
+			}
+		}
+
+		// A card icon's picture and sprites, which a prefab file holds deeper than scene filling goes.
+		static CharacterCardIcon CardIcon(Component owner)
+		{
+			var icon = new GameObject("CardIcon").AddComponent<CharacterCardIcon>();
+			icon.transform.parent = owner.transform;
+			foreach (var field in typeof(CharacterCardIcon).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			{
+				var part = new GameObject(field.Name);
+				part.transform.parent = icon.transform;
+				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
+			}
+			return icon;
 		}
 
 		// A friend banner's layout texts: its level and last login labels, and the words of the time
@@ -291,6 +581,8 @@ namespace Host
 					case "scenes": return Scenes_();
 					case "show": return Show();
 					case "tap": return Tap(args);
+					case "press": return Press(args[0], true);
+					case "release": return Press(args[0], false);
 					case "type": return TypeText(args);
 					case "drag": return Drag(args);
 					case "back":
@@ -371,6 +663,8 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
+				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("marked ").Append(go.name).Append('\n');
@@ -437,8 +731,26 @@ namespace Host
 				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
-			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
+			// A disabled button leaves the click to an event trigger beside it.
+			if (b != null && !b.isEnabled && !button.GetComponents<UIEventTrigger>().Any()) return "disabled: " + name + "\n";
+			// A button that nothing listens to acts through NGUI's messages: the press and release, then the click.
+			if (b != null && b.onClick.Count == 0)
+			{
+				button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+				button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			}
 			button.SendMessage("OnClick");
+			RunFrame();
+			return "ok\n";
+		}
+
+		// press NAME, release NAME: a finger put on or lifted from the active object named NAME (the
+		// OnPress message the touch sends).
+		string Press(string name, bool down)
+		{
+			var target = ActiveObjects().FirstOrDefault(go => go.name == name);
+			if (target == null) return "not found: " + name + "\n";
+			target.SendMessage("OnPress", down);
 			RunFrame();
 			return "ok\n";
 		}
