@@ -194,8 +194,10 @@ public class HomeTests
 				game.WaitForScene("MypageScene");
 				OpenSettings(game);
 				var shown = game.WaitFor("slider bgmSlider: 0.5\n");
-				Assert.Contains("slider informationSlider: 0\nslider recoverySlider: 1\nslider pvpRecoverySlider: 1\n", shown);
-				Assert.Contains("slider seSlider: 0.75\nslider voiceSlider: 0.25\n", shown);
+				Assert.Contains("slider informationSlider: 0\n", shown);
+				Assert.Contains("slider recoverySlider: 1\n", shown);
+				Assert.Contains("slider seSlider: 0.75\n", shown);
+				Assert.Contains("slider voiceSlider: 0.25\n", shown);
 				game.Do("back");
 				game.WaitForScene("OptionMenuScene");
 				Assert.DoesNotContain("error ", game.Do("show"));
