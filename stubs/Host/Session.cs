@@ -100,8 +100,60 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The support selection screen finds the quest tutorial by this name.
+					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
+					// The stage banners' scroll view is a part of the stage list.
+					var stageList = root.GetComponentInChildren<QuestStageList>(true);
+					root.GetComponentInChildren<QuestScrollView>(true).transform.parent = stageList.transform;
+					// The stage banner prefab leaves the parts that the stage list hands each copy empty.
+					var stageBanner = ((GameObject)FieldOf(stageList, "QuestBannerPrefab").GetValue(stageList)).GetComponent<QuestBanner>();
+					foreach (var part in new[] { stageBanner.Confirm.gameObject, stageBanner.StageList.gameObject, stageBanner.QuestObject })
+					{
+						part.SetActive(false);
+						part.transform.parent = null;
+						UnityEngine.Object.DestroyImmediate(part);
+					}
+					stageBanner.Confirm = null;
+					stageBanner.StageList = null;
+					stageBanner.QuestObject = null;
+					// Its button is the banner itself, which gets the button's OnClick message.
+					var bannerButton = (UIButton)FieldOf(stageBanner, "mButton").GetValue(stageBanner);
+					bannerButton.gameObject.SetActive(false);
+					bannerButton.transform.parent = null;
+					FieldOf(stageBanner, "mButton").SetValue(stageBanner, stageBanner.gameObject.AddComponent<UIButton>());
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
+					// A party page's light dot is a sprite.
+					((GameObject)FieldOf(confirm, "LightPrefab").GetValue(confirm)).AddComponent<UISprite>();
+					// A party member's card icon, filled as its prefab is (deeper than scene filling goes).
+					var troops = ((GameObject)FieldOf(confirm, "BannerPrefab").GetValue(confirm)).GetComponent<QuestTroopsBanner>();
+					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
+					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
+				}
+				// The shop scene file's stone purchase entry is a button that buys stones.
+				if (name == "ShopScene")
+				{
+					var shop = root.GetComponent<ShopScene>();
+					EventDelegate.Add(((GameObject)FieldOf(shop, "stonePurchaseMenu").GetValue(shop)).AddComponent<UIButton>().onClick, shop.OnTapStonePurchase);
+				}
+				// The age confirmation scene file holds its dialogs' captions, messages and button names.
+				if (name == "AgeConfirmationScene")
+				{
+					var age = root.GetComponent<AgeConfirmationScene>();
+					FieldOf(age, "LastCaptionText").SetValue(age, "生年月日の確認");
+					FieldOf(age, "LastMessageText").SetValue(age, "この生年月日で登録しますか？");
+					FieldOf(age, "FraudCaptionText").SetValue(age, "入力エラー");
+					FieldOf(age, "FraudMessageText").SetValue(age, "正しい生年月日を入力してください。");
+					FieldOf(age, "YesButtonName").SetValue(age, "はい");
+					FieldOf(age, "NoButtonName").SetValue(age, "いいえ");
+				}
+				// The stamina recovery scene file's consumption dialog holds its text, a format of the
+				// stones held and those left.
+				if (name == "StaminaRecoveryScene")
+				{
+					var stamina = root.GetComponent<StaminaRecoveryScene>();
+					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
+					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
 				// The battle scene file holds the field's six standing positions (their names start
 				// with their ids) in its circle, the five character panels (named likewise), the
