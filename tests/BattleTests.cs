@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 public class BattleTests
@@ -14,7 +13,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
+			ToBattle(game, 2);
 			Assert.Equal(1010101, Battle(game)[0]);
 			var shown = RunUntil(game, "label MaxLabel: 100\n");
 			Assert.Contains("button MenuButton\n", shown);
@@ -39,7 +38,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010102);
+			ToBattle(game, 1);
 			game.WaitFor("button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			RunUntil(game, "label NameLabel: 吸血鬼兵");
@@ -73,11 +72,11 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
-			var shown = RunUntil(game, "button MenuButton");
-			Assert.Contains("button SpeedButton1\n", shown);
+			ToBattle(game, 2);
+			Assert.Contains("button SpeedButton1\n", RunUntil(game, "label MaxLabel: 100\n"));
 			game.Do("tap OnClickChangeSpeedButton");
-			Assert.Contains("button SpeedButton2\n", game.Do("show"));
+			var shown = game.Do("show");
+			Assert.Contains("button SpeedButton2\n", shown);
 			game.Do("tap OnClickChangeSpeedButton");
 			game.Do("tap OnClickChangeSpeedButton");
 			game.Do("tap OnClickChangeSpeedButton");
@@ -94,8 +93,8 @@ public class BattleTests
 			game.Do("tap Button02");
 			game.WaitForScene("QuestScene");
 
-			ToBattle(game, 1010102);
-			shown = RunUntil(game, "button MenuButton");
+			ToBattle(game, 1);
+			shown = RunUntil(game, "label MaxLabel: 100\n");
 			Assert.Contains("button SpeedButton2\n", shown);
 			Assert.DoesNotContain("button SpeedButton1\n", shown);
 		}
@@ -109,7 +108,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
+			ToBattle(game, 2);
 			RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			Run(game, 8);
@@ -129,7 +128,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
+			ToBattle(game, 2);
 			RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			var shown = RunUntil(game, "button ContinueButton", 120);
@@ -143,29 +142,6 @@ public class BattleTests
 			RunUntilScene(game, "QuestScene");
 			Assert.Equal(0, Battle(game)[0]);
 			Assert.DoesNotContain("error ", game.Do("show"));
-		}
-	}
-
-	[Fact]
-	public void Explore()
-	{
-		using (var game = Game.AtHome())
-		{
-			ToBattle(game, 1010101);
-			RunUntil(game, "button MenuButton");
-			game.Do("tap OnClickBattleStartTap");
-			Run(game, 8);
-			Console.WriteLine("==== after start\n" + game.Do("show"));
-			foreach (var c in new[] { "tap 0_CharacterInfoPanel.OnDragStart", "tap 3_Position.OnDragOver 0_CharacterInfoPanel", "tap 0_CharacterInfoPanel.OnDragEnd", "tap 1_CharacterInfoPanel.OnDragStart", "tap 2_Position.OnDragOver 1_CharacterInfoPanel", "tap 1_CharacterInfoPanel.OnDragEnd" })
-			{
-				Console.WriteLine("> " + c + "\n" + game.Do(c));
-			}
-			for (int i = 0; i < 15; i++)
-			{
-				Run(game, i < 8 ? 0.5 : 4);
-				Console.WriteLine("==== " + i + "\n" + game.Do("scenes") + game.Do("show"));
-				((AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game)).DoCallBack(Dump);
-			}
 		}
 	}
 
@@ -213,31 +189,20 @@ public class BattleTests
 		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);
 	}
 
-	// The quest selection (QuestConfirm) starts the battle of a quest with the selected party and
-	// no supporter; until that flow runs here, the test makes the same scene change.
-	static void ToBattle(Game game, int questId)
+	// Picks a stage of the first area as a player does (the quest screen, the area, the stage, no
+	// supporter, sortie with the selected party): banner 2 is the area's first quest, banner 1 its
+	// second.
+	static void ToBattle(Game game, int banner)
 	{
-		var domain = (AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
-		domain.SetData("questId", questId);
-		domain.DoCallBack(StartBattle);
+		game.Do("tap OnTapQuest");
+		game.WaitFor("button InitActiveBanner");
+		game.Do("tap InitActiveBanner");
+		game.WaitFor("button QuestBanner" + banner);
+		game.Do("tap QuestBanner" + banner);
+		game.WaitForScene("SupportSelectionScene");
+		game.Do("tap OnTapSupportUnnecessary");
+		game.WaitFor("label ConsumptionStaminaNumber: ");
+		game.Do("tap OnClickSortie");
 		game.WaitForScene("BattleMainScene");
-	}
-
-	static void Dump()
-	{
-		var m = BattleMainScene.Instance;
-		if (m == null) { Console.WriteLine("no scene"); return; }
-		Console.WriteLine("state " + m.GameStatus + " pos " + m.SaveInfos.StageCurrentPostion + " summon " + m.SaveInfos.SummonPoints + " time " + UnityEngine.Time.time + " scale " + UnityEngine.Time.timeScale);
-		foreach (var e in m.EnemyStatusList) Console.WriteLine(" enemy " + e.Name + " hp " + e.Hp + "/" + e.MaxHp + " status " + e.Status + " move " + e.MovePoint + " pos " + e.CurrentPosition);
-		foreach (var p in m.PlayerStatusList) Console.WriteLine(" player " + p.Name + " hp " + p.Hp + "/" + p.MaxHp + " status " + p.Status + " field " + p.IsOnField + " pos " + p.PositionId + " str " + p.StrengthLevel);
-	}
-
-	static void StartBattle()
-	{
-		var questId = (int)AppDomain.CurrentDomain.GetData("questId");
-		var party = PlayerData.Party.Values.First(p => p.SelectFlag == 1);
-		var name = questId == 1010101 ? "渋谷 1" : "渋谷 2";
-		SceneManager.ChangeScene<BattleMainSceneContext>("BattleMainScene", new BattleMainSceneContext(
-			new Battle.Main.QuestInfo(questId, 101, 0, 0, 1, 5, 1, "渋谷", name, false), party.Id, 0, new Dictionary<int, int>()));
 	}
 }
