@@ -144,6 +144,9 @@ namespace GameServer
 
 		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
 		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
+
+		/// <summary>The quest battle under way (Battle.cs): what BeginBattle started, until it is retired or ended; null for none.</summary>
+		public QuestBattleState QuestBattle;
 	}
 
 	/// <summary>
@@ -219,5 +222,17 @@ namespace GameServer
 		public string TransactionId;
 		public int Price;
 		public DateTime Date;
+	}
+
+	/// <summary>A quest battle begun and not yet ended (Battle.cs): its quest, party, supporter and the items it uses.</summary>
+	[Serializable]
+	public class QuestBattleState
+	{
+		public int QuestId;
+		public int AreaManagerId;
+		public int AreaType;
+		public int PartyId;
+		public int SupporterId;
+		public readonly SortedDictionary<int, int> Items = new SortedDictionary<int, int>();
 	}
 }

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class BattleTests
+{
+	// BeginBattle: the server answers with the stage of the quest and its enemies and takes the
+	// quest's AP; the scene is set up from what the context built, and its menu shows the stage's
+	// win condition (way and enemy count from the server) and the quest's AP.
+	[Fact]
+	public void BeginBattleSetsUpTheStageFromTheServer()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			Assert.Equal(1010101, Battle(game)[0]);
+			var shown = RunUntil(game, "label MaxLabel: 100\n");
+			Assert.Contains("button MenuButton\n", shown);
+			Assert.DoesNotContain("error ", shown);
+
+			game.Do("tap OnClickBattleStartTap");
+			shown = RunUntil(game, "label NameLabel: 吸血鬼兵");
+			game.Do("tap OnClickMenuButton");
+			shown = RunUntil(game, "label VictoryNecessary: ");
+			Assert.Contains("label VictoryNecessary: 60m進行される前に、敵を1体倒せ！\n", shown);
+			Assert.Contains("label ApCost: 5\n", shown);
+			Assert.Contains("label QuestName: 渋谷 1\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The menu pauses the battle and its back button resumes it; retire asks first, then sends
+	// RetireBattle (the server ends the battle and takes the stage's grade points) and goes back
+	// to the quest screen.
+	[Fact]
+	public void TheMenuPausesAndRetireEndsTheBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 1);
+			game.WaitFor("button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "label NameLabel: 吸血鬼兵");
+
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label QuestName: 渋谷 2");
+			game.Do("tap OnClickBackToBattleButton");
+			Run(game, 1);
+			Assert.DoesNotContain("QuestName", game.Do("show"));
+
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label QuestName: 渋谷 2");
+			game.Do("tap OnClickRetirementButton");
+			var shown = RunUntil(game, "label CaptionLabel: リタイアしますか？");
+			Assert.Contains("階級ポイント[ff0000]10[-]", shown);
+			Assert.Equal(1010102, Battle(game)[0]);
+
+			game.Do("tap Button02");
+			shown = RunUntil(game, "階級ポイント　[FF0000]10pt[-]");
+			Assert.Equal(0, Battle(game)[0]);
+			game.Do("tap Button01");
+			game.WaitForScene("QuestScene");
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// The speed button cycles the play speed (normal, fast, very fast, normal), showing the button
+	// of the speed; the speed chosen is kept and read back when the next battle starts.
+	[Fact]
+	public void TheChosenSpeedIsReadBackInTheNextBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			Assert.Contains("button SpeedButton1\n", RunUntil(game, "label MaxLabel: 100\n"));
+			game.Do("tap OnClickChangeSpeedButton");
+			var shown = game.Do("show");
+			Assert.Contains("button SpeedButton2\n", shown);
+			game.Do("tap OnClickChangeSpeedButton");
+			game.Do("tap OnClickChangeSpeedButton");
+			game.Do("tap OnClickChangeSpeedButton");
+			shown = game.Do("show");
+			Assert.Contains("button SpeedButton2\n", shown);
+			Assert.DoesNotContain("button SpeedButton1\n", shown);
+
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "label NameLabel: 吸血鬼兵");
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label QuestName: 渋谷 1");
+			game.Do("tap OnClickRetirementButton");
+			RunUntil(game, "label CaptionLabel: リタイアしますか？");
+			game.Do("tap Button02");
+			game.WaitForScene("QuestScene");
+
+			ToBattle(game, 1);
+			shown = RunUntil(game, "label MaxLabel: 100\n");
+			Assert.Contains("button SpeedButton2\n", shown);
+			Assert.DoesNotContain("button SpeedButton1\n", shown);
+		}
+	}
+
+	// A win: two characters sent onto the field beat the stage's one enemy; the battle ends on the
+	// server through EndBattle (the quest cleared, the enemy's gold given), the result flow runs and
+	// the quest screen shows the new gold.
+	[Fact]
+	public void SendingCharactersWinsTheBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			Sortie(game, 0, 3);
+			Sortie(game, 1, 2);
+			RunUntilScene(game, "QuestScene");
+			Assert.Equal(new[] { 0, 0 }, Battle(game));
+			var shown = game.Do("show");
+			Assert.Contains("label GoldLabel: 10100\n", shown);
+		}
+	}
+
+	// A loss: with no character sent, the enemy walks the whole way; the battle is lost and the
+	// continue screen opens, and giving up there retires the battle.
+	[Fact]
+	public void TheEnemyAtTheGoalLosesTheBattle()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			var shown = RunUntil(game, "button ContinueButton", 120);
+			Assert.Contains("button EliminatedBattleButton\n", shown);
+			Assert.Contains("label QuestName: 渋谷 1\n", shown);
+			Assert.Equal(1010101, Battle(game)[0]);
+
+			game.Do("tap EliminatedBattleButton");
+			RunUntil(game, "label CaptionLabel: リタイアしますか？");
+			game.Do("tap Button02");
+			RunUntilScene(game, "QuestScene");
+			Assert.Equal(0, Battle(game)[0]);
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// Runs frames as fast as they come for the given game seconds.
+	static void Run(Game game, double seconds)
+	{
+		for (int i = 0; i < seconds * 30; i++) game.Session.RunFrame();
+	}
+
+	// Runs frames as fast as they come until `show` holds the text.
+	static string RunUntil(Game game, string text, double seconds = 60)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		string shown;
+		while (!(shown = game.Do("show")).Contains(text))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for '" + text + "'; the screen shows:\n" + shown);
+			Run(game, 1);
+		}
+		return shown;
+	}
+
+	// Drags a character's panel onto a standing position, as a finger does: the panel's drag
+	// starts, passes over the position and ends there.
+	static void Sortie(Game game, int panel, int position)
+	{
+		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
+		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");
+		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragEnd");
+	}
+
+	static void RunUntilScene(Game game, string scene, double seconds = 60)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!game.Do("scenes").Contains("scene " + scene + "\n"))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the screen shows:\n" + game.Do("scenes") + game.Do("show"));
+			Run(game, 1);
+		}
+	}
+
+	// The server's battle under way: its quest (0 for none) and the player's grade points.
+	static int[] Battle(Game game)
+	{
+		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);
+	}
+
+	// Picks a stage of the first area as a player does (the quest screen, the area, the stage, no
+	// supporter, sortie with the selected party): banner 2 is the area's first quest, banner 1 its
+	// second.
+	static void ToBattle(Game game, int banner)
+	{
+		game.Do("tap OnTapQuest");
+		game.WaitFor("button InitActiveBanner");
+		game.Do("tap InitActiveBanner");
+		game.WaitFor("button QuestBanner" + banner);
+		game.Do("tap QuestBanner" + banner);
+		game.WaitForScene("SupportSelectionScene");
+		game.Do("tap OnTapSupportUnnecessary");
+		game.WaitFor("label ConsumptionStaminaNumber: ");
+		game.Do("tap OnClickSortie");
+		game.WaitForScene("BattleMainScene");
+	}
+}
