@@ -1,4 +1,4 @@
-// Stand-in game server: the quest battle API (begin, retire, end) and the stages it plays.
+// Stand-in game server: the quest battle API (begin, resume, retire, end) and the stages it plays.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -100,6 +100,18 @@ namespace GameServer
 			player.QuestBattle = battle;
 			player.TmpBattleType = 1;
 			return BattleInfo(player, battle, now, interval);
+		}
+
+		/// <summary>The battle under way again, as BeginBattle answered it (a resume after the game was left); 90428 when there is none.</summary>
+		[Api("/quest/get_tmp_battle.php")]
+		Dictionary<string, object> GetTmpBattle(ApiRequest request)
+		{
+			var player = request.Player;
+			if (player.QuestBattle == null)
+			{
+				throw new ApiError(90428, "no battle under way");
+			}
+			return BattleInfo(player, player.QuestBattle, Now(), Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME"));
 		}
 
 		/// <summary>The reply of BeginBattle for the battle under way.</summary>

@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class ResumeTests
+{
+	// A player who left during a quest battle after its first enemy fell starts again: the title's
+	// game start asks whether to resume (CheckTmpBattle), OK resumes the battle through GetTmpBattle
+	// and the local save (the quest's names, the first enemy's gold, the characters on the field),
+	// and the battle goes on to its win over the second enemy, which ends it on the server.
+	[Fact]
+	public void OkResumesTheBattleFromTheSave()
+	{
+		var data = LeftInBattle();
+		try
+		{
+			using (var game = new Game(data: data))
+			{
+				var shown = ResumeQuestion(game);
+				Assert.Contains("前回プレイしていたバトルの中断データが存在します。", shown);
+				game.Do("tap Button02");
+				game.WaitForScene("BattleMainScene");
+				RunUntil(game, "button MenuButton");
+				game.Do("tap OnClickBattleStartTap");
+				Run(game, 5);
+				game.Do("tap OnClickMenuButton");
+				shown = RunUntil(game, "label QuestName: 渋谷 2\n");
+				Assert.Contains("label DropCoin: 100G\n", shown);
+				Assert.DoesNotContain("error ", shown);
+				Assert.Equal(1010102, Battle(game)[0]);
+
+				game.Do("tap OnClickBackToBattleButton");
+				RunUntilScene(game, "QuestScene");
+				Assert.Equal(0, Battle(game)[0]);
+				shown = game.Do("show");
+				Assert.Contains("label GoldLabel: 10200\n", shown);
+				Assert.DoesNotContain("error ", shown);
+			}
+		}
+		finally
+		{
+			Directory.Delete(data, true);
+		}
+	}
+
+	// Cancel gives the suspended battle up: RetireBattle ends it on the server, the game goes on
+	// to the home screen, and the next start asks no more.
+	[Fact]
+	public void CancelRetiresTheBattle()
+	{
+		var data = LeftInBattle();
+		try
+		{
+			using (var game = new Game(data: data))
+			{
+				ResumeQuestion(game);
+				game.Do("tap Button01");
+				game.WaitForScene("MypageScene");
+				Assert.Equal(0, Battle(game)[0]);
+				Assert.DoesNotContain("error ", game.Do("show"));
+			}
+			using (var game = new Game(data: data))
+			{
+				game.WaitFor("button GameStart");
+				game.Do("tap GameStart");
+				game.WaitForScene("MypageScene");
+				Assert.DoesNotContain("バトルを再開しますか？", game.Do("show"));
+			}
+		}
+		finally
+		{
+			Directory.Delete(data, true);
+		}
+	}
+
+	// A new player whose tutorial is over, who starts a battle of the first area's second stage,
+	// sends two characters, sees the first enemy fall and leaves the game; its data folder.
+	static string LeftInBattle()
+	{
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		using (var first = new Game(data: data))
+		{
+			first.WaitFor("一部端末では");
+			first.Do("tap Button01");
+			first.WaitFor("利用規約");
+			first.Do("tap Button02");
+			first.WaitFor("button NewGameButton");
+			first.Do("tap NewGameButton");
+			first.WaitForScene("InitialDownloadScene");
+			first.Session.Server.FinishTutorial(first.Session.Server.PlayerIds()[0], (int)TutorialFlag.EndComment);
+		}
+		using (var game = new Game(data: data))
+		{
+			game.WaitFor("button GameStart");
+			game.Do("tap GameStart");
+			game.WaitForScene("MypageScene");
+			game.Do("tap OnTapQuest");
+			game.WaitFor("button InitActiveBanner");
+			game.Do("tap InitActiveBanner");
+			game.WaitFor("button QuestBanner1");
+			game.Do("tap QuestBanner1");
+			game.WaitForScene("SupportSelectionScene");
+			game.Do("tap OnTapSupportUnnecessary");
+			game.WaitFor("label ConsumptionStaminaNumber: ");
+			game.Do("tap OnClickSortie");
+			game.WaitForScene("BattleMainScene");
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			Sortie(game, 0, 3);
+			Sortie(game, 1, 2);
+			Run(game, 20);
+			game.Do("tap OnClickMenuButton");
+			RunUntil(game, "label DropCoin: 100G\n");
+		}
+		return data;
+	}
+
+	static string ResumeQuestion(Game game)
+	{
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		return game.WaitFor("バトルを再開しますか？");
+	}
+
+	static void Run(Game game, double seconds)
+	{
+		for (int i = 0; i < seconds * 30; i++) game.Session.RunFrame();
+	}
+
+	static string RunUntil(Game game, string text, double seconds = 60)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		string shown;
+		while (!(shown = game.Do("show")).Contains(text))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for '" + text + "'; the screen shows:\n" + shown);
+			Run(game, 1);
+		}
+		return shown;
+	}
+
+	static void Sortie(Game game, int panel, int position)
+	{
+		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
+		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");
+		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragEnd");
+	}
+
+	static void RunUntilScene(Game game, string scene, double seconds = 60)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!game.Do("scenes").Contains("scene " + scene + "\n"))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the screen shows:\n" + game.Do("scenes") + game.Do("show"));
+			Run(game, 1);
+		}
+	}
+
+	// The server's battle under way: its quest (0 for none) and the player's grade points.
+	static int[] Battle(Game game)
+	{
+		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);
+	}
+}
