@@ -17,8 +17,8 @@ public static partial class SceneManager
 
     /// <summary>
     /// One scene change, run by ChangeSceneProcessor under its UI lock: loading indicator, fade
-    /// out, change event, Unload and Dispose of the current scenes, the context's PreLoad, the
-    /// level load, SetContext and Init of the new scene, fade in. An error anywhere ends the
+    /// out, Unload and Dispose of the current scenes, the context's PreLoad, the level load, the
+    /// change event, SetContext and Init of the new scene, fade in. An error anywhere ends the
     /// change and reaches ErrorHandler through the processor.
     /// </summary>
     private static IEnumerator ChangeSceneRoutine<TContext>(string nextScene, TContext context, bool showLongLoading)
@@ -42,8 +42,6 @@ public static partial class SceneManager
                 TransitionFadeCover.gameObject.SetActive(true);
             }
             yield return FadeScreen(0, 1).StartAsCoroutine();
-
-            mChangeSceneEventDispatcher.OnNext(nextScene);
 
             // 現在のシーンの破棄
             // A change cancelled after this point leaves its disposed scenes loaded; the change
@@ -77,6 +75,8 @@ public static partial class SceneManager
 
             yield return LoadLevel(nextScene);
             disposedScenes.Clear();
+            // Those who wait for a scene (the tutorials) find it loaded; its Init comes after.
+            mChangeSceneEventDispatcher.OnNext(nextScene);
 
             // The new scene is the one that was not there before the load.
             var next = GetScenes().FirstOrDefault(x => !loadedScenes.Contains(x));

@@ -79,8 +79,8 @@ public static partial class SceneManager
     }
 
     /// <summary>
-    /// ChangeSceneRoutine publishes the next scene's name here once the screen has faded out,
-    /// before the current scenes are unloaded.
+    /// ChangeSceneRoutine publishes the next scene's name here once its level is loaded, before
+    /// its Init.
     /// </summary>
     private static readonly Subject<string> mChangeSceneEventDispatcher = new Subject<string>();
 

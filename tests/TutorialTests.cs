@@ -1,0 +1,161 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class TutorialTests
+{
+	// The tutorial after the first quest, from a start that finds the server's status at
+	// NavigateGasha: the quest screen's navi leads to the gasha (NavigateGasha), a stone draw
+	// (DrawGasha), the character menu (NavigatePartyEdit), a fourth member for the party
+	// (PartyEdit), and the quest screen of the second quest with its navi; each step is marked
+	// done on the server as it is passed.
+	[Fact]
+	public void TheGashaAndPartyEditStepsLeadToTheSecondQuest()
+	{
+		using (var game = Restarted(TutorialFlag.EpilogueQuest1))
+		{
+			game.WaitForScene("QuestScene");
+			CloseNavi(game, "Placeholder navi: the first quest is won.");
+			CloseNavi(game, "Placeholder navi: on to the gasha.");
+			game.Do("tap OnTapGasha");
+			game.WaitForScene("GashaScene");
+			Assert.Equal(Status(8), Player(game)[0]);
+
+			game.Do("tap Texture");
+			game.WaitFor("button Button02");
+			game.Do("tap Button02");
+			game.WaitForScene("GashaMovieScene");
+			game.WaitFor("label NameLabel");
+			game.Do("tap OnTapSkip");
+			game.WaitForScene("GashaGetCardListScene");
+			game.Do("tap BackButton");
+			game.WaitForScene("GashaScene");
+			Assert.Equal(Status(9), Player(game)[0]);
+			Assert.Equal("4", Player(game)[2]);
+
+			game.Do("tap OnTapCharacter");
+			game.WaitForScene("CharacterMenuScene");
+			Assert.Equal(Status(10), Player(game)[0]);
+			game.Do("tap OnTapEditParty");
+			game.WaitForScene("PartyEditScene");
+			game.Do("tap OnTapMember 4");
+			game.WaitForScene("PartyMemberSelectScene");
+			// The guide comes up over the last card before the player taps it.
+			game.Session.Run(1);
+			game.Do("tap \"Card 0003.OnClick\"");
+			game.WaitForScene("PartyEditScene");
+			WaitForStatus(game, 11);
+			// The card picked for the fourth member's slot is the last of the four, the one drawn.
+			Assert.EndsWith(",4", game.Session.Server.PartySummary(game.Session.Server.PlayerIds()[0], 1)[2]);
+
+			game.Do("tap OnTapQuest");
+			game.WaitForScene("QuestScene");
+			var shown = game.WaitFor("label Text: Placeholder navi: choose the area of the second quest.");
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The end of the tutorial, from a start that finds the server's status after the second
+	// quest: the navi leads to the gasha (NavigateMedalGasha), a draw of the medal gasha
+	// (DrawMedalGasha), the end of the tutorial on the gasha screen (EndComment), and the home
+	// screen, whose footer is open again.
+	[Fact]
+	public void TheMedalGashaEndsTheTutorialAtHome()
+	{
+		using (var game = Restarted(TutorialFlag.EpilogueQuest2))
+		{
+			game.Session.Server.SetWallet(game.Session.Server.PlayerIds()[0], 0, 100);
+			game.WaitForScene("QuestScene");
+			CloseNavi(game, "Placeholder navi: the second quest is won.");
+			CloseNavi(game, "Placeholder navi: on to the medal gasha.");
+			game.Do("tap OnTapGasha");
+			game.WaitForScene("GashaScene");
+			Assert.Equal(Status(16), Player(game)[0]);
+
+			game.WaitFor("label StockLabel: 5");
+			game.Do("tap Texture");
+			game.WaitFor("button Button02");
+			game.Do("tap Button02");
+			game.WaitForScene("GashaMovieScene");
+			game.WaitFor("label NameLabel");
+			game.Do("tap OnTapSkip");
+			game.WaitForScene("GashaGetCardListScene");
+			Assert.Equal(0, game.Session.Server.Wallet(game.Session.Server.PlayerIds()[0])[1]);
+			game.Do("tap BackButton");
+			game.WaitForScene("GashaScene");
+			game.WaitFor("label StockLabel: 4");
+			Assert.Equal(Status(18), Player(game)[0]);
+
+			game.Do("tap OnTapMypage");
+			game.WaitForScene("MypageScene");
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// A start that finds the tutorial at a quest battle's step with no battle under way on the
+	// server (CheckTmpBattle) makes the player anew: a new player id, the tutorial from its first
+	// step, the initial download.
+	[Fact]
+	public void AQuestStepWithoutItsBattleStartsThePlayerAnew()
+	{
+		using (var game = Restarted(TutorialFlag.SelectQuest1))
+		{
+			game.WaitForScene("InitialDownloadScene");
+			var ids = game.Session.Server.PlayerIds().OrderBy(id => id).ToArray();
+			Assert.Equal(2, ids.Length);
+			Assert.Equal(Status(0), game.Session.Server.PlayerSummary(ids[1])[0]);
+			Assert.Equal(Status(4), game.Session.Server.PlayerSummary(ids[0])[0]);
+		}
+	}
+
+	// A new player whose data the server holds with the tutorial done up to the flag, started
+	// again: the game start goes to the step that the server's status holds.
+	static Game Restarted(TutorialFlag doneUpTo)
+	{
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		using (var first = new Game(data: data))
+		{
+			first.WaitFor("一部端末では");
+			first.Do("tap Button01");
+			first.WaitFor("利用規約");
+			first.Do("tap Button02");
+			first.WaitFor("button NewGameButton");
+			first.Do("tap NewGameButton");
+			first.WaitForScene("InitialDownloadScene");
+			first.Session.Server.FinishTutorial(first.Session.Server.PlayerIds()[0], (int)doneUpTo);
+		}
+		var game = new Game(data: data);
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		return game;
+	}
+
+	// Waits for the navi's message and closes it with a tap on its cover.
+	static void CloseNavi(Game game, string text)
+	{
+		game.WaitFor("label Text: " + text);
+		game.Session.Run(0.5);
+		Assert.Equal("ok\n", game.Do("tap BlackCoverPrefab(Clone)"));
+		game.Session.Run(0.5);
+	}
+
+	// Runs the game until the server's tutorial status has the steps up to the flag done.
+	static void WaitForStatus(Game game, int doneUpTo)
+	{
+		for (int i = 0; i < 50 && Player(game)[0] != Status(doneUpTo); i++) game.Session.Run(0.2);
+		Assert.Equal(Status(doneUpTo), Player(game)[0]);
+	}
+
+	// The server's tutorial status with the steps up to the flag done.
+	static string Status(int doneUpTo)
+	{
+		return new string('1', doneUpTo) + new string('0', 29 - doneUpTo);
+	}
+
+	// The server's view of the only player: tutorial status, name, card count, device id.
+	static string[] Player(Game game)
+	{
+		return game.Session.Server.PlayerSummary(game.Session.Server.PlayerIds()[0]);
+	}
+}
