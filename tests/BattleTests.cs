@@ -145,6 +145,55 @@ public class BattleTests
 		}
 	}
 
+	// The play on the field, read from the HUD: a character sent out shows its strengthening cost
+	// (MstCardInfo's sortie costs) and back off the field its sortie cost; the summon power goes up
+	// a level for its cost, raising the summon points' maximum; taps on a field character's panel
+	// raise its strength level by level, and at level 5 fire its special skill, which spends the
+	// points and starts it over; the skill chain spends the full unison gauge.
+	[Fact]
+	public void ThePlayOnTheFieldFollowsTheRules()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 0);
+			RunUntil(game, "label MaxLabel: 100\n");
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			Sortie(game, 0, 3);
+			Sortie(game, 1, 2);
+			Run(game, 1);
+			var shown = game.Do("show");
+			Assert.Contains("label 0_CostLabel: 12\n", shown);
+			Assert.Contains("label 1_CostLabel: 12\n", shown);
+			Assert.Contains("label 2_CostLabel: 10\n", shown);
+
+			game.Do("tap 1_CharacterInfoPanel.OnDragStart");
+			game.Do("tap 1_CharacterInfoPanel.OnDrag 0,200");
+			game.Do("tap 1_CharacterInfoPanel.OnDragEnd");
+			Run(game, 1);
+			Assert.Contains("label 1_CostLabel: 10\n", game.Do("show"));
+
+			game.Do("tap OnClickSummonPowerButton");
+			shown = game.Do("show");
+			Assert.Contains("label MaxLabel: 200\n", shown);
+			Assert.Contains("label LvLabel: 2\nlabel CostLabel: 20\n", shown);
+
+			game.Do("tap 0_CharacterInfoPanel");
+			Assert.Contains("label 0_CostLabel: 14\n", game.Do("show"));
+			for (int i = 0; i < 4; i++) game.Do("tap 0_CharacterInfoPanel");
+			Assert.Contains("label 0_CostLabel: 20\n", game.Do("show"));
+			game.Do("tap 0_CharacterInfoPanel");
+			Run(game, 2);
+			Assert.Contains("label 0_CostLabel: 12\n", game.Do("show"));
+
+			game.Do("tap SkillChainButton");
+			Run(game, 1);
+			shown = game.Do("show");
+			Assert.Contains("label CurrentLabel: 0\nlabel MaxLabel: 100\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// Runs frames as fast as they come for the given game seconds.
 	static void Run(Game game, double seconds)
 	{

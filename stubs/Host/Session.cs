@@ -179,6 +179,12 @@ namespace Host
 					for (int i = 0; i < 5; i++)
 					{
 						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
+						// A panel is tapped like a button, and has its own gauges and cost digits.
+						panel.GetComponent<UIButton>();
+						panel.StrengtheningGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_StrengtheningGauge");
+						panel.HpGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_HpGauge");
+						panel.ReturnGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_ReturnGauge");
+						panel.CostLabel = Scenes.AddFilledChild<Battle.Numerics>(panel, i + "_CostLabel");
 						for (int j = 0; j < 6; j++)
 						{
 							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
@@ -200,6 +206,9 @@ namespace Host
 					var continueScreen = root.GetComponentInChildren<Battle.Main.ContinueScreen>(true);
 					Scenes.AddFilledChild<UIButton>(continueScreen, "ContinueButton").onClick.Add(new EventDelegate(scene, "OnClickContinueButton"));
 					Scenes.AddFilledChild<UIButton>(continueScreen, "EliminatedBattleButton").onClick.Add(new EventDelegate(scene, "OnClickEliminatedBattle"));
+					// The unison cut-in's picture of each party slot.
+					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
+					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
@@ -373,6 +382,12 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
+				// The battle's numbers are rows of digit sprites (Battle.Numerics); their text is shown as a label's.
+				var digits = go.GetComponents<Battle.Numerics>().FirstOrDefault();
+				if (digits != null && digits.enabled && !string.IsNullOrEmpty(digits.Text))
+				{
+					sb.Append("label ").Append(go.name).Append(": ").Append(digits.Text).Append('\n');
+				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
@@ -464,6 +479,12 @@ namespace Host
 			if (type == typeof(bool)) return bool.Parse(word);
 			if (type == typeof(float)) return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
 			if (type.IsEnum) return Enum.Parse(type, word);
+			// A drag's movement: "x,y".
+			if (type == typeof(Vector2))
+			{
+				var xy = word.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				return new Vector2(xy[0], xy[1]);
+			}
 			var go = ActiveObjects().FirstOrDefault(x => x.name == word);
 			if (go == null) throw new ArgumentException("no object named " + word);
 			if (type == typeof(GameObject)) return go;
