@@ -53,7 +53,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 				// The position is held one short of the way length only when bit 4 of MaskFunction
 				// is set and the move reached the end. With a length of 100, that stores 99
 				// instead of 100.
-				if ( (MaskFunction & 4u) == 0 || mMovePositionResult < mStageWayLength)
+				if ( (MaskFunction & Const.MASK_FUNCTION_ENEMY_GOAL) == 0 || mMovePositionResult < mStageWayLength)
 				{
 					saveInfos.StageCurrentPostion	= mMovePositionResult;
 				}

@@ -161,28 +161,12 @@ namespace GameServer
 				{ "use_item_info", useItems },
 			};
 			PlayerState supporter;
-			if (battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter))
+			var supporterInfo = battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter) ? Supporter(supporter) : null;
+			if (supporterInfo != null)
 			{
-				var leader = supporter.Parties.Values.Where(p => p.Selected).Select(p => p.Leader).FirstOrDefault();
-				CardState card;
-				if (supporter.Cards.TryGetValue(leader, out card))
-				{
-					reply["supporter_info"] = new Dictionary<string, object>
-					{
-						{ "player_id", battle.SupporterId },
-						{ "player_name", supporter.Name },
-						{ "player_level", supporter.Level },
-						{ "player_grade", supporter.Grade },
-						{ "last_login_date", Date(supporter.LastLoginDate) },
-						{ "leader_card_id", card.MasterCardId },
-						{ "card_level", card.Level },
-						{ "card_max_level", card.MaxLevel },
-						{ "card_exp", card.Exp },
-						{ "card_special_skill_level", card.SkillLevel },
-						{ "point", 0 },
-						{ "friend_flag", 0 },
-					};
-				}
+				supporterInfo["player_id"] = battle.SupporterId;
+				supporterInfo["friend_flag"] = 0;
+				reply["supporter_info"] = supporterInfo;
 			}
 			return reply;
 		}

@@ -131,7 +131,7 @@ namespace Battle.Main
 					if(0f >= enemy.Hp && (int)BattleStatus.DEAD != mStatus && !main.IsLockAction)
 					{
 						// While this mask bit is set the enemy cannot die and is held at 1 HP.
-						if (0 == (main.MaskFunction & 128u))
+						if (0 == (main.MaskFunction & Const.MASK_FUNCTION_ENEMY_DIE))
 						{
 							FourceChangeState((int)BattleStatus.DEAD);
 						}
@@ -306,7 +306,7 @@ namespace Battle.Main
 				}while(isMiss == 1);//1-確率以下のとき、攻撃が当たっていた。確率0の時1なので、除外。
 			}
 
-			if (0 == (main.MaskFunction & 16u) && isMiss < 1 - mBlindMissRate // 威嚇無効スキル
+			if (0 == (main.MaskFunction & Const.MASK_FUNCTION_ENEMY_SHUFFLE_ATTACK) && isMiss < 1 - mBlindMissRate // 威嚇無効スキル
 			    && UnityEngine.Random.Range(0f, 1f) <= enemyAttack.ShuffleRate
 			    && !main.IsLockAction && !main.IsRotating)
 			{
@@ -577,7 +577,7 @@ namespace Battle.Main
 				//最終ボスのデスシーンスロー開始
 				if(main.CurrentEnemyIndex + 1 == main.EnemyStatusList.Count())
 				{
-					main.MaskFunction |= 256u;
+					main.MaskFunction |= Const.MASK_FUNCTION_SPEED_CHANGE;
 					main.IsBossDeadSlow = true;
 					if(!main.IsDraggingCharacter)
 					{

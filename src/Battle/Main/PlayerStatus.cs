@@ -416,7 +416,7 @@ namespace Battle.Main
 
                 if (Hp <= 0f)
                 {
-                    if ((BattleMainScene.Instance.MaskFunction & 1u) == 0u)
+                    if ((BattleMainScene.Instance.MaskFunction & Const.MASK_FUNCTION_CHARACTER_DIE) == 0u)
                     {
                         Hp = 0f;
                     }
