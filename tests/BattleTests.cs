@@ -101,8 +101,9 @@ public class BattleTests
 	}
 
 	// A win: two characters sent onto the field beat the stage's one enemy; the battle ends on the
-	// server through EndBattle (the quest cleared, the enemy's gold given), the result flow runs and
-	// the quest screen shows the new gold.
+	// server through EndBattle (the quest cleared, the enemy's gold and the stage's exp given) and
+	// the result flow shows the player's rank before the battle, then counts the gold up to the
+	// server's total; its OK buttons lead back to the quest screen.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
@@ -114,10 +115,23 @@ public class BattleTests
 			Run(game, 8);
 			Sortie(game, 0, 3);
 			Sortie(game, 1, 2);
-			RunUntilScene(game, "QuestScene");
+			var shown = RunUntil(game, "label PlayerLevel1: Rank.1\n");
+			Assert.Contains("label PartyCost1: 30\n", shown);
+			Assert.Contains("label Ap1: 20\n", shown);
 			Assert.Equal(new[] { 0, 0 }, Battle(game));
-			var shown = game.Do("show");
-			Assert.Contains("label GoldLabel: 10100\n", shown);
+
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10100\n"))
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 60, "the screen shows:\n" + shown);
+				game.Do("tap OnClickOkButton");
+				Run(game, 1);
+			}
+			Assert.Contains("label GradeNameLabel: 二等兵\n", shown);
+			Assert.DoesNotContain("error ", shown);
+			game.Do("tap OnClickOkButton");
+			RunUntilScene(game, "QuestScene");
+			Assert.Contains("label GoldLabel: 10100\n", game.Do("show"));
 		}
 	}
 

@@ -166,7 +166,7 @@ namespace Host
 				}
 				// The battle scene file holds the field's six standing positions (their names start
 				// with their ids) in its circle, the five character panels (named likewise), the
-				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens,
+				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens (the member panel's type frame),
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
 				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
@@ -209,6 +209,9 @@ namespace Host
 					// The unison cut-in's picture of each party slot.
 					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
 					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
+					// The member panel of the exp result screen shows its card's type frame.
+					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
+					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
