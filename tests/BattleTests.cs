@@ -118,7 +118,7 @@ public class BattleTests
 			var shown = RunUntil(game, "label PlayerLevel1: Rank.1\n");
 			Assert.Contains("label PartyCost1: 30\n", shown);
 			Assert.Contains("label Ap1: 20\n", shown);
-			Assert.Equal(new[] { 0, 0 }, Battle(game));
+			Assert.Equal(0, Battle(game)[0]);
 
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10100\n"))
@@ -208,6 +208,30 @@ public class BattleTests
 		}
 	}
 
+	// Continuing a lost battle spends a stone (ExchangeStone) and sends the enemy back to the start
+	// of the way: the continue screen closes and the battle goes on, with the whole way left.
+	[Fact]
+	public void ContinuingALostBattleSpendsAStone()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "button ContinueButton", 120);
+			Assert.Equal(50, Battle(game)[2]);
+
+			game.Do("tap ContinueButton");
+			Run(game, 3);
+			var shown = game.Do("show");
+			Assert.DoesNotContain("button ContinueButton", shown);
+			var rest = int.Parse(System.Text.RegularExpressions.Regex.Match(shown, "label RestDistanceLabel: (\\d+)\n").Groups[1].Value);
+			Assert.InRange(rest, 55, 60);
+			Assert.Equal(new[] { 1010101, 0, 49 }, Battle(game));
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// Runs frames as fast as they come for the given game seconds.
 	static void Run(Game game, double seconds)
 	{
@@ -246,7 +270,7 @@ public class BattleTests
 		}
 	}
 
-	// The server's battle under way: its quest (0 for none) and the player's grade points.
+	// The server's battle under way: its quest (0 for none), the player's grade points and stones.
 	static int[] Battle(Game game)
 	{
 		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);

@@ -300,13 +300,13 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>For tests: the quest of the player's battle under way (0 for none) and the player's grade points.</summary>
+		/// <summary>For tests: the quest of the player's battle under way (0 for none), the player's grade points and stones.</summary>
 		public int[] QuestBattleOf(string playerId)
 		{
 			lock (Lock)
 			{
 				var player = Players[playerId];
-				return new[] { player.QuestBattle == null ? 0 : player.QuestBattle.QuestId, player.GradePoint };
+				return new[] { player.QuestBattle == null ? 0 : player.QuestBattle.QuestId, player.GradePoint, player.Stones };
 			}
 		}
 
