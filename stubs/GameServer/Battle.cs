@@ -310,6 +310,18 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The battle under way again, as BeginBattle answered it (90428 when there is none).</summary>
+		[Api("/quest/get_tmp_battle.php")]
+		Dictionary<string, object> GetTmpBattle(ApiRequest request)
+		{
+			var player = request.Player;
+			if (player.QuestBattle == null)
+			{
+				throw new ApiError(90428, "no battle under way");
+			}
+			return BattleInfo(player, player.QuestBattle, Now(), Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME"));
+		}
+
 		/// <summary>Gives up the battle under way: it is a loss, and the stage's lose_grade_point (0 or less) is taken from the grade points.</summary>
 		[Api("/quest/retire_battle.php")]
 		Dictionary<string, object> RetireBattle(ApiRequest request)
