@@ -143,6 +143,77 @@ namespace Host
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
+				// The footer's and the friend screen's approval count label sits on their badge.
+				if (name == "CommonUI")
+				{
+					var footer = root.GetComponentInChildren<Footer>(true);
+					footer.FriendBadgeLabel.transform.parent = footer.FriendBadge.transform;
+				}
+				if (name == "FriendScene")
+				{
+					var friend = root.GetComponent<FriendScene>();
+					((UILabel)FieldOf(friend, "FriendBadgeLabel").GetValue(friend)).transform.parent = ((GameObject)FieldOf(friend, "FriendBadge").GetValue(friend)).transform;
+				}
+				// The friend screens' banner prefab holds the banner and the part that opens the
+				// screen's dialogs, which the scene holds inactive beside the banner manager (and bulk
+				// denial button) they refer to. Labels hold the formats that the code fills: the friend
+				// count, a banner's level and last login; the search dialog holds a banner too. The
+				// messages of the screens and dialogs stand as their fields' names.
+				if (name == "FriendListScene" || name == "FriendPendingScene" || name == "FriendApprovalScene")
+				{
+					var manager = root.GetComponentInChildren<FriendBannerManager>(true);
+					((UILabel)FieldOf(manager, "FriendNamberValue").GetValue(manager)).text = "{0}/{1}";
+					var prefab = (GameObject)FieldOf(manager, "BannerPrefab").GetValue(manager);
+					FriendBannerLayout(prefab.GetComponent<FriendBanner>());
+					var part = prefab.GetComponent(name == "FriendListScene" ? typeof(FriendListBanner) : name == "FriendPendingScene" ? typeof(FriendPendingBanner) : typeof(FriendApprovalBanner));
+					foreach (var field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(GameObject)))
+					{
+						var stray = (GameObject)field.GetValue(part);
+						stray.transform.parent = null;
+						UnityEngine.Object.Destroy(stray);
+						var dialog = (MonoBehaviour)Scenes.AddFilledChild<Transform>(root.transform, field.Name).gameObject.GetComponent(typeof(FriendBanner).Assembly.GetType(field.Name));
+						dialog.gameObject.SetActive(false);
+						field.SetValue(part, dialog.gameObject);
+						var denial = FieldOf(dialog, "CollectiveDenialButton");
+						if (denial != null) denial.SetValue(dialog, FieldOf(root.GetComponent<FriendApprovalScene>(), "CollectiveDenialButton").GetValue(root.GetComponent<FriendApprovalScene>()));
+						FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+						NamedTexts(dialog);
+					}
+					NamedTexts(root.GetComponent<MonoBehaviour>());
+					// The project's script execution order wakes the scroll view before the screen,
+					// whose OnEnable may build banners from a dialog's result at once.
+					typeof(MonoBehaviour).GetMethod("Wake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FieldOf(manager, "ScrollView").GetValue(manager), null);
+				}
+				if (name == "FriendSearchScene")
+				{
+					var search = root.GetComponent<FriendSearchScene>();
+					var dialog = ((GameObject)FieldOf(search, "FriendApplicationDialog").GetValue(search)).GetComponent<FriendApplicationDialog>();
+					dialog.gameObject.SetActive(false);
+					FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+					NamedTexts(dialog);
+					NamedTexts(search);
+				}
+				// The present box: a list's grid is its scroll view's object, which holds the rows, and
+				// a row's card icon holds its pictures; the card box dialog's label holds the $count
+				// that the code fills.
+				if (name == "PresentBoxScene")
+				{
+					foreach (var view in root.GetComponentsInChildren<PresentBoxListView>(true))
+					{
+						FieldOf(view, "grid").SetValue(view, ((UIScrollView)FieldOf(view, "scrollView").GetValue(view)).GetComponent<UIGrid>());
+						var column = FieldOf(view, "columnPrefab").GetValue(view);
+						var icon = FieldOf(column, "icon").GetValue(column);
+						var card = (CharacterCardIcon)FieldOf(icon, "cardIcon").GetValue(icon);
+						foreach (var field in typeof(CharacterCardIcon).GetFields().Where(f => f.GetValue(card) == null))
+						{
+							var picture = new GameObject(field.Name);
+							picture.transform.parent = card.transform;
+							field.SetValue(card, picture.AddComponent(field.FieldType));
+						}
+					}
+					var over = FieldOf(root.GetComponent<PresentBoxScene>(), "characterOverDialogPrefab").GetValue(root.GetComponent<PresentBoxScene>());
+					((UILabel)FieldOf(over, "text").GetValue(over)).text = "$count";
+				}
 				// The shop scene file's stone purchase entry is a button that buys stones.
 				if (name == "ShopScene")
 				{
@@ -275,6 +346,27 @@ namespace Host
 			foreach (var e in events)
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
+			}
+		}
+
+		// A friend banner's layout texts: its level and last login labels, and the words of the time
+		// since the last login.
+		static void FriendBannerLayout(FriendBanner banner)
+		{
+			((UILabel)FieldOf(banner, "Level").GetValue(banner)).text = "Lv.{0}";
+			((UILabel)FieldOf(banner, "LastLoginDate").GetValue(banner)).text = "最終ログイン {0}";
+			FieldOf(banner, "TimeBeforeText").SetValue(banner, "時間前");
+			FieldOf(banner, "DaysAgoText").SetValue(banner, "日前");
+			FieldOf(banner, "DayOrMoreBeforeText").SetValue(banner, "日以上前");
+		}
+
+		// Texts that a scene file gives a behaviour's string fields (messages, captions, button
+		// names), where empty, stand as the fields' names.
+		static void NamedTexts(MonoBehaviour behaviour)
+		{
+			foreach (var field in behaviour.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.FieldType == typeof(string) && string.IsNullOrEmpty((string)field.GetValue(behaviour))) field.SetValue(behaviour, field.Name);
 			}
 		}
 
