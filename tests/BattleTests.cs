@@ -101,8 +101,9 @@ public class BattleTests
 	}
 
 	// A win: two characters sent onto the field beat the stage's one enemy; the battle ends on the
-	// server through EndBattle (the quest cleared, the enemy's gold given), the result flow runs and
-	// the quest screen shows the new gold.
+	// server through EndBattle (the quest cleared, the enemy's gold and the stage's exp given) and
+	// the result flow shows the player's rank before the battle, then counts the gold up to the
+	// server's total; its OK buttons lead back to the quest screen.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
@@ -114,10 +115,23 @@ public class BattleTests
 			Run(game, 8);
 			Sortie(game, 0, 3);
 			Sortie(game, 1, 2);
+			var shown = RunUntil(game, "label PlayerLevel1: Rank.1\n");
+			Assert.Contains("label PartyCost1: 30\n", shown);
+			Assert.Contains("label Ap1: 20\n", shown);
+			Assert.Equal(0, Battle(game)[0]);
+
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10100\n"))
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 60, "the screen shows:\n" + shown);
+				game.Do("tap OnClickOkButton");
+				Run(game, 1);
+			}
+			Assert.Contains("label GradeNameLabel: 二等兵\n", shown);
+			Assert.DoesNotContain("error ", shown);
+			game.Do("tap OnClickOkButton");
 			RunUntilScene(game, "QuestScene");
-			Assert.Equal(new[] { 0, 0 }, Battle(game));
-			var shown = game.Do("show");
-			Assert.Contains("label GoldLabel: 10100\n", shown);
+			Assert.Contains("label GoldLabel: 10100\n", game.Do("show"));
 		}
 	}
 
@@ -142,6 +156,79 @@ public class BattleTests
 			RunUntilScene(game, "QuestScene");
 			Assert.Equal(0, Battle(game)[0]);
 			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// The play on the field, read from the HUD: a character sent out shows its strengthening cost
+	// (MstCardInfo's sortie costs) and back off the field its sortie cost; the summon power goes up
+	// a level for its cost, raising the summon points' maximum; taps on a field character's panel
+	// raise its strength level by level, and at level 5 fire its special skill, which spends the
+	// points and starts it over; the skill chain spends the full unison gauge.
+	[Fact]
+	public void ThePlayOnTheFieldFollowsTheRules()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 0);
+			RunUntil(game, "label MaxLabel: 100\n");
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			Sortie(game, 0, 3);
+			Sortie(game, 1, 2);
+			Run(game, 1);
+			var shown = game.Do("show");
+			Assert.Contains("label 0_CostLabel: 12\n", shown);
+			Assert.Contains("label 1_CostLabel: 12\n", shown);
+			Assert.Contains("label 2_CostLabel: 10\n", shown);
+
+			game.Do("tap 1_CharacterInfoPanel.OnDragStart");
+			game.Do("tap 1_CharacterInfoPanel.OnDrag 0,200");
+			game.Do("tap 1_CharacterInfoPanel.OnDragEnd");
+			Run(game, 1);
+			Assert.Contains("label 1_CostLabel: 10\n", game.Do("show"));
+
+			game.Do("tap OnClickSummonPowerButton");
+			shown = game.Do("show");
+			Assert.Contains("label MaxLabel: 200\n", shown);
+			Assert.Contains("label LvLabel: 2\nlabel CostLabel: 20\n", shown);
+
+			game.Do("tap 0_CharacterInfoPanel");
+			Assert.Contains("label 0_CostLabel: 14\n", game.Do("show"));
+			for (int i = 0; i < 4; i++) game.Do("tap 0_CharacterInfoPanel");
+			Assert.Contains("label 0_CostLabel: 20\n", game.Do("show"));
+			game.Do("tap 0_CharacterInfoPanel");
+			Run(game, 2);
+			Assert.Contains("label 0_CostLabel: 12\n", game.Do("show"));
+
+			game.Do("tap SkillChainButton");
+			Run(game, 1);
+			shown = game.Do("show");
+			Assert.Contains("label CurrentLabel: 0\nlabel MaxLabel: 100\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// Continuing a lost battle spends a stone (ExchangeStone) and sends the enemy back to the start
+	// of the way: the continue screen closes and the battle goes on, with the whole way left.
+	[Fact]
+	public void ContinuingALostBattleSpendsAStone()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "button ContinueButton", 120);
+			Assert.Equal(50, Battle(game)[2]);
+
+			game.Do("tap ContinueButton");
+			Run(game, 3);
+			var shown = game.Do("show");
+			Assert.DoesNotContain("button ContinueButton", shown);
+			var rest = int.Parse(System.Text.RegularExpressions.Regex.Match(shown, "label RestDistanceLabel: (\\d+)\n").Groups[1].Value);
+			Assert.InRange(rest, 55, 60);
+			Assert.Equal(new[] { 1010101, 0, 49 }, Battle(game));
+			Assert.DoesNotContain("error ", shown);
 		}
 	}
 
@@ -183,7 +270,7 @@ public class BattleTests
 		}
 	}
 
-	// The server's battle under way: its quest (0 for none) and the player's grade points.
+	// The server's battle under way: its quest (0 for none), the player's grade points and stones.
 	static int[] Battle(Game game)
 	{
 		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);

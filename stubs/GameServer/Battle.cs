@@ -1,4 +1,4 @@
-// Stand-in game server: the quest battle API (begin, resume, retire, end) and the stages it plays.
+// Stand-in game server: the quest battle API (begin, retire, end) and the stages it plays.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -102,18 +102,6 @@ namespace GameServer
 			return BattleInfo(player, battle, now, interval);
 		}
 
-		/// <summary>The battle under way again, as BeginBattle answered it (a resume after the game was left); 90428 when there is none.</summary>
-		[Api("/quest/get_tmp_battle.php")]
-		Dictionary<string, object> GetTmpBattle(ApiRequest request)
-		{
-			var player = request.Player;
-			if (player.QuestBattle == null)
-			{
-				throw new ApiError(90428, "no battle under way");
-			}
-			return BattleInfo(player, player.QuestBattle, Now(), Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME"));
-		}
-
 		/// <summary>The reply of BeginBattle for the battle under way.</summary>
 		Dictionary<string, object> BattleInfo(PlayerState player, QuestBattleState battle, DateTime now, int interval)
 		{
@@ -173,28 +161,12 @@ namespace GameServer
 				{ "use_item_info", useItems },
 			};
 			PlayerState supporter;
-			if (battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter))
+			var supporterInfo = battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter) ? Supporter(supporter) : null;
+			if (supporterInfo != null)
 			{
-				var leader = supporter.Parties.Values.Where(p => p.Selected).Select(p => p.Leader).FirstOrDefault();
-				CardState card;
-				if (supporter.Cards.TryGetValue(leader, out card))
-				{
-					reply["supporter_info"] = new Dictionary<string, object>
-					{
-						{ "player_id", battle.SupporterId },
-						{ "player_name", supporter.Name },
-						{ "player_level", supporter.Level },
-						{ "player_grade", supporter.Grade },
-						{ "last_login_date", Date(supporter.LastLoginDate) },
-						{ "leader_card_id", card.MasterCardId },
-						{ "card_level", card.Level },
-						{ "card_max_level", card.MaxLevel },
-						{ "card_exp", card.Exp },
-						{ "card_special_skill_level", card.SkillLevel },
-						{ "point", 0 },
-						{ "friend_flag", 0 },
-					};
-				}
+				supporterInfo["player_id"] = battle.SupporterId;
+				supporterInfo["friend_flag"] = 0;
+				reply["supporter_info"] = supporterInfo;
 			}
 			return reply;
 		}
@@ -328,14 +300,26 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>For tests: the quest of the player's battle under way (0 for none) and the player's grade points.</summary>
+		/// <summary>For tests: the quest of the player's battle under way (0 for none), the player's grade points and stones.</summary>
 		public int[] QuestBattleOf(string playerId)
 		{
 			lock (Lock)
 			{
 				var player = Players[playerId];
-				return new[] { player.QuestBattle == null ? 0 : player.QuestBattle.QuestId, player.GradePoint };
+				return new[] { player.QuestBattle == null ? 0 : player.QuestBattle.QuestId, player.GradePoint, player.Stones };
 			}
+		}
+
+		/// <summary>The battle under way again, as BeginBattle answered it (90428 when there is none).</summary>
+		[Api("/quest/get_tmp_battle.php")]
+		Dictionary<string, object> GetTmpBattle(ApiRequest request)
+		{
+			var player = request.Player;
+			if (player.QuestBattle == null)
+			{
+				throw new ApiError(90428, "no battle under way");
+			}
+			return BattleInfo(player, player.QuestBattle, Now(), Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME"));
 		}
 
 		/// <summary>Gives up the battle under way: it is a loss, and the stage's lose_grade_point (0 or less) is taken from the grade points.</summary>

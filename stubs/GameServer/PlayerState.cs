@@ -132,6 +132,12 @@ namespace GameServer
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
 
+		// Friends (Friend.cs): the time of the last session start, the player ids of the friends (on
+		// both sides) and of the players this one has asked to be friends, in the order asked.
+		public DateTime LastLoginTime;
+		public readonly List<string> Friends = new List<string>();
+		public readonly List<string> Applying = new List<string>();
+
 		// The shop (Shop.cs).
 		/// <summary>AP above MaxAP that stones gave; it counts while AP is full (from RecoveryTime on).</summary>
 		public int ApOver;
@@ -142,11 +148,11 @@ namespace GameServer
 		/// <summary>The stones bought for money, in the order given.</summary>
 		public readonly List<ChargeState> Charges = new List<ChargeState>();
 
-		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
-		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
-
 		/// <summary>The quest battle under way (Battle.cs): what BeginBattle started, until it is retired or ended; null for none.</summary>
 		public QuestBattleState QuestBattle;
+
+		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
+		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
 	}
 
 	/// <summary>

@@ -100,6 +100,10 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The ranking button is a button of its own.
+					var rankingButton = (GameObject)FieldOf(root.GetComponentInChildren<QuestEventButton>(true), "RankingButton").GetValue(root.GetComponentInChildren<QuestEventButton>(true));
+					rankingButton.AddComponent<UIButton>();
+					rankingButton.AddComponent<QuestRankingButton>();
 					// The support selection screen finds the quest tutorial by this name.
 					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
 					// The stage banners' scroll view is a part of the stage list.
@@ -139,6 +143,77 @@ namespace Host
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
+				// The footer's and the friend screen's approval count label sits on their badge.
+				if (name == "CommonUI")
+				{
+					var footer = root.GetComponentInChildren<Footer>(true);
+					footer.FriendBadgeLabel.transform.parent = footer.FriendBadge.transform;
+				}
+				if (name == "FriendScene")
+				{
+					var friend = root.GetComponent<FriendScene>();
+					((UILabel)FieldOf(friend, "FriendBadgeLabel").GetValue(friend)).transform.parent = ((GameObject)FieldOf(friend, "FriendBadge").GetValue(friend)).transform;
+				}
+				// The friend screens' banner prefab holds the banner and the part that opens the
+				// screen's dialogs, which the scene holds inactive beside the banner manager (and bulk
+				// denial button) they refer to. Labels hold the formats that the code fills: the friend
+				// count, a banner's level and last login; the search dialog holds a banner too. The
+				// messages of the screens and dialogs stand as their fields' names.
+				if (name == "FriendListScene" || name == "FriendPendingScene" || name == "FriendApprovalScene")
+				{
+					var manager = root.GetComponentInChildren<FriendBannerManager>(true);
+					((UILabel)FieldOf(manager, "FriendNamberValue").GetValue(manager)).text = "{0}/{1}";
+					var prefab = (GameObject)FieldOf(manager, "BannerPrefab").GetValue(manager);
+					FriendBannerLayout(prefab.GetComponent<FriendBanner>());
+					var part = prefab.GetComponent(name == "FriendListScene" ? typeof(FriendListBanner) : name == "FriendPendingScene" ? typeof(FriendPendingBanner) : typeof(FriendApprovalBanner));
+					foreach (var field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(GameObject)))
+					{
+						var stray = (GameObject)field.GetValue(part);
+						stray.transform.parent = null;
+						UnityEngine.Object.Destroy(stray);
+						var dialog = (MonoBehaviour)Scenes.AddFilledChild<Transform>(root.transform, field.Name).gameObject.GetComponent(typeof(FriendBanner).Assembly.GetType(field.Name));
+						dialog.gameObject.SetActive(false);
+						field.SetValue(part, dialog.gameObject);
+						var denial = FieldOf(dialog, "CollectiveDenialButton");
+						if (denial != null) denial.SetValue(dialog, FieldOf(root.GetComponent<FriendApprovalScene>(), "CollectiveDenialButton").GetValue(root.GetComponent<FriendApprovalScene>()));
+						FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+						NamedTexts(dialog);
+					}
+					NamedTexts(root.GetComponent<MonoBehaviour>());
+					// The project's script execution order wakes the scroll view before the screen,
+					// whose OnEnable may build banners from a dialog's result at once.
+					typeof(MonoBehaviour).GetMethod("Wake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FieldOf(manager, "ScrollView").GetValue(manager), null);
+				}
+				if (name == "FriendSearchScene")
+				{
+					var search = root.GetComponent<FriendSearchScene>();
+					var dialog = ((GameObject)FieldOf(search, "FriendApplicationDialog").GetValue(search)).GetComponent<FriendApplicationDialog>();
+					dialog.gameObject.SetActive(false);
+					FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+					NamedTexts(dialog);
+					NamedTexts(search);
+				}
+				// The present box: a list's grid is its scroll view's object, which holds the rows, and
+				// a row's card icon holds its pictures; the card box dialog's label holds the $count
+				// that the code fills.
+				if (name == "PresentBoxScene")
+				{
+					foreach (var view in root.GetComponentsInChildren<PresentBoxListView>(true))
+					{
+						FieldOf(view, "grid").SetValue(view, ((UIScrollView)FieldOf(view, "scrollView").GetValue(view)).GetComponent<UIGrid>());
+						var column = FieldOf(view, "columnPrefab").GetValue(view);
+						var icon = FieldOf(column, "icon").GetValue(column);
+						var card = (CharacterCardIcon)FieldOf(icon, "cardIcon").GetValue(icon);
+						foreach (var field in typeof(CharacterCardIcon).GetFields().Where(f => f.GetValue(card) == null))
+						{
+							var picture = new GameObject(field.Name);
+							picture.transform.parent = card.transform;
+							field.SetValue(card, picture.AddComponent(field.FieldType));
+						}
+					}
+					var over = FieldOf(root.GetComponent<PresentBoxScene>(), "characterOverDialogPrefab").GetValue(root.GetComponent<PresentBoxScene>());
+					((UILabel)FieldOf(over, "text").GetValue(over)).text = "$count";
+				}
 				// The shop scene file's stone purchase entry is a button that buys stones.
 				if (name == "ShopScene")
 				{
@@ -164,15 +239,9 @@ namespace Host
 					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
 					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
-				// The party editor's name dialog holds its text field as a child; the dialog's OK button
-				// hands that field to OnTapEditNameOK.
-				if (name == "PartyEditScene")
-				{
-					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
-				}
 				// The battle scene file holds the field's six standing positions (their names start
 				// with their ids) in its circle, the five character panels (named likewise), the
-				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens,
+				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens (the member panel's type frame),
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
 				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
@@ -185,6 +254,12 @@ namespace Host
 					for (int i = 0; i < 5; i++)
 					{
 						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
+						// A panel is tapped like a button, and has its own gauges and cost digits.
+						panel.GetComponent<UIButton>();
+						panel.StrengtheningGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_StrengtheningGauge");
+						panel.HpGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_HpGauge");
+						panel.ReturnGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_ReturnGauge");
+						panel.CostLabel = Scenes.AddFilledChild<Battle.Numerics>(panel, i + "_CostLabel");
 						for (int j = 0; j < 6; j++)
 						{
 							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
@@ -206,6 +281,12 @@ namespace Host
 					var continueScreen = root.GetComponentInChildren<Battle.Main.ContinueScreen>(true);
 					Scenes.AddFilledChild<UIButton>(continueScreen, "ContinueButton").onClick.Add(new EventDelegate(scene, "OnClickContinueButton"));
 					Scenes.AddFilledChild<UIButton>(continueScreen, "EliminatedBattleButton").onClick.Add(new EventDelegate(scene, "OnClickEliminatedBattle"));
+					// The unison cut-in's picture of each party slot.
+					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
+					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
+					// The member panel of the exp result screen shows its card's type frame.
+					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
+					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
@@ -220,6 +301,12 @@ namespace Host
 					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
 				}
 				if (name == "BattleMainScene" && !Animator.ClipEvents.Any(e => e.Message == "EnemyAnimationEvent")) AddBattleClipEvents();
+				// The party editor's name dialog holds its text field as a child; the dialog's OK button
+				// hands that field to OnTapEditNameOK.
+				if (name == "PartyEditScene")
+				{
+					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -259,6 +346,27 @@ namespace Host
 			foreach (var e in events)
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
+			}
+		}
+
+		// A friend banner's layout texts: its level and last login labels, and the words of the time
+		// since the last login.
+		static void FriendBannerLayout(FriendBanner banner)
+		{
+			((UILabel)FieldOf(banner, "Level").GetValue(banner)).text = "Lv.{0}";
+			((UILabel)FieldOf(banner, "LastLoginDate").GetValue(banner)).text = "最終ログイン {0}";
+			FieldOf(banner, "TimeBeforeText").SetValue(banner, "時間前");
+			FieldOf(banner, "DaysAgoText").SetValue(banner, "日前");
+			FieldOf(banner, "DayOrMoreBeforeText").SetValue(banner, "日以上前");
+		}
+
+		// Texts that a scene file gives a behaviour's string fields (messages, captions, button
+		// names), where empty, stand as the fields' names.
+		static void NamedTexts(MonoBehaviour behaviour)
+		{
+			foreach (var field in behaviour.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.FieldType == typeof(string) && string.IsNullOrEmpty((string)field.GetValue(behaviour))) field.SetValue(behaviour, field.Name);
 			}
 		}
 
@@ -379,6 +487,12 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
+				// The battle's numbers are rows of digit sprites (Battle.Numerics); their text is shown as a label's.
+				var digits = go.GetComponents<Battle.Numerics>().FirstOrDefault();
+				if (digits != null && digits.enabled && !string.IsNullOrEmpty(digits.Text))
+				{
+					sb.Append("label ").Append(go.name).Append(": ").Append(digits.Text).Append('\n');
+				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
@@ -472,6 +586,12 @@ namespace Host
 			if (type == typeof(bool)) return bool.Parse(word);
 			if (type == typeof(float)) return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
 			if (type.IsEnum) return Enum.Parse(type, word);
+			// A drag's movement: "x,y".
+			if (type == typeof(Vector2))
+			{
+				var xy = word.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				return new Vector2(xy[0], xy[1]);
+			}
 			var go = ActiveObjects().FirstOrDefault(x => x.name == word);
 			if (go == null) throw new ArgumentException("no object named " + word);
 			if (type == typeof(GameObject)) return go;
