@@ -30,11 +30,16 @@ public class ResumeTests
 				Assert.DoesNotContain("error ", shown);
 				Assert.Equal(1010102, Battle(game)[0]);
 
+				// The second enemy falls too: the result counts the gold of both.
 				game.Do("tap OnClickBackToBattleButton");
-				RunUntilScene(game, "QuestScene");
+				RunUntil(game, "label PlayerLevel1: ");
 				Assert.Equal(0, Battle(game)[0]);
-				shown = game.Do("show");
-				Assert.Contains("label GoldLabel: 10200\n", shown);
+				for (int i = 0; i < 30 && !(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"); i++)
+				{
+					game.Do("tap OnClickOkButton");
+					Run(game, 1);
+				}
+				Assert.Contains("label TotalGoldLabel: 10200\n", shown);
 				Assert.DoesNotContain("error ", shown);
 			}
 		}
@@ -97,6 +102,8 @@ public class ResumeTests
 			game.WaitForScene("MypageScene");
 			game.Do("tap OnTapQuest");
 			game.WaitFor("button InitActiveBanner");
+			// A newly listed area's notice holds the screen for five seconds.
+			Run(game, 6);
 			game.Do("tap InitActiveBanner");
 			game.WaitFor("button QuestBanner1");
 			game.Do("tap QuestBanner1");
@@ -146,16 +153,6 @@ public class ResumeTests
 		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
 		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");
 		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragEnd");
-	}
-
-	static void RunUntilScene(Game game, string scene, double seconds = 60)
-	{
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-		while (!game.Do("scenes").Contains("scene " + scene + "\n"))
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the screen shows:\n" + game.Do("scenes") + game.Do("show"));
-			Run(game, 1);
-		}
 	}
 
 	// The server's battle under way: its quest (0 for none) and the player's grade points.
