@@ -283,6 +283,8 @@ public class BattleTests
 	{
 		game.Do("tap OnTapQuest");
 		game.WaitFor("button InitActiveBanner");
+		// A newly listed area's notice holds the screen for five seconds.
+		Run(game, 6);
 		game.Do("tap InitActiveBanner");
 		game.WaitFor("button QuestBanner" + banner);
 		game.Do("tap QuestBanner" + banner);

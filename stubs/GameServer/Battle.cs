@@ -15,9 +15,9 @@ namespace GameServer
 
 		/// <summary>
 		/// The quest battles, from data/Battles.json (no client master table holds them): "stages"
-		/// by quest_id, each with the player exp of a win, the stage_info fields that BeginBattle sends and its
-		/// enemies in the order they come, as ids of "enemies", the enemy_info rows (the attack's six
-		/// sides as front1 ... behind2).
+		/// by quest_id, each with its AP cost, the player exp of a win, the stage_info fields that
+		/// BeginBattle sends and its enemies in the order they come, as ids of "enemies", the
+		/// enemy_info rows (the attack's six sides as front1 ... behind2).
 		/// </summary>
 		Dictionary<string, object> Battles()
 		{
@@ -41,7 +41,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Starts a battle of the quest with the player's party, supporter and items: the player
-		/// pays the quest's AP (its consume_stamina in data/Areas.json) and the items, the server keeps the battle as the one under way, and
+		/// pays the quest's AP and the items, the server keeps the battle as the one under way, and
 		/// answers with the stage, its enemies in order, the party, the supporter (another player's
 		/// leader card) and the player's AP after paying.
 		/// </summary>
@@ -86,8 +86,7 @@ namespace GameServer
 			// AP: RecoveryTime moves on by one interval a point spent.
 			var now = Now();
 			var interval = Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME");
-			var cost = QuestValue(Areas().SelectMany(area => ((List<object>)area["quests"]).Cast<Dictionary<string, object>>())
-				.First(quest => ToInt(quest["quest_id"]) == battle.QuestId), "consume_stamina");
+			var cost = ToInt(stage["ap"]);
 			if (player.ApAt(now, interval) < cost)
 			{
 				throw new ApiError(1, "not enough AP");
