@@ -88,6 +88,22 @@ namespace GameServer
 		/// <summary>The areas that GetUserAreaList has listed to the player; an open area not among them is new.</summary>
 		public readonly HashSet<int> KnownAreas = new HashSet<int>();
 
+		// PvP league play (Pvp.cs).
+		/// <summary>The PvP league (1 E to 5 A) and its ranking points; a league spans PvpLeaguePoints points from 1000 up.</summary>
+		public int PvpLeague = 1;
+		public int PvpPoint = 1000;
+		/// <summary>The season's wins (perfect: by the kill count), losses, enemies defeated and streaks; the totals of all seasons.</summary>
+		public int PvpPerfectWins, PvpWins, PvpLoses, PvpDefeats, PvpWinStreak, PvpBestWinStreak;
+		public int PvpTotalPerfectWins, PvpTotalWins, PvpTotalLoses, PvpTotalDefeats;
+		/// <summary>The league left at the last league change and how (1 down, 3 up), until the lobby is told; 0 for none.</summary>
+		public int PvpLeagueChange;
+		public int PvpPrevLeague;
+		/// <summary>The PvP battles fought, oldest first, and the one begun and not yet ended or retired (or null).</summary>
+		public readonly List<PvpHistoryState> PvpHistory = new List<PvpHistoryState>();
+		public PvpBattleState PvpBattle;
+		/// <summary>How many times the PvP item (団結力アップ) was used since its count was last reset; each use costs more gold.</summary>
+		public int PvpItemUseCount;
+
 		public bool IsTutorialFinished(int flag)
 		{
 			return flag >= 1 && flag <= TutorialStatus.Length && TutorialStatus[flag - 1] != '0';
@@ -202,15 +218,16 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// The PvP party: player card ids by position (1 to 5, 0 for an empty one), and the position
-	/// of the leader.
+	/// The PvP party: player card ids by slot (1 to 5, as SetPvpPartyData's p_card_id1 to 5; 0 for
+	/// an empty one), the position (1 to 5) each slot stands at, and the slot of the leader.
 	/// </summary>
 	[Serializable]
 	public class PvpPartyState
 	{
 		public string Name = string.Empty;
 		public readonly int[] Cards = new int[5];
-		public int LeaderPosition = 1;
+		public readonly int[] Positions = { 1, 2, 3, 4, 5 };
+		public int LeaderSlot = 1;
 	}
 
 	[Serializable]
@@ -218,6 +235,32 @@ namespace GameServer
 	{
 		public TimeSpan Start;
 		public TimeSpan End;
+	}
+
+	/// <summary>A PvP battle fought: the rival, the result (0 lost, 1 won) and the league it was fought in.</summary>
+	[Serializable]
+	public class PvpHistoryState
+	{
+		public string RivalId;
+		public int Status;
+		public DateTime Date;
+		public int League;
+	}
+
+	/// <summary>A PvP battle begun: the rival, the party levels, the items used and the player's places before it.</summary>
+	[Serializable]
+	public class PvpBattleState
+	{
+		public string RivalId;
+		public int PartyLevel;
+		public int RivalPartyLevel;
+		public DateTime Date;
+		public readonly SortedDictionary<int, int> UsedItems = new SortedDictionary<int, int>();
+		public bool UsedPvpItem;
+		public int PreGrade;
+		public int PreGradePoint;
+		public int PreRank;
+		public int PrePoint;
 	}
 
 	/// <summary>A purchase of stones at the store, given by BuyChargesStone: its price in yen and when it was given.</summary>

@@ -143,6 +143,90 @@ namespace Host
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
+				// The PvP lobby's scene file holds the record window's row (its caption and label under
+				// the row) and, hidden, the window, the league change panel (with its close button and
+				// the two leagues' names)
+				// and the tutorial's entry notice.
+				if (name == "LobbyPvpScene")
+				{
+					var lobby = root.GetComponent<LobbyPvpScene>();
+					var record = FieldOf(lobby, "RecordWindow").GetValue(lobby);
+					var node = (Transform)FieldOf(record, "NodeRoot").GetValue(record);
+					((UILabel)FieldOf(record, "NodeCaption").GetValue(record)).transform.parent = node;
+					((UILabel)FieldOf(record, "NodeLabel").GetValue(record)).transform.parent = node;
+					((Transform)FieldOf(record, "Root").GetValue(record)).gameObject.SetActive(false);
+					var panel = (Animator)FieldOf(lobby, "RankChangeEffectAnimator").GetValue(lobby);
+					Scenes.AddFilledChild<UIButton>(panel, "RankChangeClose");
+					FieldOf(lobby, "PrevRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "PrevRank") });
+					FieldOf(lobby, "CurrentRankLabels").SetValue(lobby, new[] { Scenes.AddFilledChild<UILabel>(panel, "CurrentRank") });
+					panel.gameObject.SetActive(false);
+					var tutorial = FieldOf(lobby, "Tutorial").GetValue(lobby);
+					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
+				}
+				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
+				// holds the five members' icons.
+				if (name == "PartyEditPvpScene")
+				{
+					var edit = root.GetComponent<PartyEditPvpScene>();
+					var dialogs = FieldOf(edit, "Dialogs").GetValue(edit);
+					foreach (var field in dialogs.GetType().GetFields()) ((Component)field.GetValue(dialogs)).gameObject.SetActive(false);
+					var leader = (SelectPartyLeaderDialog)dialogs.GetType().GetField("SelectLeader").GetValue(dialogs);
+					leader.Members = new PlayerCardIcon[5];
+					for (int i = 0; i < 5; i++)
+					{
+						leader.Members[i] = Scenes.AddFilledChild<PlayerCardIcon>(leader, "Member" + i);
+						leader.Members[i].CardIcon = CardIcon(leader.Members[i]);
+					}
+					var members = FieldOf(edit, "Members").GetValue(edit);
+					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
+					column.Icon.CardIcon = CardIcon(column.Icon);
+				}
+				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
+				if (name == "PartyBandSelectPvpScene")
+				{
+					var band = root.GetComponent<PartyBandSelectPvpScene>();
+					band.MemberCards = new PlayerCardIcon[5];
+					band.LeaderMarkPositions = new Transform[5];
+					for (int i = 0; i < 5; i++)
+					{
+						band.MemberCards[i] = Scenes.AddFilledChild<PlayerCardIcon>(band, "Member" + i);
+						band.LeaderMarkPositions[i] = Scenes.AddFilledChild<Transform>(band, "LeaderPlace" + i);
+					}
+				}
+				// The rival selection's scene file holds the party's five members (an icon and a
+				// leader mark each), the rival banner's card icon, the rivals' own grid and, hidden, its
+				// dialogs.
+				if (name == "OpponentSelectionPvpScene")
+				{
+					var selection = root.GetComponent<OpponentSelectionPvpScene>();
+					var field = FieldOf(selection, "Members");
+					var members = Array.CreateInstance(field.FieldType.GetElementType(), 5);
+					for (int i = 0; i < 5; i++)
+					{
+						var member = Activator.CreateInstance(field.FieldType.GetElementType());
+						var icon = Scenes.AddFilledChild<PlayerCardIcon>(selection, "Member" + i);
+						icon.CardIcon = CardIcon(icon);
+						member.GetType().GetField("Icon").SetValue(member, icon);
+						member.GetType().GetField("LeaderMark").SetValue(member, Scenes.AddFilledChild<Transform>(icon, "LeaderMark"));
+						members.SetValue(member, i);
+					}
+					field.SetValue(selection, members);
+					var rivals = FieldOf(selection, "Rivals").GetValue(selection);
+					var banner = (OpponentSelectionBanner)rivals.GetType().GetField("BannerPrefab").GetValue(rivals);
+					banner.Icon.CardIcon = CardIcon(banner.Icon);
+					rivals.GetType().GetField("Grid").SetValue(rivals, Scenes.AddFilledChild<UIGrid>(selection, "RivalGrid"));
+					var dialogs = FieldOf(selection, "Dialogs").GetValue(selection);
+					foreach (var dialog in dialogs.GetType().GetFields()) ((Component)dialog.GetValue(dialogs)).gameObject.SetActive(false);
+				}
+				// The PvP history's banner template is a history banner holding the leader's card icon.
+				if (name == "CompetitionHistoryPvpScene")
+				{
+					var history = root.GetComponent<CompetitionHistoryPvpScene>();
+					var banner = Scenes.AddFilledChild<CompetitionHistoryBanner>(history, "Banner");
+					var icon = Scenes.AddFilledChild<PlayerCardIcon>(banner, "LeaderIcon");
+					icon.CardIcon = CardIcon(icon);
+					FieldOf(history, "BannerPrefab").SetValue(history, banner.gameObject);
+				}
 				// The footer's and the friend screen's approval count label sits on their badge.
 				if (name == "CommonUI")
 				{
@@ -347,6 +431,20 @@ namespace Host
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
 			}
+		}
+
+		// A card icon's picture and sprites, which a prefab file holds deeper than scene filling goes.
+		static CharacterCardIcon CardIcon(Component owner)
+		{
+			var icon = new GameObject("CardIcon").AddComponent<CharacterCardIcon>();
+			icon.transform.parent = owner.transform;
+			foreach (var field in typeof(CharacterCardIcon).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			{
+				var part = new GameObject(field.Name);
+				part.transform.parent = icon.transform;
+				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
+			}
+			return icon;
 		}
 
 		// A friend banner's layout texts: its level and last login labels, and the words of the time

@@ -1,0 +1,293 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class PvpTests
+{
+	// A player on the home screen with PvP unlocked and the tutorial steps up to lastFlag done.
+	internal static Game AtHome(TutorialFlag lastFlag)
+	{
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		using (var first = new Game(data: data))
+		{
+			first.WaitFor("一部端末では");
+			first.Do("tap Button01");
+			first.WaitFor("利用規約");
+			first.Do("tap Button02");
+			first.WaitFor("button NewGameButton");
+			first.Do("tap NewGameButton");
+			first.WaitForScene("InitialDownloadScene");
+			var id = first.Session.Server.PlayerIds()[0];
+			first.Session.Server.FinishTutorial(id, (int)lastFlag);
+			first.Session.Server.UnlockPvp(id);
+			first.Session.Server.GiveCard(id, 101001102);
+			first.Session.Server.GiveCard(id, 101002201);
+		}
+		var game = new Game(data: data) { ownData = true };
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		game.WaitForScene("MypageScene");
+		return game;
+	}
+
+	internal static string Lobby(Game game)
+	{
+		game.Do("tap OnTapLobby");
+		game.WaitForScene("LobbyPvpScene");
+		return game.WaitFor("label Caption1: 第1回 特務演習");
+	}
+
+	// Auto selection fills the team, then back and the leader dialog's OK save it.
+	internal static string SaveTeam(Game game)
+	{
+		game.Do("tap EditTeam");
+		game.WaitFor("button SelectTogether");
+		game.Do("tap AutoSelect");
+		game.WaitFor("button Best");
+		game.Do("tap Best");
+		game.WaitFor("label TotalCost: 33/100");
+		game.Do("tap Back");
+		game.WaitFor("button OK");
+		game.Do("tap OK");
+		game.WaitForScene("LobbyPvpScene");
+		return game.WaitFor("label Caption: Eリーグ");
+	}
+
+	// The lobby from the home screen: the season's title and the player's league (none before a
+	// team is saved) from GetPvpMypageData, and the record window's rows.
+	[Fact]
+	public void TheLobbyShowsTheSeasonTheLeagueAndTheRecord()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			var shown = Lobby(game);
+			Assert.Contains("label Caption2: リーグ戦開催中", shown);
+			Assert.Contains("label Caption: 未所属", shown);
+			Assert.Contains("label Rank: 未参加", shown);
+			game.Do("tap Record");
+			shown = game.WaitFor("label NodeCaption: 累計バトル回数");
+			Assert.Contains("label NodeLabel: 記録なし", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The team edit: auto selection chooses the members, a bad name gets the code's message, and
+	// the leader dialog saves the team with SetPvpPartyData; the server holds it, the lobby shows
+	// the league it entered, and the team edit shows it again from the player's data.
+	[Fact]
+	public void TheTeamIsChosenNamedAndSaved()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			game.Do("tap EditTeam");
+			game.WaitFor("button SelectTogether");
+			game.Do("tap EditName");
+			game.Do("type InputField 部隊!");
+			game.Do("tap OK");
+			game.WaitFor("label MessageLabel: 不正な文字が含まれています。");
+			game.Do("tap Button01");
+			game.Do("back");
+			game.Do("tap Back");
+			game.WaitFor("部隊メンバー不足");
+			game.Do("tap Button01");
+
+			var shown = SaveTeam(game);
+			Assert.Contains("label Rank: 1", shown);
+			Assert.Contains("label Point: 1000 pt", shown);
+			var party = game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]);
+			Assert.Equal("特務部隊", party[0]);
+			Assert.Equal("1", party[1]);
+			Assert.DoesNotContain("0", party.Skip(2).Take(5));
+
+			game.Do("tap EditTeam");
+			shown = game.WaitFor("label TotalCost: 33/100");
+			Assert.Contains("label TotalAttack: 660", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// The history with no battle fought: GetPvpBattleHistory answers 100022 and the list stays empty.
+	[Fact]
+	public void TheHistoryWithoutBattlesIsEmpty()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			game.Do("tap History");
+			game.WaitForScene("CompetitionHistoryPvpScene");
+			game.Session.Run(1);
+			var shown = game.Do("show");
+			Assert.DoesNotContain("error ", shown);
+			Assert.DoesNotContain("LoginName", shown);
+		}
+	}
+	static string Rivals(Game game)
+	{
+		game.Do("tap Entry");
+		game.WaitForScene("OpponentSelectionPvpScene");
+		return game.WaitFor("label Name: 演習兵C");
+	}
+
+	static string[] Summary(Game game)
+	{
+		return game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]);
+	}
+
+	// The rival selection: GetPvpRivalList's rivals above, level with and below the player; the
+	// doping item bought with BuyProduct when none is owned and then used, the PvP item's dialog;
+	// choosing a rival begins the battle on the server, which takes the AP, the item and the gold.
+	[Fact]
+	public void RivalsAreListedItemsChosenAndTheBattleBegun()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			var shown = Rivals(game);
+			Assert.Contains("label Point: 1150", shown);
+			Assert.Contains("label Point: 1000", shown);
+			Assert.Contains("label Point: 850", shown);
+			Assert.Contains("label DopingCount: 0", shown);
+
+			game.Do("tap Doping");
+			game.WaitFor("《鬼呪》促進薬が不足しています。");
+			game.Do("tap Button02");
+			game.WaitFor("label DopingCount: 1");
+			game.Do("tap Doping");
+			game.WaitFor("label DopingCount: 0");
+			game.Do("tap PVPItem");
+			game.WaitFor("ゴールドを[FF0000]500[-]消費して");
+			game.Do("tap OK");
+			shown = game.WaitFor("label PVPItemCount: 1");
+			Assert.Contains("stones 49", Summary(game));
+			Assert.DoesNotContain("error ", shown);
+
+			game.Do("tap Entry");
+			game.WaitForScene("BattlePvpScene");
+			var summary = Summary(game);
+			Assert.Contains("tmp 2", summary);
+			Assert.Contains("items 1", summary);
+			Assert.Contains("gold 9500", summary);
+		}
+	}
+
+	// With no PvP AP left, choosing a rival offers the refill: one stone (ExchangeStone) fills it.
+	[Fact]
+	public void ShortApIsRefilledWithAStone()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			game.Session.Server.SpendPvpAp(game.Session.Server.PlayerIds()[0]);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			Lobby(game);
+			Rivals(game);
+			game.Do("tap Entry");
+			game.WaitFor("挑戦状が不足しています。");
+			game.Do("tap Button02");
+			var shown = game.WaitFor("label APLabel: 5/5");
+			Assert.Contains("stones 49", Summary(game));
+			Assert.Contains("scene OpponentSelectionPvpScene", game.Do("scenes"));
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A PvP battle left unfinished: the title offers to resume it; cancelling retires it
+	// (RetirePvpBattle), a loss that the lobby counts and the history lists with the rival.
+	[Fact]
+	public void TheTitleOffersAnUnfinishedBattleAndItsRetireIsInTheHistory()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			Rivals(game);
+			game.Do("tap Entry");
+			game.WaitForScene("BattlePvpScene");
+			game.Session.Run(1);
+			game.Do("tap Button01");
+			game.WaitFor("button GameStart");
+			game.Do("tap GameStart");
+			game.WaitFor("中断状態から再開しますか？");
+			game.Do("tap Button01");
+			game.WaitForScene("MypageScene");
+			Assert.Contains("tmp 0", Summary(game));
+			Assert.Contains("battles 1", Summary(game));
+
+			var shown = Lobby(game);
+			Assert.Contains("label BattleCount: 0勝　1敗", shown);
+			Assert.Contains("label Point: 980 pt", shown);
+			game.Do("tap History");
+			game.WaitForScene("CompetitionHistoryPvpScene");
+			shown = game.WaitFor("label PlayerName: 演習兵A");
+			Assert.Contains("label TeamName: 演習兵A隊", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+	// The lobby's first visit: the slides and messages lead to the team edit, the saved team sends
+	// the lobby's tutorial step, and back in the lobby the entry tutorial follows.
+	[Fact]
+	public void TheLobbyTutorialLeadsToTheTeamAndTheEntry()
+	{
+		using (var game = AtHome(TutorialFlag.EndComment))
+		{
+			Lobby(game);
+			game.WaitFor("label Text: ここは「日本帝鬼軍・特務演習」のロビーです。");
+			game.Do("tap Lock");
+			game.WaitFor("専用の特務部隊が必要です。");
+			game.Do("tap Lock");
+			game.WaitFor("「特務部隊編成」をタップしましょう。");
+			game.Do("tap EditTeam");
+			game.WaitFor("「まとめて選択」で部隊に入れるキャラクターを５体選びましょう。");
+			game.Do("tap SelectTogether");
+			game.WaitForScene("PartyBandSelectPvpScene");
+			game.Do("tap OnTapBack");
+			game.WaitForScene("PartyEditPvpScene");
+			SaveTeam(game);
+			var shown = game.WaitFor("特務部隊の編成が完了し、演習へのエントリーが済みました。");
+			Assert.Equal('1', game.Session.Server.PlayerSummary(game.Session.Server.PlayerIds()[0])[0][(int)TutorialFlag.SlideshowLobby - 1]);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A league change plays its panel with the league left and the new one, once; the help's
+	// slides and the reward dialog with a tab a league, the player's chosen.
+	[Fact]
+	public void ALeagueChangePlaysItsPanelOnceAndHelpAndRewardsOpen()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			SaveTeam(game);
+			game.Session.Server.MovePvpLeague(game.Session.Server.PlayerIds()[0], 2);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			var shown = Lobby(game);
+			Assert.Contains("label PrevRank: Eリーグ", shown);
+			Assert.Contains("label CurrentRank: Dリーグ", shown);
+			game.Session.Run(3);
+			game.Do("tap RankChangeClose");
+			game.Session.Run(0.5);
+			var closed = game.Do("show");
+			Assert.False(closed.Contains("RankChangeClose"), closed);
+			game.Do("back");
+			game.WaitForScene("MypageScene");
+			shown = Lobby(game);
+			Assert.Contains("label Caption: Dリーグ", shown);
+			Assert.False(shown.Contains("PrevRank"), shown);
+
+			game.Do("tap Help");
+			game.WaitForScene("TutorialScene");
+			game.Do("tap Reward");
+			game.WaitFor("button Tab_04");
+			game.Session.Run(0.5);
+			shown = game.Do("show");
+			Assert.Contains("button Tab_00", shown);
+			Assert.DoesNotContain("button Tab_01", shown);
+		}
+	}
+}
