@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 public class BattleTests
@@ -14,7 +13,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
+			ToBattle(game, 2);
 			Assert.Equal(1010101, Battle(game)[0]);
 			var shown = RunUntil(game, "label MaxLabel: 100\n");
 			Assert.Contains("button MenuButton\n", shown);
@@ -39,7 +38,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010102);
+			ToBattle(game, 1);
 			game.WaitFor("button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			RunUntil(game, "label NameLabel: 吸血鬼兵");
@@ -73,11 +72,11 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
-			var shown = RunUntil(game, "button MenuButton");
-			Assert.Contains("button SpeedButton1\n", shown);
+			ToBattle(game, 2);
+			Assert.Contains("button SpeedButton1\n", RunUntil(game, "label MaxLabel: 100\n"));
 			game.Do("tap OnClickChangeSpeedButton");
-			Assert.Contains("button SpeedButton2\n", game.Do("show"));
+			var shown = game.Do("show");
+			Assert.Contains("button SpeedButton2\n", shown);
 			game.Do("tap OnClickChangeSpeedButton");
 			game.Do("tap OnClickChangeSpeedButton");
 			game.Do("tap OnClickChangeSpeedButton");
@@ -94,31 +93,45 @@ public class BattleTests
 			game.Do("tap Button02");
 			game.WaitForScene("QuestScene");
 
-			ToBattle(game, 1010102);
-			shown = RunUntil(game, "button MenuButton");
+			ToBattle(game, 1);
+			shown = RunUntil(game, "label MaxLabel: 100\n");
 			Assert.Contains("button SpeedButton2\n", shown);
 			Assert.DoesNotContain("button SpeedButton1\n", shown);
 		}
 	}
 
 	// A win: two characters sent onto the field beat the stage's one enemy; the battle ends on the
-	// server through EndBattle (the quest cleared, the enemy's gold given), the result flow runs and
-	// the quest screen shows the new gold.
+	// server through EndBattle (the quest cleared, the enemy's gold and the stage's exp given) and
+	// the result flow shows the player's rank before the battle, then counts the gold up to the
+	// server's total; its OK buttons lead back to the quest screen.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
+			ToBattle(game, 2);
 			RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			Run(game, 8);
 			Sortie(game, 0, 3);
 			Sortie(game, 1, 2);
+			var shown = RunUntil(game, "label PlayerLevel1: Rank.1\n");
+			Assert.Contains("label PartyCost1: 30\n", shown);
+			Assert.Contains("label Ap1: 20\n", shown);
+			Assert.Equal(0, Battle(game)[0]);
+
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10100\n"))
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 60, "the screen shows:\n" + shown);
+				game.Do("tap OnClickOkButton");
+				Run(game, 1);
+			}
+			Assert.Contains("label GradeNameLabel: 二等兵\n", shown);
+			Assert.DoesNotContain("error ", shown);
+			game.Do("tap OnClickOkButton");
 			RunUntilScene(game, "QuestScene");
-			Assert.Equal(new[] { 0, 0 }, Battle(game));
-			var shown = game.Do("show");
-			Assert.Contains("label GoldLabel: 10100\n", shown);
+			Assert.Contains("label GoldLabel: 10100\n", game.Do("show"));
 		}
 	}
 
@@ -129,7 +142,7 @@ public class BattleTests
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
+			ToBattle(game, 2);
 			RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			var shown = RunUntil(game, "button ContinueButton", 120);
@@ -146,26 +159,76 @@ public class BattleTests
 		}
 	}
 
+	// The play on the field, read from the HUD: a character sent out shows its strengthening cost
+	// (MstCardInfo's sortie costs) and back off the field its sortie cost; the summon power goes up
+	// a level for its cost, raising the summon points' maximum; taps on a field character's panel
+	// raise its strength level by level, and at level 5 fire its special skill, which spends the
+	// points and starts it over; the skill chain spends the full unison gauge.
 	[Fact]
-	public void Explore()
+	public void ThePlayOnTheFieldFollowsTheRules()
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 1010101);
-			RunUntil(game, "button MenuButton");
+			ToBattle(game, 0);
+			RunUntil(game, "label MaxLabel: 100\n");
 			game.Do("tap OnClickBattleStartTap");
 			Run(game, 8);
-			Console.WriteLine("==== after start\n" + game.Do("show"));
-			foreach (var c in new[] { "tap 0_CharacterInfoPanel.OnDragStart", "tap 3_Position.OnDragOver 0_CharacterInfoPanel", "tap 0_CharacterInfoPanel.OnDragEnd", "tap 1_CharacterInfoPanel.OnDragStart", "tap 2_Position.OnDragOver 1_CharacterInfoPanel", "tap 1_CharacterInfoPanel.OnDragEnd" })
-			{
-				Console.WriteLine("> " + c + "\n" + game.Do(c));
-			}
-			for (int i = 0; i < 15; i++)
-			{
-				Run(game, i < 8 ? 0.5 : 4);
-				Console.WriteLine("==== " + i + "\n" + game.Do("scenes") + game.Do("show"));
-				((AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game)).DoCallBack(Dump);
-			}
+			Sortie(game, 0, 3);
+			Sortie(game, 1, 2);
+			Run(game, 1);
+			var shown = game.Do("show");
+			Assert.Contains("label 0_CostLabel: 12\n", shown);
+			Assert.Contains("label 1_CostLabel: 12\n", shown);
+			Assert.Contains("label 2_CostLabel: 10\n", shown);
+
+			game.Do("tap 1_CharacterInfoPanel.OnDragStart");
+			game.Do("tap 1_CharacterInfoPanel.OnDrag 0,200");
+			game.Do("tap 1_CharacterInfoPanel.OnDragEnd");
+			Run(game, 1);
+			Assert.Contains("label 1_CostLabel: 10\n", game.Do("show"));
+
+			game.Do("tap OnClickSummonPowerButton");
+			shown = game.Do("show");
+			Assert.Contains("label MaxLabel: 200\n", shown);
+			Assert.Contains("label LvLabel: 2\nlabel CostLabel: 20\n", shown);
+
+			game.Do("tap 0_CharacterInfoPanel");
+			Assert.Contains("label 0_CostLabel: 14\n", game.Do("show"));
+			for (int i = 0; i < 4; i++) game.Do("tap 0_CharacterInfoPanel");
+			Assert.Contains("label 0_CostLabel: 20\n", game.Do("show"));
+			game.Do("tap 0_CharacterInfoPanel");
+			Run(game, 2);
+			Assert.Contains("label 0_CostLabel: 12\n", game.Do("show"));
+
+			game.Do("tap SkillChainButton");
+			Run(game, 1);
+			shown = game.Do("show");
+			Assert.Contains("label CurrentLabel: 0\nlabel MaxLabel: 100\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// Continuing a lost battle spends a stone (ExchangeStone) and sends the enemy back to the start
+	// of the way: the continue screen closes and the battle goes on, with the whole way left.
+	[Fact]
+	public void ContinuingALostBattleSpendsAStone()
+	{
+		using (var game = Game.AtHome())
+		{
+			ToBattle(game, 2);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "button ContinueButton", 120);
+			Assert.Equal(50, Battle(game)[2]);
+
+			game.Do("tap ContinueButton");
+			Run(game, 3);
+			var shown = game.Do("show");
+			Assert.DoesNotContain("button ContinueButton", shown);
+			var rest = int.Parse(System.Text.RegularExpressions.Regex.Match(shown, "label RestDistanceLabel: (\\d+)\n").Groups[1].Value);
+			Assert.InRange(rest, 55, 60);
+			Assert.Equal(new[] { 1010101, 0, 49 }, Battle(game));
+			Assert.DoesNotContain("error ", shown);
 		}
 	}
 
@@ -207,37 +270,28 @@ public class BattleTests
 		}
 	}
 
-	// The server's battle under way: its quest (0 for none) and the player's grade points.
+	// The server's battle under way: its quest (0 for none), the player's grade points and stones.
 	static int[] Battle(Game game)
 	{
 		return game.Session.Server.QuestBattleOf(game.Session.Server.PlayerIds()[0]);
 	}
 
-	// The quest selection (QuestConfirm) starts the battle of a quest with the selected party and
-	// no supporter; until that flow runs here, the test makes the same scene change.
-	static void ToBattle(Game game, int questId)
+	// Picks a stage of the first area as a player does (the quest screen, the area, the stage, no
+	// supporter, sortie with the selected party): banner 2 is the area's first quest, banner 1 its
+	// second.
+	static void ToBattle(Game game, int banner)
 	{
-		var domain = (AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
-		domain.SetData("questId", questId);
-		domain.DoCallBack(StartBattle);
+		game.Do("tap OnTapQuest");
+		game.WaitFor("button InitActiveBanner");
+		// A newly listed area's notice holds the screen for five seconds.
+		Run(game, 6);
+		game.Do("tap InitActiveBanner");
+		game.WaitFor("button QuestBanner" + banner);
+		game.Do("tap QuestBanner" + banner);
+		game.WaitForScene("SupportSelectionScene");
+		game.Do("tap OnTapSupportUnnecessary");
+		game.WaitFor("label ConsumptionStaminaNumber: ");
+		game.Do("tap OnClickSortie");
 		game.WaitForScene("BattleMainScene");
-	}
-
-	static void Dump()
-	{
-		var m = BattleMainScene.Instance;
-		if (m == null) { Console.WriteLine("no scene"); return; }
-		Console.WriteLine("state " + m.GameStatus + " pos " + m.SaveInfos.StageCurrentPostion + " summon " + m.SaveInfos.SummonPoints + " time " + UnityEngine.Time.time + " scale " + UnityEngine.Time.timeScale);
-		foreach (var e in m.EnemyStatusList) Console.WriteLine(" enemy " + e.Name + " hp " + e.Hp + "/" + e.MaxHp + " status " + e.Status + " move " + e.MovePoint + " pos " + e.CurrentPosition);
-		foreach (var p in m.PlayerStatusList) Console.WriteLine(" player " + p.Name + " hp " + p.Hp + "/" + p.MaxHp + " status " + p.Status + " field " + p.IsOnField + " pos " + p.PositionId + " str " + p.StrengthLevel);
-	}
-
-	static void StartBattle()
-	{
-		var questId = (int)AppDomain.CurrentDomain.GetData("questId");
-		var party = PlayerData.Party.Values.First(p => p.SelectFlag == 1);
-		var name = questId == 1010101 ? "渋谷 1" : "渋谷 2";
-		SceneManager.ChangeScene<BattleMainSceneContext>("BattleMainScene", new BattleMainSceneContext(
-			new Battle.Main.QuestInfo(questId, 101, 0, 0, 1, 5, 1, "渋谷", name, false), party.Id, 0, new Dictionary<int, int>()));
 	}
 }

@@ -423,7 +423,7 @@ namespace Host
 				}
 				// The battle scene file holds the field's six standing positions (their names start
 				// with their ids) in its circle, the five character panels (named likewise), the
-				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens,
+				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens (the member panel's type frame),
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
 				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
@@ -436,6 +436,12 @@ namespace Host
 					for (int i = 0; i < 5; i++)
 					{
 						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
+						// A panel is tapped like a button, and has its own gauges and cost digits.
+						panel.GetComponent<UIButton>();
+						panel.StrengtheningGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_StrengtheningGauge");
+						panel.HpGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_HpGauge");
+						panel.ReturnGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_ReturnGauge");
+						panel.CostLabel = Scenes.AddFilledChild<Battle.Numerics>(panel, i + "_CostLabel");
 						for (int j = 0; j < 6; j++)
 						{
 							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
@@ -457,6 +463,12 @@ namespace Host
 					var continueScreen = root.GetComponentInChildren<Battle.Main.ContinueScreen>(true);
 					Scenes.AddFilledChild<UIButton>(continueScreen, "ContinueButton").onClick.Add(new EventDelegate(scene, "OnClickContinueButton"));
 					Scenes.AddFilledChild<UIButton>(continueScreen, "EliminatedBattleButton").onClick.Add(new EventDelegate(scene, "OnClickEliminatedBattle"));
+					// The unison cut-in's picture of each party slot.
+					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
+					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
+					// The member panel of the exp result screen shows its card's type frame.
+					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
+					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
@@ -698,6 +710,12 @@ namespace Host
 				}
 				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
 				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
+				// The battle's numbers are rows of digit sprites (Battle.Numerics); their text is shown as a label's.
+				var digits = go.GetComponents<Battle.Numerics>().FirstOrDefault();
+				if (digits != null && digits.enabled && !string.IsNullOrEmpty(digits.Text))
+				{
+					sb.Append("label ").Append(go.name).Append(": ").Append(digits.Text).Append('\n');
+				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("marked ").Append(go.name).Append('\n');
@@ -816,6 +834,12 @@ namespace Host
 			if (type == typeof(bool)) return bool.Parse(word);
 			if (type == typeof(float)) return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
 			if (type.IsEnum) return Enum.Parse(type, word);
+			// A drag's movement: "x,y".
+			if (type == typeof(Vector2))
+			{
+				var xy = word.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				return new Vector2(xy[0], xy[1]);
+			}
 			var go = ActiveObjects().FirstOrDefault(x => x.name == word);
 			if (go == null) throw new ArgumentException("no object named " + word);
 			if (type == typeof(GameObject)) return go;
