@@ -148,6 +148,8 @@ namespace GameServer
 			return Math.Max(0, MaxAP - (remain + interval - 1) / interval);
 		}
 
+		/// <summary>Character screens: the master card ids the player has held, with the highest skill level each reached (GetCardCollectionList; cards held now count too).</summary>
+		public readonly SortedDictionary<int, int> Collection = new SortedDictionary<int, int>();
 		// Friends (Friend.cs): the time of the last session start, the player ids of the friends (on
 		// both sides) and of the players this one has asked to be friends, in the order asked.
 		public DateTime LastLoginTime;
