@@ -62,6 +62,17 @@ namespace Host
 			{
 				// The CommonUI scene file holds the immersive-mode plug-in's component.
 				if (name == "CommonUI") root.AddComponent<ImmersiveModeEnabler>();
+				// The CommonUI scene file hooks the footer's buttons to the footer's handlers.
+				if (name == "CommonUI")
+				{
+					var footer = root.GetComponentInChildren<Footer>(true);
+					EventDelegate.Add(footer.MypageButton.onClick, footer.OnTapMypage);
+					EventDelegate.Add(footer.CharacterButton.onClick, footer.OnTapCharacter);
+					EventDelegate.Add(footer.QuestButton.onClick, footer.OnTapQuest);
+					EventDelegate.Add(footer.GashaButton.onClick, footer.OnTapGasha);
+					EventDelegate.Add(footer.ShopButton.onClick, footer.OnTapShop);
+					EventDelegate.Add(footer.FriendButton.onClick, footer.onTapFriend);
+				}
 				// The home scene file's party view holds five member pictures, and five items in its
 				// scroll content whose places they follow.
 				if (name == "MypageScene")
@@ -282,6 +293,14 @@ namespace Host
 					var icon = Scenes.AddFilledChild<PlayerCardIcon>(banner, "LeaderIcon");
 					icon.CardIcon = CardIcon(icon);
 					FieldOf(history, "BannerPrefab").SetValue(history, banner.gameObject);
+				}
+				// The settings scene file gives each of its sliders a background sprite, and hooks the
+				// BGM slider's change to OnChangeBgm (the code hooks the others).
+				if (name == "SettingScene")
+				{
+					foreach (var slider in root.GetComponentsInChildren<UISlider>(true)) slider.backgroundWidget = Scenes.AddFilledChild<UISprite>(slider, "Background");
+					var setting = root.GetComponent<SettingScene>();
+					EventDelegate.Add(((UISlider)FieldOf(setting, "bgmSlider").GetValue(setting)).onChange, setting.OnChangeBgm);
 				}
 				// The footer's and the friend screen's approval count label sits on their badge.
 				if (name == "CommonUI")
@@ -577,6 +596,7 @@ namespace Host
 					case "press": return Press(args[0], true);
 					case "release": return Press(args[0], false);
 					case "type": return TypeText(args);
+					case "drag": return Drag(args);
 					case "back":
 						Player.BackKeyDown = true;
 						RunFrame();
@@ -665,6 +685,9 @@ namespace Host
 				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
+				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("marked ").Append(go.name).Append('\n');
+				var slider = go.GetComponents<UISlider>().FirstOrDefault();
+				if (slider != null && slider.enabled) sb.Append("slider ").Append(go.name).Append(": ").Append(slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
 				if (input != null && input.enabled) sb.Append("input ").Append(go.name).Append(": ").Append(input.value).Append('\n');
 			}
@@ -756,6 +779,17 @@ namespace Host
 			var field = ActiveObjects().Where(go => go.name == words[0]).Select(go => go.GetComponents<UIInput>().FirstOrDefault()).FirstOrDefault(x => x != null);
 			if (field == null) return "not found: " + words[0] + "\n";
 			field.value = words.Length > 1 ? words[1] : "";
+			RunFrame();
+			return "ok\n";
+		}
+
+		// drag NAME VALUE: a finger moves the active slider named NAME to VALUE (0 to 1) and lets go.
+		string Drag(string[] words)
+		{
+			var slider = ActiveObjects().Select(go => go.name == words[0] ? go.GetComponents<UISlider>().FirstOrDefault() : null).FirstOrDefault(x => x != null);
+			if (slider == null) return "not found: " + words[0] + "\n";
+			slider.value = float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+			if (slider.onDragFinished != null) slider.onDragFinished();
 			RunFrame();
 			return "ok\n";
 		}
