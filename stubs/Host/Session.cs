@@ -708,14 +708,14 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
-				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
-				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				// The battle's numbers are rows of digit sprites (Battle.Numerics); their text is shown as a label's.
 				var digits = go.GetComponents<Battle.Numerics>().FirstOrDefault();
 				if (digits != null && digits.enabled && !string.IsNullOrEmpty(digits.Text))
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(digits.Text).Append('\n');
 				}
+				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				if (button != null && button.isEnabled && button.normalSprite != null && button.normalSprite.EndsWith("_on")) sb.Append("marked ").Append(go.name).Append('\n');
