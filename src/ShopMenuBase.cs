@@ -7,7 +7,7 @@ using UnityEngine;
 /// The pop-up screens of the shop, friend and quest menus (stone purchase, stamina recovery, age
 /// confirmation, friend lists, support selection, ...). Each is an additive scene whose behaviour
 /// keeps its callbacks in static fields: Init loads the scene, the scene's Awake calls Open, and
-/// Close unloads it.
+/// Close hides it until Init shows it again.
 /// </summary>
 public static class ShopMenuBase
 {
@@ -54,18 +54,17 @@ public static class ShopMenuBase
 	}
 
 	/// <summary>
-	/// Forgets the screen whose behaviour is on go, runs onClose and unloads the screen: as the
-	/// engine destroys at the end of the frame, onClose still reads the screen's choice.
+	/// Keeps the screen whose behaviour is on go, hidden, for the next Init to show again, and runs
+	/// onClose: the caller still reads the screen's choice.
 	/// </summary>
 	public static void Close<T>(ref T scene, GameObject go, Action onClose) where T : MonoBehaviour
 	{
-		scene = null;
-		var root = go.transform.root.gameObject;
+		scene = go.GetComponent<T>();
+		go.transform.root.gameObject.SetActive(false);
 
 		if (onClose != null)
 		{
 			onClose();
 		}
-		UnityEngine.Object.Destroy(root);
 	}
 }

@@ -133,8 +133,9 @@ public class QuestTests
 			game.Do("tap OnClickSortie");
 			game.WaitForScene("BattleMainScene");
 			var server = game.Session.Server;
-			var battle = server.QuestBattleStart(server.PlayerIds().OrderBy(x => int.Parse(x)).First());
-			Assert.Equal(new[] { 1010101, 1, 1 }, new[] { battle[0], battle[1], battle[3] });
+			var players = server.PlayerIds().OrderBy(x => int.Parse(x)).ToArray();
+			var battle = server.QuestBattleStart(players[0]);
+			Assert.Equal(new[] { 1010101, 1, int.Parse(players[1]), 1 }, battle);
 			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}
