@@ -100,8 +100,48 @@ namespace Host
 						}
 						FieldOf(wheel, "Banners").SetValue(wheel, banners);
 					}
+					// The ranking button is a button of its own.
+					var rankingButton = (GameObject)FieldOf(root.GetComponentInChildren<QuestEventButton>(true), "RankingButton").GetValue(root.GetComponentInChildren<QuestEventButton>(true));
+					rankingButton.AddComponent<UIButton>();
+					rankingButton.AddComponent<QuestRankingButton>();
+					// The support selection screen finds the quest tutorial by this name.
+					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
+					// The stage banners' scroll view is a part of the stage list.
+					var stageList = root.GetComponentInChildren<QuestStageList>(true);
+					root.GetComponentInChildren<QuestScrollView>(true).transform.parent = stageList.transform;
+					// The field effect dialog's rows: three (the host's choice).
+					var effectDialog = stageList.QuestFieldEffectDialogPrefab;
+					for (int i = 0; i < 3; i++)
+					{
+						var row = Scenes.AddFilledChild<Transform>(effectDialog, "EffectBanner" + i);
+						effectDialog.Banners.Add(new QuestFieldEffectDialog.EffectBanner { DisplayRoot = row, NameLabel = Scenes.AddFilledChild<UILabel>(row, "NameLabel"), TextLabel = Scenes.AddFilledChild<UILabel>(row, "TextLabel") });
+					}
+					// The stage banner prefab leaves the parts that the stage list hands each copy empty.
+					var stageBanner = ((GameObject)FieldOf(stageList, "QuestBannerPrefab").GetValue(stageList)).GetComponent<QuestBanner>();
+					foreach (var part in new[] { stageBanner.Confirm.gameObject, stageBanner.StageList.gameObject, stageBanner.QuestObject })
+					{
+						part.SetActive(false);
+						part.transform.parent = null;
+						UnityEngine.Object.DestroyImmediate(part);
+					}
+					stageBanner.Confirm = null;
+					stageBanner.StageList = null;
+					stageBanner.QuestObject = null;
+					// Its button is the banner itself, which gets the button's OnClick message.
+					var bannerButton = (UIButton)FieldOf(stageBanner, "mButton").GetValue(stageBanner);
+					bannerButton.gameObject.SetActive(false);
+					bannerButton.transform.parent = null;
+					FieldOf(stageBanner, "mButton").SetValue(stageBanner, stageBanner.gameObject.AddComponent<UIButton>());
 					var confirm = root.GetComponentInChildren<QuestConfirm>(true);
 					FieldOf(confirm, "DopingButtons").SetValue(confirm, new[] { Scenes.AddFilledChild<QuestItemButton>(confirm, "DopingButton") });
+					// The item buttons take a tap or a long press.
+					foreach (var itemButton in confirm.GetComponentsInChildren<QuestItemButton>(true)) itemButton.gameObject.AddComponent<QuestLongPress>();
+					// A party page's light dot is a sprite.
+					((GameObject)FieldOf(confirm, "LightPrefab").GetValue(confirm)).AddComponent<UISprite>();
+					// A party member's card icon, filled as its prefab is (deeper than scene filling goes).
+					var troops = ((GameObject)FieldOf(confirm, "BannerPrefab").GetValue(confirm)).GetComponent<QuestTroopsBanner>();
+					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
+					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
 				// The PvP lobby's scene file holds the record window's row (its caption and label under
 				// the row) and, hidden, the window, the league change panel (with its close button and
@@ -283,6 +323,68 @@ namespace Host
 					var consumption = FieldOf(stamina, "ConsumptionPrefab").GetValue(stamina);
 					((UILabel)FieldOf(consumption, "Text").GetValue(consumption)).text = "鬼呪石を1個使用して\nスタミナを回復しますか？\n\n所持鬼呪石　{0}個　→　[FFF000]{1}[-]個";
 				}
+				// The battle scene file holds the field's six standing positions (their names start
+				// with their ids) in its circle, the five character panels (named likewise), the
+				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens (the member panel's type frame),
+				// which the code finds by their class; the colliders of its UI mask (the menu button,
+				// the six positions, the five panels, the summon, skill chain and supporter buttons),
+				// a speed button for each play speed (RunSpeed, which indexes them), the seven digits of the damage popup prefab, a popup place for each position and the two ends of
+				// the way.
+				if (name == "BattleMainScene")
+				{
+					var scene = root.GetComponent<BattleMainScene>();
+					var circle = Scenes.AddFilledChild<Battle.Main.Circle>(scene, "Circle");
+					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<Battle.Main.StandingPosition>(circle, i + "_Position");
+					for (int i = 0; i < 5; i++)
+					{
+						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
+						// A panel is tapped like a button, and has its own gauges and cost digits.
+						panel.GetComponent<UIButton>();
+						panel.StrengtheningGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_StrengtheningGauge");
+						panel.HpGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_HpGauge");
+						panel.ReturnGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_ReturnGauge");
+						panel.CostLabel = Scenes.AddFilledChild<Battle.Numerics>(panel, i + "_CostLabel");
+						for (int j = 0; j < 6; j++)
+						{
+							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
+							panel.NowPlaceIcons[j] = Scenes.AddFilledChild<TweenAlpha>(panel, "NowPlaceIcon" + j);
+						}
+					}
+					foreach (var type in new[] { typeof(Battle.Main.EnemyStandingPositionObject), typeof(Battle.Main.Ground), typeof(Battle.Main.MenuScreen),
+						typeof(Battle.Main.ContinueScreen), typeof(Battle.Main.ExpResultScreen), typeof(Battle.Main.RewardResultScreen), typeof(Battle.Main.BattleRewardScreen),
+						typeof(Battle.UnisonCutin), typeof(Battle.Main.TutorialPlayer), typeof(Battle.Main.SummonPoints), typeof(Battle.Main.SkillChainButton),
+						typeof(Battle.Main.EnemyInfoPanel), typeof(Battle.Main.WayInfoPanel), typeof(Battle.Main.ChargeGauge), typeof(Battle.Main.SummonRankButton),
+						typeof(Battle.Main.FieldEffectInfoDisplay), typeof(Battle.Main.SupportButton) })
+					{
+						typeof(Scenes).GetMethod("AddFilledChild").MakeGenericMethod(type).Invoke(null, new object[] { scene, type.Name });
+					}
+					// The way's two ends, between which the position icons move.
+					Scenes.AddFilledChild<Transform>(scene, "StartPosition");
+					Scenes.AddFilledChild<Transform>(scene, "EndPosition").position = new Vector3(1, 0, 0);
+					// The continue screen's two buttons call the scene's continue and give-up.
+					var continueScreen = root.GetComponentInChildren<Battle.Main.ContinueScreen>(true);
+					Scenes.AddFilledChild<UIButton>(continueScreen, "ContinueButton").onClick.Add(new EventDelegate(scene, "OnClickContinueButton"));
+					Scenes.AddFilledChild<UIButton>(continueScreen, "EliminatedBattleButton").onClick.Add(new EventDelegate(scene, "OnClickEliminatedBattle"));
+					// The unison cut-in's picture of each party slot.
+					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
+					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
+					// The member panel of the exp result screen shows its card's type frame.
+					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
+					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
+					var colliders = new Collider[15];
+					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
+					FieldOf(scene, "Colliders").SetValue(scene, colliders);
+					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UIButton>(scene, "SpeedButton" + i).gameObject).ToArray());
+					var popup = ((GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene)).GetComponent<Battle.DamagePopup>();
+					popup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(popup, "Column" + i).gameObject).ToArray();
+					foreach (var column in popup.Columns)
+					{
+						var digit = Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel");
+						digit.atlas = Scenes.AddFilledChild<UIAtlas>(digit, "Atlas");
+					}
+					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
+				}
+				if (name == "BattleMainScene" && !Animator.ClipEvents.Any(e => e.Message == "EnemyAnimationEvent")) AddBattleClipEvents();
 				// The party editor's name dialog holds its text field as a child; the dialog's OK button
 				// hands that field to OnTapEditNameOK.
 				if (name == "PartyEditScene")
@@ -309,6 +411,40 @@ namespace Host
 				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
 			}
 			return icon;
+		}
+
+		// The events of the battle's clips, as its prefabs and controllers hold them: an enemy lands
+		// and ends its sortie, starts its charge and hits in an attack, hits in its running attack,
+		// starts and ends its move, dies (then the boss's slow motion ends); a character or the
+		// supporter hits in an attack, a skill chain attack and a special skill; the ground's
+		// reverse scroll passes its middle and loops every second. The states are the motion keys
+		// of the stand-in server's enemies and of MstCardMotion and MstSpecialSkill.
+		static void AddBattleClipEvents()
+		{
+			Func<Animator, bool> enemy = a => a.GetComponents<Battle.Main.EnemyObject>().Length > 0;
+			Func<Animator, bool> character = a => a.GetComponents<Battle.Main.PlayerObject>().Length > 0 || a.GetComponents<Battle.Main.SuppoterObject>().Length > 0;
+			Func<Animator, bool> ground = a => a.GetComponents<Battle.Main.Ground>().Length > 0;
+			var events = new[]
+			{
+				new { Of = enemy, State = "sortie", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "Landing" },
+				new { Of = enemy, State = "sortie", At = 0.5f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "SortieEnd" },
+				new { Of = enemy, State = "attack", At = 0f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "ChargeAttackStart" },
+				new { Of = enemy, State = "attack", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "AttackHit" },
+				new { Of = enemy, State = "MoveAttack", At = 0.2f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "RunAttackHit" },
+				new { Of = enemy, State = "MoveStart", At = 0f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "MoveStart" },
+				new { Of = enemy, State = "MoveStart", At = 1.75f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "MoveEnd" },
+				new { Of = enemy, State = "death", At = 0.5f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "Dead" },
+				new { Of = enemy, State = "death", At = 1f, Loop = 0f, Message = "EnemyAnimationEvent", Parameter = "EndSlow" },
+				new { Of = character, State = "attack", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "AttackHit" },
+				new { Of = character, State = "unison_attack", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "AttackHit" },
+				new { Of = character, State = "skill", At = 0.2f, Loop = 0f, Message = "PlayerAnimationEvent", Parameter = "SpecialAttackHit" },
+				new { Of = ground, State = "ReverseSpeed", At = 0.5f, Loop = 1f, Message = "GroundAnimationEvent", Parameter = "ReverseMid" },
+				new { Of = ground, State = "ReverseSpeed", At = 1f, Loop = 1f, Message = "GroundAnimationEvent", Parameter = "ReverseLoop" },
+			};
+			foreach (var e in events)
+			{
+				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
+			}
 		}
 
 		// A friend banner's layout texts: its level and last login labels, and the words of the time
@@ -449,6 +585,12 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", "\\n")).Append('\n');
 				}
+				// The battle's numbers are rows of digit sprites (Battle.Numerics); their text is shown as a label's.
+				var digits = go.GetComponents<Battle.Numerics>().FirstOrDefault();
+				if (digits != null && digits.enabled && !string.IsNullOrEmpty(digits.Text))
+				{
+					sb.Append("label ").Append(go.name).Append(": ").Append(digits.Text).Append('\n');
+				}
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
@@ -512,7 +654,14 @@ namespace Host
 				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
-			if (b != null && !b.isEnabled) return "disabled: " + name + "\n";
+			// A disabled button leaves the click to an event trigger beside it.
+			if (b != null && !b.isEnabled && !button.GetComponents<UIEventTrigger>().Any()) return "disabled: " + name + "\n";
+			// A button that nothing listens to acts through NGUI's messages: the press and release, then the click.
+			if (b != null && b.onClick.Count == 0)
+			{
+				button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+				button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			}
 			button.SendMessage("OnClick");
 			RunFrame();
 			return "ok\n";
@@ -535,6 +684,12 @@ namespace Host
 			if (type == typeof(bool)) return bool.Parse(word);
 			if (type == typeof(float)) return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
 			if (type.IsEnum) return Enum.Parse(type, word);
+			// A drag's movement: "x,y".
+			if (type == typeof(Vector2))
+			{
+				var xy = word.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				return new Vector2(xy[0], xy[1]);
+			}
 			var go = ActiveObjects().FirstOrDefault(x => x.name == word);
 			if (go == null) throw new ArgumentException("no object named " + word);
 			if (type == typeof(GameObject)) return go;
