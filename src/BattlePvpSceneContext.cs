@@ -299,10 +299,10 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 				assetLoader.Add(
 					cardInfo.GetSDCharPath(),
 					cardInfo.GetIconPath(),
-					cardInfo.GetSkillCutinPath(),
 					cardInfo.GetUnisonCutinPath(),
 					cardInfo.GetBattlePanelImagePath()
 				);
+				assetLoader.Add<GameObject>(cardInfo.GetSkillCutinPath());
 				if (null != cardVoice)
 				{
 					assetLoader.Add(new string[]{
@@ -330,9 +330,9 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 				assetLoader.Add(
 					cardInfo.GetSDCharPath(),
 					cardInfo.GetIconPath(),
-					cardInfo.GetSkillCutinPath(),
 					cardInfo.GetUnisonCutinPath()
 				);
+				assetLoader.Add<GameObject>(cardInfo.GetSkillCutinPath());
 				if (null != cardVoice)
 				{
 					assetLoader.Add(new string[]{
@@ -528,6 +528,8 @@ public class BattlePvpSceneContext : IDisposable, ISceneContext
 			{
 				Data.Player.Card card = cards[i];
 				GameObject instance = new GameObject(string.Format("{0}{1}", prefix, localId));
+				// The characters are made before the battle scene loads and are the context's until Dispose.
+				UnityEngine.Object.DontDestroyOnLoad(instance);
 				GameObject body = CreateInstanceFromPrefab(loader.Get(MasterData.Get<MstCardInfo>(card.CardId).GetSDCharPath()));
 				T character = body.AddComponent<T>();
 				body.transform.parent = instance.transform;

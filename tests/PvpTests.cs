@@ -6,9 +6,9 @@ using Xunit;
 public class PvpTests
 {
 	// A player on the home screen with PvP unlocked and the tutorial steps up to lastFlag done.
-	internal static Game AtHome(TutorialFlag lastFlag)
+	internal static Game AtHome(TutorialFlag lastFlag, string data = null)
 	{
-		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		using (var first = new Game(data: data))
 		{
 			first.WaitFor("一部端末では");
@@ -196,20 +196,25 @@ public class PvpTests
 		}
 	}
 
-	// A PvP battle left unfinished: the title offers to resume it; cancelling retires it
-	// (RetirePvpBattle), a loss that the lobby counts and the history lists with the rival.
+	// A PvP battle left unfinished (the game quit during it): the next start's title offers to
+	// resume it; cancelling retires it (RetirePvpBattle), a loss that the lobby counts and the
+	// history lists with the rival.
 	[Fact]
 	public void TheTitleOffersAnUnfinishedBattleAndItsRetireIsInTheHistory()
 	{
-		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		using (var first = AtHome(TutorialFlag.SlideshowPvpEntry, data))
 		{
-			Lobby(game);
-			SaveTeam(game);
-			Rivals(game);
-			game.Do("tap Entry");
-			game.WaitForScene("BattlePvpScene");
-			game.Session.Run(1);
-			game.Do("tap Button01");
+			first.ownData = false;
+			Lobby(first);
+			SaveTeam(first);
+			Rivals(first);
+			first.Do("tap Entry");
+			first.WaitForScene("BattlePvpScene");
+			first.WaitFor("label OpponentPartyName: 演習兵A隊");
+		}
+		using (var game = new Game(data: data) { ownData = true })
+		{
 			game.WaitFor("button GameStart");
 			game.Do("tap GameStart");
 			game.WaitFor("中断状態から再開しますか？");

@@ -450,7 +450,8 @@ namespace GameServer
 						{ "pvp_id", PvpId },
 						{ "pvp_title1", PvpTitle1 },
 						{ "pvp_title2", PvpTitle2 },
-						{ "pvp_attribute_bonus", null },
+						// The season favours no attribute (6: none, as the lobby reads a missing bonus).
+						{ "pvp_attribute_bonus", new Dictionary<string, object> { { "attribute_type", 6 }, { "attribute_strong_effect", 0 }, { "attribute_weak_effect", 0 }, { "icon_path", "" } } },
 					} },
 				{ "battle_info", new Dictionary<string, object> { { "background", PvpBackground }, { "time_limit", PvpTimeLimit } } },
 				{ "player_info", new Dictionary<string, object>

@@ -384,6 +384,25 @@ namespace Host
 					}
 					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
 				}
+				// The PvP battle's scene file holds its productor (with the unison cut-in), header, footer,
+				// circle of the rotation and the five attributes' lights.
+				if (name == "BattlePvpScene")
+				{
+					Scenes.AddFilledChild<Battle.Productor>(root.transform, "Productor");
+					Scenes.AddFilledChild<Battle.Pvp.PvpHeader>(root.transform, "PvpHeader");
+					Scenes.AddFilledChild<Battle.Pvp.PvpFooter>(root.transform, "PvpFooter");
+					Scenes.AddFilledChild<Battle.Pvp.CircleController>(root.transform, "CircleController");
+					// A character's HP gauge prefab holds its gauge.
+					((GameObject)FieldOf(root.GetComponent<BattlePvpScene>(), "CharacterHpPrefab").GetValue(root.GetComponent<BattlePvpScene>())).GetComponent<Battle.Pvp.CharacterHpGauge>();
+					// The damage popup prefab's digit columns, as the quest battle's.
+					var pvpPopup = ((GameObject)FieldOf(root.GetComponent<BattlePvpScene>(), "DamagePopupPrefab").GetValue(root.GetComponent<BattlePvpScene>())).GetComponent<Battle.DamagePopup>();
+					pvpPopup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(pvpPopup, "Column" + i).gameObject).ToArray();
+					foreach (var column in pvpPopup.Columns) Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel").atlas = Scenes.AddFilledChild<UIAtlas>(column.transform, "Atlas");
+					// Its hidden dialogs: pause, result, reward and the opponent's info.
+					root.GetComponent<BattlePvpScene>().Dialogs = new Component[] { Scenes.AddFilledChild<Battle.Pvp.PauseDialog>(root.transform, "PauseDialog"), Scenes.AddFilledChild<Battle.Pvp.ResultDialog>(root.transform, "ResultDialog"), Scenes.AddFilledChild<Battle.Pvp.RewardDialog>(root.transform, "RewardDialog"), Scenes.AddFilledChild<Battle.Pvp.OpponentInfoDialog>(root.transform, "OpponentInfoDialog") }.Select(d => d.gameObject).ToArray();
+					foreach (var dialog in root.GetComponent<BattlePvpScene>().Dialogs) dialog.SetActive(false);
+					FieldOf(root.GetComponent<BattlePvpScene>(), "AttributeLight").SetValue(root.GetComponent<BattlePvpScene>(), Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<TweenAlpha>(root.transform, "AttributeLight" + i)).ToArray());
+				}
 				if (name == "BattleMainScene" && !Animator.ClipEvents.Any(e => e.Message == "EnemyAnimationEvent")) AddBattleClipEvents();
 				// The party editor's name dialog holds its text field as a child; the dialog's OK button
 				// hands that field to OnTapEditNameOK.
@@ -395,6 +414,13 @@ namespace Host
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
 				boot.appInfo.S3Server = storageServer;
+			};
+			// A PvP character's prefab holds an animator controller for each of its uses (AnimType).
+			Scenes.Materialized += component =>
+			{
+				if (component.GetType().FullName != "Battle.Pvp.AnimatorContainer") return;
+				var uses = Enum.GetValues(component.GetType().GetNestedType("AnimType")).Length;
+				FieldOf(component, "Controllers").SetValue(component, Enumerable.Range(0, uses).Select(i => new RuntimeAnimatorController()).ToArray());
 			};
 			Application.LoadLevel("BootScene");
 		}

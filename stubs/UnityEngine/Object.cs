@@ -10,6 +10,9 @@ namespace UnityEngine
 	public class Object
 	{
 		internal bool destroyed;
+		// Art of a blank bundle that an untyped load gets (see AssetBundle.LoadAllAssets): what the
+		// code instantiates of it is the bundle's blank prefab.
+		internal bool blankArt;
 		string mName;
 
 		public virtual string name
@@ -157,6 +160,7 @@ namespace UnityEngine
 		{
 			var go = original as GameObject;
 			var c = original as Component;
+			if (original.blankArt) return Instantiate(StandIn.Assets.BlankPrefab(original.name));
 			if (go == null && c == null)
 			{
 				var copy = (Object)Activator.CreateInstance(original.GetType());

@@ -73,10 +73,11 @@ namespace UnityEngine
 		}
 
 		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) is blank art: a
-		// sound, a prefab that has what the code asks it for, and a texture (an untyped load's).
+		// sound, a prefab that has what the code asks it for, and a texture (an untyped load's, whose
+		// instance is the blank prefab's, as the code asks for an object of a prefab).
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(AudioClip), name), StandIn.Assets.BlankPrefab(name), StandIn.Assets.Blank(typeof(Texture2D), name) };
+			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(AudioClip), name), StandIn.Assets.BlankPrefab(name), new Texture2D { name = name, blankArt = true } };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
 

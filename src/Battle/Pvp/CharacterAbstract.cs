@@ -1132,7 +1132,7 @@ namespace Battle.Pvp
             // 顔画像・共闘時立ち絵・必殺技演出セットアップ
             this.mFaceIconTexture = (Texture2D)loader.Get(masterCard.GetIconPath());
             this.mUnisonCutInImage = (Texture2D)loader.Get(masterCard.GetUnisonCutinPath());
-            this.mSkillCutinPrefab = (GameObject)loader.Get(masterCard.GetSkillCutinPath());
+            this.mSkillCutinPrefab = (GameObject)loader.Get<GameObject>(masterCard.GetSkillCutinPath());
 
             // デリゲートリストセットアップ
             this.mActionDelegateList = new Action<BattlePvpScene>[]{

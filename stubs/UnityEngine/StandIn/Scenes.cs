@@ -27,6 +27,10 @@ namespace UnityEngine.StandIn
 		// Called after a scene is built and filled, before its objects wake.
 		public static event Action<string, GameObject> Built;
 
+		// Called when a filled object (a blank prefab's too) gets a component the code asks for,
+		// after filling, before it wakes.
+		public static event Action<Component> Materialized;
+
 		static readonly List<GameObject> sceneRoots = new List<GameObject>();
 
 		// The last scene loaded alone.
@@ -213,6 +217,7 @@ namespace UnityEngine.StandIn
 			c.gameObject = go;
 			go.components.Add(c);
 			Fill(c, go.blankDepth + 1);
+			if (Materialized != null) Materialized(c);
 			var mb = c as MonoBehaviour;
 			Player.Register(mb);
 			if (mb != null && go.activeInHierarchy) mb.Wake();
