@@ -143,6 +143,62 @@ namespace Host
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
 				}
+				// The limit break scene holds five material slots and a skill level gauge of four steps.
+				if (name == "LimitBreakScene")
+				{
+					var limitBreak = root.GetComponent<LimitBreakScene>();
+					limitBreak.FeedCards = Enumerable.Range(1, 5).Select(i => Scenes.AddFilledChild<PlayerCardIcon>(root.transform, "FeedCard" + i)).ToArray();
+					limitBreak.SkillLevelGauge = Enumerable.Range(1, 4).Select(i => Scenes.AddFilledChild<UISprite>(root.transform, "SkillLevelGauge" + i)).ToArray();
+				}
+				// The limit break movie's animator controller: the success frame waits for a tap, which
+				// closes it, or goes on to the skill cut-in when the skill opened; the failure frame
+				// closes on a tap.
+				if (name == "LimitBreakMovieScene")
+				{
+					var transitions = root.GetComponent<LimitBreakMovieScene>().LimitBreakAnimator.transitions;
+					transitions["LimitBreakSuccess"] = "Waiting";
+					transitions["Waiting/TapScreen"] = "End";
+					transitions["Waiting/TapScreen/SkillOpen"] = "SkillOpen";
+					transitions["LimitBreakFailure/TapScreen"] = "End";
+				}
+				// The collection scene's card prefab holds its entry's parts (icon, number, question mark).
+				if (name == "CollectionScene") ((GameObject)FieldOf(root.GetComponent<CollectionScene>(), "CardPrefab").GetValue(root.GetComponent<CollectionScene>())).GetComponent<CollectionListCard>();
+				// The character and collection scenes' card icons (and their prefabs) hold the party, PvP party, lock
+				// and new markers' sprites; their dialogs are hidden templates.
+				if (name.StartsWith("CharacterList") || name.StartsWith("CharacterGrow") || name.StartsWith("CharacterSell") || name.StartsWith("LimitBreak") || name == "CollectionScene")
+				{
+					foreach (var dialog in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Dialog"))) dialog.gameObject.SetActive(false);
+					var icons = root.GetComponentsInChildren<PlayerCardIcon>(true).ToList();
+					foreach (var field in root.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields().Select(f => f.GetValue(c))))
+					{
+						if (field is PlayerCardIcon) icons.Add((PlayerCardIcon)field);
+					}
+					foreach (var icon in icons)
+					{
+						icon.PartyIcon.spriteName = "party_icon";
+						icon.PvpPartyIcon.spriteName = "pvp_party_icon";
+						icon.LockIcon.spriteName = "lock_icon";
+						icon.NewIcon.spriteName = "new_icon";
+						foreach (var marker in new[] { icon.PartyIcon, icon.PvpPartyIcon, icon.LockIcon, icon.NewIcon }) marker.gameObject.SetActive(false);
+					}
+				}
+				// The card detail scene's camera is an object of its own under its UI root. The spec,
+				// skill and description tabs' parts are in their panels, hidden in the detail panel
+				// until a tab opens; the skill tab marks the card's skill level at one of four places.
+				if (name == "CharacterDetailScene")
+				{
+					Scenes.AddFilledChild<UICamera>(root.transform, "Camera");
+					var detail = root.GetComponent<CharacterDetailScene>();
+					var tabs = new Dictionary<object, Transform> { { detail.Spec, detail.SpecPanel }, { detail.Skill, detail.SkillPanel }, { detail.Description, detail.DescriptionPanel } };
+					foreach (var tab in tabs)
+					{
+						foreach (var part in tab.Key.GetType().GetFields().Select(f => f.GetValue(tab.Key)).OfType<Component>()) part.transform.parent = tab.Value;
+						tab.Value.parent = detail.DetailPanel;
+						tab.Value.gameObject.SetActive(false);
+					}
+					detail.DetailPanel.gameObject.SetActive(false);
+					for (int i = 1; i <= 4; i++) detail.Skill.SelectTransforms.Add(Scenes.AddFilledChild<Transform>(detail.Skill.SelectBg, "SkillLevel" + i));
+				}
 				// The PvP lobby's scene file holds the record window's row (its caption and label under
 				// the row) and, hidden, the window, the league change panel (with its close button and
 				// the two leagues' names)
@@ -532,6 +588,8 @@ namespace Host
 					case "scenes": return Scenes_();
 					case "show": return Show();
 					case "tap": return Tap(args);
+					case "press": return Press(args[0], true);
+					case "release": return Press(args[0], false);
 					case "type": return TypeText(args);
 					case "back":
 						Player.BackKeyDown = true;
@@ -617,6 +675,8 @@ namespace Host
 				{
 					sb.Append("label ").Append(go.name).Append(": ").Append(digits.Text).Append('\n');
 				}
+				var sprite = go.GetComponents<UISprite>().FirstOrDefault();
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append("sprite ").Append(go.name).Append(": ").Append(sprite.spriteName).Append('\n');
 				var button = go.GetComponents<UIButton>().FirstOrDefault();
 				if (button != null && button.isEnabled) sb.Append("button ").Append(go.name).Append('\n');
 				var input = go.GetComponents<UIInput>().FirstOrDefault();
@@ -689,6 +749,17 @@ namespace Host
 				button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			}
 			button.SendMessage("OnClick");
+			RunFrame();
+			return "ok\n";
+		}
+
+		// press NAME, release NAME: a finger put on or lifted from the active object named NAME (the
+		// OnPress message the touch sends).
+		string Press(string name, bool down)
+		{
+			var target = ActiveObjects().FirstOrDefault(go => go.name == name);
+			if (target == null) return "not found: " + name + "\n";
+			target.SendMessage("OnPress", down);
 			RunFrame();
 			return "ok\n";
 		}
