@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 public class QuestTests
@@ -100,14 +101,28 @@ public class QuestTests
 		}
 	}
 
-	// A stage's sortie: support selection (GetSupporterList), then the battle scene's context
-	// starts the battle of that quest with the shown party and the doping item set on it.
+	// A stage's sortie: GetSupporterList lists the friend and then the other player; the chosen
+	// friend's leader skill shows on the confirm panel, and the battle scene's context starts the
+	// battle of that quest with the shown party and the doping item set on it.
 	[Fact]
-	public void ASortieAfterSupportSelectionStartsTheBattleOfTheQuest()
+	public void ASortieWithAChosenSupporterStartsTheBattleOfTheQuest()
 	{
-		using (var game = Game.AtHome((server, id) => server.SetStonesAndAp(id, 5, 20)))
+		using (var game = Game.AtHome((server, id) =>
+			{
+				server.SetStonesAndAp(id, 5, 20);
+				server.Befriend(id, server.AddPlayer("ミカ"), true);
+				server.AddPlayer("グレン");
+			}))
 		{
-			OpenConfirm(game);
+			OpenStages(game);
+			game.Do("tap QuestBanner2");
+			game.WaitForScene("SupportSelectionScene");
+			var shown = game.WaitFor("label PlayerName: グレン\n");
+			Assert.True(shown.IndexOf("label PlayerName: ミカ\n") < shown.IndexOf("label PlayerName: グレン\n"));
+			Assert.Contains("label SpecialName: 斬撃\n", shown);
+			game.Do("tap SupportSelectionBanner.OnTap");
+			shown = game.WaitFor("label ConsumptionStaminaNumber");
+			Assert.Contains("label SupportSkillsName: 斬撃\n", shown);
 			game.Do("tap DopingButton");
 			game.WaitFor("label CaptionLabel: 《鬼呪》促進薬購入\n");
 			game.Do("tap Button02");
@@ -118,7 +133,8 @@ public class QuestTests
 			game.Do("tap OnClickSortie");
 			game.WaitForScene("BattleMainScene");
 			var server = game.Session.Server;
-			Assert.Equal(new[] { 1010101, 1, 0, 1 }, server.QuestBattleStart(server.PlayerIds()[0]));
+			var battle = server.QuestBattleStart(server.PlayerIds().OrderBy(x => int.Parse(x)).First());
+			Assert.Equal(new[] { 1010101, 1, 1 }, new[] { battle[0], battle[1], battle[3] });
 			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}
@@ -165,24 +181,30 @@ public class QuestTests
 	{
 		if (prepare != null)
 		{
-			using (var first = new Game(data: data))
-			{
-				first.WaitFor("一部端末では");
-				first.Do("tap Button01");
-				first.WaitFor("利用規約");
-				first.Do("tap Button02");
-				first.WaitFor("button NewGameButton");
-				first.Do("tap NewGameButton");
-				first.WaitForScene("InitialDownloadScene");
-				var id = first.Session.Server.PlayerIds()[0];
-				first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
-				prepare(first.Session.Server, id);
-			}
+			NewPlayer(data, prepare);
 		}
 		var game = new Game(data: data);
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");
 		game.WaitForScene("MypageScene");
 		return game;
+	}
+
+	// A new player in the data folder whose tutorial is over.
+	static void NewPlayer(string data, Action<GameServer.Server, string> prepare)
+	{
+		using (var first = new Game(data: data))
+		{
+			first.WaitFor("一部端末では");
+			first.Do("tap Button01");
+			first.WaitFor("利用規約");
+			first.Do("tap Button02");
+			first.WaitFor("button NewGameButton");
+			first.Do("tap NewGameButton");
+			first.WaitForScene("InitialDownloadScene");
+			var id = first.Session.Server.PlayerIds()[0];
+			first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
+			prepare(first.Session.Server, id);
+		}
 	}
 }

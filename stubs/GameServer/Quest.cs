@@ -185,29 +185,30 @@ namespace GameServer
 		{
 			return quest.ContainsKey(name) ? ToInt(quest[name]) : 0;
 		}
-	
+
 		/// <summary>
-		/// The players who can support a quest: the other players of the server, each with the
-		/// leader of its selected party (none while the player has no such card), by player id.
-		/// The friends are the players of friend_supporter_list; none are kept here yet.
+		/// The players who can support a quest, by player id, each with the leader of its selected
+		/// party (none while the player has no such card): the player's friends, and the other
+		/// players of the server.
 		/// </summary>
 		[Api("/quest/get_supporter_list.php")]
 		Dictionary<string, object> GetSupporterList(ApiRequest request)
 		{
+			var friends = new Dictionary<string, object>();
 			var others = new Dictionary<string, object>();
 			foreach (var other in Players.Values.Where(other => other != request.Player))
 			{
 				var supporter = Supporter(other);
 				if (supporter != null)
 				{
-					others[other.PlayerId] = supporter;
+					(request.Player.Friends.Contains(other.PlayerId) ? friends : others)[other.PlayerId] = supporter;
 				}
 			}
 			return new Dictionary<string, object>
 			{
 				{ "supporter_list", new Dictionary<string, object>
 					{
-						{ "friend_supporter_list", new Dictionary<string, object>() },
+						{ "friend_supporter_list", friends },
 						{ "other_supporter_list", others },
 					} },
 			};
@@ -227,7 +228,7 @@ namespace GameServer
 				{ "player_name", player.Name },
 				{ "player_level", player.Level },
 				{ "player_grade", player.Grade },
-				{ "last_login_date", Date(player.LastLoginDate) },
+				{ "last_login_date", Date(player.LastLoginTime) },
 				{ "leader_card_id", card.MasterCardId },
 				{ "card_level", card.Level },
 				{ "card_max_level", card.MaxLevel },
@@ -236,7 +237,7 @@ namespace GameServer
 				{ "point", 0 },
 			};
 		}
-	
+
 		/// <summary>For tests: marks the quests cleared for the player.</summary>
 		public void ClearQuests(string playerId, params int[] questIds)
 		{
@@ -246,7 +247,7 @@ namespace GameServer
 				SaveState();
 			}
 		}
-	
+
 		/// <summary>For tests: the quest, party, supporter and doping items (501001) of the player's battle under way; null for none.</summary>
 		public int[] QuestBattleStart(string playerId)
 		{

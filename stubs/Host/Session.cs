@@ -466,6 +466,18 @@ namespace Host
 				{
 					Scenes.AddFilledChild<UIInput>(root.GetComponent<PartyEditScene>().NameDialog.transform, "NameInput");
 				}
+				// The supporter banner prefab holds its banner, whose level labels are the formats that it fills.
+				if (name == "SupportSelectionScene")
+				{
+					var support = root.GetComponent<SupportSelectionScene>();
+					var supportBanner = ((GameObject)FieldOf(support, "BannerPrefab").GetValue(support)).GetComponent<SupportSelectionBanner>();
+					((UILabel)FieldOf(supportBanner, "PlayerLevel").GetValue(supportBanner)).text = "Lv.{0}";
+					((UILabel)FieldOf(supportBanner, "SpecialLevel").GetValue(supportBanner)).text = "Lv.{0}";
+					// Its card icon, filled as the icon's prefab is (deeper than scene filling goes).
+					var supportIcon = Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab");
+					supportIcon.transform.parent = ((Transform)FieldOf(supportBanner, "CardIcon").GetValue(supportBanner)).parent;
+					FieldOf(supportBanner, "CardIcon").SetValue(supportBanner, supportIcon.transform);
+				}
 				var boot = root.GetComponents<BootScene>().FirstOrDefault();
 				if (boot == null) return;
 				boot.appInfo.APIServer = apiServer;
@@ -479,20 +491,6 @@ namespace Host
 				FieldOf(component, "Controllers").SetValue(component, Enumerable.Range(0, uses).Select(i => new RuntimeAnimatorController()).ToArray());
 			};
 			Application.LoadLevel("BootScene");
-		}
-
-		// A card icon's picture and sprites, which a prefab file holds deeper than scene filling goes.
-		static CharacterCardIcon CardIcon(Component owner)
-		{
-			var icon = new GameObject("CardIcon").AddComponent<CharacterCardIcon>();
-			icon.transform.parent = owner.transform;
-			foreach (var field in typeof(CharacterCardIcon).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-			{
-				var part = new GameObject(field.Name);
-				part.transform.parent = icon.transform;
-				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
-			}
-			return icon;
 		}
 
 		// The events of the battle's clips, as its prefabs and controllers hold them: an enemy lands
@@ -527,6 +525,20 @@ namespace Host
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
 			}
+		}
+
+		// A card icon's picture and sprites, which a prefab file holds deeper than scene filling goes.
+		static CharacterCardIcon CardIcon(Component owner)
+		{
+			var icon = new GameObject("CardIcon").AddComponent<CharacterCardIcon>();
+			icon.transform.parent = owner.transform;
+			foreach (var field in typeof(CharacterCardIcon).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			{
+				var part = new GameObject(field.Name);
+				part.transform.parent = icon.transform;
+				field.SetValue(icon, field.FieldType == typeof(UITexture) ? (Component)part.AddComponent<UITexture>() : part.AddComponent<UISprite>());
+			}
+			return icon;
 		}
 
 		// A friend banner's layout texts: its level and last login labels, and the words of the time
