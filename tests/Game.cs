@@ -14,6 +14,7 @@ public sealed class Game : IDisposable
 	readonly string data;
 	internal bool ownData;
 	public readonly Host.Session Session;
+	public string DataDirectory { get { return data; } }
 
 	// data: the saved data of an earlier run to start with (the caller deletes it); by default a
 	// new folder, a new player, deleted afterwards.

@@ -171,6 +171,17 @@ namespace GameServer
 
 		/// <summary>Gasha: what is left in each box gasha's box, by screen id (Server.GashaBox fills it; null in older saves).</summary>
 		public Dictionary<int, List<int>> GashaBoxes = new Dictionary<int, List<int>>();
+
+		// The home screen's menus and the data transfer (Home.cs).
+
+		/// <summary>When the player last read the news list; news opened later is new to the player.</summary>
+		public DateTime InformationReadDate;
+
+		/// <summary>The player's transfer code (null when none is open) and until when it can be used; how many were made on TransferCodeDay.</summary>
+		public string TransferCode;
+		public DateTime TransferCodeLimit;
+		public DateTime TransferCodeDay;
+		public int TransferCodesToday;
 	}
 
 	/// <summary>
