@@ -14,20 +14,7 @@ public class CharacterTests
 	static Game Start(Action<GameServer.Server, string> prepare = null, string data = null)
 	{
 		data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		using (var first = new Game(data: data))
-		{
-			first.WaitFor("一部端末では");
-			first.Do("tap Button01");
-			first.WaitFor("利用規約");
-			first.Do("tap Button02");
-			first.WaitFor("button NewGameButton");
-			first.Do("tap NewGameButton");
-			first.WaitForScene("InitialDownloadScene");
-			var server = first.Session.Server;
-			var id = server.PlayerIds()[0];
-			server.FinishTutorial(id, GameServer.PlayerState.TutorialFlagCount);
-			if (prepare != null) prepare(server, id);
-		}
+		Game.NewPlayer(data, GameServer.PlayerState.TutorialFlagCount, prepare);
 		// The first login of the day shows the login bonus.
 		var game = LogIn(data);
 		game.WaitFor("label DayLabel");

@@ -34,6 +34,19 @@ public sealed class Game : IDisposable
 	public static Game AtHome(Action<GameServer.Server, string> prepare = null)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		NewPlayer(data, (int)TutorialFlag.EndComment, prepare);
+		var game = new Game(data: data) { ownData = true };
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		game.WaitForScene("MypageScene");
+		return game;
+	}
+
+	// A new player in the data folder, made by its first run (the caution, the terms, the new game
+	// up to the initial download), with the tutorial steps from 1 to doneUpTo done on the server and
+	// prepare, if given, run on its server state.
+	public static void NewPlayer(string data, int doneUpTo, Action<GameServer.Server, string> prepare = null)
+	{
 		using (var first = new Game(data: data))
 		{
 			first.WaitFor("一部端末では");
@@ -43,14 +56,10 @@ public sealed class Game : IDisposable
 			first.WaitFor("button NewGameButton");
 			first.Do("tap NewGameButton");
 			first.WaitForScene("InitialDownloadScene");
-			first.Session.Server.FinishTutorial(first.Session.Server.PlayerIds()[0], (int)TutorialFlag.EndComment);
-			if (prepare != null) prepare(first.Session.Server, first.Session.Server.PlayerIds()[0]);
+			var id = first.Session.Server.PlayerIds()[0];
+			first.Session.Server.FinishTutorial(id, doneUpTo);
+			if (prepare != null) prepare(first.Session.Server, id);
 		}
-		var game = new Game(data: data) { ownData = true };
-		game.WaitFor("button GameStart");
-		game.Do("tap GameStart");
-		game.WaitForScene("MypageScene");
-		return game;
 	}
 
 	public string Do(string command)

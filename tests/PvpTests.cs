@@ -9,21 +9,12 @@ public class PvpTests
 	internal static Game AtHome(TutorialFlag lastFlag, string data = null)
 	{
 		data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		using (var first = new Game(data: data))
+		Game.NewPlayer(data, (int)lastFlag, (server, id) =>
 		{
-			first.WaitFor("一部端末では");
-			first.Do("tap Button01");
-			first.WaitFor("利用規約");
-			first.Do("tap Button02");
-			first.WaitFor("button NewGameButton");
-			first.Do("tap NewGameButton");
-			first.WaitForScene("InitialDownloadScene");
-			var id = first.Session.Server.PlayerIds()[0];
-			first.Session.Server.FinishTutorial(id, (int)lastFlag);
-			first.Session.Server.UnlockPvp(id);
-			first.Session.Server.GiveCard(id, 101001102);
-			first.Session.Server.GiveCard(id, 101002201);
-		}
+			server.UnlockPvp(id);
+			server.GiveCard(id, 101001102);
+			server.GiveCard(id, 101002201);
+		});
 		var game = new Game(data: data) { ownData = true };
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");

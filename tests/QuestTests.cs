@@ -182,30 +182,12 @@ public class QuestTests
 	{
 		if (prepare != null)
 		{
-			NewPlayer(data, prepare);
+			Game.NewPlayer(data, (int)TutorialFlag.EndComment, prepare);
 		}
 		var game = new Game(data: data);
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");
 		game.WaitForScene("MypageScene");
 		return game;
-	}
-
-	// A new player in the data folder whose tutorial is over.
-	static void NewPlayer(string data, Action<GameServer.Server, string> prepare)
-	{
-		using (var first = new Game(data: data))
-		{
-			first.WaitFor("一部端末では");
-			first.Do("tap Button01");
-			first.WaitFor("利用規約");
-			first.Do("tap Button02");
-			first.WaitFor("button NewGameButton");
-			first.Do("tap NewGameButton");
-			first.WaitForScene("InitialDownloadScene");
-			var id = first.Session.Server.PlayerIds()[0];
-			first.Session.Server.FinishTutorial(id, (int)TutorialFlag.EndComment);
-			prepare(first.Session.Server, id);
-		}
 	}
 }

@@ -114,17 +114,7 @@ public class TutorialTests
 	static Game Restarted(TutorialFlag doneUpTo)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		using (var first = new Game(data: data))
-		{
-			first.WaitFor("一部端末では");
-			first.Do("tap Button01");
-			first.WaitFor("利用規約");
-			first.Do("tap Button02");
-			first.WaitFor("button NewGameButton");
-			first.Do("tap NewGameButton");
-			first.WaitForScene("InitialDownloadScene");
-			first.Session.Server.FinishTutorial(first.Session.Server.PlayerIds()[0], (int)doneUpTo);
-		}
+		Game.NewPlayer(data, (int)doneUpTo);
 		var game = new Game(data: data);
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");
