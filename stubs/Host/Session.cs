@@ -483,13 +483,14 @@ namespace Host
 					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
 				}
 				// The PvP battle's scene file holds its productor (with the unison cut-in), header, footer,
-				// circle of the rotation and the five attributes' lights.
+				// circle of the rotation, dialog opener and the five attributes' lights.
 				if (name == "BattlePvpScene")
 				{
 					Scenes.AddFilledChild<Battle.Productor>(root.transform, "Productor");
 					Scenes.AddFilledChild<Battle.Pvp.PvpHeader>(root.transform, "PvpHeader");
 					Scenes.AddFilledChild<Battle.Pvp.PvpFooter>(root.transform, "PvpFooter");
 					Scenes.AddFilledChild<Battle.Pvp.CircleController>(root.transform, "CircleController");
+					Scenes.AddFilledChild<Battle.DialogUtil>(root.transform, "DialogUtil");
 					// A character's HP gauge prefab holds its gauge.
 					((GameObject)FieldOf(root.GetComponent<BattlePvpScene>(), "CharacterHpPrefab").GetValue(root.GetComponent<BattlePvpScene>())).GetComponent<Battle.Pvp.CharacterHpGauge>();
 					// The damage popup prefab's digit columns, as the quest battle's.
