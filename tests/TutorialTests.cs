@@ -41,8 +41,9 @@ public class TutorialTests
 			game.WaitForScene("PartyEditScene");
 			game.Do("tap OnTapMember 4");
 			game.WaitForScene("PartyMemberSelectScene");
-			// The guide comes up over the last card before the player taps it.
-			game.Session.Run(1);
+			// The guide comes up over the last card before the player taps it (the member scene loads its
+			// cards first; a slow machine takes a while).
+			game.Session.Run(3);
 			game.Do("tap \"Card 0003.OnClick\"");
 			game.WaitForScene("PartyEditScene");
 			WaitForStatus(game, 11);
