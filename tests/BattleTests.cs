@@ -233,13 +233,13 @@ public class BattleTests
 	}
 
 	// Runs frames as fast as they come for the given game seconds.
-	static void Run(Game game, double seconds)
+	internal static void Run(Game game, double seconds)
 	{
 		for (int i = 0; i < seconds * 30; i++) game.Session.RunFrame();
 	}
 
 	// Runs frames as fast as they come until `show` holds the text.
-	static string RunUntil(Game game, string text, double seconds = 60)
+	internal static string RunUntil(Game game, string text, double seconds = 60)
 	{
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		string shown;
@@ -253,7 +253,7 @@ public class BattleTests
 
 	// Drags a character's panel onto a standing position, as a finger does: the panel's drag
 	// starts, passes over the position and ends there.
-	static void Sortie(Game game, int panel, int position)
+	internal static void Sortie(Game game, int panel, int position)
 	{
 		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
 		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");

@@ -252,7 +252,7 @@ public class HomeTests
 				game.WaitFor("データが引き継がれました。");
 				game.Do("tap Button01");
 				game.WaitForScene("InitialDownloadScene");
-				RunUntil(game, "button OKButton");
+				TutorialStartTests.RunUntil(game, "button OKButton");
 				game.Do("tap OKButton");
 				game.WaitFor("プレイヤーID：" + id);
 				Assert.NotEqual(oldDevice, game.Session.Server.PlayerSummary(id)[3]);
@@ -334,20 +334,5 @@ public class HomeTests
 		Directory.CreateDirectory(to);
 		foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
 		foreach (var dir in Directory.GetDirectories(from)) CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
-	}
-
-	// Runs frames as fast as they come until `show` holds the text (the download waits half a
-	// second of game time a bundle).
-	static string RunUntil(Game game, string text, double seconds = 60)
-	{
-		var clock = Stopwatch.StartNew();
-		string shown;
-		while (!(shown = game.Do("show")).Contains(text))
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for '" + text + "'; the screen shows:\n" + shown);
-			Assert.DoesNotContain("error ", shown);
-			for (int i = 0; i < 30; i++) game.Session.RunFrame();
-		}
-		return shown;
 	}
 }

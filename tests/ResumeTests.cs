@@ -21,23 +21,23 @@ public class ResumeTests
 				Assert.Contains("前回プレイしていたバトルの中断データが存在します。", shown);
 				game.Do("tap Button02");
 				game.WaitForScene("BattleMainScene");
-				RunUntil(game, "button MenuButton");
+				BattleTests.RunUntil(game, "button MenuButton");
 				game.Do("tap OnClickBattleStartTap");
-				Run(game, 5);
+				BattleTests.Run(game, 5);
 				game.Do("tap OnClickMenuButton");
-				shown = RunUntil(game, "label QuestName: 渋谷 2\n");
+				shown = BattleTests.RunUntil(game, "label QuestName: 渋谷 2\n");
 				Assert.Contains("label DropCoin: 100G\n", shown);
 				Assert.DoesNotContain("error ", shown);
 				Assert.Equal(1010102, Battle(game)[0]);
 
 				// The second enemy falls too: the result counts the gold of both.
 				game.Do("tap OnClickBackToBattleButton");
-				RunUntil(game, "label PlayerLevel1: ");
+				BattleTests.RunUntil(game, "label PlayerLevel1: ");
 				Assert.Equal(0, Battle(game)[0]);
 				for (int i = 0; i < 30 && !(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"); i++)
 				{
 					game.Do("tap OnClickOkButton");
-					Run(game, 1);
+					BattleTests.Run(game, 1);
 				}
 				Assert.Contains("label TotalGoldLabel: 10200\n", shown);
 				Assert.DoesNotContain("error ", shown);
@@ -93,7 +93,7 @@ public class ResumeTests
 			game.Do("tap OnTapQuest");
 			game.WaitFor("button InitActiveBanner");
 			// A newly listed area's notice holds the screen for five seconds.
-			Run(game, 6);
+			BattleTests.Run(game, 6);
 			game.Do("tap InitActiveBanner");
 			game.WaitFor("button QuestBanner1");
 			game.Do("tap QuestBanner1");
@@ -102,14 +102,14 @@ public class ResumeTests
 			game.WaitFor("label ConsumptionStaminaNumber: ");
 			game.Do("tap OnClickSortie");
 			game.WaitForScene("BattleMainScene");
-			RunUntil(game, "button MenuButton");
+			BattleTests.RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
-			Run(game, 8);
-			Sortie(game, 0, 3);
-			Sortie(game, 1, 2);
-			Run(game, 20);
+			BattleTests.Run(game, 8);
+			BattleTests.Sortie(game, 0, 3);
+			BattleTests.Sortie(game, 1, 2);
+			BattleTests.Run(game, 20);
 			game.Do("tap OnClickMenuButton");
-			RunUntil(game, "label DropCoin: 100G\n");
+			BattleTests.RunUntil(game, "label DropCoin: 100G\n");
 		}
 		return data;
 	}
@@ -119,30 +119,6 @@ public class ResumeTests
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");
 		return game.WaitFor("バトルを再開しますか？");
-	}
-
-	static void Run(Game game, double seconds)
-	{
-		for (int i = 0; i < seconds * 30; i++) game.Session.RunFrame();
-	}
-
-	static string RunUntil(Game game, string text, double seconds = 60)
-	{
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-		string shown;
-		while (!(shown = game.Do("show")).Contains(text))
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for '" + text + "'; the screen shows:\n" + shown);
-			Run(game, 1);
-		}
-		return shown;
-	}
-
-	static void Sortie(Game game, int panel, int position)
-	{
-		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
-		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");
-		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragEnd");
 	}
 
 	// The server's battle under way: its quest (0 for none) and the player's grade points.

@@ -128,7 +128,7 @@ public class TutorialStartTests
 
 	// Runs frames as fast as they come until `show` holds the text: the download waits half a
 	// second of game time a bundle, which would take over a minute at the host's frame rate.
-	static string RunUntil(Game game, string text, double seconds = 60)
+	internal static string RunUntil(Game game, string text, double seconds = 60)
 	{
 		var clock = Stopwatch.StartNew();
 		string shown;
