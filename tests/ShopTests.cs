@@ -46,7 +46,7 @@ public class ShopTests
 
 			game.Do("back");
 			game.Session.Run(0.5);
-			Assert.DoesNotContain("scene StaminaRecoveryScene", game.Do("scenes"));
+			Assert.DoesNotContain("dialog ExtensionPrefab", game.Do("scenes"));
 			game.Do("tap OnTapStaminaRecovery");
 			game.WaitForScene("StaminaRecoveryScene");
 			game.Session.Run(0.5);
@@ -79,7 +79,7 @@ public class ShopTests
 			var shown = game.WaitFor("label Name: 初回限定 鬼呪石10個\n");
 			Assert.Contains("label Count: 残り1回\n", shown);
 			Assert.Contains("label Name: 鬼呪石50個\n", shown);
-			Assert.DoesNotContain("scene AgeConfirmationScene", game.Do("scenes"));
+			Assert.DoesNotContain("input InputField", game.Do("show"));
 
 			game.Do("tap StonePurchaseBanner.OnTapPurchase");
 			game.WaitFor("購入後の所持鬼呪石\\n50個　→　[FFF000]60[-]個");

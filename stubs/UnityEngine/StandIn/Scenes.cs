@@ -36,10 +36,10 @@ namespace UnityEngine.StandIn
 		// The last scene loaded alone.
 		public static string Current = "";
 
-		// The scenes whose root still stands and is shown.
+		// The scenes whose root still stands.
 		public static IEnumerable<string> Alive
 		{
-			get { return sceneRoots.Where(r => r && r.activeSelf).Select(r => r.name).ToArray(); }
+			get { return sceneRoots.Where(r => r).Select(r => r.name).ToArray(); }
 		}
 
 		static Type FindType(string name)
