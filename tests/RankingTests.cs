@@ -188,6 +188,8 @@ public class RankingTests
 			Assert.True(shown.IndexOf("label pointLabel: 1100 pt") < shown.IndexOf("label nameLabel: E兵2"));
 			Assert.DoesNotContain("B兵1", shown);
 
+			// The selector snaps into place once the loading overlay closes and drops a tap while it moves.
+			game.Do("wait 0.5");
 			game.Do("tap LeagueButton.OnClick");
 			shown = game.WaitFor("label nameLabel: B兵1");
 			Assert.Contains("label leagueName: Bリーグ", shown);
