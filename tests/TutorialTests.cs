@@ -10,9 +10,7 @@ public class TutorialTests
 	// (DrawGasha), the character menu (NavigatePartyEdit), a fourth member for the party
 	// (PartyEdit), and the quest screen of the second quest with its navi; each step is marked
 	// done on the server as it is passed.
-	// Skipped: in a run of the whole suite the party edit step (11) is not marked done, while a run of
-	// this class alone passes; the cause is not found yet.
-	[Fact(Skip = "the party edit step fails in a run of the whole suite; see the comment")]
+	[Fact]
 	public void TheGashaAndPartyEditStepsLeadToTheSecondQuest()
 	{
 		using (var game = Restarted(TutorialFlag.EpilogueQuest1))
@@ -39,8 +37,13 @@ public class TutorialTests
 			game.Do("tap OnTapCharacter");
 			game.WaitForScene("CharacterMenuScene");
 			Assert.Equal(Status(10), Player(game)[0]);
+			// A tap comes once the screen is shown: in the frame that loads a scene the change still
+			// holds the screen, and the tutorial's routine waits for the tap from the next frame on
+			// (a tap before that is lost, and the routine waits on).
+			game.Session.Run(1);
 			game.Do("tap OnTapEditParty");
 			game.WaitForScene("PartyEditScene");
+			game.Session.Run(1);
 			game.Do("tap OnTapMember 4");
 			game.WaitForScene("PartyMemberSelectScene");
 			// The guide comes up over the last card before the player taps it (the member scene loads its
