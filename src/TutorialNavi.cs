@@ -14,11 +14,13 @@ public class TutorialNavi
 
 	public static readonly TutorialNavi TutorialPhase01_Area1_Select = new TutorialNavi("TutorialPhase01_Area1_Select");
 	public static readonly TutorialNavi TutorialPhase01_Quest1_Select = new TutorialNavi("TutorialPhase01_Quest1_Select");
+	public static readonly TutorialNavi TutorialPhase02_Battle01_Intro = new TutorialNavi("TutorialPhase02_Battle01_Intro");
 	public static readonly TutorialNavi TutorialPhase03_Reward = new TutorialNavi("TutorialPhase03_Reward");
 	public static readonly TutorialNavi TutorialPhase03_Gasha01_Intro = new TutorialNavi("TutorialPhase03_Gasha01_Intro");
 	public static readonly TutorialNavi TutorialPhase03_Area2_Select = new TutorialNavi("TutorialPhase03_Area2_Select");
 	public static readonly TutorialNavi TutorialPhase03_Quest2_Select = new TutorialNavi("TutorialPhase03_Quest2_Select");
 	public static readonly TutorialNavi TutorialPhase03_Support2_Select = new TutorialNavi("TutorialPhase03_Support2_Select");
+	public static readonly TutorialNavi TutorialPhase04_Battle01_Intro = new TutorialNavi("TutorialPhase04_Battle01_Intro");
 	public static readonly TutorialNavi TutorialPhase05_Medal01_Intro = new TutorialNavi("TutorialPhase05_Medal01_Intro");
 	public static readonly TutorialNavi TutorialPhase05_Medal02 = new TutorialNavi("TutorialPhase05_Medal02");
 	public static readonly TutorialNavi DefenseBattleMessage1 = new TutorialNavi("DefenseBattleMessage1");

@@ -5,6 +5,52 @@ using Xunit;
 
 public class TutorialTests
 {
+	// The first quest of the tutorial, from a start that finds the server's status after the
+	// prologue: the quest screen's navi leads to the area and its one quest (SelectQuest1), the
+	// quest's prologue talk (PrologueQuest1), the tutorial battle, whose guide comes up once it is
+	// under way and which is marked done when its enemy is beaten (BattleQuest1), the result, and
+	// the quest's epilogue talk (EpilogueQuest1), after which the quest screen's gasha navi comes up.
+	[Fact]
+	public void TheFirstQuestLeadsThroughItsTalksAndTheTutorialBattle()
+	{
+		using (var game = Restarted(TutorialFlag.Prologue))
+		{
+			game.WaitForScene("QuestScene");
+			CloseNavi(game, "Placeholder navi: choose the first area.");
+			game.Do("tap InitActiveBanner");
+			CloseNavi(game, "Placeholder navi: choose the first quest.");
+			Assert.DoesNotContain("QuestBanner1", game.Do("show"));
+			game.Do("tap QuestBanner0");
+			game.WaitFor("label ConsumptionStaminaNumber: ");
+			game.Do("tap OnClickSortie");
+			game.WaitFor("Placeholder line: the first quest's prologue.");
+			Assert.Equal(Status(4), Player(game)[0]);
+			Talk(game);
+			game.WaitForScene("BattleMainScene");
+			Assert.Equal(Status(5), Player(game)[0]);
+
+			BattleTests.RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			CloseNavi(game, "Placeholder navi: the first battle.");
+			BattleTests.Sortie(game, 0, 3);
+			BattleTests.Sortie(game, 1, 2);
+			BattleTests.RunUntil(game, "label PlayerLevel1: Rank.1\n");
+			Assert.Equal(Status(6), Player(game)[0]);
+			for (int i = 0; i < 30 && !game.Do("scenes").Contains("scene TalkScene\n"); i++)
+			{
+				game.Do("tap OnClickOkButton");
+				BattleTests.Run(game, 1);
+			}
+			game.WaitFor("Placeholder line: the first quest's epilogue.");
+			Assert.Equal(Status(6), Player(game)[0]);
+			Talk(game);
+			game.WaitForScene("QuestScene");
+			var shown = game.WaitFor("label Text: Placeholder navi: the first quest is won.");
+			Assert.Equal(Status(7), Player(game)[0]);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// The tutorial after the first quest, from a start that finds the server's status at
 	// NavigateGasha: the quest screen's navi leads to the gasha (NavigateGasha), a stone draw
 	// (DrawGasha), the character menu (NavigatePartyEdit), a fourth member for the party
@@ -134,6 +180,16 @@ public class TutorialTests
 		game.Session.Run(0.5);
 		Assert.Equal("ok\n", game.Do("tap BlackCoverPrefab(Clone)"));
 		game.Session.Run(0.5);
+	}
+
+	// Reads a talk to its end: a tap on the message area completes the line, the next ends the talk.
+	static void Talk(Game game)
+	{
+		game.Session.Run(1);
+		game.Do("tap OnTapMessageArea");
+		game.Session.Run(0.5);
+		game.Do("tap OnTapMessageArea");
+		for (int i = 0; i < 50 && game.Do("scenes").Contains("scene TalkScene\n"); i++) game.Session.Run(0.2);
 	}
 
 	// Runs the game until the server's tutorial status has the steps up to the flag done.

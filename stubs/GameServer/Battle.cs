@@ -137,8 +137,8 @@ namespace GameServer
 						{ "lose_grade_point", stage["lose_grade_point"] },
 						{ "battle_background_img", stage["battle_background_img"] },
 						{ "lose_ranking_point", stage["lose_ranking_point"] },
-						{ "prologue_scenario_path", stage["prologue_scenario_path"] },
-						{ "epilogue_scenario_path", stage["epilogue_scenario_path"] },
+						{ "prologue_scenario_path", InTutorial(player) ? stage["prologue_scenario_path"] : "" },
+						{ "epilogue_scenario_path", InTutorial(player) ? stage["epilogue_scenario_path"] : "" },
 					} },
 				{ "player_info", new Dictionary<string, object>
 					{

@@ -160,6 +160,10 @@ namespace GameServer
 					{ "enabled", 1 },
 					{ "field_effect", quest.ContainsKey("field_effect") ? quest["field_effect"] : null },
 				});
+				if (!cleared && InTutorial(player))
+				{
+					break;
+				}
 			}
 			var rates = new Dictionary<string, object>();
 			var ranks = new Dictionary<string, object>();

@@ -10,6 +10,17 @@ namespace GameServer
 		/// <summary>A name has 2 to 8 characters, as the client's name dialog tells the player.</summary>
 		public const int MinNameLength = 2;
 		public const int MaxNameLength = 8;
+		/// <summary>The last step of the tutorial's first play (TutorialFlag.EndComment).</summary>
+		public const int LastTutorialStep = 18;
+
+		/// <summary>
+		/// A player in the tutorial is guided through its quests one by one: an area lists its quests
+		/// up to the first one not cleared, and a stage tells its prologue and epilogue talks.
+		/// </summary>
+		static bool InTutorial(PlayerState player)
+		{
+			return !player.IsTutorialFinished(LastTutorialStep);
+		}
 
 		/// <summary>Marks the step tutorial_flag (a TutorialFlag value) done and answers the whole status.</summary>
 		[Api("/tutorial/update_tutorial_status.php")]
