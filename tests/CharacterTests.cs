@@ -127,6 +127,13 @@ public class CharacterTests
 				Assert.Contains("label AttackLabel: 120\n", shown);
 				Assert.DoesNotContain("Skill0Text", shown);
 				Assert.DoesNotContain("error ", shown);
+				// The description tab puts the card's SD figure on its stand.
+				game.Do("tap DescriptionButton");
+				game.WaitFor("label Profile: 年齢　　16歳");
+				game.Do("wait 1");
+				shown = game.Do("show");
+				Assert.DoesNotContain("エラーが発生しました", shown);
+				Assert.DoesNotContain("error ", shown);
 				game.Do("back");
 				WaitUntil(game, "show", x => Count(x, "sprite LockIcon: lock_icon") == 2);
 
