@@ -140,6 +140,71 @@ public class QuestTests
 		}
 	}
 
+	// With the second area cleared and no defense under way, the vampires are called for a stone
+	// (ExchangeStone 5): the quest screen comes back with the defense of 原宿 under way, whose
+	// banner opens the defense's stages; the call is gray then.
+	[Fact]
+	public void CallingTheVampiresStartsTheDefenseOfAClearedArea()
+	{
+		using (var game = Game.AtHome((server, id) => Defender(server, id, null)))
+		{
+			OpenStory(game, "label Title: 第2章　原宿\n");
+			game.Do("tap VampireMakie.OnClick");
+			game.WaitFor("label MessageLabel: 3\n");
+			game.Do("tap Button02");
+			game.WaitFor("label Title: 第2章　原宿防衛\n");
+			Assert.Equal(2, game.Session.Server.Player(game.Session.Server.PlayerIds()[0]).Stones);
+
+			game.Do("tap InitActiveBanner");
+			var shown = game.WaitFor("label Title: 原宿防衛 1\n");
+			Assert.Contains("推奨部隊Lv.D", shown);
+			game.Do("back");
+			game.Session.Run(0.5);
+			game.Do("tap VampireMakie.OnClick");
+			game.Session.Run(0.5);
+			Assert.DoesNotContain("MessageDialogPrefab", game.Do("scenes"));
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// In the recovery time after the vampires' defense, the area's request button pays the
+	// release cost in gold (ExchangeGold): the quest screen comes back with the area recaptured.
+	[Fact]
+	public void TheRequestButtonPaysGoldToRecaptureTheArea()
+	{
+		using (var game = Game.AtHome((server, id) => Defender(server, id, TimeSpan.FromMinutes(90))))
+		{
+			OpenStory(game, "label Title: 第2章　原宿防衛\n");
+			game.Do("tap InitActiveBanner");
+			game.WaitFor("label Title: 原宿防衛 1\n");
+			game.Do("tap RequestButton");
+			game.WaitFor("button Button02\n");
+			game.Do("tap Button02");
+			var shown = game.WaitFor("label Title: 第2章　原宿\n");
+			Assert.DoesNotContain("原宿防衛", shown);
+			Assert.Equal(7000, game.Session.Server.Player(game.Session.Server.PlayerIds()[0]).Gold);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
+	// A player past the tutorials with the second area cleared (which opens the second world), three
+	// stones and the vampires called that long ago (null: not called), without the day's schedule.
+	static void Defender(GameServer.Server server, string id, TimeSpan? vampireCall)
+	{
+		server.FinishTutorial(id, (int)TutorialFlag.SlideshowDefense);
+		server.ClearQuests(id, 1010101, 1010102, 1010103, 1020101, 1020102);
+		server.SetVampireCall(id, vampireCall);
+		server.SetStonesAndAp(id, 3, 20);
+	}
+
+	// The quest screen on the story tab (it opens on the newly listed second world).
+	static void OpenStory(Game game, string text)
+	{
+		OpenQuest(game, "label Title: 第1章　名古屋\n");
+		game.Do("tap StoryButton");
+		game.WaitFor(text);
+	}
+
 	static string OpenQuest(Game game, string text)
 	{
 		game.Do("tap OnTapQuest");

@@ -59,6 +59,10 @@ namespace GameServer
 
 		/// <summary>The day's defense battle periods, as times of day.</summary>
 		public readonly List<DefensePeriod> DefenseSchedule = new List<DefensePeriod>();
+		/// <summary>When the player last called the vampires (a defense then), the start of the last defense it ended, and the end that the quest screen is still to show (1 defended, 2 recaptured) with its area.</summary>
+		public DateTime VampireCallTime;
+		public DateTime DefenseEnded;
+		public int DefenseDirection, DefenseDirectionArea;
 
 		/// <summary>The last day LoginFirstUpdate ran, and how many days the login bonus has counted.</summary>
 		public DateTime LastLoginDate;

@@ -15,7 +15,9 @@ namespace GameServer
 
 		/// <summary>
 		/// The areas of the quest screen, from data/Areas.json (no client master table holds them):
-		/// area_id (the client's area manager id), world_id, category (1 story, 2 event), the name,
+		/// area_id (the client's area manager id), world_id, category (1 story, 2 event, 3 defense:
+		/// the area that the vampires attack in a defense, with its enemy_type, difficulity and the
+		/// gold of its release_cost; its quests' difficulity is 0), the name,
 		/// recommended rank and background the area list sends, its chapter on the map (chapter_id,
 		/// chapter, prefecture_name), open_area_id (the area whose quests, all cleared, open this
 		/// one; 0 for an area open from the start), the time it is open and its quests (id, name,
@@ -57,11 +59,53 @@ namespace GameServer
 			return DateTime.ParseExact((string)text, DateFormat, CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>How long the attack of vampires called by the player lasts, and how long after a defense the player may still recover its area.</summary>
+		public TimeSpan VampireCallDefense = TimeSpan.FromHours(1);
+		public TimeSpan DefenseRecovery = TimeSpan.FromHours(3);
+
+		/// <summary>Areas.json's category of a defense area (the client's AreaCategory.Defense).</summary>
+		const int DefenseCategory = 3;
+
+		/// <summary>The defense areas open to the player: the vampires attack them in each defense.</summary>
+		IEnumerable<Dictionary<string, object>> DefenseAreas(PlayerState player, DateTime now)
+		{
+			return Areas().Where(row => ToInt(row["category"]) == DefenseCategory && IsAreaOpen(player, row, now));
+		}
+
+		/// <summary>
+		/// The defense under way: the latest of today's scheduled periods and the vampires' call
+		/// whose defense or recovery time holds now, and which the player has not ended.
+		/// </summary>
+		bool DefenseUnderWay(PlayerState player, DateTime now, out DateTime start, out DateTime end)
+		{
+			var periods = player.DefenseSchedule.Select(period => new[] { now.Date + period.Start, now.Date + period.End }).ToList();
+			if (player.VampireCallTime != default(DateTime))
+			{
+				periods.Add(new[] { player.VampireCallTime, player.VampireCallTime + VampireCallDefense });
+			}
+			var current = periods.Where(period => period[0] <= now && now < period[1] + DefenseRecovery && period[0] > player.DefenseEnded).OrderBy(period => period[0]).LastOrDefault();
+			start = current != null ? current[0] : default(DateTime);
+			end = current != null ? current[1] : default(DateTime);
+			return current != null;
+		}
+
+		static Dictionary<string, object> World(Dictionary<string, object> worlds, Dictionary<string, object> area)
+		{
+			var worldKey = Convert.ToString(area["world_id"], CultureInfo.InvariantCulture);
+			object world;
+			if (!worlds.TryGetValue(worldKey, out world))
+			{
+				worlds[worldKey] = world = new Dictionary<string, object> { { "defense_area", new Dictionary<string, object>() } };
+			}
+			return (Dictionary<string, object>)world;
+		}
+
 		/// <summary>
 		/// The player's open areas by world, then by category ("1" story, "2" event), then by area
-		/// id, each world with its defense areas beside them (none: the defense battles are not
-		/// kept here). An area is new (new_flg) until a quest of it is cleared; new_area_flg tells
-		/// that an area is listed for the first time.
+		/// id, each world with its defense areas beside them while a defense is under way (status 1
+		/// in its defense time, 2 in its recovery time). An area is new (new_flg) until a quest of it
+		/// is cleared; new_area_flg tells that an area is listed for the first time. The vampires
+		/// can be called while no defense is under way and a defense area is open.
 		/// </summary>
 		[Api("/quest/get_user_area_list.php")]
 		Dictionary<string, object> GetUserAreaList(ApiRequest request)
@@ -70,19 +114,14 @@ namespace GameServer
 			var now = Now();
 			var worlds = new Dictionary<string, object>();
 			var newArea = false;
-			foreach (var area in Areas().Where(row => IsAreaOpen(player, row, now)))
+			foreach (var area in Areas().Where(row => ToInt(row["category"]) != DefenseCategory && IsAreaOpen(player, row, now)))
 			{
 				var areaId = ToInt(area["area_id"]);
 				var quests = QuestIds(area).ToList();
 				var cleared = quests.Count(player.ClearedQuests.Contains);
 				newArea |= player.KnownAreas.Add(areaId);
 
-				var worldKey = Convert.ToString(area["world_id"], CultureInfo.InvariantCulture);
-				object world;
-				if (!worlds.TryGetValue(worldKey, out world))
-				{
-					worlds[worldKey] = world = new Dictionary<string, object> { { "defense_area", new Dictionary<string, object>() } };
-				}
+				var world = World(worlds, area);
 				var categoryKey = Convert.ToString(area["category"], CultureInfo.InvariantCulture);
 				object category;
 				if (!((Dictionary<string, object>)world).TryGetValue(categoryKey, out category))
@@ -112,28 +151,66 @@ namespace GameServer
 					{ "clear_flg", cleared == quests.Count ? 1 : 0 },
 				};
 			}
+			DateTime start, end;
+			var underWay = DefenseUnderWay(player, now, out start, out end);
+			foreach (var area in DefenseAreas(player, now).Where(row => underWay))
+			{
+				var quests = QuestIds(area).ToList();
+				var cleared = quests.Count(player.ClearedQuests.Contains);
+				((Dictionary<string, object>)World(worlds, area)["defense_area"])[Convert.ToString(area["area_id"], CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				{
+					{ "enemy_type", area["enemy_type"] },
+					{ "difficulity", area["difficulity"] },
+					{ "name", area["area_name"] },
+					{ "recommend_rank", area["recommend_rank"] },
+					{ "background_img", area["background_img"] },
+					{ "campaign_info", new Dictionary<string, object> { { "campaign_id", 0 }, { "campaign_value", 0 } } },
+					{ "map_area_info", new Dictionary<string, object>
+						{
+							{ "area_id", area["chapter_id"] },
+							{ "chapter", area["chapter"] },
+							{ "prefecture_name", area["prefecture_name"] },
+						} },
+					{ "new_flg", cleared == 0 ? 1 : 0 },
+					{ "status", now < end ? 1 : 2 },
+					{ "defense_start_date", Date(start) },
+					{ "defense_end_date", Date(end) },
+					{ "recover_start_date", Date(end) },
+					{ "recover_end_date", Date(end + DefenseRecovery) },
+					{ "quest_count", quests.Count },
+					{ "cleared_quest_count", cleared },
+					{ "release_cost", area["release_cost"] },
+				};
+			}
+			var direction = new Dictionary<string, object> { { "direction_status", player.DefenseDirection }, { "direction_area_id", player.DefenseDirectionArea } };
+			player.DefenseDirection = player.DefenseDirectionArea = 0;
 			return new Dictionary<string, object>
 			{
 				{ "user_area_list", worlds },
 				{ "new_area_flg", newArea ? 1 : 0 },
-				{ "defense_status", new Dictionary<string, object> { { "direction_status", 0 }, { "direction_area_id", 0 } } },
-				{ "vampire_call_flg", 0 },
+				{ "defense_status", direction },
+				{ "vampire_call_flg", !underWay && DefenseAreas(player, now).Any() ? 1 : 0 },
 			};
 		}
 
 		/// <summary>
-		/// The quests of an open area (else 90752: the quest is over), each with its state for the
-		/// player: cleared (clear_count 1) or new, its AP cost and enemy count from its battle
-		/// stage (Battle.cs); per difficulty the share of quests cleared (area_rate, in percent) and
-		/// the area's recommended rank. Quest fields that data/Areas.json leaves out are 0.
+		/// The quests of an open area, or of a defense area while its defense is under way (else
+		/// 90752: the quest is over), each with its state for the player: cleared (clear_count 1) or
+		/// new, its AP cost and enemy count from its battle stage (Battle.cs); per difficulty the
+		/// share of quests cleared (area_rate, in percent) and the area's recommended rank; the
+		/// area's status (0 open, 1 in defense, 2 in recovery). Quest fields that data/Areas.json
+		/// leaves out are 0.
 		/// </summary>
 		[Api("/quest/get_user_quest_list.php")]
 		Dictionary<string, object> GetUserQuestList(ApiRequest request)
 		{
 			var player = request.Player;
+			var now = Now();
 			var areaId = request.Int("area_manager_id");
 			var area = Areas().FirstOrDefault(row => ToInt(row["area_id"]) == areaId);
-			if (area == null || !IsAreaOpen(player, area, Now()))
+			DateTime start, end = default(DateTime);
+			var defense = area != null && ToInt(area["category"]) == DefenseCategory;
+			if (area == null || !IsAreaOpen(player, area, now) || defense && !DefenseUnderWay(player, now, out start, out end))
 			{
 				throw new ApiError(90752, "the area is not open");
 			}
@@ -171,7 +248,7 @@ namespace GameServer
 			}
 			return new Dictionary<string, object>
 			{
-				{ "area_status", 0 },
+				{ "area_status", !defense ? 0 : now < end ? 1 : 2 },
 				{ "user_quest_list", new Dictionary<string, object>
 					{
 						{ "quest_list", list },
@@ -236,6 +313,50 @@ namespace GameServer
 				{ "card_special_skill_level", card.SkillLevel },
 				{ "point", 0 },
 			};
+		}
+
+		/// <summary>
+		/// Pays gold for do_type 1, the release of the defense area defense_area_id from the
+		/// defense under way: the area's release_cost (91005 with too little gold; 90752 with no
+		/// such defense). The defense is then over, and the quest screen shows the area defended
+		/// (in its defense time) or recaptured.
+		/// </summary>
+		[Api("/exchange/exchange_gold.php")]
+		Dictionary<string, object> ExchangeGold(ApiRequest request)
+		{
+			var player = request.Player;
+			var now = Now();
+			var areaId = request.Int("defense_area_id");
+			if (request.Int("do_type") != 1)
+			{
+				throw new ApiError(90002, "unknown do_type");
+			}
+			DateTime start, end;
+			var area = DefenseAreas(player, now).FirstOrDefault(row => ToInt(row["area_id"]) == areaId);
+			if (area == null || !DefenseUnderWay(player, now, out start, out end))
+			{
+				throw new ApiError(90752, "no defense of the area");
+			}
+			if (player.Gold < ToInt(area["release_cost"]))
+			{
+				throw new ApiError(91005, "gold short");
+			}
+			player.Gold -= ToInt(area["release_cost"]);
+			player.DefenseEnded = start;
+			player.DefenseDirection = now < end ? 1 : 2;
+			player.DefenseDirectionArea = areaId;
+			return new Dictionary<string, object> { { "total_gold", player.Gold } };
+		}
+
+		/// <summary>For tests: the player's defense schedule is dropped, and with ago the player called the vampires that long ago.</summary>
+		public void SetVampireCall(string playerId, TimeSpan? ago)
+		{
+			lock (Lock)
+			{
+				Players[playerId].DefenseSchedule.Clear();
+				Players[playerId].VampireCallTime = ago == null ? default(DateTime) : Now() - ago.Value;
+				SaveState();
+			}
 		}
 
 		/// <summary>For tests: marks the quests cleared for the player.</summary>

@@ -146,8 +146,9 @@ namespace GameServer
 		/// <summary>
 		/// Spends use_count stones on use_count times the action_type: 1 AP (91006 while AP is
 		/// full; each use adds MaxAP, above MaxAP too), 2 a battle's continue, 3 the card box
-		/// (CardBoxExpansion each), 4 the friend limit (FriendExpansion each), 6 PvP AP back to
-		/// full, 7 the PvP item's use count back to 0. Too few stones is 90303.
+		/// (CardBoxExpansion each), 4 the friend limit (FriendExpansion each), 5 the vampires'
+		/// call (a defense now, while none is under way and a defense area is open: Quest.cs), 6
+		/// PvP AP back to full, 7 the PvP item's use count back to 0. Too few stones is 90303.
 		/// </summary>
 		[Api("/exchange/exchange_stone.php")]
 		Dictionary<string, object> ExchangeStone(ApiRequest request)
@@ -177,6 +178,15 @@ namespace GameServer
 			case 4:
 				SpendStones(player, count);
 				player.FriendCapacity += FriendExpansion * count;
+				break;
+			case 5:
+				DateTime start, end;
+				if (DefenseUnderWay(player, now, out start, out end) || !DefenseAreas(player, now).Any())
+				{
+					throw new ApiError(90002, "no vampires to call");
+				}
+				SpendStones(player, count);
+				player.VampireCallTime = now;
 				break;
 			case 6:
 				SpendStones(player, count);

@@ -115,6 +115,10 @@ namespace Host
 					var rankingButton = (GameObject)FieldOf(root.GetComponentInChildren<QuestEventButton>(true), "RankingButton").GetValue(root.GetComponentInChildren<QuestEventButton>(true));
 					rankingButton.AddComponent<UIButton>();
 					rankingButton.AddComponent<QuestRankingButton>();
+					// The vampire call button's gray sprite (the host's name), and the stage list's request button a button.
+					var vampire = root.GetComponentInChildren<QuestVampireMakie>(true);
+					FieldOf(vampire, "GraySpriteName").SetValue(vampire, "button_vampire_call_gray");
+					((QuestRequestButton)FieldOf(root.GetComponentInChildren<QuestStageList>(true), "RequestButton").GetValue(root.GetComponentInChildren<QuestStageList>(true))).gameObject.AddComponent<UIButton>();
 					// The support selection screen finds the quest tutorial by this name.
 					root.GetComponentInChildren<QuestTutorialController>(true).name = "Tutorial";
 					// The stage banners' scroll view is a part of the stage list.
