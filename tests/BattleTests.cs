@@ -163,7 +163,8 @@ public class BattleTests
 	// (MstCardInfo's sortie costs) and back off the field its sortie cost; the summon power goes up
 	// a level for its cost, raising the summon points' maximum; taps on a field character's panel
 	// raise its strength level by level, and at level 5 fire its special skill, which spends the
-	// points and starts it over; the skill chain spends the full unison gauge.
+	// points and starts it over; the field turns a place on; the skill chain spends the full unison
+	// gauge.
 	[Fact]
 	public void ThePlayOnTheFieldFollowsTheRules()
 	{
@@ -200,6 +201,16 @@ public class BattleTests
 			Run(game, 2);
 			Assert.Contains("label 0_CostLabel: 12\n", game.Do("show"));
 
+			// The field turns a place on (a flick on it): the character's place 3, where panel 2 can't
+			// go, is free after it.
+			Sortie(game, 2, 3);
+			Assert.Contains("label 2_CostLabel: 10\n", game.Do("show"));
+			game.Do("tap RotateFieldInfo 1");
+			Run(game, 1);
+			Sortie(game, 2, 3);
+			Run(game, 1);
+			Assert.Contains("label 2_CostLabel: 12\n", game.Do("show"));
+
 			game.Do("tap SkillChainButton");
 			Run(game, 1);
 			shown = game.Do("show");
@@ -232,6 +243,60 @@ public class BattleTests
 		}
 	}
 
+	// A loss without stones: the continue finds too few (ExchangeStone's shortage error), and the
+	// shortage dialog shows the stones held and leads to the stone purchase; nothing is spent and
+	// the battle stays on the server.
+	[Fact]
+	public void ContinuingWithoutStonesLeadsToTheStonePurchase()
+	{
+		using (var game = Game.AtHome((server, id) => server.SetStonesAndAp(id, 0, 20)))
+		{
+			ToBattle(game, 2);
+			RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			RunUntil(game, "button ContinueButton", 120);
+
+			game.Do("tap ContinueButton");
+			var shown = RunUntil(game, "鬼呪石が不足しています。");
+			Assert.Contains("所持鬼呪石　[ff0000]0[-]個", shown);
+			Assert.Contains("dialog ShortagePrefab\n", game.Do("scenes"));
+			Assert.Equal(new[] { 1010101, 0, 0 }, Battle(game));
+			game.Do("tap OnClickStonePurchase");
+			game.WaitForScene("StonePurchaseScene");
+			Assert.DoesNotContain("error ", game.Do("show"));
+		}
+	}
+
+	// The supporter's skill: a friend chosen as supporter, its button spends the skill's cost (shown
+	// on the button) from the summon points, and the supporter comes onto the field and hits the
+	// enemy; the skill is used once a battle.
+	[Fact]
+	public void TheSupportersSkillHitsTheEnemyOnce()
+	{
+		using (var game = Game.AtHome((server, id) => server.Befriend(id, server.AddPlayer("ミカ"), true)))
+		{
+			ToBattle(game, 2, "ミカ");
+			Assert.Contains("label CostLabel: 20\n", RunUntil(game, "button MenuButton"));
+			game.Do("tap OnClickBattleStartTap");
+			Run(game, 8);
+			var shown = game.Do("show");
+			Assert.Contains("label CurrentLabel: 100\nlabel MaxLabel: 100\nbutton SkillChainButton\n", shown);
+			Assert.DoesNotContain("DamageRelLabel", shown);
+
+			game.Do("tap OnClickSupporterButton");
+			Run(game, 0.1);
+			Assert.Contains("label CurrentLabel: 80\nlabel MaxLabel: 100\nbutton SkillChainButton\n", game.Do("show"));
+			RunUntil(game, "sprite DamageRelLabel: ", 10);
+			RunUntil(game, "label CurrentLabel: 100\nlabel MaxLabel: 100\nbutton SkillChainButton\n", 10);
+			Run(game, 1);
+			game.Do("tap OnClickSupporterButton");
+			Run(game, 0.1);
+			shown = game.Do("show");
+			Assert.Contains("label CurrentLabel: 100\nlabel MaxLabel: 100\nbutton SkillChainButton\n", shown);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// Runs frames as fast as they come for the given game seconds.
 	internal static void Run(Game game, double seconds)
 	{
@@ -256,7 +321,7 @@ public class BattleTests
 	internal static void Sortie(Game game, int panel, int position)
 	{
 		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragStart");
-		game.Do("tap " + position + "_Position.OnDragOver " + panel + "_CharacterInfoPanel");
+		game.Do("tap " + new[] { "0_Behind", "1_Side", "2_Front", "3_Front", "4_Side", "5_Behind" }[position] + ".OnDragOver " + panel + "_CharacterInfoPanel");
 		game.Do("tap " + panel + "_CharacterInfoPanel.OnDragEnd");
 	}
 
@@ -277,9 +342,9 @@ public class BattleTests
 	}
 
 	// Picks a stage of the first area as a player does (the quest screen, the area, the stage, no
-	// supporter, sortie with the selected party): banner 2 is the area's first quest, banner 1 its
-	// second.
-	static void ToBattle(Game game, int banner)
+	// supporter or the one of that name, sortie with the selected party): banner 2 is the area's
+	// first quest, banner 1 its second.
+	static void ToBattle(Game game, int banner, string supporter = null)
 	{
 		game.Do("tap OnTapQuest");
 		game.WaitFor("button InitActiveBanner");
@@ -289,7 +354,12 @@ public class BattleTests
 		game.WaitFor("button QuestBanner" + banner);
 		game.Do("tap QuestBanner" + banner);
 		game.WaitForScene("SupportSelectionScene");
-		game.Do("tap OnTapSupportUnnecessary");
+		if (supporter == null) game.Do("tap OnTapSupportUnnecessary");
+		else
+		{
+			game.WaitFor("label PlayerName: " + supporter + "\n");
+			game.Do("tap SupportSelectionBanner.OnTap");
+		}
 		game.WaitFor("label ConsumptionStaminaNumber: ");
 		game.Do("tap OnClickSortie");
 		game.WaitForScene("BattleMainScene");

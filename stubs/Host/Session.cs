@@ -421,8 +421,8 @@ namespace Host
 					button.transform.parent = ((GameObject)FieldOf(leagues, "ButtonPrefab").GetValue(leagues)).transform;
 					LeagueButton(button, leagues);
 				}
-				// The battle scene file holds the field's six standing positions (their names start
-				// with their ids) in its circle, the five character panels (named likewise), the
+				// The battle scene file holds the field's six standing positions in its circle (named as
+				// the characters find them, each with its place "ID_StandingPosition"), the five character panels (named by id), the
 				// enemies' place, the ground, the HUD parts and the menu, continue (with its two buttons) and result screens (the member panel's type frame),
 				// which the code finds by their class; the colliders of its UI mask (the menu button,
 				// the six positions, the five panels, the summon, skill chain and supporter buttons),
@@ -432,7 +432,8 @@ namespace Host
 				{
 					var scene = root.GetComponent<BattleMainScene>();
 					var circle = Scenes.AddFilledChild<Battle.Main.Circle>(scene, "Circle");
-					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<Battle.Main.StandingPosition>(circle, i + "_Position");
+					var positions = new[] { "0_Behind", "1_Side", "2_Front", "3_Front", "4_Side", "5_Behind" };
+					for (int i = 0; i < 6; i++) Scenes.AddFilledChild<Battle.Main.StandingPosition>(circle, positions[i]).OriginObject.name = i + "_StandingPosition";
 					for (int i = 0; i < 5; i++)
 					{
 						var panel = Scenes.AddFilledChild<Battle.Main.CharacterInfoPanel>(scene, i + "_CharacterInfoPanel");
