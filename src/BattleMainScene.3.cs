@@ -382,7 +382,8 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
                     var activeFieldInfo = mFieldPlayers.Where(p => 0f < p.Hp).ToList();
                     // 正直こんな処理いれたくない。ユニゾン技演出時にエフェクトを揺らしてるせいで
                     // 揺れてる最中にキャラを自動移動させるとエフェクトと実際の描画位置がずれるから。
-                    activeFieldInfo.ForEach(p => p.Controller.FourceChangeState((int)Battle.Main.PlayerObject.BattleStatus.WAIT));
+                    // Each one plays its unison attack, whose hits deal the chain's damage and roll the break.
+                    activeFieldInfo.ForEach(p => p.Controller.FourceChangeState((int)Battle.Main.PlayerObject.BattleStatus.COOP_ATACK));
 
                     // The points are emptied only once the attack actually starts, and
                     // SkillChainCount counts only started attacks.

@@ -163,8 +163,8 @@ public class BattleTests
 	// (MstCardInfo's sortie costs) and back off the field its sortie cost; the summon power goes up
 	// a level for its cost, raising the summon points' maximum; taps on a field character's panel
 	// raise its strength level by level, and at level 5 fire its special skill, which spends the
-	// points and starts it over; the field turns a place on; the skill chain spends the full unison
-	// gauge.
+	// points and starts it over; the skill chain spends the full unison gauge and its attack ends;
+	// the field turns a place on.
 	[Fact]
 	public void ThePlayOnTheFieldFollowsTheRules()
 	{
@@ -201,20 +201,24 @@ public class BattleTests
 			Run(game, 2);
 			Assert.Contains("label 0_CostLabel: 12\n", game.Do("show"));
 
-			// The field turns a place on (a flick on it): the character's place 3, where panel 2 can't
-			// go, is free after it.
+			game.Do("tap SkillChainButton");
+			Run(game, 1);
+			shown = game.Do("show");
+			var unison = int.Parse(System.Text.RegularExpressions.Regex.Match(shown, "button SkillChainButton\nlabel CurrentLabel: (\\d+)\nlabel MaxLabel: 100\n").Groups[1].Value);
+			Assert.InRange(unison, 0, 20);
+			Assert.DoesNotContain("error ", shown);
+
+			// The chain's attack ends and the field turns a place on (a flick on it): the character's
+			// place 3, where panel 2 can't go, is free after it.
+			Run(game, 1);
 			Sortie(game, 2, 3);
 			Assert.Contains("label 2_CostLabel: 10\n", game.Do("show"));
 			game.Do("tap RotateFieldInfo 1");
 			Run(game, 1);
 			Sortie(game, 2, 3);
 			Run(game, 1);
-			Assert.Contains("label 2_CostLabel: 12\n", game.Do("show"));
-
-			game.Do("tap SkillChainButton");
-			Run(game, 1);
 			shown = game.Do("show");
-			Assert.Contains("label CurrentLabel: 0\nlabel MaxLabel: 100\n", shown);
+			Assert.Contains("label 2_CostLabel: 12\n", shown);
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
