@@ -256,7 +256,7 @@ public class BattleTests
 		using (var game = Game.AtHome((server, id) => server.SetStonesAndAp(id, 0, 20)))
 		{
 			ToBattle(game, 2);
-			RunUntil(game, "button MenuButton");
+			RunUntil(game, "label MaxLabel: 100\n");
 			game.Do("tap OnClickBattleStartTap");
 			RunUntil(game, "button ContinueButton", 120);
 
@@ -280,7 +280,7 @@ public class BattleTests
 		using (var game = Game.AtHome((server, id) => server.Befriend(id, server.AddPlayer("ミカ"), true)))
 		{
 			ToBattle(game, 2, "ミカ");
-			Assert.Contains("label CostLabel: 20\n", RunUntil(game, "button MenuButton"));
+			RunUntil(game, "label CostLabel: 20\n");
 			game.Do("tap OnClickBattleStartTap");
 			Run(game, 8);
 			var shown = game.Do("show");
