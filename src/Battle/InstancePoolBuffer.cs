@@ -93,11 +93,11 @@ namespace Battle
 		/// </summary>
 		public virtual void Dispose()
 		{
-			// FreeObject writes null into mUseingObjects, not removing it, so enumerating while
-			// freeing is allowed.
-			foreach (Type obj in mUseingObjects)
+			// FreeObject writes null into mUseingObjects, not removing it, so the list keeps its
+			// length while it is walked by index.
+			for (int i = 0; i < mUseingObjects.Count; i++)
 			{
-				FreeObject(obj);
+				FreeObject(mUseingObjects[i]);
 			}
 		}
 

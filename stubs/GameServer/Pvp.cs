@@ -550,7 +550,8 @@ namespace GameServer
 						{ "grade_bonus", 1f },
 						{ "rank_bonus", 1f },
 						{ "league_bonus", 1f },
-						{ "campaign_bonus", 1f },
+						// No campaign runs in the season.
+						{ "campaign_bonus", 0f },
 						{ "change_point", change },
 					} },
 			};
@@ -558,8 +559,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Counts the battle's result (vod as EndPvpBattle gives it) and keeps it in the history:
-		/// ranking points move (never below 0), a league's border passed moves the league, and a
-		/// win's points count for the grade (MstGrade). Returns the points changed.
+		/// ranking points move (never below 0), a league's border passed moves the league, and the
+		/// points count for the grade (MstGrade), up or down. Returns the points changed.
 		/// </summary>
 		int EndPvp(PlayerState player, int vod, int defeat)
 		{
@@ -568,11 +569,16 @@ namespace GameServer
 			player.PvpPoint += change;
 			player.PvpDefeats += defeat;
 			player.PvpTotalDefeats += defeat;
+			player.GradePoint = Math.Max(0, player.GradePoint + change);
 			if (vod == 0)
 			{
 				player.PvpLoses++;
 				player.PvpTotalLoses++;
 				player.PvpWinStreak = 0;
+				while (player.Grade > 1 && player.GradePoint < ToInt(MasterRow("MstGrade", "mgr_id", player.Grade)["mgr_point"]))
+				{
+					player.Grade--;
+				}
 			}
 			else
 			{
@@ -580,7 +586,6 @@ namespace GameServer
 				else { player.PvpWins++; player.PvpTotalWins++; }
 				player.PvpWinStreak++;
 				player.PvpBestWinStreak = Math.Max(player.PvpBestWinStreak, player.PvpWinStreak);
-				player.GradePoint += change;
 				var limit = ToInt(MasterRow("MstSettingParams", "sp_key", "PLAYER_LIMIT_GRADE_ID")["sp_value"]);
 				Dictionary<string, object> next;
 				while (player.Grade < limit && (next = MasterRow("MstGrade", "mgr_id", player.Grade + 1)) != null && player.GradePoint >= ToInt(next["mgr_point"]))

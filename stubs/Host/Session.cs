@@ -500,9 +500,52 @@ namespace Host
 					// Its hidden dialogs: pause, result, reward and the opponent's info.
 					root.GetComponent<BattlePvpScene>().Dialogs = new Component[] { Scenes.AddFilledChild<Battle.Pvp.PauseDialog>(root.transform, "PauseDialog"), Scenes.AddFilledChild<Battle.Pvp.ResultDialog>(root.transform, "ResultDialog"), Scenes.AddFilledChild<Battle.Pvp.RewardDialog>(root.transform, "RewardDialog"), Scenes.AddFilledChild<Battle.Pvp.OpponentInfoDialog>(root.transform, "OpponentInfoDialog") }.Select(d => d.gameObject).ToArray();
 					foreach (var dialog in root.GetComponent<BattlePvpScene>().Dialogs) dialog.SetActive(false);
+					// The opponent and result dialogs' five icon frames a side, and the result's ten stars a side, hidden until lit.
+					var pvpDialogs = root.GetComponent<BattlePvpScene>().Dialogs;
+					foreach (var dialog in new MonoBehaviour[] { pvpDialogs[3].GetComponent<Battle.Pvp.OpponentInfoDialog>(), pvpDialogs[1].GetComponent<Battle.Pvp.ResultDialog>() })
+						foreach (var frames in new[] { "PlayerIconFrames", "OpponentIconFrames", "PlayerStar", "OpponentStar" }.Where(f => FieldOf(dialog, f) != null))
+							FieldOf(dialog, frames).SetValue(dialog, Enumerable.Range(0, frames.EndsWith("Star") ? 10 : 5).Select(i => Scenes.AddFilledChild<Transform>(dialog, frames + i).gameObject).Select(go => { go.SetActive(!frames.EndsWith("Star")); return go; }).ToArray());
+					// The field's six standing positions a side (their names start with their ids) in the rotation circle,
+					// the footer's five character panels (named likewise) and the header's ten kill stars and their effects a side.
+					var pvp = root.GetComponent<BattlePvpScene>();
+					var pvpCircle = root.GetComponentInChildren<Battle.Pvp.CircleController>(true);
+					foreach (var side in new[] { "Player", "Opponent" })
+					{
+						var positions = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Battle.Pvp.StandingPosition>(pvpCircle, i + "_" + side + "Position")).ToArray();
+						FieldOf(pvpCircle, side + "StandingPositions").SetValue(pvpCircle, positions);
+						FieldOf(pvp, side + "StandPositions").SetValue(pvp, positions.Select(p => p.gameObject).ToArray());
+					}
+					var pvpHeader = root.GetComponentInChildren<Battle.Pvp.PvpHeader>(true);
+					foreach (var side in new[] { "Player", "Opponent" })
+					{
+						FieldOf(pvpHeader, side + "KillsCount").SetValue(pvpHeader, Enumerable.Range(0, 10).Select(i => Scenes.AddFilledChild<UISprite>(pvpHeader, side + "Kill" + i)).Select(k => { k.spriteName = "star"; return k; }).ToArray());
+						FieldOf(pvpHeader, side + "StarEffectObject").SetValue(pvpHeader, Enumerable.Range(0, 10).Select(i => Scenes.AddFilledChild<Transform>(pvpHeader, side + "StarEffect" + i).gameObject).ToArray());
+					}
+					var pvpFooter = root.GetComponentInChildren<Battle.Pvp.PvpFooter>(true);
+					FieldOf(pvpFooter, "Panels").SetValue(pvpFooter, Enumerable.Range(0, 5).Select(i =>
+					{
+						var panel = Scenes.AddFilledChild<Battle.Pvp.CharacterInfoPanel>(pvpFooter, i + "_CharacterInfoPanel");
+						// A panel is tapped like a button.
+						panel.GetComponent<UIButton>();
+						panel.StrengtheningGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_StrengtheningGauge");
+						panel.HpGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_HpGauge");
+						panel.ReturnGauge = Scenes.AddFilledChild<Battle.Gauge>(panel, i + "_ReturnGauge");
+						panel.CostNumeratorLabel = Scenes.AddFilledChild<Battle.Numerics>(panel, i + "_CostNumeratorLabel");
+						panel.CostDenominatorLabel = Scenes.AddFilledChild<Battle.Numerics>(panel, i + "_CostDenominatorLabel");
+						for (int j = 0; j < 6; j++)
+						{
+							panel.BestPlaceIcons[j] = Scenes.AddFilledChild<UISprite>(panel, "BestPlaceIcon" + j);
+							panel.NowPlaceIcons[j] = Scenes.AddFilledChild<TweenAlpha>(panel, "NowPlaceIcon" + j);
+						}
+						return panel;
+					}).ToArray());
+					// The unison cut-in's picture of each party slot.
+					var pvpUnison = root.GetComponentInChildren<Battle.Productor>(true).UnisonCutin;
+					FieldOf(pvpUnison, "Images").SetValue(pvpUnison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(pvpUnison, "Image" + i)).ToArray());
 					FieldOf(root.GetComponent<BattlePvpScene>(), "AttributeLight").SetValue(root.GetComponent<BattlePvpScene>(), Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<TweenAlpha>(root.transform, "AttributeLight" + i)).ToArray());
 				}
 				if (name == "BattleMainScene" && !Animator.ClipEvents.Any(e => e.Message == "EnemyAnimationEvent")) AddBattleClipEvents();
+				if (name == "BattlePvpScene" && !Animator.ClipEvents.Any(e => e.Parameter == "PvpAttackHitEffect")) AddPvpClipEvents();
 				// The party editor's name dialog holds its text field as a child; the dialog's OK button
 				// hands that field to OnTapEditNameOK.
 				if (name == "PartyEditScene")
@@ -567,6 +610,21 @@ namespace Host
 			foreach (var e in events)
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
+			}
+		}
+
+		// The events of the PvP characters' clips: a hit 0.2 s into an attack (its state is the motion key,
+		// the position and the direction), a unison attack (the key and the position) and a special skill
+		// (the key and its level). The keys are MstCardMotion's and MstSpecialSkill's.
+		static void AddPvpClipEvents()
+		{
+			Func<Animator, bool> character = a => a.GetComponents<Battle.Pvp.CharacterAbstract>().Length > 0;
+			var states = Enumerable.Range(2, 3).SelectMany(p => new[] { "Front", "Left", "Right" }.Select(d => new { State = "attack" + p + d, Parameter = "PvpAttackHitEffect" }))
+				.Concat(Enumerable.Range(0, 6).Select(p => new { State = "unison_attack" + p, Parameter = "PvpCoopAttackHitEffect" }))
+				.Concat(Enumerable.Range(1, 4).Select(l => new { State = "skillLv" + l, Parameter = "PvpSpAttackHitEffect" }));
+			foreach (var e in states)
+			{
+				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = character, State = e.State, At = 0.2f, Message = "OnAnimationEvent", Parameter = e.Parameter });
 			}
 		}
 
