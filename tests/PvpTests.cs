@@ -126,9 +126,61 @@ public class PvpTests
 		return game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]);
 	}
 
+	static int Point(Game game)
+	{
+		return int.Parse(Summary(game).First(s => s.StartsWith("point ")).Substring(6));
+	}
+
+	// The battle as a player fights it: the opponent's info closes after its delay, then every
+	// second the unison button and the panels are tapped (a full gauge's unison attack, a special
+	// skill at strength 5), until the scene list holds end. Frames run as fast as they come.
+	static string Fight(Game game, string end)
+	{
+		game.WaitFor("label OpponentTeamName: 演習兵A隊");
+		BattleTests.Run(game, 1.5);
+		game.Do("tap OnClickCloseButton");
+		var shown = game.Do("show");
+		for (var clock = System.Diagnostics.Stopwatch.StartNew(); !game.Do("scenes").Contains(end); shown = game.Do("show"))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 60, "waited for " + end + "; the screen shows:\n" + shown);
+			Assert.DoesNotContain("error ", shown);
+			game.Do("tap OnClickUnisonButton");
+			for (int i = 0; i < 5; i++) game.Do("tap " + i + "_CharacterInfoPanel");
+			BattleTests.Run(game, 1);
+		}
+		return shown;
+	}
+
+	// After the battle: the result dialog closes on a tap, the reward dialog counts up
+	// EndPvpBattle's points (the server's change of the player's points), and its last tap goes
+	// back to the lobby, which shows the points.
+	static string Rewards(Game game)
+	{
+		var change = Math.Abs(Point(game) - 1000);
+		while (!game.Do("scenes").Contains("dialog RewardDialog"))
+		{
+			BattleTests.Run(game, 1);
+			game.Do("tap OnTapScreen");
+		}
+		var shown = BattleTests.RunUntil(game, "label TotalPoint: " + change + " pt");
+		Assert.Contains("label CostTicket: 1\n", shown);
+		Assert.Contains("label LeagueBonus: 1.0\n", shown);
+		for (var clock = System.Diagnostics.Stopwatch.StartNew(); !game.Do("scenes").Contains("scene LobbyPvpScene\n"); game.Session.Run(0.5))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 30, game.Do("show"));
+			game.Do("tap OnTapScreen");
+		}
+		shown = game.WaitFor("label Point: " + Point(game) + " pt");
+		Assert.Contains("battles 1", Summary(game));
+		Assert.Contains("tmp 0", Summary(game));
+		return shown;
+	}
+
 	// The rival selection: GetPvpRivalList's rivals above, level with and below the player; the
 	// doping item bought with BuyProduct when none is owned and then used, the PvP item's dialog;
 	// choosing a rival begins the battle on the server, which takes the AP, the item and the gold.
+	// The battle runs to the kill count or time-up (the opponent's AI, the player's unison attacks
+	// and special skills), EndPvpBattle counts it and the result and reward dialogs show it.
 	[Fact]
 	public void RivalsAreListedItemsChosenAndTheBattleBegun()
 	{
@@ -161,6 +213,11 @@ public class PvpTests
 			Assert.Contains("tmp 2", summary);
 			Assert.Contains("items 1", summary);
 			Assert.Contains("gold 9500", summary);
+
+			shown = Fight(game, "dialog ResultDialog");
+			Assert.Contains("label OpponentTeamName: 演習兵A隊", shown);
+			shown = Rewards(game);
+			Assert.DoesNotContain("error ", shown);
 		}
 	}
 
@@ -224,6 +281,46 @@ public class PvpTests
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
+	// The server goes into maintenance as a battle ends, so EndPvpBattle fails after the local
+	// save kept the end; the game is quit. The next start's title offers the battle, OK resumes it
+	// (GetPvpTmpBattle and the local save): it ends at once, no one defeated since, with the time
+	// and kills saved, and EndPvpBattle counts it.
+	[Fact]
+	public void AnUnfinishedBattleResumesFromItsLocalSave()
+	{
+		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		using (var first = AtHome(TutorialFlag.SlideshowPvpEntry, data))
+		{
+			first.ownData = false;
+			Lobby(first);
+			SaveTeam(first);
+			Rivals(first);
+			first.Do("tap Entry");
+			first.WaitForScene("BattlePvpScene");
+			first.Do("maintenance on");
+			Fight(first, "scene MaintenanceScene");
+			Assert.Contains("tmp 2", Summary(first));
+		}
+		using (var game = new Game(data: data) { ownData = true })
+		{
+			game.WaitFor("button GameStart");
+			game.Do("tap GameStart");
+			game.WaitFor("中断状態から再開しますか？");
+			game.Do("tap Button02");
+			game.WaitForScene("BattlePvpScene");
+			game.WaitFor("label OpponentTeamName: 演習兵A隊");
+			BattleTests.Run(game, 1.5);
+			game.Do("tap OnClickCloseButton");
+			for (int i = 0; i < 6 && !game.Do("scenes").Contains("dialog ResultDialog"); i++) BattleTests.Run(game, 1);
+			Assert.Contains("dialog ResultDialog", game.Do("scenes"));
+			var ended = game.Do("show");
+			Assert.DoesNotContain("label TimeLeft: 180\n", ended);
+			Assert.DoesNotContain("Kill", ended);
+			var shown = Rewards(game);
+			Assert.DoesNotContain("error ", shown);
+		}
+	}
+
 	// The lobby's first visit: the slides and messages lead to the team edit, the saved team sends
 	// the lobby's tutorial step, and back in the lobby the entry tutorial follows.
 	[Fact]
