@@ -132,23 +132,29 @@ public class PvpTests
 	}
 
 	// The battle as a player fights it: the opponent's info closes after its delay, then every
-	// second the unison button and the panels are tapped (a full gauge's unison attack, a special
-	// skill at strength 5), until the scene list holds end. Frames run as fast as they come.
+	// second the unison button is tapped (a full gauge's unison attack) and so is a panel whose
+	// strength is 5 (its gauge full, 20/20: a special skill), until the scene list holds end (a
+	// time-up is 180 s of game time). Frames run as fast as they come.
 	static string Fight(Game game, string end)
 	{
 		game.WaitFor("label OpponentTeamName: 演習兵A隊");
 		BattleTests.Run(game, 1.5);
 		game.Do("tap OnClickCloseButton");
 		var shown = game.Do("show");
+		var errors = "";
 		for (var clock = System.Diagnostics.Stopwatch.StartNew(); !game.Do("scenes").Contains(end); shown = game.Do("show"))
 		{
-			Assert.True(clock.Elapsed.TotalSeconds < 60, "waited for " + end + "; the screen shows:\n" + shown);
-			Assert.DoesNotContain("error ", shown);
+			Assert.True(clock.Elapsed.TotalSeconds < 120, "waited for " + end + "; the screen shows:\n" + shown);
+			errors += string.Join("\n", shown.Split('\n').Where(line => line.StartsWith("error ")).ToArray());
 			game.Do("tap OnClickUnisonButton");
-			for (int i = 0; i < 5; i++) game.Do("tap " + i + "_CharacterInfoPanel");
+			for (int i = 0; i < 5; i++)
+			{
+				if (shown.Contains("label " + i + "_CostNumeratorLabel: 20\nlabel " + i + "_CostDenominatorLabel: 20\n")) game.Do("tap " + i + "_CharacterInfoPanel");
+			}
 			BattleTests.Run(game, 1);
 		}
-		return shown;
+		// The screen at the end, and the errors shown on the way.
+		return shown + errors;
 	}
 
 	// After the battle: the result dialog closes on a tap, the reward dialog counts up
@@ -216,6 +222,7 @@ public class PvpTests
 
 			shown = Fight(game, "dialog ResultDialog");
 			Assert.Contains("label OpponentTeamName: 演習兵A隊", shown);
+			Assert.DoesNotContain("error ", shown);
 			shown = Rewards(game);
 			Assert.DoesNotContain("error ", shown);
 		}

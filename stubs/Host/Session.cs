@@ -502,9 +502,17 @@ namespace Host
 					foreach (var dialog in root.GetComponent<BattlePvpScene>().Dialogs) dialog.SetActive(false);
 					// The opponent and result dialogs' five icon frames a side, and the result's ten stars a side, hidden until lit.
 					var pvpDialogs = root.GetComponent<BattlePvpScene>().Dialogs;
-					foreach (var dialog in new MonoBehaviour[] { pvpDialogs[3].GetComponent<Battle.Pvp.OpponentInfoDialog>(), pvpDialogs[1].GetComponent<Battle.Pvp.ResultDialog>() })
-						foreach (var frames in new[] { "PlayerIconFrames", "OpponentIconFrames", "PlayerStar", "OpponentStar" }.Where(f => FieldOf(dialog, f) != null))
-							FieldOf(dialog, frames).SetValue(dialog, Enumerable.Range(0, frames.EndsWith("Star") ? 10 : 5).Select(i => Scenes.AddFilledChild<Transform>(dialog, frames + i).gameObject).Select(go => { go.SetActive(!frames.EndsWith("Star")); return go; }).ToArray());
+					var pvpResult = pvpDialogs[1].GetComponent<Battle.Pvp.ResultDialog>();
+					foreach (var side in new[] { "Player", "Opponent" })
+					{
+						foreach (var dialog in new MonoBehaviour[] { pvpDialogs[3].GetComponent<Battle.Pvp.OpponentInfoDialog>(), pvpResult })
+						{
+							FieldOf(dialog, side + "IconFrames").SetValue(dialog, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<Transform>(dialog, side + "IconFrame" + i).gameObject).ToArray());
+						}
+						var stars = Enumerable.Range(0, 10).Select(i => Scenes.AddFilledChild<Transform>(pvpResult, side + "Star" + i).gameObject).ToArray();
+						foreach (var star in stars) star.SetActive(false);
+						FieldOf(pvpResult, side + "Star").SetValue(pvpResult, stars);
+					}
 					// The field's six standing positions a side (their names start with their ids) in the rotation circle,
 					// the footer's five character panels (named likewise) and the header's ten kill stars and their effects a side.
 					var pvp = root.GetComponent<BattlePvpScene>();
