@@ -288,6 +288,7 @@ public class PvpTests
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
+
 	// The server goes into maintenance as a battle ends, so EndPvpBattle fails after the local
 	// save kept the end; the game is quit. The next start's title offers the battle, OK resumes it
 	// (GetPvpTmpBattle and the local save): it ends at once, no one defeated since, with the time
