@@ -100,16 +100,17 @@ public class BattleTests
 		}
 	}
 
-	// A win: two characters sent onto the field beat the stage's one enemy; the battle ends on the
-	// server through EndBattle (the quest cleared, the enemy's gold and the stage's exp given) and
-	// the result flow shows the player's rank before the battle, then counts the gold up to the
-	// server's total; its OK buttons lead back to the quest screen.
+	// A win: two characters sent onto the field beat the stage's two enemies, the second coming on
+	// once the first is beaten; the battle ends on the server through EndBattle (the quest cleared,
+	// the enemies' gold and the stage's exp given) and the result flow shows the player's rank
+	// before the battle, then counts the gold up to the server's total; its OK buttons lead back to
+	// the quest screen.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
 		using (var game = Game.AtHome())
 		{
-			ToBattle(game, 2);
+			ToBattle(game, 1);
 			RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			Run(game, 8);
@@ -121,7 +122,7 @@ public class BattleTests
 			Assert.Equal(0, Battle(game)[0]);
 
 			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10100\n"))
+			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"))
 			{
 				Assert.True(clock.Elapsed.TotalSeconds < 60, "the screen shows:\n" + shown);
 				game.Do("tap OnClickOkButton");
@@ -131,7 +132,7 @@ public class BattleTests
 			Assert.DoesNotContain("error ", shown);
 			game.Do("tap OnClickOkButton");
 			RunUntilScene(game, "QuestScene");
-			Assert.Contains("label GoldLabel: 10100\n", game.Do("show"));
+			Assert.Contains("label GoldLabel: 10200\n", game.Do("show"));
 		}
 	}
 

@@ -624,6 +624,8 @@ namespace Host
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
 			}
+			// A next enemy walks in while the ground scrolls back, to past the scroll's loop.
+			Animator.ClipLengths["MoveReverse"] = 1f;
 		}
 
 		// The events of the PvP characters' clips: a hit 0.2 s into an attack (its state is the motion key,

@@ -1,7 +1,8 @@
 // Stand-in for the game engine (UnityEngine): Animator and Animation, which play nothing. Every state
 // has played through at once; the Animator's current state is the last one asked for (SetTrigger or
 // Play), and parameters keep their values. The events that the game's clips hold (Animator.ClipEvents,
-// which the host fills as the prefab and controller files would) are sent to the animator's object.
+// which the host fills as the prefab and controller files would) are sent to the animator's object; a
+// state's length is 0 unless the host gives its clip one (Animator.ClipLengths).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +18,7 @@ namespace UnityEngine
 		internal string stateName;
 
 		public float normalizedTime { get { return 1f; } }
-		public float length { get { return 0f; } }
+		public float length { get { float l; return Animator.ClipLengths.TryGetValue(stateName ?? "", out l) ? l : 0f; } }
 		public int shortNameHash { get { return Animator.StringToHash(stateName ?? ""); } }
 		public int fullPathHash { get { return Animator.StringToHash("Base Layer." + stateName); } }
 
@@ -109,6 +110,9 @@ namespace UnityEngine
 		}
 
 		public static readonly List<ClipEvent> ClipEvents = new List<ClipEvent>();
+
+		// The lengths in seconds of the states whose clips the host gives one (others last no time).
+		public static readonly Dictionary<string, float> ClipLengths = new Dictionary<string, float>();
 
 		void SendEvents(string stateName, float start)
 		{
