@@ -183,6 +183,11 @@ public class SupportSelectionScene : MonoBehaviour {
 					}
 
 					SetEndScrollView(array);
+
+					// チュートリアル: the guide points at the first banner, whose collider alone is enabled.
+					if (0 < array.Length) {
+						mQuestTutorialController.SetSupportBannerCollider(array[0]);
+					}
 				}
 			}
 		}

@@ -54,12 +54,15 @@ public class TutorialTests
 	// The tutorial after the first quest, from a start that finds the server's status at
 	// NavigateGasha: the quest screen's navi leads to the gasha (NavigateGasha), a stone draw
 	// (DrawGasha), the character menu (NavigatePartyEdit), a fourth member for the party
-	// (PartyEdit), and the quest screen of the second quest with its navi; each step is marked
-	// done on the server as it is passed.
+	// (PartyEdit), and the quest screen of the second quest with its navis: its area and quest, the
+	// tutorial's supporter, the only one the server offers (SelectQuest2), the prologue talk
+	// (PrologueQuest2), the battle of two enemies (BattleQuest2) and the epilogue talk
+	// (EpilogueQuest2), after which the medal gasha's navi comes up; each step is marked done on
+	// the server as it is passed.
 	[Fact]
 	public void TheGashaAndPartyEditStepsLeadToTheSecondQuest()
 	{
-		using (var game = Restarted(TutorialFlag.EpilogueQuest1))
+		using (var game = Restarted(TutorialFlag.EpilogueQuest1, (server, id) => server.ClearQuests(id, 1010101)))
 		{
 			game.WaitForScene("QuestScene");
 			CloseNavi(game, "Placeholder navi: the first quest is won.");
@@ -103,7 +106,41 @@ public class TutorialTests
 
 			game.Do("tap OnTapQuest");
 			game.WaitForScene("QuestScene");
-			var shown = game.WaitFor("label Text: Placeholder navi: choose the area of the second quest.");
+			CloseNavi(game, "Placeholder navi: choose the area of the second quest.");
+			game.Do("tap InitActiveBanner");
+			CloseNavi(game, "Placeholder navi: choose the second quest.");
+			game.Do("tap QuestBanner0");
+			game.WaitForScene("SupportSelectionScene");
+			CloseNavi(game, "Placeholder navi: choose the supporter.");
+			game.WaitFor("label PlayerName: 支援兵\n");
+			game.Do("tap SupportSelectionBanner.OnTap");
+			game.WaitFor("label ConsumptionStaminaNumber: ");
+			game.Do("tap OnClickSortie");
+			game.WaitFor("Placeholder line: the second quest's prologue.");
+			Assert.Equal(Status(12), Player(game)[0]);
+			Talk(game);
+			game.WaitForScene("BattleMainScene");
+			Assert.Equal(Status(13), Player(game)[0]);
+			Assert.Equal(-1, game.Session.Server.QuestBattleStart(game.Session.Server.PlayerIds()[0])[2]);
+
+			BattleTests.RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			CloseNavi(game, "Placeholder navi: the second battle.");
+			BattleTests.Sortie(game, 0, 3);
+			BattleTests.Sortie(game, 1, 2);
+			BattleTests.Sortie(game, 2, 4);
+			BattleTests.RunUntil(game, "label PlayerLevel1: Rank.");
+			Assert.Equal(Status(14), Player(game)[0]);
+			for (int i = 0; i < 30 && !game.Do("scenes").Contains("scene TalkScene\n"); i++)
+			{
+				game.Do("tap OnClickOkButton");
+				BattleTests.Run(game, 1);
+			}
+			game.WaitFor("Placeholder line: the second quest's epilogue.");
+			Talk(game);
+			game.WaitForScene("QuestScene");
+			var shown = game.WaitFor("label Text: Placeholder navi: the second quest is won.");
+			Assert.Equal(Status(15), Player(game)[0]);
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
@@ -163,10 +200,10 @@ public class TutorialTests
 
 	// A new player whose data the server holds with the tutorial done up to the flag, started
 	// again: the game start goes to the step that the server's status holds.
-	static Game Restarted(TutorialFlag doneUpTo)
+	static Game Restarted(TutorialFlag doneUpTo, Action<GameServer.Server, string> prepare = null)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		Game.NewPlayer(data, (int)doneUpTo);
+		Game.NewPlayer(data, (int)doneUpTo, prepare);
 		var game = new Game(data: data);
 		game.WaitFor("button GameStart");
 		game.Do("tap GameStart");

@@ -43,7 +43,7 @@ namespace GameServer
 		/// Starts a battle of the quest with the player's party, supporter and items: the player
 		/// pays the quest's AP and the items, the server keeps the battle as the one under way, and
 		/// answers with the stage, its enemies in order, the party, the supporter (another player's
-		/// leader card) and the player's AP after paying.
+		/// leader card, or the tutorial's supporter's) and the player's AP after paying.
 		/// </summary>
 		[Api("/quest/begin_battle.php")]
 		Dictionary<string, object> BeginBattle(ApiRequest request)
@@ -159,8 +159,8 @@ namespace GameServer
 					} },
 				{ "use_item_info", useItems },
 			};
-			PlayerState supporter;
-			var supporterInfo = battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter) ? Supporter(supporter) : null;
+			var supporter = InTutorial(player) && battle.SupporterId == Setting("TUTORIAL_SUPPORTER_PID") ? TutorialSupporter() : null;
+			var supporterInfo = supporter != null || battle.SupporterId > 0 && Players.TryGetValue(battle.SupporterId.ToString(CultureInfo.InvariantCulture), out supporter) ? Supporter(supporter) : null;
 			if (supporterInfo != null)
 			{
 				supporterInfo["player_id"] = battle.SupporterId;

@@ -270,14 +270,14 @@ namespace GameServer
 		/// <summary>
 		/// The players who can support a quest, by player id, each with the leader of its selected
 		/// party (none while the player has no such card): the player's friends, and the other
-		/// players of the server.
+		/// players of the server; for a player in the tutorial the tutorial's supporter alone.
 		/// </summary>
 		[Api("/quest/get_supporter_list.php")]
 		Dictionary<string, object> GetSupporterList(ApiRequest request)
 		{
 			var friends = new Dictionary<string, object>();
 			var others = new Dictionary<string, object>();
-			foreach (var other in Players.Values.Where(other => other != request.Player))
+			foreach (var other in InTutorial(request.Player) ? new[] { TutorialSupporter() } : Players.Values.Where(other => other != request.Player))
 			{
 				var supporter = Supporter(other);
 				if (supporter != null)
@@ -293,6 +293,19 @@ namespace GameServer
 						{ "other_supporter_list", others },
 					} },
 			};
+		}
+
+		/// <summary>
+		/// The tutorial's supporter, no player of the server: its id is MstSettingParams'
+		/// TUTORIAL_SUPPORTER_PID, and the master's first card leads its party.
+		/// </summary>
+		PlayerState TutorialSupporter()
+		{
+			var player = new PlayerState { PlayerId = Setting("TUTORIAL_SUPPORTER_PID").ToString(CultureInfo.InvariantCulture), Name = "支援兵", LastLoginTime = Now() };
+			var info = Master("MstCardInfo").First();
+			var card = player.AddCard(ToInt(info["mci_id"]), ToInt(MasterRow("MstCardStatus", "mcs_id", info["mci_id"])["mcs_maxlevel"]));
+			player.Parties.Add(1, new PartyState { Id = 1, Selected = true, Leader = card.Id });
+			return player;
 		}
 
 		/// <summary>A supporter entry of the player: its selected party's leader card; null without one.</summary>
