@@ -624,7 +624,7 @@ namespace Host
 			{
 				Animator.ClipEvents.Add(new Animator.ClipEvent { Of = e.Of, State = e.State, At = e.At, Loop = e.Loop, Message = e.Message, Parameter = e.Parameter });
 			}
-			// A next enemy walks in while the ground scrolls back, to past the scroll's loop.
+			// The next enemy walks in (its MoveReverse clip) while the ground scrolls back, past the end of its loop.
 			Animator.ClipLengths["MoveReverse"] = 1f;
 		}
 
