@@ -184,7 +184,7 @@ public class SupportSelectionScene : MonoBehaviour {
 
 					SetEndScrollView(array);
 
-					// チュートリアル: the guide points at the first banner, whose collider alone is enabled.
+					// In the tutorial the guide points at the first banner, whose collider alone is enabled.
 					if (0 < array.Length) {
 						mQuestTutorialController.SetSupportBannerCollider(array[0]);
 					}
