@@ -100,6 +100,17 @@ namespace GameServer
 			return (Dictionary<string, object>)world;
 		}
 
+		// An area's place on the map: its chapter's map area, chapter and prefecture.
+		static Dictionary<string, object> MapAreaInfo(Dictionary<string, object> area)
+		{
+			return new Dictionary<string, object>
+			{
+				{ "area_id", area["chapter_id"] },
+				{ "chapter", area["chapter"] },
+				{ "prefecture_name", area["prefecture_name"] },
+			};
+		}
+
 		/// <summary>
 		/// The player's open areas by world, then by category ("1" story, "2" event), then by area
 		/// id, each world with its defense areas beside them while a defense is under way (status 1
@@ -138,12 +149,7 @@ namespace GameServer
 					{ "close_view_datetime", area["close_datetime"] },
 					{ "background_img", area["background_img"] },
 					{ "campaign_info", new Dictionary<string, object> { { "campaign_id", 0 }, { "campaign_value", 0 } } },
-					{ "map_area_info", new Dictionary<string, object>
-						{
-							{ "area_id", area["chapter_id"] },
-							{ "chapter", area["chapter"] },
-							{ "prefecture_name", area["prefecture_name"] },
-						} },
+					{ "map_area_info", MapAreaInfo(area) },
 					{ "new_flg", cleared == 0 ? 1 : 0 },
 					{ "quest_count", quests.Count },
 					{ "clear_quest_count", cleared },
@@ -165,12 +171,7 @@ namespace GameServer
 					{ "recommend_rank", area["recommend_rank"] },
 					{ "background_img", area["background_img"] },
 					{ "campaign_info", new Dictionary<string, object> { { "campaign_id", 0 }, { "campaign_value", 0 } } },
-					{ "map_area_info", new Dictionary<string, object>
-						{
-							{ "area_id", area["chapter_id"] },
-							{ "chapter", area["chapter"] },
-							{ "prefecture_name", area["prefecture_name"] },
-						} },
+					{ "map_area_info", MapAreaInfo(area) },
 					{ "new_flg", cleared == 0 ? 1 : 0 },
 					{ "status", now < end ? 1 : 2 },
 					{ "defense_start_date", Date(start) },
