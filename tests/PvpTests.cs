@@ -251,11 +251,9 @@ public class PvpTests
 		}
 	}
 
-	// A PvP battle left unfinished (the game quit during it): the next start's title offers to
-	// resume it; cancelling retires it (RetirePvpBattle), a loss that the lobby counts and the
-	// history lists with the rival.
-	[Fact]
-	public void TheTitleOffersAnUnfinishedBattleAndItsRetireIsInTheHistory()
+	// A PvP battle begun, played by inBattle and left unfinished as the game quits; the next start
+	// is at the title's resume question.
+	static Game Unfinished(Action<Game> inBattle)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		using (var first = AtHome(TutorialFlag.SlideshowPvpEntry, data))
@@ -266,13 +264,23 @@ public class PvpTests
 			Rivals(first);
 			first.Do("tap Entry");
 			first.WaitForScene("BattlePvpScene");
-			first.WaitFor("label OpponentPartyName: 演習兵A隊");
+			inBattle(first);
 		}
-		using (var game = new Game(data: data) { ownData = true })
+		var game = new Game(data: data) { ownData = true };
+		game.WaitFor("button GameStart");
+		game.Do("tap GameStart");
+		game.WaitFor("中断状態から再開しますか？");
+		return game;
+	}
+
+	// A PvP battle left unfinished (the game quit during it): the next start's title offers to
+	// resume it; cancelling retires it (RetirePvpBattle), a loss that the lobby counts and the
+	// history lists with the rival.
+	[Fact]
+	public void TheTitleOffersAnUnfinishedBattleAndItsRetireIsInTheHistory()
+	{
+		using (var game = Unfinished(first => first.WaitFor("label OpponentPartyName: 演習兵A隊")))
 		{
-			game.WaitFor("button GameStart");
-			game.Do("tap GameStart");
-			game.WaitFor("中断状態から再開しますか？");
 			game.Do("tap Button01");
 			game.WaitForScene("MypageScene");
 			Assert.Contains("tmp 0", Summary(game));
@@ -296,24 +304,13 @@ public class PvpTests
 	[Fact]
 	public void AnUnfinishedBattleResumesFromItsLocalSave()
 	{
-		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		using (var first = AtHome(TutorialFlag.SlideshowPvpEntry, data))
+		using (var game = Unfinished(first =>
 		{
-			first.ownData = false;
-			Lobby(first);
-			SaveTeam(first);
-			Rivals(first);
-			first.Do("tap Entry");
-			first.WaitForScene("BattlePvpScene");
 			first.Do("maintenance on");
 			Fight(first, "scene MaintenanceScene");
 			Assert.Contains("tmp 2", Summary(first));
-		}
-		using (var game = new Game(data: data) { ownData = true })
+		}))
 		{
-			game.WaitFor("button GameStart");
-			game.Do("tap GameStart");
-			game.WaitFor("中断状態から再開しますか？");
 			game.Do("tap Button02");
 			game.WaitForScene("BattlePvpScene");
 			game.WaitFor("label OpponentTeamName: 演習兵A隊");

@@ -29,18 +29,10 @@ public class TutorialTests
 			game.WaitForScene("BattleMainScene");
 			Assert.Equal(Status(5), Player(game)[0]);
 
-			BattleTests.RunUntil(game, "button MenuButton");
-			game.Do("tap OnClickBattleStartTap");
-			CloseNavi(game, "Placeholder navi: the first battle.");
-			BattleTests.Sortie(game, 0, 3);
-			BattleTests.Sortie(game, 1, 2);
+			StartTutorialBattle(game, "Placeholder navi: the first battle.", 0, 3, 1, 2);
 			BattleTests.RunUntil(game, "label PlayerLevel1: Rank.1\n");
 			Assert.Equal(Status(6), Player(game)[0]);
-			for (int i = 0; i < 30 && !game.Do("scenes").Contains("scene TalkScene\n"); i++)
-			{
-				game.Do("tap OnClickOkButton");
-				BattleTests.Run(game, 1);
-			}
+			ToEpilogue(game);
 			game.WaitFor("Placeholder line: the first quest's epilogue.");
 			Assert.Equal(Status(6), Player(game)[0]);
 			Talk(game);
@@ -123,19 +115,10 @@ public class TutorialTests
 			Assert.Equal(Status(13), Player(game)[0]);
 			Assert.Equal(-1, game.Session.Server.QuestBattleStart(game.Session.Server.PlayerIds()[0])[2]);
 
-			BattleTests.RunUntil(game, "button MenuButton");
-			game.Do("tap OnClickBattleStartTap");
-			CloseNavi(game, "Placeholder navi: the second battle.");
-			BattleTests.Sortie(game, 0, 3);
-			BattleTests.Sortie(game, 1, 2);
-			BattleTests.Sortie(game, 2, 4);
+			StartTutorialBattle(game, "Placeholder navi: the second battle.", 0, 3, 1, 2, 2, 4);
 			BattleTests.RunUntil(game, "label PlayerLevel1: Rank.");
 			Assert.Equal(Status(14), Player(game)[0]);
-			for (int i = 0; i < 30 && !game.Do("scenes").Contains("scene TalkScene\n"); i++)
-			{
-				game.Do("tap OnClickOkButton");
-				BattleTests.Run(game, 1);
-			}
+			ToEpilogue(game);
 			game.WaitFor("Placeholder line: the second quest's epilogue.");
 			Talk(game);
 			game.WaitForScene("QuestScene");
@@ -217,6 +200,26 @@ public class TutorialTests
 		game.Session.Run(0.5);
 		Assert.Equal("ok\n", game.Do("tap BlackCoverPrefab(Clone)"));
 		game.Session.Run(0.5);
+	}
+
+	// A tutorial battle from its start tap: the step's guide closed, then the sorties, each a panel
+	// and a place.
+	static void StartTutorialBattle(Game game, string guide, params int[] sorties)
+	{
+		BattleTests.RunUntil(game, "button MenuButton");
+		game.Do("tap OnClickBattleStartTap");
+		CloseNavi(game, guide);
+		for (int i = 0; i < sorties.Length; i += 2) BattleTests.Sortie(game, sorties[i], sorties[i + 1]);
+	}
+
+	// The result screens of a won battle tapped through until the epilogue talk opens.
+	static void ToEpilogue(Game game)
+	{
+		for (int i = 0; i < 30 && !game.Do("scenes").Contains("scene TalkScene\n"); i++)
+		{
+			game.Do("tap OnClickOkButton");
+			BattleTests.Run(game, 1);
+		}
 	}
 
 	// Reads a talk to its end: a tap on the message area completes the line, the next ends the talk.
