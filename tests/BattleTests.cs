@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 public class BattleTests
@@ -210,13 +211,15 @@ public class BattleTests
 			Assert.DoesNotContain("error ", shown);
 
 			// The chain's attack ends and the field turns a place on (a flick on it): the character's
-			// place 3, where panel 2 can't go, is free after it.
+			// place (3, unless the enemy's shuffle attack moved it), where panel 2 can't go, is free
+			// after it.
 			Run(game, 1);
-			Sortie(game, 2, 3);
+			var place = FirstCharactersPlace(game);
+			Sortie(game, 2, place);
 			Assert.Contains("label 2_CostLabel: 10\n", game.Do("show"));
 			game.Do("tap RotateFieldInfo 1");
 			Run(game, 1);
-			Sortie(game, 2, 3);
+			Sortie(game, 2, place);
 			Run(game, 1);
 			shown = game.Do("show");
 			Assert.Contains("label 2_CostLabel: 12\n", shown);
@@ -338,6 +341,14 @@ public class BattleTests
 			Assert.True(clock.Elapsed.TotalSeconds < seconds, "waited for " + scene + "; the screen shows:\n" + game.Do("scenes") + game.Do("show"));
 			Run(game, 1);
 		}
+	}
+
+	// The place where the party's first character stands, read in the game's domain.
+	static int FirstCharactersPlace(Game game)
+	{
+		var domain = (AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+		domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("place", BattleMainScene.Instance.PlayerStatusList[0].PositionId));
+		return (int)domain.GetData("place");
 	}
 
 	// The server's battle under way: its quest (0 for none), the player's grade points and stones.
