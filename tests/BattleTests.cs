@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 public class BattleTests
@@ -346,9 +345,7 @@ public class BattleTests
 	// The place where the party's first character stands, read in the game's domain.
 	static int FirstCharactersPlace(Game game)
 	{
-		var domain = (AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
-		domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("place", BattleMainScene.Instance.PlayerStatusList[0].PositionId));
-		return (int)domain.GetData("place");
+		return (int)game.InGame(() => AppDomain.CurrentDomain.SetData("place", BattleMainScene.Instance.PlayerStatusList[0].PositionId), "place");
 	}
 
 	// The server's battle under way: its quest (0 for none), the player's grade points and stones.

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Xunit;
 
 public class FriendTests
@@ -225,8 +224,6 @@ public class FriendTests
 	// What the game's clipboard holds, read in the game's application domain.
 	static string Clipboard(Game game)
 	{
-		var domain = (AppDomain)typeof(Game).GetField("domain", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
-		domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("clipboard", ClipboardPlugin.Text));
-		return (string)domain.GetData("clipboard");
+		return (string)game.InGame(() => AppDomain.CurrentDomain.SetData("clipboard", ClipboardPlugin.Text), "clipboard");
 	}
 }

@@ -97,6 +97,13 @@ public sealed class Game : IDisposable
 		domain.DoCallBack(call);
 	}
 
+	// Runs a test's own call in the game's domain and gives what it left there under the name.
+	public object InGame(CrossAppDomainDelegate call, string name)
+	{
+		domain.DoCallBack(call);
+		return domain.GetData(name);
+	}
+
 	public void Dispose()
 	{
 		Session.Dispose();

@@ -478,13 +478,7 @@ namespace Host
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
 					FieldOf(scene, "SpeedButton").SetValue(scene, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UIButton>(scene, "SpeedButton" + i).gameObject).ToArray());
-					var popup = ((GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene)).GetComponent<Battle.DamagePopup>();
-					popup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(popup, "Column" + i).gameObject).ToArray();
-					foreach (var column in popup.Columns)
-					{
-						var digit = Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel");
-						digit.atlas = Scenes.AddFilledChild<UIAtlas>(digit, "Atlas");
-					}
+					FillDamagePopup((GameObject)FieldOf(scene, "DamagePopupPrefab").GetValue(scene));
 					scene.DamagePopRoot = Enumerable.Range(0, 6).Select(i => Scenes.AddFilledChild<Transform>(scene, "DamagePopRoot" + i).gameObject).ToArray();
 				}
 				// The PvP battle's scene file holds its productor (with the unison cut-in), header, footer,
@@ -499,9 +493,7 @@ namespace Host
 					// A character's HP gauge prefab holds its gauge.
 					((GameObject)FieldOf(root.GetComponent<BattlePvpScene>(), "CharacterHpPrefab").GetValue(root.GetComponent<BattlePvpScene>())).GetComponent<Battle.Pvp.CharacterHpGauge>();
 					// The damage popup prefab's digit columns, as the quest battle's.
-					var pvpPopup = ((GameObject)FieldOf(root.GetComponent<BattlePvpScene>(), "DamagePopupPrefab").GetValue(root.GetComponent<BattlePvpScene>())).GetComponent<Battle.DamagePopup>();
-					pvpPopup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(pvpPopup, "Column" + i).gameObject).ToArray();
-					foreach (var column in pvpPopup.Columns) Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel").atlas = Scenes.AddFilledChild<UIAtlas>(column.transform, "Atlas");
+					FillDamagePopup((GameObject)FieldOf(root.GetComponent<BattlePvpScene>(), "DamagePopupPrefab").GetValue(root.GetComponent<BattlePvpScene>()));
 					// Its hidden dialogs: pause, result, reward and the opponent's info.
 					root.GetComponent<BattlePvpScene>().Dialogs = new Component[] { Scenes.AddFilledChild<Battle.Pvp.PauseDialog>(root.transform, "PauseDialog"), Scenes.AddFilledChild<Battle.Pvp.ResultDialog>(root.transform, "ResultDialog"), Scenes.AddFilledChild<Battle.Pvp.RewardDialog>(root.transform, "RewardDialog"), Scenes.AddFilledChild<Battle.Pvp.OpponentInfoDialog>(root.transform, "OpponentInfoDialog") }.Select(d => d.gameObject).ToArray();
 					foreach (var dialog in root.GetComponent<BattlePvpScene>().Dialogs) dialog.SetActive(false);
@@ -685,6 +677,18 @@ namespace Host
 			foreach (var field in behaviour.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				if (field.FieldType == typeof(string) && string.IsNullOrEmpty((string)field.GetValue(behaviour))) field.SetValue(behaviour, field.Name);
+			}
+		}
+
+		// A damage popup prefab's seven digit columns, each with its digit sprite and the sprite's atlas.
+		static void FillDamagePopup(GameObject prefab)
+		{
+			var popup = prefab.GetComponent<Battle.DamagePopup>();
+			popup.Columns = Enumerable.Range(0, 7).Select(i => Scenes.AddFilledChild<UISprite>(popup, "Column" + i).gameObject).ToArray();
+			foreach (var column in popup.Columns)
+			{
+				var digit = Scenes.AddFilledChild<UISprite>(column.transform, "DamageRelLabel");
+				digit.atlas = Scenes.AddFilledChild<UIAtlas>(digit, "Atlas");
 			}
 		}
 
