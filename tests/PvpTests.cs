@@ -5,13 +5,22 @@ using Xunit;
 
 public class PvpTests
 {
-	// A player on the home screen with PvP unlocked and the tutorial steps up to lastFlag done.
-	internal static Game AtHome(TutorialFlag lastFlag, string data = null)
+	// A player on the home screen with the tutorial steps up to lastFlag done and PvP unlocked by
+	// the server's hook: clearing the quest that opens PvP takes a whole battle, which one test
+	// (TheQuestThatOpensPvpLeadsToTheLobbyTutorialTheTeamAndTheEntry) plays. Without unlock, the
+	// story is cleared up to that quest, and the day has no defense periods (the quest screen is then
+	// the same at any hour).
+	internal static Game AtHome(TutorialFlag lastFlag, string data = null, bool unlock = true)
 	{
 		data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Game.NewPlayer(data, (int)lastFlag, (server, id) =>
 		{
-			server.UnlockPvp(id);
+			if (unlock) server.UnlockPvp(id);
+			else
+			{
+				server.ClearQuests(id, 1010101, 1010102, 1010103, 1020101, 1020102);
+				server.SetVampireCall(id, null);
+			}
 			server.GiveCard(id, 101001102);
 			server.GiveCard(id, 101002201);
 		});
@@ -326,14 +335,52 @@ public class PvpTests
 		}
 	}
 
-	// The lobby's first visit: the slides and messages lead to the team edit, the saved team sends
-	// the lobby's tutorial step, and back in the lobby the entry tutorial follows.
+	// PvP locked (the lock message) until the story's chapter 3, 新宿 1, is cleared in its battle;
+	// back home the unlock notice comes up. The lobby's first visit: its slides page through, and
+	// the messages lead to the team edit, the saved team sends the lobby's tutorial step, and back
+	// in the lobby the entry tutorial follows.
 	[Fact]
-	public void TheLobbyTutorialLeadsToTheTeamAndTheEntry()
+	public void TheQuestThatOpensPvpLeadsToTheLobbyTutorialTheTeamAndTheEntry()
 	{
-		using (var game = AtHome(TutorialFlag.EndComment))
+		using (var game = AtHome(TutorialFlag.EndComment, unlock: false))
 		{
+			game.Do("tap OnTapLobby");
+			game.WaitFor("label CaptionLabel: モードロック中");
+			game.Do("tap Button01");
+			game.Do("tap OnTapQuest");
+			game.WaitFor("label Title: 第1章　名古屋\n");
+			// After the newly listed areas' notice, the second world's notice and the defense's slides
+			// come up, as 原宿 is cleared.
+			game.WaitFor("button NagoyaUnlockDialog");
+			Slides(game, 5);
+			game.Do("tap NagoyaUnlockDialog");
+			game.Do("tap StoryButton");
+			game.Do("tap AreaSelectionStory.SetTarget 2");
+			game.WaitFor("label Title: 第3章　新宿\n");
+			game.Do("tap InitActiveBanner");
+			game.WaitFor("label Title: 新宿 1\n");
+			game.Do("tap QuestBanner0");
+			game.WaitForScene("SupportSelectionScene");
+			game.Do("tap OnTapSupportUnnecessary");
+			game.WaitFor("label ConsumptionStaminaNumber: ");
+			game.Do("tap OnClickSortie");
+			game.WaitForScene("BattleMainScene");
+			BattleTests.RunUntil(game, "button MenuButton");
+			game.Do("tap OnClickBattleStartTap");
+			BattleTests.Run(game, 8);
+			BattleTests.Sortie(game, 0, 3);
+			BattleTests.Sortie(game, 1, 2);
+			BattleTests.RunUntil(game, "label PlayerLevel1: Rank.");
+			for (int i = 0; i < 40 && !game.Do("scenes").Contains("scene MypageScene\n"); i++)
+			{
+				game.Do(game.Do("scenes").Contains("scene QuestScene\n") ? "back" : "tap OnClickOkButton");
+				BattleTests.Run(game, 1);
+			}
+			game.WaitFor("button PVPUnlockDialogPrefab");
+			game.Do("tap PVPUnlockDialogPrefab");
+
 			Lobby(game);
+			Slides(game, 7);
 			game.WaitFor("label Text: ここは「日本帝鬼軍・特務演習」のロビーです。");
 			game.Do("tap Lock");
 			game.WaitFor("専用の特務部隊が必要です。");
@@ -379,13 +426,30 @@ public class PvpTests
 			Assert.False(shown.Contains("PrevRank"), shown);
 
 			game.Do("tap Help");
-			game.WaitForScene("TutorialScene");
+			Slides(game, 9);
 			game.Do("tap Reward");
 			game.WaitFor("button Tab_04");
 			game.Session.Run(0.5);
 			shown = game.Do("show");
 			Assert.Contains("button Tab_00", shown);
 			Assert.DoesNotContain("button Tab_01", shown);
+			// The web view shows the league's page from the storage server.
+			var page = shown.Split('\n').Single(line => line.StartsWith("webview ")).Substring(8);
+			Assert.Contains("/storage/Pvp/reward/d.html?", page);
+			Assert.Contains("Dリーグ報酬", new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(page));
 		}
+	}
+
+	// Taps through a slide show of count slides: it stays open until the last slide's tap.
+	static void Slides(Game game, int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			for (int j = 0; j < 50 && !game.Do("scenes").Contains("dialog SlideDialogPrefab\n"); j++) game.Session.Run(0.2);
+			Assert.Contains("dialog SlideDialogPrefab\n", game.Do("scenes"));
+			game.Do("tap OnTapSlide");
+		}
+		game.Session.Run(0.5);
+		Assert.DoesNotContain("dialog SlideDialogPrefab\n", game.Do("scenes"));
 	}
 }

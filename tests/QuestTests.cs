@@ -197,11 +197,13 @@ public class QuestTests
 		server.SetStonesAndAp(id, 3, 20);
 	}
 
-	// The quest screen on the story tab (it opens on the newly listed second world).
+	// The quest screen on the story tab (it opens on the newly listed second world), turned to the
+	// second area (its wheel starts on the last, 新宿).
 	static void OpenStory(Game game, string text)
 	{
 		OpenQuest(game, "label Title: 第1章　名古屋\n");
 		game.Do("tap StoryButton");
+		game.Do("tap AreaSelectionStory.SetTarget 1");
 		game.WaitFor(text);
 	}
 

@@ -4,8 +4,9 @@ using Xunit;
 
 public class RankingTests
 {
-	// A player on the home screen with PvP open and its tutorial done; prepare adds the other
-	// players and the points on the server.
+	// A player on the home screen with PvP open (by the server's hook: clearing the quest that opens
+	// it takes a whole battle) and its tutorial done; prepare adds the other players and the points
+	// on the server.
 	static Game AtHome(Action<GameServer.Server, string> prepare)
 	{
 		return Game.AtHome((server, id) =>

@@ -129,15 +129,14 @@ public class TutorialTests
 	}
 
 	// The end of the tutorial, from a start that finds the server's status after the second
-	// quest: the navi leads to the gasha (NavigateMedalGasha), a draw of the medal gasha
-	// (DrawMedalGasha), the end of the tutorial on the gasha screen (EndComment), and the home
-	// screen, whose footer is open again.
+	// quest: the navi leads to the gasha (NavigateMedalGasha), a draw of the medal gasha paid with
+	// the medals that a new player starts with (DrawMedalGasha), the end of the tutorial on the
+	// gasha screen (EndComment), and the home screen, whose footer is open again.
 	[Fact]
 	public void TheMedalGashaEndsTheTutorialAtHome()
 	{
 		using (var game = Restarted(TutorialFlag.EpilogueQuest2))
 		{
-			game.Session.Server.SetWallet(game.Session.Server.PlayerIds()[0], 0, 100);
 			game.WaitForScene("QuestScene");
 			CloseNavi(game, "Placeholder navi: the second quest is won.");
 			CloseNavi(game, "Placeholder navi: on to the medal gasha.");

@@ -214,10 +214,10 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Ends the battle under way as a win: the quest is cleared, the player gets the stage's exp
-		/// (levelling up by MstPlayerLevel up to PLAYER_LIMIT_LEVEL, with AP filled to the new
-		/// maximum) and the gold and card exp that the defeated enemies (confirm_params[enemy_info],
-		/// enemy ids by order) drop.
+		/// Ends the battle under way as a win: the quest is cleared (PvpUnlockQuest's clear opens
+		/// PvP), the player gets the stage's exp (levelling up by MstPlayerLevel up to
+		/// PLAYER_LIMIT_LEVEL, with AP filled to the new maximum) and the gold and card exp that the
+		/// defeated enemies (confirm_params[enemy_info], enemy ids by order) drop.
 		/// </summary>
 		[Api("/quest/end_battle.php")]
 		Dictionary<string, object> EndBattle(ApiRequest request)
@@ -284,6 +284,7 @@ namespace GameServer
 			}
 
 			player.ClearedQuests.Add(battle.QuestId);
+			player.PvpUnlocked |= battle.QuestId == PvpUnlockQuest;
 			player.QuestBattle = null;
 			player.TmpBattleType = 0;
 			return new Dictionary<string, object>

@@ -18,8 +18,9 @@ namespace GameServer
 		/// <summary>The key the client joins to the player id and device id for the login hash (WebAPIConf.LoginHashKey).</summary>
 		public string LoginHashKey = "LOGIN_HASH_KEY_PLACEHOLDER";
 
-		/// <summary>What a new player starts with.</summary>
+		/// <summary>What a new player starts with (the stones and medals pay the tutorial's two gasha draws).</summary>
 		public int StarterStones = 50;
+		public int StarterMedal = 100;
 		public int StarterGold = 10000;
 		public int PartyCount = 5;
 
@@ -186,6 +187,7 @@ namespace GameServer
 				PlatformId = platformId,
 				PlatformType = request.Int("platform_type"),
 				Stones = StarterStones,
+				Medal = StarterMedal,
 				Gold = StarterGold,
 				MaxAP = ToInt(level["mpl_ap"]),
 				RecoveryTime = now,

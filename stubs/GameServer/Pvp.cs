@@ -15,6 +15,9 @@ namespace GameServer
 		public string PvpTitle2 = "リーグ戦開催中";
 		public string PvpTitleImage = "pvp_title_01";
 
+		/// <summary>The quest whose clear opens PvP: the story's chapter 3 (新宿, normal), as the home screen's lock message names it.</summary>
+		public int PvpUnlockQuest = 1030101;
+
 		/// <summary>The leagues by id, lowest first; each spans PvpLeaguePoints ranking points from 1000 up.</summary>
 		public static readonly string[] PvpLeagues = { "Eリーグ", "Dリーグ", "Cリーグ", "Bリーグ", "Aリーグ" };
 		public const int PvpLeaguePoints = 200;

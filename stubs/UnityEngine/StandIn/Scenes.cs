@@ -209,10 +209,11 @@ namespace UnityEngine.StandIn
 		}
 
 		// An object made by filling stands for what the scene or prefab file would hold: a component
-		// that the code asks it for and that it lacks is made then, filled as the scene would be.
+		// that the code asks it for and that it lacks is made then, filled as the scene would be. The
+		// web view plug-in's object is not: the code adds it itself when it finds none.
 		internal static Component Materialize(GameObject go, Type type)
 		{
-			if (go.blankDepth < 0 || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform)) return null;
+			if (go.blankDepth < 0 || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || type == typeof(WebViewObject)) return null;
 			var c = (Component)Activator.CreateInstance(type);
 			c.gameObject = go;
 			go.components.Add(c);
