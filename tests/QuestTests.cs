@@ -7,7 +7,8 @@ public class QuestTests
 {
 	// The quest screen from the footer with the first area cleared: the story wheel starts on the
 	// last open area and scrolls back to the first, the event tab shows the event area, the locked
-	// second-world tab gets its dialog; the selection comes back after a restart.
+	// second-world tab gets its dialog; the selection comes back after a restart, and after a quit
+	// on the quest screen.
 	[Fact]
 	public void TheQuestScreenShowsTheWheelsAndTabsAndKeepsTheSelectionAcrossARestart()
 	{
@@ -37,6 +38,11 @@ public class QuestTests
 				OpenQuest(game, "label Title: 吸血鬼討伐\n");
 				game.Do("tap StoryButton");
 				Assert.Contains("button InitActiveBanner\nlabel Title: 第1章　渋谷\n", game.WaitFor("label Title: 第1章　渋谷\n"));
+				game.Do("quit");
+			}
+			using (var game = Start(data, null))
+			{
+				OpenQuest(game, "label Title: 第1章　渋谷\n");
 			}
 		}
 		finally
@@ -102,7 +108,7 @@ public class QuestTests
 	}
 
 	// A stage's sortie: GetSupporterList lists the friend and then the other player; the chosen
-	// friend's leader skill shows on the confirm panel, and the battle scene's context starts the
+	// second one's leader skill shows on the confirm panel, and the battle scene's context starts the
 	// battle of that quest with the shown party and the doping item set on it.
 	[Fact]
 	public void ASortieWithAChosenSupporterStartsTheBattleOfTheQuest()
@@ -120,7 +126,7 @@ public class QuestTests
 			var shown = game.WaitFor("label PlayerName: グレン\n");
 			Assert.True(shown.IndexOf("label PlayerName: ミカ\n") < shown.IndexOf("label PlayerName: グレン\n"));
 			Assert.Contains("label SpecialName: 斬撃\n", shown);
-			game.Do("tap SupportSelectionBanner.OnTap");
+			game.Do("tap BannerPrefab(Clone)#2.OnTap");
 			shown = game.WaitFor("label ConsumptionStaminaNumber");
 			Assert.Contains("label SupportSkillsName: 斬撃\n", shown);
 			game.Do("tap DopingButton");
@@ -135,7 +141,7 @@ public class QuestTests
 			var server = game.Session.Server;
 			var players = server.PlayerIds().OrderBy(x => int.Parse(x)).ToArray();
 			var battle = server.QuestBattleStart(players[0]);
-			Assert.Equal(new[] { 1010101, 1, int.Parse(players[1]), 1 }, battle);
+			Assert.Equal(new[] { 1010101, 1, int.Parse(players[2]), 1 }, battle);
 			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}

@@ -59,7 +59,7 @@ public class ShopTests
 	// Stone purchase: the list waits for the birthday (91701); a wrong date gets the code's
 	// dialog, a good one shows the list. The store stand-in leaves a purchase unpaid, which ends
 	// in the code's failure and gives nothing; paid by the test, the purchase gives its stones and
-	// the one-time product leaves the list.
+	// the one-time product leaves the list, whose second banner then asks for its own product.
 	[Fact]
 	public void StonesAreGivenOnlyForAPurchaseThatTheStorePaid()
 	{
@@ -96,6 +96,8 @@ public class ShopTests
 			game.Do("tap Button01");
 			shown = game.WaitFor("label Name: 鬼呪石1個\n");
 			Assert.DoesNotContain("初回限定", shown);
+			game.Do("tap StonePurchaseBanner#2.OnTapPurchase");
+			shown = game.WaitFor("鬼呪石6個を\\n¥600で購入します。");
 			Assert.DoesNotContain("error ", shown);
 		}
 	}
@@ -106,7 +108,7 @@ public class ShopTests
 	}
 
 	// The card box and the friend limit take one stone each for the server's step of capacity,
-	// and an item of the shop its price in stones.
+	// and each item of the shop (the first, then the second banner) its price in stones.
 	[Fact]
 	public void ExpansionsAndItemsAreBoughtWithStones()
 	{
@@ -132,6 +134,11 @@ public class ShopTests
 			var shown = game.WaitFor("label MessageLabel: 《鬼呪》促進薬を購入しました。");
 			Assert.Contains("label StonesLabel: 7\n", shown);
 			Assert.Equal(new[] { 7, 20, 105, 25, 1 }, Summary(game));
+			game.Do("tap Button01");
+			game.Do("tap BannerPrefab(Clone)#2.OnTapPurchase");
+			game.Do("tap Button02");
+			shown = game.WaitFor("label MessageLabel: 鬼の加護を購入しました。");
+			Assert.Equal(1, game.Session.Server.ShopSummary(game.Session.Server.PlayerIds()[0], 501002)[4]);
 			Assert.DoesNotContain("error ", shown);
 		}
 	}

@@ -841,17 +841,24 @@ namespace Host
 		}
 
 		// tap NAME [ARGS]: the public method NAME of an active behaviour (OBJECT.NAME where several
-		// have it), else the click of the active object named NAME.
+		// have it), else the click of the active object named NAME. OBJECT#N.NAME: the Nth of them.
 		string Tap(string[] words)
 		{
 			var name = words[0];
 			var args = words.Skip(1).ToArray();
 			string objectName = null;
+			var index = 0;
 			var dot = name.LastIndexOf('.');
 			if (dot > 0)
 			{
 				objectName = name.Substring(0, dot);
 				name = name.Substring(dot + 1);
+				var hash = objectName.LastIndexOf('#');
+				if (hash > 0)
+				{
+					index = int.Parse(objectName.Substring(hash + 1)) - 1;
+					objectName = objectName.Substring(0, hash);
+				}
 			}
 			var targets = new List<KeyValuePair<MonoBehaviour, MethodInfo>>();
 			foreach (var go in ActiveObjects())
@@ -869,9 +876,9 @@ namespace Host
 			{
 				return "ambiguous: " + string.Join(", ", targets.Select(t => t.Key.name + "." + name).ToArray()) + "\n";
 			}
-			if (targets.Count >= 1)
+			if (targets.Count > index)
 			{
-				var target = targets[0];
+				var target = targets[index];
 				var parameters = target.Value.GetParameters();
 				var values = new object[args.Length];
 				for (int i = 0; i < args.Length; i++) values[i] = Convert(args[i], parameters[i].ParameterType);
@@ -882,8 +889,8 @@ namespace Host
 				return "ok\n";
 			}
 			// OBJECT.NAME: the button named NAME inside the object named OBJECT.
-			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (objectName == null || go.transform.parent != null && go.transform.parent.name == objectName)
-				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
+			var button = ActiveObjects().Where(go => go.name == name && (objectName == null || go.transform.parent != null && go.transform.parent.name == objectName)
+				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any())).Skip(index).FirstOrDefault();
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			// A disabled button leaves the click to an event trigger beside it.
@@ -950,8 +957,10 @@ namespace Host
 			return go.GetComponent(type);
 		}
 
+		// The program ends (quit, the end of input, Application.Quit, a test's game disposed).
 		public void Dispose()
 		{
+			Player.Quit();
 			if (Server != null) Server.Stop();
 		}
 	}

@@ -126,6 +126,15 @@ namespace UnityEngine.StandIn
 			}
 		}
 
+		// The application quits.
+		public static void Quit()
+		{
+			foreach (var mb in behaviours.ToArray())
+			{
+				if (mb.isActiveAndEnabled) Invoke(mb, "OnApplicationQuit", null);
+			}
+		}
+
 		public static void Reset()
 		{
 			foreach (var go in Roots.ToArray()) go.DestroyTree();
