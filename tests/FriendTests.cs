@@ -157,7 +157,7 @@ public class FriendTests
 			server.AddPlayer("Kit", me);
 			game.Do("tap OnTapOthersMenu");
 			game.WaitForScene("MenuScene");
-			game.Do("tap OnTapFriendInvite");
+			game.Do("tap friendInviteMenu");
 			var shown = game.WaitFor("label inviteNumLabel: [F9F16D]1[-]/10");
 			Assert.Contains("label idLabel: " + me + "\n", shown);
 			Assert.Contains("label messageLabel: 一緒に遊ぼう！\\n招待ID：" + me + "\\nhttps://example.com/invite\n", shown);

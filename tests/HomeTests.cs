@@ -159,7 +159,7 @@ public class HomeTests
 			game.Do("tap OnTapBack");
 			game.WaitForScene("MenuScene");
 
-			game.Do("tap OnTapBenefit");
+			game.Do("tap benefitMenu");
 			game.WaitFor("label idLabel: " + id + "\n");
 			Assert.Contains("scene BenefitScene\n", game.Do("scenes"));
 			game.Do("back");

@@ -306,6 +306,13 @@ namespace Host
 					var setting = root.GetComponent<SettingScene>();
 					EventDelegate.Add(((UISlider)FieldOf(setting, "bgmSlider").GetValue(setting)).onChange, setting.OnChangeBgm);
 				}
+				// The menu scene file's benefit and invite entries are buttons that open their screens.
+				if (name == "MenuScene")
+				{
+					var menu = root.GetComponent<MenuScene>();
+					EventDelegate.Add(((GameObject)FieldOf(menu, "benefitMenu").GetValue(menu)).AddComponent<UIButton>().onClick, menu.OnTapBenefit);
+					EventDelegate.Add(((GameObject)FieldOf(menu, "friendInviteMenu").GetValue(menu)).AddComponent<UIButton>().onClick, menu.OnTapFriendInvite);
+				}
 				// The footer's and the friend screen's approval count label sits on their badge.
 				if (name == "CommonUI")
 				{
