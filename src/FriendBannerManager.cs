@@ -622,6 +622,11 @@ public partial class FriendBannerManager : MonoBehaviour
 			// next time it is enabled.
 			if (mResult.result.friends != null)
 				mFriendInfoManager.friendList = mResult;
+			// The bulk denial walks the list fetched with the friend screen, so the requests
+			// answered since leave it.
+			foreach (var key in mFriendList.approval_wait_list.Keys.ToList())
+				if (mResult.result.approvalWait == null || !mResult.result.approvalWait.ContainsKey(key))
+					mFriendList.approval_wait_list.Remove(key);
 			yield return StartCoroutine(SetReLoadApprovalWaitBanner());
 			break;
 		case BannerType.FriendList:

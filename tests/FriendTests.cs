@@ -95,7 +95,7 @@ public class FriendTests
 	}
 
 	// The requests received: one approved and one denied, each reloading the list and counting the
-	// footer's badge down; the friend screen opened again denies the rest at once.
+	// footer's badge down; then the rest denied at once in the same visit, with no error.
 	[Fact]
 	public void ReceivedRequestsAreApprovedOrDeniedOneByOneOrAllAtOnce()
 	{
@@ -127,17 +127,11 @@ public class FriendTests
 			Assert.Empty(server.Player(hal).Applying);
 			Assert.Empty(server.Player(hal).Friends);
 
-			game.Do("tap onTapFriend");
-			for (var i = 0; game.Do("tap OnFriendApproval") != "ok\n"; i++)
-			{
-				Assert.True(i < 100, "the friend screen did not open again");
-				game.Session.Run(0.2);
-			}
-			game.WaitFor("label PlayerName: Jo");
 			game.Do("tap OnTapCollectiveDenial");
 			game.Do("tap Button02");
 			shown = WaitUntilGone(game, "Ivy");
 			Assert.DoesNotContain("Jo", shown);
+			Assert.DoesNotContain("StatusErrorMessage", shown);
 			Assert.DoesNotContain("FriendBadgeLabel", shown);
 			Assert.DoesNotContain("error ", shown);
 			Assert.Empty(server.Player(ivy).Applying);
