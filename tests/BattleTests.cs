@@ -102,9 +102,10 @@ public class BattleTests
 
 	// A win: two characters sent onto the field beat the stage's two enemies, the second coming on
 	// once the first is beaten; the battle ends on the server through EndBattle (the quest cleared,
-	// the enemies' gold and the stage's exp given) and the result flow shows the player's rank
-	// before the battle, then counts the gold up to the server's total; its OK buttons lead back to
-	// the quest screen.
+	// the enemies' gold, the stage's exp, grade points and drops given) and the result flow shows
+	// the player's rank before the battle, then counts the gold up to the server's total beside the
+	// dropped card (an SR) and items (2); its OK buttons lead back to the quest screen. The card is
+	// in the card box, the items in the item list and the grade points in the grade table.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
@@ -129,10 +130,30 @@ public class BattleTests
 				Run(game, 1);
 			}
 			Assert.Contains("label GradeNameLabel: 二等兵\n", shown);
+			Assert.Contains("sprite Rarity: thumbnail_sr_hi\n", shown);
+			Assert.Contains("label NumLabel(Clone): 2\n", shown);
 			Assert.DoesNotContain("error ", shown);
 			game.Do("tap OnClickOkButton");
 			RunUntilScene(game, "QuestScene");
 			Assert.Contains("label GoldLabel: 10200\n", game.Do("show"));
+
+			game.Do("tap OnTapCharacter");
+			game.WaitFor("button ListButton");
+			game.Do("tap OnTapList");
+			shown = game.WaitFor("label SortButtonLabel");
+			Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(shown, "label LevelLabel: Lv.1\n").Count);
+			game.Do("tap OnTapMypage");
+			game.WaitForScene("MypageScene");
+			game.Do("tap OnTapRecordMenu");
+			game.WaitForScene("RecordMenuScene");
+			game.Do("tap OnTapItem");
+			game.WaitFor("label Name: 回復薬\nlabel Count: ×2\n");
+			game.Do("tap OnTapBack");
+			game.WaitForScene("RecordMenuScene");
+			game.Do("tap OnTapGrade");
+			shown = game.WaitFor("label pointLabel: ");
+			Assert.Contains("label pointLabel: 20\n", shown);
+			Assert.DoesNotContain("error ", shown);
 		}
 	}
 

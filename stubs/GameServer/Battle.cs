@@ -15,9 +15,9 @@ namespace GameServer
 
 		/// <summary>
 		/// The quest battles, from data/Battles.json (no client master table holds them): "stages"
-		/// by quest_id, each with its AP cost, the player exp of a win, the stage_info fields that
-		/// BeginBattle sends and its enemies in the order they come, as ids of "enemies", the
-		/// enemy_info rows (the attack's six sides as front1 ... behind2).
+		/// by quest_id, each with its AP cost, the player exp, grade points and drops of a win, the
+		/// stage_info fields that BeginBattle sends and its enemies in the order they come, as ids of
+		/// "enemies", the enemy_info rows (the attack's six sides as front1 ... behind2).
 		/// </summary>
 		Dictionary<string, object> Battles()
 		{
@@ -216,8 +216,9 @@ namespace GameServer
 		/// <summary>
 		/// Ends the battle under way as a win: the quest is cleared, the player gets the stage's exp
 		/// (levelling up by MstPlayerLevel up to PLAYER_LIMIT_LEVEL, with AP filled to the new
-		/// maximum) and the gold and card exp that the defeated enemies (confirm_params[enemy_info],
-		/// enemy ids by order) drop.
+		/// maximum), the gold and card exp that the defeated enemies (confirm_params[enemy_info],
+		/// enemy ids by order) drop, the stage's drops (drop_cards join the card box, drop_items the
+		/// items) and its grade_point, which counts for the grade (MstGrade) up to PLAYER_LIMIT_GRADE_ID.
 		/// </summary>
 		[Api("/quest/end_battle.php")]
 		Dictionary<string, object> EndBattle(ApiRequest request)
@@ -252,6 +253,15 @@ namespace GameServer
 				player.RecoveryTime = now;
 			}
 			var next = levels.FirstOrDefault(row => ToInt(row["mpl_level"]) == player.Level + 1);
+			var gradePoint = ToInt(stage["grade_point"]);
+			var grade = player.Grade;
+			var gradeLimit = Setting("PLAYER_LIMIT_GRADE_ID");
+			Dictionary<string, object> nextGrade;
+			player.GradePoint += gradePoint;
+			while (player.Grade < gradeLimit && (nextGrade = MasterRow("MstGrade", "mgr_id", player.Grade + 1)) != null && player.GradePoint >= ToInt(nextGrade["mgr_point"]))
+			{
+				player.Grade++;
+			}
 			var playerInfo = new Dictionary<string, object>
 			{
 				{ "exp", exp },
@@ -261,7 +271,7 @@ namespace GameServer
 				{ "total_card_exp", player.CardExp },
 				{ "gold", gold },
 				{ "total_gold", player.Gold },
-				{ "grade_point", 0 },
+				{ "grade_point", gradePoint },
 				{ "total_grade_point", player.GradePoint },
 				{ "next_grade_point", player.GradePoint },
 			};
@@ -274,6 +284,41 @@ namespace GameServer
 					{ "new_max_ap", player.MaxAP },
 					{ "new_party_cost", player.PartyCost },
 					{ "recovery_time", Date(player.RecoveryTime) },
+				};
+			}
+			if (player.Grade != grade)
+			{
+				playerInfo["grade_level_up_info"] = new Dictionary<string, object> { { "new_grade_id", player.Grade } };
+			}
+			var dropCards = new Dictionary<string, object>();
+			foreach (var cardId in ((List<object>)stage["drop_cards"]).Select(ToInt))
+			{
+				var isNew = player.Cards.Values.All(c => c.MasterCardId != cardId);
+				var card = player.AddCard(cardId, ToInt(MasterRow("MstCardStatus", "mcs_id", cardId)["mcs_maxlevel"]));
+				dropCards[(dropCards.Count + 1).ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				{
+					{ "card_id", card.Id },
+					{ "mt_card_id", cardId },
+					{ "exp", card.Exp },
+					{ "level", card.Level },
+					{ "max_level", card.MaxLevel },
+					{ "special_skill_level", card.SkillLevel },
+					{ "protect_flag", 0 },
+					{ "new_flag", isNew ? 1 : 0 },
+				};
+			}
+			var dropItems = new Dictionary<string, object>();
+			foreach (var item in ((List<object>)stage["drop_items"]).Cast<Dictionary<string, object>>())
+			{
+				var id = ToInt(item["item_id"]);
+				int owned;
+				player.Items.TryGetValue(id, out owned);
+				player.Items[id] = owned + ToInt(item["count"]);
+				dropItems[(dropItems.Count + 1).ToString(CultureInfo.InvariantCulture)] = new Dictionary<string, object>
+				{
+					{ "drop_item_category", 4 },
+					{ "drop_item_id", id },
+					{ "drop_item_count", item["count"] },
 				};
 			}
 			var party = player.Parties[battle.PartyId];
@@ -290,9 +335,9 @@ namespace GameServer
 			{
 				{ "result_player_info", playerInfo },
 				{ "result_party_info", new Dictionary<string, object> { { "party_exp", 0 }, { "party_info", members } } },
-				{ "result_drop_card_list", new Dictionary<string, object>() },
-				{ "result_drop_item_list", new Dictionary<string, object>() },
-				{ "result_point_info", new Dictionary<string, object> { { "grade_point", 0 }, { "defense_point", 0 }, { "event_point", 0 } } },
+				{ "result_drop_card_list", dropCards },
+				{ "result_drop_item_list", dropItems },
+				{ "result_point_info", new Dictionary<string, object> { { "grade_point", gradePoint }, { "defense_point", 0 }, { "event_point", 0 } } },
 				{ "result_value", 0 },
 				{ "reward_value_info", new Dictionary<string, object>() },
 				{ "result_support_info", new Dictionary<string, object> { { "support_point", 0 }, { "total_card_exp", player.CardExp } } },

@@ -471,9 +471,11 @@ namespace Host
 					// The unison cut-in's picture of each party slot.
 					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
 					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
-					// The member panel of the exp result screen shows its card's type frame.
+					// The member panel of the exp result screen shows its card's type frame, as does the
+					// reward screen's card icon.
 					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
 					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
+					Scenes.AddFilledChild<UISprite>(root.GetComponentInChildren<Battle.Main.RewardResultScreen>(true).CardIconPrefab.transform, "TypeFrame");
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
