@@ -160,7 +160,8 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 		}
 		SetSpeed(speed);
 
-		// A battle saved after its loss resumes on the lose screen, with the enemy at the goal.
+		// A battle saved after its loss resumes on the lose screen, with the enemy at the goal; one
+		// saved after its last enemy fell resumes to the win.
 		if (saveInfos.IsLoseScreen)
 		{
 			mFieldEnemy = mEnemyStatusList[saveInfos.CurrentEnemyIndex];
@@ -170,7 +171,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 		}
 		else
 		{
-			mGameState = GameState.WAIT;
+			mGameState = saveInfos.CurrentEnemyIndex < mEnemyStatusList.Count ? GameState.WAIT : GameState.WIN;
 		}
 
 		// バトル更新. Like the panels, the battle stands still while the menu is open.

@@ -49,6 +49,38 @@ public class ResumeTests
 		}
 	}
 
+	// A player who left a battle after its last enemy fell, before the win reached the server,
+	// starts again: OK resumes the battle to its win, which EndBattle ends on the server, and the
+	// result counts the gold of both enemies.
+	[Fact]
+	public void ABattleLeftAfterItsLastEnemyResumesToTheWin()
+	{
+		var data = LeftInBattle(true);
+		try
+		{
+			using (var game = new Game(data: data))
+			{
+				var shown = ResumeQuestion(game);
+				Assert.Equal(1010102, Battle(game)[0]);
+				game.Do("tap Button02");
+				game.WaitForScene("BattleMainScene");
+				BattleTests.RunUntil(game, "label PlayerLevel1: ");
+				Assert.Equal(0, Battle(game)[0]);
+				for (int i = 0; i < 30 && !(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"); i++)
+				{
+					game.Do("tap OnClickOkButton");
+					BattleTests.Run(game, 1);
+				}
+				Assert.Contains("label TotalGoldLabel: 10200\n", shown);
+				Assert.DoesNotContain("error ", shown);
+			}
+		}
+		finally
+		{
+			Directory.Delete(data, true);
+		}
+	}
+
 	// Cancel gives the suspended battle up: RetireBattle ends it on the server, the game goes on
 	// to the home screen, and the next start asks no more.
 	[Fact]
@@ -80,8 +112,9 @@ public class ResumeTests
 	}
 
 	// A new player whose tutorial is over, who starts a battle of the first area's second stage,
-	// sends two characters, sees the first enemy fall and leaves the game; its data folder.
-	static string LeftInBattle()
+	// sends two characters, sees the first enemy fall (or, with lastEnemy, the second, its gold
+	// counted, before the win's EndBattle) and leaves the game; its data folder.
+	static string LeftInBattle(bool lastEnemy = false)
 	{
 		var data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Game.NewPlayer(data, (int)TutorialFlag.EndComment);
@@ -107,9 +140,16 @@ public class ResumeTests
 			BattleTests.Run(game, 8);
 			BattleTests.Sortie(game, 0, 3);
 			BattleTests.Sortie(game, 1, 2);
-			BattleTests.Run(game, 20);
-			game.Do("tap OnClickMenuButton");
-			BattleTests.RunUntil(game, "label DropCoin: 100G\n");
+			if (lastEnemy)
+			{
+				BattleTests.RunUntil(game, "label GetGoldLabel: 200\n");
+			}
+			else
+			{
+				BattleTests.Run(game, 20);
+				game.Do("tap OnClickMenuButton");
+				BattleTests.RunUntil(game, "label DropCoin: 100G\n");
+			}
 		}
 		return data;
 	}
