@@ -629,6 +629,20 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 		mResult = new BattleResult(mQuestResultScreen, mQuestRewardScreen, prevPlayerData);
 		yield return StartCoroutine(mResult.StartPerformance());
 
+		// A supporter who is a player and no friend is offered a friend request, until the dialog closes.
+		var supporter = mContextResult.SupporterStatus;
+		if (null != supporter && supporter.PlayerId > 0 && !supporter.IsFriend)
+		{
+			var isClosed = false;
+			var supportInfo = mContextResult.EndBattleResult.result_support_info;
+			CommonUI.OpenDialog(InviteFriendDialogPrefab, () => isClosed = true).GetComponent<InviteFriendDialog>()
+				.DrawSupporterStatus(supporter, null, supportInfo.support_point, supportInfo.total_card_exp);
+			while (!isClosed)
+			{
+				yield return null;
+			}
+		}
+
 		var changeScene = Observable.FromCoroutine(GotoNextscene).ToLazyTask();
 		yield return changeScene.Start();
 		if(changeScene.Exception != null){

@@ -103,14 +103,14 @@ public class BattleTests
 	// A win: two characters sent onto the field beat the stage's two enemies, the second coming on
 	// once the first is beaten; the battle ends on the server through EndBattle (the quest cleared,
 	// the enemies' gold and the stage's exp given) and the result flow shows the player's rank
-	// before the battle, then counts the gold up to the server's total; its OK buttons lead back to
-	// the quest screen.
+	// before the battle, then counts the gold up to the server's total; the supporter, no friend, is
+	// offered a friend request, which reaches that player; its OK leads back to the quest screen.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
-		using (var game = Game.AtHome())
+		using (var game = Game.AtHome((server, id) => server.AddPlayer("グレン")))
 		{
-			ToBattle(game, 1);
+			ToBattle(game, 1, "グレン");
 			RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			Run(game, 8);
@@ -131,8 +131,17 @@ public class BattleTests
 			Assert.Contains("label GradeNameLabel: 二等兵\n", shown);
 			Assert.DoesNotContain("error ", shown);
 			game.Do("tap OnClickOkButton");
+			shown = RunUntil(game, "label SuppoterName: グレン\n");
+			Assert.Contains("label SuppoterLevel: Lv.1\n", shown);
+			Assert.Contains("label SpecialSkillName: 斬撃\n", shown);
+			game.Do("tap OnClickInviteButton");
+			RunUntil(game, "label CaptionLabel: ApplicationCompletionCaption\n");
+			game.Do("tap Button01");
 			RunUntilScene(game, "QuestScene");
 			Assert.Contains("label GoldLabel: 10200\n", game.Do("show"));
+			var server = game.Session.Server;
+			var players = server.PlayerIds().OrderBy(x => int.Parse(x)).ToArray();
+			Assert.Equal(new[] { players[1] }, server.Player(players[0]).Applying);
 		}
 	}
 
@@ -276,7 +285,7 @@ public class BattleTests
 
 	// The supporter's skill: a friend chosen as supporter, its button spends the skill's cost (shown
 	// on the button) from the summon points, and the supporter comes onto the field and hits the
-	// enemy; the skill is used once a battle.
+	// enemy; the skill is used once a battle. The win offers the friend no friend request.
 	[Fact]
 	public void TheSupportersSkillHitsTheEnemyOnce()
 	{
@@ -301,6 +310,17 @@ public class BattleTests
 			shown = game.Do("show");
 			Assert.Contains("label CurrentLabel: 100\nlabel MaxLabel: 100\nbutton SkillChainButton\n", shown);
 			Assert.DoesNotContain("error ", shown);
+
+			Sortie(game, 0, 3);
+			RunUntil(game, "label PlayerLevel1: ");
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!game.Do("scenes").Contains("scene QuestScene\n"))
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 60, "the screen shows:\n" + game.Do("scenes") + game.Do("show"));
+				Assert.DoesNotContain("InviteFriendDialog", game.Do("scenes"));
+				game.Do("tap OnClickOkButton");
+				Run(game, 1);
+			}
 		}
 	}
 

@@ -74,7 +74,8 @@ public class QuestTests
 	}
 
 	// The confirm panel with 3 AP for a 5 AP stage: the party and cost shown; the doping item
-	// bought for a stone (BuyProduct), then the sortie takes the AP recovery path (ExchangeStone).
+	// bought for a stone (BuyProduct), then the sortie takes the AP recovery path (ExchangeStone);
+	// the next sortie spends 5 of the 23 AP.
 	[Fact]
 	public void TheConfirmPanelBuysADopingItemAndRecoversApForTheSortie()
 	{
@@ -98,12 +99,17 @@ public class QuestTests
 			game.Session.Run(1);
 			Assert.Equal(new[] { 0, 23, 1 }, Summary(game));
 			Assert.DoesNotContain("error ", game.Do("show"));
+
+			game.Do("tap OnClickSortie");
+			game.WaitForScene("BattleMainScene");
+			Assert.Equal(new[] { 0, 18, 1 }, Summary(game));
 		}
 	}
 
 	// A stage's sortie: GetSupporterList lists the friend and then the other player; the chosen
-	// friend's leader skill shows on the confirm panel, and the battle scene's context starts the
-	// battle of that quest with the shown party and the doping item set on it.
+	// friend's leader skill shows on the confirm panel, whose back reopens the support selection,
+	// whose back returns to the stage list; the battle scene's context starts the battle of that
+	// quest with the shown party and the doping item set on it.
 	[Fact]
 	public void ASortieWithAChosenSupporterStartsTheBattleOfTheQuest()
 	{
@@ -120,6 +126,21 @@ public class QuestTests
 			var shown = game.WaitFor("label PlayerName: グレン\n");
 			Assert.True(shown.IndexOf("label PlayerName: ミカ\n") < shown.IndexOf("label PlayerName: グレン\n"));
 			Assert.Contains("label SpecialName: 斬撃\n", shown);
+			game.Do("tap SupportSelectionBanner.OnTap");
+			shown = game.WaitFor("label ConsumptionStaminaNumber");
+			Assert.Contains("label SupportSkillsName: 斬撃\n", shown);
+			game.Do("back");
+			shown = game.WaitFor("label PlayerName: グレン\n");
+			Assert.DoesNotContain("label ConsumptionStaminaNumber", shown);
+			game.Do("back");
+			game.Session.Run(0.5);
+			shown = game.Do("show");
+			Assert.DoesNotContain("label PlayerName: グレン\n", shown);
+			Assert.DoesNotContain("label ConsumptionStaminaNumber", shown);
+			Assert.Contains("推奨部隊Lv.E", shown);
+
+			game.Do("tap QuestBanner2");
+			game.WaitFor("label PlayerName: グレン\n");
 			game.Do("tap SupportSelectionBanner.OnTap");
 			shown = game.WaitFor("label ConsumptionStaminaNumber");
 			Assert.Contains("label SupportSkillsName: 斬撃\n", shown);

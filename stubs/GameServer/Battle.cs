@@ -83,14 +83,18 @@ namespace GameServer
 				}
 			}
 
-			// AP: RecoveryTime moves on by one interval a point spent.
+			// AP: what is above MaxAP goes first, then RecoveryTime moves on by one interval a point spent.
 			var now = Now();
 			var interval = Setting("ACTION_POINT_RECOVERY_INTERVAL_TIME");
 			var cost = ToInt(stage["ap"]);
-			if (player.ApAt(now, interval) < cost)
+			var ap = player.ApAt(now, interval);
+			if (ap < cost)
 			{
 				throw new ApiError(1, "not enough AP");
 			}
+			var over = Math.Max(0, Math.Min(cost, ap - player.MaxAP));
+			player.ApOver -= over;
+			cost -= over;
 			player.RecoveryTime = (player.RecoveryTime > now ? player.RecoveryTime : now).AddSeconds(cost * interval);
 			foreach (var item in battle.Items)
 			{
@@ -164,7 +168,7 @@ namespace GameServer
 			if (supporterInfo != null)
 			{
 				supporterInfo["player_id"] = battle.SupporterId;
-				supporterInfo["friend_flag"] = 0;
+				supporterInfo["friend_flag"] = player.Friends.Contains(battle.SupporterId.ToString(CultureInfo.InvariantCulture)) ? 1 : 0;
 				reply["supporter_info"] = supporterInfo;
 			}
 			return reply;

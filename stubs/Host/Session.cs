@@ -157,6 +157,14 @@ namespace Host
 					var troops = ((GameObject)FieldOf(confirm, "BannerPrefab").GetValue(confirm)).GetComponent<QuestTroopsBanner>();
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
+					// The confirm page (Target), hidden until a stage opens it, holds the panel's parts and its
+					// back handler, with the stage list's page that it shows again.
+					var confirmPage = (GameObject)FieldOf(confirm, "Target").GetValue(confirm);
+					foreach (var part in confirm.transform.Cast<Transform>().Where(t => t != confirmPage.transform).ToList()) part.parent = confirmPage.transform;
+					confirmPage.SetActive(false);
+					var confirmReturn = confirmPage.AddComponent<QuestConfirmReturn>();
+					FieldOf(confirmReturn, "Quest").SetValue(confirmReturn, FieldOf(stageList, "Quest").GetValue(stageList));
+					FieldOf(confirmReturn, "Confirm").SetValue(confirmReturn, confirm);
 				}
 				// The limit break scene holds five material slots and a skill level gauge of four steps.
 				if (name == "LimitBreakScene")
@@ -474,6 +482,12 @@ namespace Host
 					// The member panel of the exp result screen shows its card's type frame.
 					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
 					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
+					// The friend invitation's layout texts (the levels "Lv.{0}", the exps "{0}"), its messages
+					// and button name as their fields' names, and its card icon's type frame.
+					var invite = ((GameObject)FieldOf(scene, "InviteFriendDialogPrefab").GetValue(scene)).GetComponent<Battle.Main.InviteFriendDialog>();
+					NamedTexts(invite);
+					foreach (var label in new[] { "SuppoterLevel", "SpecialSkillLevel", "CharaExpLabel", "NowExpLabel" }) ((UILabel)FieldOf(invite, label).GetValue(invite)).text = label.EndsWith("Level") ? "Lv.{0}" : "{0}";
+					Scenes.AddFilledChild<UISprite>(((GameObject)FieldOf(invite, "CardIconPrefab").GetValue(invite)).GetComponent<CharacterCardIcon>(), "TypeFrame");
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
