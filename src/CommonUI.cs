@@ -129,11 +129,11 @@ public class CommonUI : MonoBehaviour
 				if (Instance.lockTokens.Contains(token)) {
 					Instance.lockTokens.Remove(token);
 				}
-				// The cover hides and the back entry is released only when the last outstanding
-				// lock is gone.
+				// Each lock's back entry goes with it; the cover hides only when the last
+				// outstanding lock is gone.
+				lockback.Dispose();
 				if (Instance.lockTokens.Count == 0) {
 					Instance.LockCover.gameObject.SetActive(false);
-					lockback.Dispose();
 				}
 			});
 			// The token joins the list after Disposable.Create, so the closure's check finds the

@@ -114,7 +114,7 @@ public class QuestTests
 
 	// A stage's sortie: GetSupporterList lists the friend and then the other player; the chosen
 	// second one's leader skill shows on the confirm panel, whose back reopens the support selection,
-	// whose back returns to the stage list; the battle scene's context starts the battle of that
+	// whose back returns to the stage list, whose back closes it; the battle scene's context starts the battle of that
 	// quest with the shown party and the doping item set on it.
 	[Fact]
 	public void ASortieWithAChosenSupporterStartsTheBattleOfTheQuest()
@@ -144,7 +144,12 @@ public class QuestTests
 			Assert.DoesNotContain("label PlayerName: グレン\n", shown);
 			Assert.DoesNotContain("label ConsumptionStaminaNumber", shown);
 			Assert.Contains("推奨部隊Lv.E", shown);
+			game.Do("back");
+			game.Session.Run(0.5);
+			Assert.DoesNotContain("推奨部隊", game.Do("show"));
 
+			game.Do("tap InitActiveBanner");
+			game.WaitFor("推奨部隊Lv.E");
 			game.Do("tap QuestBanner2");
 			game.WaitFor("label PlayerName: グレン\n");
 			game.Do("tap BannerPrefab(Clone)#2.OnTap");
