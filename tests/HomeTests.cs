@@ -7,8 +7,8 @@ using Xunit;
 public class HomeTests
 {
 	// The home screen after the login: the first day's login bonus of the server's sheet, the
-	// present badge, the main party's centre member in the status view, the PvP tile of the
-	// server's season; a banner opens the screen it links to.
+	// present badge, the main party's leader (centred first) in the status view, the PvP tile of
+	// the server's season; a banner opens the screen it links to.
 	[Fact]
 	public void TheHomeScreenShowsThePlayersValuesAndABannerOpensItsTarget()
 	{
@@ -17,7 +17,7 @@ public class HomeTests
 			var shown = game.WaitFor("label DayLabel: 通算[f8f06d]1[-]日目");
 			Assert.Contains("[f8f06d]ゴールド[-]を[f8f06d]1000G[-]プレゼントしました。", shown);
 			Assert.Contains("label PresentBadgeLabel: 1\n", shown);
-			Assert.Contains("label Name: Shinoa\nlabel Level: 1\n", shown);
+			Assert.Contains("label Name: Kimizuki\nlabel Level: 1\n", shown);
 			// The server's season ends at 22:00 six days after today.
 			Assert.Contains("label DateLabel: " + DateTime.Today.AddDays(6).AddHours(22).ToString("MM月dd日HH:mmまで") + "\n", shown);
 			Assert.Contains("label BadgeLabel: 5\n", shown);

@@ -74,7 +74,7 @@ namespace Host
 					EventDelegate.Add(footer.FriendButton.onClick, footer.onTapFriend);
 				}
 				// The home scene file's party view holds five member pictures, and five items in its
-				// scroll content whose places they follow.
+				// scroll content whose places they follow, laid out by its wrap content at its start.
 				if (name == "MypageScene")
 				{
 					var party = root.GetComponent<MypageScene>().PartyView;
@@ -83,6 +83,7 @@ namespace Host
 						party.MemberTextures.Add(Scenes.AddFilledChild<UITexture>(party, "MemberTexture" + i));
 						party.ScrollObjects.Add(Scenes.AddFilledChild<Transform>(party.ScrollContent, "Member" + i).gameObject);
 					}
+					party.ScrollContent.GetComponent<UIWrapContent>();
 				}
 				// The quest scene file names its three area wheels as the scene looks them up and gives
 				// each five area banners, the middle one the centre banner shown first; it gives the

@@ -255,14 +255,31 @@ public class UIWrapContent : MonoBehaviour
 {
 	public int itemSize = 100;
 
+	// At its start it orders the children by their place along the scroll direction and places
+	// them one item apart, the first at 0.
+	void Start()
+	{
+		ResetChildPositions(t => IsHorizontal() ? t.localPosition.x : -t.localPosition.y, Comparer<float>.Default);
+	}
+
 	// Orders the children by name and places them one item apart along the scroll direction.
 	public void SortAlphabetically()
 	{
+		ResetChildPositions(t => t.name, StringComparer.Ordinal);
+	}
+
+	bool IsHorizontal()
+	{
+		var scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
+		return scrollView == null || scrollView.movement == UIScrollView.Movement.Horizontal;
+	}
+
+	void ResetChildPositions<TKey>(Func<Transform, TKey> order, IComparer<TKey> comparer)
+	{
 		var children = new List<Transform>();
 		foreach (Transform t in transform) children.Add(t);
-		children = children.OrderBy(t => t.name, StringComparer.Ordinal).ToList();
-		var scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
-		bool horizontal = scrollView == null || scrollView.movement == UIScrollView.Movement.Horizontal;
+		children = children.OrderBy(order, comparer).ToList();
+		bool horizontal = IsHorizontal();
 		for (int i = 0; i < children.Count; i++)
 		{
 			children[i].localPosition = horizontal ? new Vector3(i * itemSize, 0f, 0f) : new Vector3(0f, -i * itemSize, 0f);
