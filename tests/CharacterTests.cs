@@ -160,7 +160,7 @@ public class CharacterTests
 
 	// Holding the growth meter raises the card's level as far as the player's card exp goes; the
 	// release sends CardGrowth, and the card and the player's card exp change on the server and
-	// on the screen, with the level-up dialog.
+	// on the screen, with the level-up dialog (and no error dialog over the screen).
 	[Fact]
 	public void HoldingTheMeterGrowsACard()
 	{
@@ -180,6 +180,7 @@ public class CharacterTests
 			Assert.Contains("1:101003101:3/30:250:1", Cards(game));
 			Assert.Contains("card_exp 50", Cards(game));
 			Assert.DoesNotContain("error ", shown);
+			Assert.DoesNotContain("エラーが発生しました", shown);
 		}
 	}
 

@@ -74,11 +74,14 @@ namespace UnityEngine
 
 		// A bundle's bytes are its one asset, a text asset; a blank bundle (no bytes) is blank art: a
 		// sound, a prefab that has what the code asks it for, and a texture (an untyped load's, whose
-		// instance is the blank prefab's, as the code asks for an object of a prefab). A blank prefab
-		// bundle's bytes are the text "blank prefab": it holds the prefab alone.
+		// instance is the blank prefab's, as the code asks for an object of a prefab). The texture is
+		// listed first and last, as an untyped load's callback takes the first match and its cache
+		// keeps the last. A blank prefab bundle's bytes are the text "blank prefab": it holds the
+		// prefab alone.
 		public Object[] LoadAllAssets()
 		{
-			if (data == null || data.Length == 0) return new Object[] { StandIn.Assets.Blank(typeof(AudioClip), name), StandIn.Assets.BlankPrefab(name), new Texture2D { name = name, blankArt = true } };
+			var texture = new Texture2D { name = name, blankArt = true };
+			if (data == null || data.Length == 0) return new Object[] { texture, StandIn.Assets.Blank(typeof(AudioClip), name), StandIn.Assets.BlankPrefab(name), texture };
 			if (Encoding.UTF8.GetString(data) == "blank prefab") return new Object[] { StandIn.Assets.BlankPrefab(name) };
 			return new Object[] { new TextAsset(data) { name = name } };
 		}
