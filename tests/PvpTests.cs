@@ -65,7 +65,8 @@ public class PvpTests
 
 	// The team edit: auto selection chooses the members, a bad name gets the code's message, and
 	// the leader dialog saves the team with SetPvpPartyData; the server holds it, the lobby shows
-	// the league it entered, and the team edit shows it again from the player's data.
+	// the league it entered, and the team edit shows it again from the player's data; a member's
+	// icon opens the one-member picker, whose choice is saved.
 	[Fact]
 	public void TheTeamIsChosenNamedAndSaved()
 	{
@@ -96,6 +97,24 @@ public class PvpTests
 			shown = game.WaitFor("label TotalCost: 33/100");
 			Assert.Contains("label TotalAttack: 660", shown);
 			Assert.DoesNotContain("error ", shown);
+
+			// The leader's icon opens the one-member picker; a member put in the leader's place
+			// changes places with the leader, and the leader dialog's OK saves it.
+			var before = party.Skip(2).Take(5).ToArray();
+			game.Do("tap PlayerCardIcon.OnClick");
+			game.WaitForScene("PartyMemberSelectPvpScene");
+			game.WaitFor("label CostLabel: ");
+			game.Do("tap \"Card 0001.OnClick\"");
+			game.WaitForScene("PartyEditPvpScene");
+			game.WaitFor("label TotalCost: 33/100");
+			game.Do("tap Back");
+			game.WaitFor("button OK");
+			game.Do("tap OK");
+			game.WaitForScene("LobbyPvpScene");
+			var saved = game.Session.Server.PvpSummary(game.Session.Server.PlayerIds()[0]).Skip(2).Take(5).ToArray();
+			Assert.NotEqual(before[0], saved[0]);
+			Assert.Equal(before[0], saved[Array.IndexOf(before, saved[0])]);
+			Assert.DoesNotContain("error ", game.Do("show"));
 		}
 	}
 

@@ -236,7 +236,8 @@ namespace Host
 					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
 				}
 				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
-				// holds the five members' icons.
+				// holds the five members' icons. The member grid is the scene's own, not a part of
+				// the member column prefab.
 				if (name == "PartyEditPvpScene")
 				{
 					var edit = root.GetComponent<PartyEditPvpScene>();
@@ -252,6 +253,7 @@ namespace Host
 					var members = FieldOf(edit, "Members").GetValue(edit);
 					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
 					column.Icon.CardIcon = CardIcon(column.Icon);
+					members.GetType().GetField("Grid").SetValue(members, Scenes.AddFilledChild<UIGrid>(edit, "MemberGrid"));
 				}
 				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
 				if (name == "PartyBandSelectPvpScene")
