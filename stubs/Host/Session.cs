@@ -74,7 +74,7 @@ namespace Host
 					EventDelegate.Add(footer.FriendButton.onClick, footer.onTapFriend);
 				}
 				// The home scene file's party view holds five member pictures, and five items in its
-				// scroll content whose places they follow.
+				// scroll content whose places they follow, laid out by its wrap content at its start.
 				if (name == "MypageScene")
 				{
 					var party = root.GetComponent<MypageScene>().PartyView;
@@ -83,6 +83,7 @@ namespace Host
 						party.MemberTextures.Add(Scenes.AddFilledChild<UITexture>(party, "MemberTexture" + i));
 						party.ScrollObjects.Add(Scenes.AddFilledChild<Transform>(party.ScrollContent, "Member" + i).gameObject);
 					}
+					party.ScrollContent.GetComponent<UIWrapContent>();
 				}
 				// The quest scene file names its three area wheels as the scene looks them up and gives
 				// each five area banners, the middle one the centre banner shown first; it gives the
@@ -243,7 +244,8 @@ namespace Host
 					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
 				}
 				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
-				// holds the five members' icons.
+				// holds the five members' icons. The member grid is the scene's own, not a part of
+				// the member column prefab.
 				if (name == "PartyEditPvpScene")
 				{
 					var edit = root.GetComponent<PartyEditPvpScene>();
@@ -259,6 +261,7 @@ namespace Host
 					var members = FieldOf(edit, "Members").GetValue(edit);
 					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
 					column.Icon.CardIcon = CardIcon(column.Icon);
+					members.GetType().GetField("Grid").SetValue(members, Scenes.AddFilledChild<UIGrid>(edit, "MemberGrid"));
 				}
 				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
 				if (name == "PartyBandSelectPvpScene")
