@@ -74,7 +74,7 @@ namespace Host
 					EventDelegate.Add(footer.FriendButton.onClick, footer.onTapFriend);
 				}
 				// The home scene file's party view holds five member pictures, and five items in its
-				// scroll content whose places they follow.
+				// scroll content whose places they follow, laid out by its wrap content at its start.
 				if (name == "MypageScene")
 				{
 					var party = root.GetComponent<MypageScene>().PartyView;
@@ -83,6 +83,7 @@ namespace Host
 						party.MemberTextures.Add(Scenes.AddFilledChild<UITexture>(party, "MemberTexture" + i));
 						party.ScrollObjects.Add(Scenes.AddFilledChild<Transform>(party.ScrollContent, "Member" + i).gameObject);
 					}
+					party.ScrollContent.GetComponent<UIWrapContent>();
 				}
 				// The quest scene file names its three area wheels as the scene looks them up and gives
 				// each five area banners, the middle one the centre banner shown first; it gives the
@@ -157,6 +158,14 @@ namespace Host
 					var troops = ((GameObject)FieldOf(confirm, "BannerPrefab").GetValue(confirm)).GetComponent<QuestTroopsBanner>();
 					var member = ((GameObject)FieldOf(troops, "MemberPrefab").GetValue(troops)).GetComponent<QuestTroopsMember>();
 					FieldOf(member, "CardIconPrefab").SetValue(member, Scenes.AddFilledChild<CharacterCardIcon>(root.transform, "CardIconPrefab").gameObject);
+					// The confirm page (Target), hidden until a stage opens it, holds the panel's parts and its
+					// back handler, with the stage list's page that it shows again.
+					var confirmPage = (GameObject)FieldOf(confirm, "Target").GetValue(confirm);
+					foreach (var part in confirm.transform.Cast<Transform>().Where(t => t != confirmPage.transform).ToList()) part.parent = confirmPage.transform;
+					confirmPage.SetActive(false);
+					var confirmReturn = confirmPage.AddComponent<QuestConfirmReturn>();
+					FieldOf(confirmReturn, "Quest").SetValue(confirmReturn, FieldOf(stageList, "Quest").GetValue(stageList));
+					FieldOf(confirmReturn, "Confirm").SetValue(confirmReturn, confirm);
 				}
 				// The limit break scene holds five material slots and a skill level gauge of four steps.
 				if (name == "LimitBreakScene")
@@ -235,7 +244,8 @@ namespace Host
 					((UIWidget)FieldOf(tutorial, "FinishEntry").GetValue(tutorial)).gameObject.SetActive(false);
 				}
 				// The PvP team edit's dialogs are hidden templates in its scene file; the leader dialog
-				// holds the five members' icons.
+				// holds the five members' icons. The member grid is the scene's own, not a part of
+				// the member column prefab.
 				if (name == "PartyEditPvpScene")
 				{
 					var edit = root.GetComponent<PartyEditPvpScene>();
@@ -251,6 +261,7 @@ namespace Host
 					var members = FieldOf(edit, "Members").GetValue(edit);
 					var column = (PartyEditPvpSceneMemberColumn)members.GetType().GetField("MemberColumnPrefab").GetValue(members);
 					column.Icon.CardIcon = CardIcon(column.Icon);
+					members.GetType().GetField("Grid").SetValue(members, Scenes.AddFilledChild<UIGrid>(edit, "MemberGrid"));
 				}
 				// The PvP band select's scene file holds the five member icons and the leader mark's five places.
 				if (name == "PartyBandSelectPvpScene")
@@ -305,6 +316,13 @@ namespace Host
 					foreach (var slider in root.GetComponentsInChildren<UISlider>(true)) slider.backgroundWidget = Scenes.AddFilledChild<UISprite>(slider, "Background");
 					var setting = root.GetComponent<SettingScene>();
 					EventDelegate.Add(((UISlider)FieldOf(setting, "bgmSlider").GetValue(setting)).onChange, setting.OnChangeBgm);
+				}
+				// The menu scene file's benefit and invite entries are buttons that open their screens.
+				if (name == "MenuScene")
+				{
+					var menu = root.GetComponent<MenuScene>();
+					EventDelegate.Add(((GameObject)FieldOf(menu, "benefitMenu").GetValue(menu)).AddComponent<UIButton>().onClick, menu.OnTapBenefit);
+					EventDelegate.Add(((GameObject)FieldOf(menu, "friendInviteMenu").GetValue(menu)).AddComponent<UIButton>().onClick, menu.OnTapFriendInvite);
 				}
 				// The footer's and the friend screen's approval count label sits on their badge.
 				if (name == "CommonUI")
@@ -471,9 +489,17 @@ namespace Host
 					// The unison cut-in's picture of each party slot.
 					var unison = root.GetComponentInChildren<Battle.UnisonCutin>(true);
 					FieldOf(unison, "Images").SetValue(unison, Enumerable.Range(0, 5).Select(i => Scenes.AddFilledChild<UITexture>(unison, "Image" + i)).ToArray());
-					// The member panel of the exp result screen shows its card's type frame.
+					// The member panel of the exp result screen shows its card's type frame, as does the
+					// reward screen's card icon.
 					var member = root.GetComponentInChildren<Battle.Main.ExpResultScreen>(true).MemberPrefab.GetComponent<Battle.Main.PartyMemberPanel>();
 					Scenes.AddFilledChild<UISprite>(member.CharIcon, "TypeFrame");
+					Scenes.AddFilledChild<UISprite>(root.GetComponentInChildren<Battle.Main.RewardResultScreen>(true).CardIconPrefab.transform, "TypeFrame");
+					// The friend invitation's layout texts (the levels "Lv.{0}", the exps "{0}"), its messages
+					// and button name as their fields' names, and its card icon's type frame.
+					var invite = ((GameObject)FieldOf(scene, "InviteFriendDialogPrefab").GetValue(scene)).GetComponent<Battle.Main.InviteFriendDialog>();
+					NamedTexts(invite);
+					foreach (var label in new[] { "SuppoterLevel", "SpecialSkillLevel", "CharaExpLabel", "NowExpLabel" }) ((UILabel)FieldOf(invite, label).GetValue(invite)).text = label.EndsWith("Level") ? "Lv.{0}" : "{0}";
+					Scenes.AddFilledChild<UISprite>(((GameObject)FieldOf(invite, "CardIconPrefab").GetValue(invite)).GetComponent<CharacterCardIcon>(), "TypeFrame");
 					var colliders = new Collider[15];
 					for (int i = 0; i < colliders.Length; i++) colliders[i] = Scenes.AddFilledChild<Collider>(scene, "Collider" + i);
 					FieldOf(scene, "Colliders").SetValue(scene, colliders);
@@ -841,17 +867,24 @@ namespace Host
 		}
 
 		// tap NAME [ARGS]: the public method NAME of an active behaviour (OBJECT.NAME where several
-		// have it), else the click of the active object named NAME.
+		// have it), else the click of the active object named NAME. OBJECT#N.NAME: the Nth of them.
 		string Tap(string[] words)
 		{
 			var name = words[0];
 			var args = words.Skip(1).ToArray();
 			string objectName = null;
+			var index = 0;
 			var dot = name.LastIndexOf('.');
 			if (dot > 0)
 			{
 				objectName = name.Substring(0, dot);
 				name = name.Substring(dot + 1);
+				var hash = objectName.LastIndexOf('#');
+				if (hash > 0)
+				{
+					index = int.Parse(objectName.Substring(hash + 1)) - 1;
+					objectName = objectName.Substring(0, hash);
+				}
 			}
 			var targets = new List<KeyValuePair<MonoBehaviour, MethodInfo>>();
 			foreach (var go in ActiveObjects())
@@ -869,9 +902,9 @@ namespace Host
 			{
 				return "ambiguous: " + string.Join(", ", targets.Select(t => t.Key.name + "." + name).ToArray()) + "\n";
 			}
-			if (targets.Count >= 1)
+			if (targets.Count > index)
 			{
-				var target = targets[0];
+				var target = targets[index];
 				var parameters = target.Value.GetParameters();
 				var values = new object[args.Length];
 				for (int i = 0; i < args.Length; i++) values[i] = Convert(args[i], parameters[i].ParameterType);
@@ -882,8 +915,8 @@ namespace Host
 				return "ok\n";
 			}
 			// OBJECT.NAME: the button named NAME inside the object named OBJECT.
-			var button = ActiveObjects().FirstOrDefault(go => go.name == name && (objectName == null || go.transform.parent != null && go.transform.parent.name == objectName)
-				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any()));
+			var button = ActiveObjects().Where(go => go.name == name && (objectName == null || go.transform.parent != null && go.transform.parent.name == objectName)
+				&& (go.GetComponents<UIButton>().Any() || go.GetComponents<UIEventTrigger>().Any())).Skip(index).FirstOrDefault();
 			if (button == null) return "not found: " + words[0] + "\n";
 			var b = button.GetComponents<UIButton>().FirstOrDefault();
 			// A disabled button leaves the click to an event trigger beside it.
@@ -950,8 +983,10 @@ namespace Host
 			return go.GetComponent(type);
 		}
 
+		// The program ends (quit, the end of input, Application.Quit, a test's game disposed).
 		public void Dispose()
 		{
+			Player.Quit();
 			if (Server != null) Server.Stop();
 		}
 	}
