@@ -9,7 +9,8 @@ public class PvpTests
 	// the server's hook: clearing the quest that opens PvP takes a whole battle, which one test
 	// (TheQuestThatOpensPvpLeadsToTheLobbyTutorialTheTeamAndTheEntry) plays. Without unlock, the
 	// story is cleared up to that quest, and the day has no defense periods (the quest screen is then
-	// the same at any hour).
+	// the same at any hour). Either way the player has the cards that 渋谷 2 and 3 drop (a PvP team
+	// takes five characters).
 	internal static Game AtHome(TutorialFlag lastFlag, string data = null, bool unlock = true)
 	{
 		data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
