@@ -399,7 +399,7 @@ public class BattleTests
 	// Picks a stage of the first area as a player does (the quest screen, the area, the stage, no
 	// supporter or the one of that name, sortie with the selected party): banner 2 is the area's
 	// first quest, banner 1 its second.
-	static void ToBattle(Game game, int banner, string supporter = null)
+	internal static void ToBattle(Game game, int banner, string supporter = null)
 	{
 		game.Do("tap OnTapQuest");
 		game.WaitFor("button InitActiveBanner");

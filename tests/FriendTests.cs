@@ -110,8 +110,8 @@ public class FriendTests
 			foreach (var other in new[] { gin, hal, ivy, jo }) server.Befriend(other, me, false);
 
 			OpenFriendScreen(game, "OnFriendApproval");
-			var shown = game.WaitFor("label PlayerName: Jo");
-			Assert.Contains("label FriendBadgeLabel: 4\n", shown);
+			game.WaitFor("label PlayerName: Jo");
+			var shown = game.WaitFor("label FriendBadgeLabel: 4\n");
 			game.Do("tap BannerPrefab(Clone).OnTapApproval");
 			game.Do("tap OnTapOk");
 			shown = game.WaitFor("label FriendBadgeLabel: 3\n");

@@ -32,15 +32,7 @@ public class ResumeTests
 
 				// The second enemy falls too: the result counts the gold of both.
 				game.Do("tap OnClickBackToBattleButton");
-				BattleTests.RunUntil(game, "label PlayerLevel1: ");
-				Assert.Equal(0, Battle(game)[0]);
-				for (int i = 0; i < 30 && !(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"); i++)
-				{
-					game.Do("tap OnClickOkButton");
-					BattleTests.Run(game, 1);
-				}
-				Assert.Contains("label TotalGoldLabel: 10200\n", shown);
-				Assert.DoesNotContain("error ", shown);
+				ToWin(game);
 			}
 		}
 		finally
@@ -64,15 +56,7 @@ public class ResumeTests
 				Assert.Equal(1010102, Battle(game)[0]);
 				game.Do("tap Button02");
 				game.WaitForScene("BattleMainScene");
-				BattleTests.RunUntil(game, "label PlayerLevel1: ");
-				Assert.Equal(0, Battle(game)[0]);
-				for (int i = 0; i < 30 && !(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"); i++)
-				{
-					game.Do("tap OnClickOkButton");
-					BattleTests.Run(game, 1);
-				}
-				Assert.Contains("label TotalGoldLabel: 10200\n", shown);
-				Assert.DoesNotContain("error ", shown);
+				ToWin(game);
 			}
 		}
 		finally
@@ -123,18 +107,7 @@ public class ResumeTests
 			game.WaitFor("button GameStart");
 			game.Do("tap GameStart");
 			game.WaitForScene("MypageScene");
-			game.Do("tap OnTapQuest");
-			game.WaitFor("button InitActiveBanner");
-			// A newly listed area's notice holds the screen for five seconds.
-			BattleTests.Run(game, 6);
-			game.Do("tap InitActiveBanner");
-			game.WaitFor("button QuestBanner1");
-			game.Do("tap QuestBanner1");
-			game.WaitForScene("SupportSelectionScene");
-			game.Do("tap OnTapSupportUnnecessary");
-			game.WaitFor("label ConsumptionStaminaNumber: ");
-			game.Do("tap OnClickSortie");
-			game.WaitForScene("BattleMainScene");
+			BattleTests.ToBattle(game, 1);
 			BattleTests.RunUntil(game, "button MenuButton");
 			game.Do("tap OnClickBattleStartTap");
 			BattleTests.Run(game, 8);
@@ -152,6 +125,22 @@ public class ResumeTests
 			}
 		}
 		return data;
+	}
+
+	// The win's results, counted up to the gold of both enemies, after EndBattle has ended the
+	// server's battle.
+	static void ToWin(Game game)
+	{
+		BattleTests.RunUntil(game, "label PlayerLevel1: ");
+		Assert.Equal(0, Battle(game)[0]);
+		string shown = null;
+		for (int i = 0; i < 30 && !(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"); i++)
+		{
+			game.Do("tap OnClickOkButton");
+			BattleTests.Run(game, 1);
+		}
+		Assert.Contains("label TotalGoldLabel: 10200\n", shown);
+		Assert.DoesNotContain("error ", shown);
 	}
 
 	static string ResumeQuestion(Game game)
