@@ -142,6 +142,7 @@ public class DataTransferCodeInputScene : MonoBehaviour, IScene
                 .Select(_ => Unit.Default)
                 .Concat(PlayerDataManager.GetDefenseSchedule())
                 .Concat(PlayerDataManager.GetPvpParty())
+                .Concat(CardSpecialForce.Init())
                 .ToLazyTask();
             yield return getInfoTask.Start();
             if (getInfoTask.Exception != null)

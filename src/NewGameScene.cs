@@ -104,6 +104,8 @@ public class NewGameScene : MonoBehaviour, IScene
                     })
                     .Select(_ => Unit.Default)
                     .Concat(PlayerDataManager.GetDefenseSchedule())
+                    .Concat(PlayerDataManager.GetPvpParty())
+                    .Concat(CardSpecialForce.Init())
                     .ToLazyTask();
             yield return getInfoTask.Start();
             if (getInfoTask.Exception != null)

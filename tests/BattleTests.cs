@@ -131,6 +131,7 @@ public class BattleTests
 				Run(game, 1);
 			}
 			Assert.Contains("label GradeNameLabel: 二等兵\n", shown);
+			Assert.Contains("sprite GradeIconSprite: rank_icon_01\n", shown);
 			Assert.Contains("sprite Rarity: thumbnail_sr_hi\n", shown);
 			Assert.Contains("label NumLabel(Clone): 2\n", shown);
 			Assert.DoesNotContain("error ", shown);

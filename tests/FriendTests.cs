@@ -94,38 +94,42 @@ public class FriendTests
 		}
 	}
 
-	// The requests received: one approved and one denied, each reloading the list and counting the
-	// footer's badge down; then the rest denied at once in the same visit, with no error.
+	// The requests received: one denied and one approved, each reloading the list and counting the
+	// footer's badge down; then the rest denied at once in the same visit, with no error. The
+	// requests are made before the login, whose home screen counts them.
 	[Fact]
-	public void ReceivedRequestsAreApprovedOrDeniedOneByOneOrAllAtOnce()
+	public void ReceivedRequestsAreDeniedOrApprovedOneByOneOrAllAtOnce()
 	{
-		using (var game = Game.AtHome())
+		string me = null, gin = null, hal = null, ivy = null, jo = null;
+		using (var game = Game.AtHome((server, id) =>
+			{
+				me = id;
+				gin = server.AddPlayer("Gin");
+				hal = server.AddPlayer("Hal");
+				ivy = server.AddPlayer("Ivy");
+				jo = server.AddPlayer("Jo");
+				foreach (var other in new[] { gin, hal, ivy, jo }) server.Befriend(other, me, false);
+			}))
 		{
 			var server = game.Session.Server;
-			var me = server.PlayerIds()[0];
-			var gin = server.AddPlayer("Gin");
-			var hal = server.AddPlayer("Hal");
-			var ivy = server.AddPlayer("Ivy");
-			var jo = server.AddPlayer("Jo");
-			foreach (var other in new[] { gin, hal, ivy, jo }) server.Befriend(other, me, false);
-
 			OpenFriendScreen(game, "OnFriendApproval");
 			game.WaitFor("label PlayerName: Jo");
-			var shown = game.WaitFor("label FriendBadgeLabel: 4\n");
-			game.Do("tap BannerPrefab(Clone).OnTapApproval");
+			game.WaitFor("label FriendBadgeLabel: 4\n");
+			Assert.DoesNotContain("error", game.Do("tap BannerPrefab(Clone).OnTapDenial"));
 			game.Do("tap OnTapOk");
-			shown = game.WaitFor("label FriendBadgeLabel: 3\n");
+			var shown = game.WaitFor("label FriendBadgeLabel: 3\n");
 			Assert.DoesNotContain("Gin", shown);
-			Assert.Contains("label FriendNamberValue: 1/20", shown);
-			Assert.Equal(new[] { gin }, server.Player(me).Friends.ToArray());
-			Assert.Equal(new[] { me }, server.Player(gin).Friends.ToArray());
+			Assert.DoesNotContain("error ", shown);
+			Assert.Empty(server.Player(gin).Applying);
+			Assert.Empty(server.Player(gin).Friends);
 
-			game.Do("tap BannerPrefab(Clone).OnTapDenial");
+			game.Do("tap BannerPrefab(Clone).OnTapApproval");
 			game.Do("tap OnTapOk");
 			shown = game.WaitFor("label FriendBadgeLabel: 2\n");
 			Assert.DoesNotContain("Hal", shown);
-			Assert.Empty(server.Player(hal).Applying);
-			Assert.Empty(server.Player(hal).Friends);
+			Assert.Contains("label FriendNamberValue: 1/20", shown);
+			Assert.Equal(new[] { hal }, server.Player(me).Friends.ToArray());
+			Assert.Equal(new[] { me }, server.Player(hal).Friends.ToArray());
 
 			game.Do("tap OnTapCollectiveDenial");
 			game.Do("tap Button02");

@@ -17,6 +17,7 @@ public class HomeTests
 			var shown = game.WaitFor("label DayLabel: 通算[f8f06d]1[-]日目");
 			Assert.Contains("[f8f06d]ゴールド[-]を[f8f06d]1000G[-]プレゼントしました。", shown);
 			Assert.Contains("label PresentBadgeLabel: 1\n", shown);
+			Assert.Contains("label GradeLabel: 二等兵\n", shown);
 			Assert.Contains("label Name: Kimizuki\nlabel Level: 1\n", shown);
 			// The server's season ends at 22:00 six days after today.
 			Assert.Contains("label DateLabel: " + DateTime.Today.AddDays(6).AddHours(22).ToString("MM月dd日HH:mmまで") + "\n", shown);

@@ -104,7 +104,7 @@ public class TutorialStartTests
 		game.WaitForScene("InitialDownloadScene");
 	}
 
-	static void StartPrologue(Game game)
+	internal static void StartPrologue(Game game)
 	{
 		StartNewGame(game);
 		RunUntil(game, "button OKButton");
@@ -116,7 +116,7 @@ public class TutorialStartTests
 
 	// Taps the message area as a reader does until `show` holds the text: a tap while a line is
 	// still being typed only completes it, the next one goes on.
-	static void TapUntil(Game game, string text)
+	internal static void TapUntil(Game game, string text)
 	{
 		for (int i = 0; i < 10 && !game.Do("show").Contains(text); i++)
 		{

@@ -5,17 +5,23 @@ using Xunit;
 
 public class TutorialTests
 {
-	// The first quest of the tutorial, from a start that finds the server's status after the
-	// prologue: the quest screen's navi leads to the area and its one quest (SelectQuest1), the
-	// quest's prologue talk (PrologueQuest1), the tutorial battle, whose guide comes up once it is
-	// under way and which is marked done when its enemy is beaten (BattleQuest1), the result, and
+	// The first quest of the tutorial, in the session that made the player, after the prologue: the
+	// quest screen's navi leads to the area and its one quest (SelectQuest1), the quest's prologue
+	// talk (PrologueQuest1), the tutorial battle, whose guide comes up once it is under way and which
+	// is marked done when its enemy is beaten (BattleQuest1), the result with the dropped item, and
 	// the quest's epilogue talk (EpilogueQuest1), after which the quest screen's gasha navi comes up.
 	[Fact]
 	public void TheFirstQuestLeadsThroughItsTalksAndTheTutorialBattle()
 	{
-		using (var game = Restarted(TutorialFlag.Prologue))
+		using (var game = new Game())
 		{
-			game.WaitForScene("QuestScene");
+			TutorialStartTests.StartPrologue(game);
+			game.Do("tap OnTapSkip");
+			game.WaitFor("input InputNameField");
+			game.Do("type InputNameField \"Tester\"");
+			game.Do("tap OKButton");
+			TutorialStartTests.TapUntil(game, "Placeholder line 5: the prologue ends.");
+			TutorialStartTests.TapUntil(game, "label NameLabel: Tester");
 			CloseNavi(game, "Placeholder navi: choose the first area.");
 			game.Do("tap InitActiveBanner");
 			CloseNavi(game, "Placeholder navi: choose the first quest.");
@@ -32,7 +38,7 @@ public class TutorialTests
 			StartTutorialBattle(game, "Placeholder navi: the first battle.", 0, 3, 1, 2);
 			BattleTests.RunUntil(game, "label PlayerLevel1: Rank.1\n");
 			Assert.Equal(Status(6), Player(game)[0]);
-			ToEpilogue(game);
+			Assert.Contains("label NumLabel(Clone): 1\n", ToEpilogue(game));
 			game.WaitFor("Placeholder line: the first quest's epilogue.");
 			Assert.Equal(Status(6), Player(game)[0]);
 			Talk(game);
@@ -212,13 +218,16 @@ public class TutorialTests
 	}
 
 	// The result screens of a won battle tapped through until the epilogue talk opens.
-	static void ToEpilogue(Game game)
+	static string ToEpilogue(Game game)
 	{
+		var shown = "";
 		for (int i = 0; i < 30 && !game.Do("scenes").Contains("scene TalkScene\n"); i++)
 		{
+			shown += game.Do("show");
 			game.Do("tap OnClickOkButton");
 			BattleTests.Run(game, 1);
 		}
+		return shown;
 	}
 
 	// Reads a talk to its end: a tap on the message area completes the line, the next ends the talk.

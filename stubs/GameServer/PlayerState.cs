@@ -25,7 +25,8 @@ namespace GameServer
 		public int Level = 1;
 		public int Exp;
 		public int CardExp;
-		public int Grade = 1;
+		// MstGrade's ids lie just above 401000, as the client's grade icons count them.
+		public int Grade = 401001;
 		public int GradePoint;
 		public int Stones;
 		public int Gold;

@@ -81,7 +81,6 @@ namespace GameServer
 				{
 					PlayerId = (++lastPlayerId).ToString(CultureInfo.InvariantCulture),
 					Name = SeedRivalNames[i],
-					Grade = 1,
 					PvpPoint = SeedRivalPoints[i],
 					PvpParty = new PvpPartyState { Name = SeedRivalNames[i] + "隊" },
 				};
@@ -578,7 +577,7 @@ namespace GameServer
 				player.PvpLoses++;
 				player.PvpTotalLoses++;
 				player.PvpWinStreak = 0;
-				while (player.Grade > 1 && player.GradePoint < ToInt(MasterRow("MstGrade", "mgr_id", player.Grade)["mgr_point"]))
+				while (MasterRow("MstGrade", "mgr_id", player.Grade - 1) != null && player.GradePoint < ToInt(MasterRow("MstGrade", "mgr_id", player.Grade)["mgr_point"]))
 				{
 					player.Grade--;
 				}

@@ -357,7 +357,10 @@ namespace Host
 						field.SetValue(part, dialog.gameObject);
 						var denial = FieldOf(dialog, "CollectiveDenialButton");
 						if (denial != null) denial.SetValue(dialog, FieldOf(root.GetComponent<FriendApprovalScene>(), "CollectiveDenialButton").GetValue(root.GetComponent<FriendApprovalScene>()));
-						FriendBannerLayout((FriendBanner)FieldOf(dialog, "Banner").GetValue(dialog));
+						// Each dialog has its own banner, not the one of the dialog filled before it.
+						var banner = FieldOf(dialog, "Banner");
+						if (((FriendBanner)banner.GetValue(dialog)).transform.parent != dialog.transform) banner.SetValue(dialog, Scenes.AddFilledChild<FriendBanner>(dialog, "Banner"));
+						FriendBannerLayout((FriendBanner)banner.GetValue(dialog));
 						NamedTexts(dialog);
 					}
 					NamedTexts(root.GetComponent<MonoBehaviour>());
