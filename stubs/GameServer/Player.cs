@@ -191,6 +191,7 @@ namespace GameServer
 				Gold = StarterGold,
 				MaxAP = ToInt(level["mpl_ap"]),
 				RecoveryTime = now,
+				PvpRecoveryTime = now,
 				InformationReadDate = now,
 				PartyCost = ToInt(level["mpl_cost"]),
 			};
