@@ -370,13 +370,10 @@ namespace GameServer
 		/// </summary>
 		Dictionary<string, object> PvpInfo(PlayerState player, DateTime now)
 		{
-			var max = int.Parse((string)MasterRow("MstPvPSettingParam", "mpsp_key", "PVP_MAX_BATTLE_AP")["mpsp_value"], CultureInfo.InvariantCulture);
-			var interval = int.Parse((string)MasterRow("MstPvPSettingParam", "mpsp_key", "PVP_BATTLE_AP_RECOVERY_INTERVAL")["mpsp_value"], CultureInfo.InvariantCulture);
-			var remain = (int)Math.Floor((player.PvpRecoveryTime - now).TotalSeconds);
 			return new Dictionary<string, object>
 			{
-				{ "pvp_ap", remain < 1 ? max : Math.Max(0, max - (remain + interval - 1) / interval) },
-				{ "pvp_status", now < PvpStart ? 3 : now < PvpEnd ? 1 : 2 },
+				{ "pvp_ap", PvpAp(player, now) },
+				{ "pvp_status", PvpStatus(now) },
 				{ "next_recovery_date", Date(player.PvpRecoveryTime > now ? player.PvpRecoveryTime : now) },
 				{ "start_date", Date(PvpStart) },
 				{ "end_date", Date(PvpEnd) },

@@ -168,7 +168,7 @@ namespace GameServer
 			return now < PvpStart ? 3 : now < PvpEnd ? 1 : 2;
 		}
 
-		/// <summary>PvP AP at the time and the time it is full, as PvpInfo counts them.</summary>
+		/// <summary>PvP AP at the time: full from PvpRecoveryTime on, else one point less per interval still to run, rounded up.</summary>
 		int PvpAp(PlayerState player, DateTime now)
 		{
 			var max = PvpSettingInt("PVP_MAX_BATTLE_AP");
