@@ -146,14 +146,14 @@ namespace Battle.Main
 		protected string GetMotionKeyName(int state, int param0 = 0, int param1 = 0)
 		{
 			string name = mKeyNameList[state];
-			// The {0} pass runs first; a name with {1} still gets param1 afterwards.
+			// Each pass supplies both param0 and param1, so {0} and {1} are filled together.
 			if((-1 != name.IndexOf("{0}")))
 			{
-				name = string.Format(name, param0);
+				name = string.Format(name, param0, param1);
 			}
 			if((-1 != name.IndexOf("{1}")))
 			{
-				name = string.Format(name, param1);
+				name = string.Format(name, param0, param1);
 			}
 			return name;
 		}
