@@ -21,11 +21,10 @@ namespace Battle.Main
             e.Text = data.text;
             e.EffectID = data.effect;
             e.EffectParam = data.effect_param;
-            // Condition 0 means an unused slot and is dropped. Only trailing slots can be dropped
-            // cleanly: if cond1 is 0 and cond2 is set, CondIDs becomes [cond2] but Take keeps
-            // cond1_param.
+            // Condition 0 means an unused slot and is dropped. Each parameter is dropped with its
+            // slot, so CondParams stays aligned with CondIDs.
             e.CondIDs = new int[] { data.cond1, data.cond2 }.Where(x => x != 0).ToArray();
-            e.CondParams = new int[] { data.cond1_param, data.cond2_param }.Take(e.CondIDs.Length).ToArray();
+            e.CondParams = new int[] { data.cond1_param, data.cond2_param }.Where((p, i) => (i == 0 ? data.cond1 : data.cond2) != 0).ToArray();
             return e;
         }
 
