@@ -38,9 +38,9 @@ namespace Battle.Main {
 	                            ||  main_.GameStatus == BattleMainScene.GameState.ROUND_START
 	                            ||  main_.SaveInfos.IsLoseScreen)
 	            .Subscribe(main_ => {
-	            // Animator is only touched when the speed changes, so a steady speed costs nothing
-	            // per frame.
-	            if( prevScrollSpeed != mScrollSpeed ) {
+	            // Animator is only written when the speed or the active parameter's value differs,
+	            // so a steady speed costs little per frame.
+	            if( prevScrollSpeed != mScrollSpeed || mAnimator.GetFloat(mAnimationName) != mScrollSpeed ) {
 	                mAnimator.SetFloat(mAnimationName, mScrollSpeed);
 	                mAnimator.speed = mScrollSpeed;
 	                prevScrollSpeed = mScrollSpeed;
