@@ -96,6 +96,8 @@ namespace Battle.Main
 		
         protected bool isCalledGen;
 
+        private IDisposable mBackButtonHandle;
+
         protected bool mIsException = false;
         public bool IsException
         {
@@ -205,6 +207,15 @@ namespace Battle.Main
             Destroy( gameObject );          
         }
 
+        private void OnDestroy()
+        {
+            if ( mBackButtonHandle != null )
+            {
+                mBackButtonHandle.Dispose();
+                mBackButtonHandle = null;
+            }
+        }
+
         // APIを呼出す
         private IEnumerator CallGen()
         {
@@ -281,13 +292,14 @@ namespace Battle.Main
 							// An empty handler takes over the back button while the message is up,
 							// so back does nothing; the using block releases it once the dialog is
 							// disabled.
-							using (CommonUI.BackButton.AddCallback(() => { }, false))
+							using (mBackButtonHandle = CommonUI.BackButton.AddCallback(() => { }, false))
 							{
 								while (dialog.enabled)
 								{
 										yield return null;
 								}
 							}
+							mBackButtonHandle = null;
             }
         }
 		private void SetFriendPending(){
