@@ -124,7 +124,7 @@ namespace Battle.Main
 							// HPの減少確認.
 							if (leader.Cond [j] == 0) {
 								// 体力を計算.
-								if (player.Hp / (int)player.MaxHp <= leader.CondParam [j]) {
+								if ((float)player.Hp / (int)player.MaxHp <= leader.CondParam [j]) {
 									player.IsAffectedLeaderSkill[j] = true;
 								} else {
 									player.IsAffectedLeaderSkill[j] = false;
@@ -135,7 +135,7 @@ namespace Battle.Main
 					// Stored before the effects below rescale HP, so a rescale counts as a change
 					// on the next frame.
 					player.PrevHp = player.Hp;
-					int prevMaxHp = (int)player.MaxHp;
+					var prevMaxHp = player.MaxHp;
 
 					// リーダースキルの効果を反映.
 					for (int j = 0; j < leader.Cond.Count(); j++) {
