@@ -183,8 +183,9 @@ namespace Battle
 				mAnimLength = ProductionAnimator.GetCurrentAnimatorStateInfo(0).length;
 			});
 
-			// Each call overwrites mStream without disposing the previous one, so only the newest
-			// wait can be cancelled by Stop.
+			// Each call disposes the previous wait before replacing mStream, so Stop cancels the
+			// current wait.
+			Stop();
 			mStream = Observable.EveryUpdate().Where(_ => (UnityEngine.Time.time - mAnimStartTime) >= mAnimLength).Take(1).Subscribe(_ =>
 			{
 				if(action != null)
@@ -215,6 +216,7 @@ namespace Battle
 				mAnimLength = anim.GetCurrentAnimatorStateInfo(0).length;
 			});
 
+			Stop();
 			mStream = Observable.EveryUpdate().Where(_ => (UnityEngine.Time.time - mAnimStartTime) >= mAnimLength).Take(1).Subscribe(_ =>
 			{
 				if(action != null)
@@ -235,6 +237,7 @@ namespace Battle
 			var anim = this.UnisonCutin;
 
 			anim.Show(list);
+			Stop();
 			// The completion callback runs on the first fixed update where the cut-in reports
 			// finished.
 			mStream = Observable.EveryFixedUpdate().TakeWhile((_) => !anim.IsFinished()).Subscribe(
