@@ -408,7 +408,7 @@ namespace Battle.Pvp
                 // 補正前の値をベースにする
                 var tap = this.mVitality;
                 // 気力による倍率を掛ける
-                tap *= (int)this.mVitalityRate;
+                tap = (int)(tap * this.mVitalityRate);
 
                 var nowLeaderSkill = this.GetLeaderSkill(main);
                 var nowLeaderSkillLength = nowLeaderSkill.Cond.Length;
