@@ -85,7 +85,7 @@ namespace Battle.Pvp
             list.Where(c => null != c).ToList().ForEach(c => CharacterList.Add(c));
             // First throws if no member is flagged leader. LocalId is used later as an index into
             // CharacterList, so it must match the member's position in the filtered list.
-            LeaderId = list.First(c => c.IsLeader).LocalId;
+            LeaderId = list.First(c => null != c && c.IsLeader).LocalId;
             SetLeaderSkill();
         }
 
@@ -93,7 +93,7 @@ namespace Battle.Pvp
         {
             CharacterList.Clear();
             list.Where(c => null != c).ToList().ForEach(c => CharacterList.Add(c));
-            LeaderId = list.First(c => c.IsLeader).LocalId;
+            LeaderId = list.First(c => null != c && c.IsLeader).LocalId;
             SetLeaderSkill();
         }
 
@@ -705,9 +705,9 @@ namespace Battle.Pvp
             // A skill with no effect ids counts as having no leader skill. Members then get empty
             // flag arrays.
             var tmpLeaderSkill = leaderSkillSampleData.GetEffectIdList().Length <= 0 ? null : new LeaderSkill(leaderSkillSampleData);
+            LeaderSkill = tmpLeaderSkill;
             if (null != tmpLeaderSkill)
             {
-                LeaderSkill = tmpLeaderSkill;
                 leaderSkillCount = tmpLeaderSkill.Effect.Length;
             }
 
