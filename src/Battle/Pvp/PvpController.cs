@@ -1223,7 +1223,7 @@ namespace Battle.Pvp
                         // affected by that skill slot.
                         if (12 == leaderSkill.Effect[i]) {
                             var same = from.Where(c => c.IsAffectedLeaderSkill[i]).Count();
-                            if (0 < same) rate *= rate * leaderSkill.EffectParam[i];
+                            if (0 < same) rate *= leaderSkill.EffectParam[i];
                         }
                     }
                 }
