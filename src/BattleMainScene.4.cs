@@ -60,7 +60,7 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
 
         // The effect is applied only when the draw falls under the skill's HitRate; otherwise no
         // effect instance is taken from the manager.
-        if (rate < skill.HitRate) {
+        if (rate < skill.HitRate && null != mFieldEnemy) {
             Battle.StatusEffect buff = (Battle.StatusEffect)mStatusEffectManager.GetNextInstance();
             Battle.Main.EnemyObject eo = (Battle.Main.EnemyObject)mFieldEnemy.Controller;
 
