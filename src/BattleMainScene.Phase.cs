@@ -61,16 +61,18 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 	protected void ExecEnemyMove()
 	{
 		var status = mFieldEnemy;
-		// The move flag is cleared when the enemy is dead or its attack is locked, but execution
-		// still continues to the attack check below.
+		// The move flag is cleared when the enemy is dead or its attack is locked, and the move
+		// ends there without reaching the attack check below.
 		if( status.Hp <= 0.0f ){
 			mIsExecEnemyMove = false;
+			return;
 		}
 		
 		var ctrl = status.Controller.GetComponent<Battle.Main.EnemyObject>();
 		var isLockAttack = ctrl.IsLockAttack;
 		if( isLockAttack ){
 			mIsExecEnemyMove = false;
+			return;
 		}
 		
 		// The enemy attacks only when no skill, chain, shuffle or rotation is in progress and both
