@@ -767,18 +767,21 @@ public class BattleMainSceneContext : ISceneContext
 	{
 		// サポーターのステータス情報を作成
 		var supporterStatus = new SupporterStatus();
-		// These fields read info before the null check below.
-		supporterStatus.CardExp = info.card_exp;
-		supporterStatus.CardId = info.leader_card_id.ToString();
-		supporterStatus.CardLevel = info.card_level;
-		supporterStatus.CardSpecialSkillLevel = info.card_special_skill_level;
-		supporterStatus.Grade = info.player_grade;
-		supporterStatus.IsFriend = info.friend_flag == 0 ? false : true;
-		supporterStatus.LastLoginDate = info.last_login_date;
-		supporterStatus.Level = info.player_level;
-		supporterStatus.Name = info.player_name;
-		supporterStatus.PlayerId = info.player_id;
-		supporterStatus.Point = info.point;
+		// These fields read info only when it is present.
+		if (info != null)
+		{
+			supporterStatus.CardExp = info.card_exp;
+			supporterStatus.CardId = info.leader_card_id.ToString();
+			supporterStatus.CardLevel = info.card_level;
+			supporterStatus.CardSpecialSkillLevel = info.card_special_skill_level;
+			supporterStatus.Grade = info.player_grade;
+			supporterStatus.IsFriend = info.friend_flag == 0 ? false : true;
+			supporterStatus.LastLoginDate = info.last_login_date;
+			supporterStatus.Level = info.player_level;
+			supporterStatus.Name = info.player_name;
+			supporterStatus.PlayerId = info.player_id;
+			supporterStatus.Point = info.point;
+		}
 
 		// サポーターデータから情報を作る
 		if (info != null)
