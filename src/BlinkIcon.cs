@@ -32,7 +32,7 @@ public class BlinkIcon : MonoBehaviour
                     newIcon.SetActive(true);
                 }
                 var oldIcon = targets[(x - 1) % targets.Length];
-                if (oldIcon != null) {
+                if (oldIcon != null && oldIcon != newIcon) {
                     oldIcon.SetActive(false);
                 }
             });
