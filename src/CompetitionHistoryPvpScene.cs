@@ -64,11 +64,15 @@ public class CompetitionHistoryPvpScene : MonoBehaviour, IScene<CompetitionHisto
 			switch (((WebAPI.WebAPIException)GetPvpBattleHistory.error).ErrorCode)
 			{
 				// This error code means there is no history to show: the template is hidden and
-				// the scene stays empty. Any other error falls through and uses the result anyway.
+				// the scene stays empty. Any other error is rethrown below.
 				case 100022:
 					BannerPrefab.SetActive(false);
 					yield break;
 			}
+		}
+		if (GetPvpBattleHistory.error != null)
+		{
+			throw GetPvpBattleHistory.error;
 		}
 		var banners = ScrollView.Create(BannerPrefab, response.battle_history_list.Count);
 		var scrollView = ScrollView.GetComponent<UIScrollView>();
