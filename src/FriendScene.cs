@@ -35,8 +35,8 @@ public class FriendScene : MonoBehaviour, IScene, IScene<FriendSceneContext>
         // Counts are copied out so dialogs can change them locally without touching the response.
         friendInfoManager.friendCount = context.friendList.friend_count;
         friendInfoManager.friendLimit = context.friendList.friend_limit;
-        // Throws if the response has no wait list, although Update below checks it for null.
-        friendInfoManager.approvalCount = context.friendList.approval_wait_list.Count;
+        // A missing wait list counts as zero, as in Update below.
+        friendInfoManager.approvalCount = context.friendList.approval_wait_list == null ? 0 : context.friendList.approval_wait_list.Count;
     }
 
     public IEnumerator Init()
