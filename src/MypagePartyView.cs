@@ -137,7 +137,7 @@ public class MypagePartyView : MonoBehaviour {
 
 				// Only moves touching the center slot fade between white and the dimmed colour.
 				if (n == 0 || next == 0) {
-					target.color = Color.Lerp(Color.white, backColor, (n == 0) ? (1 - p) : p);
+					target.color = Color.Lerp(Color.white, backColor, (n == 0) ? p : (1 - p));
 				} else {
 					target.color = backColor;
 				}
