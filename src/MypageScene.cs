@@ -418,8 +418,8 @@ public class MypageScene : MonoBehaviour, IScene, IScene<MypageSceneContext>
 	public void OnTapLobby()
 	{
 		SoundManager.Play(SoundID.SE_0002);
-		// Reads pvp_info with no null check, unlike Init, so the tap expects PvP info to be there.
-		if (mContext.mypageInfoResponse.mypage_info.pvp_info.unlock_condition == 0)
+		// With no PvP info, as in Init, the mode is treated as locked.
+		if (mContext.mypageInfoResponse.mypage_info.pvp_info == null || mContext.mypageInfoResponse.mypage_info.pvp_info.unlock_condition == 0)
 		{
 			var dlg = CommonUI.OpenDialog(MessageDialogPrefab.gameObject, null).GetComponent<MessageDialog>();
 			dlg.SetMessage("モードロック中", "「日本帝鬼軍・特務演習」モードは、ストーリークエスト「新宿防衛編」の第３章（難易度：通常）をクリアすることでアンロックされます。");
