@@ -70,7 +70,7 @@ public class PartyEditScene : MonoBehaviour, IScene, IScene<PartyEditSceneContex
 
             // Only the leader's card is looked up here, so a team with no valid leader card has
             // nothing to read; a missing skill entry shows blank labels.
-            MstLeaderSkill leaderSkill = MasterData.Get<MstLeaderSkill>(PlayerData.Card[party.Leader].GetInfo().mci_leaderskill_id.ToString());
+            MstLeaderSkill leaderSkill = PlayerData.Card.ContainsKey(party.Leader) ? MasterData.Get<MstLeaderSkill>(PlayerData.Card[party.Leader].GetInfo().mci_leaderskill_id.ToString()) : null;
 
             int bonus = PlayerData.Status.GetPartyCostBonus();
 
