@@ -228,8 +228,13 @@ public class PartyMemberSelectPvpScene : MonoBehaviour, IScene<PartyMemberSelect
                 SoundManager.Play(SoundID.SE_0007, false, 2);
                 return;
             // Member and Joinable both end here; picking a card already in the team moves it into
-            // this slot through Unload's swap.
+            // this slot through Unload's swap, except the leader into an empty slot.
             default:
+                if (CurrentMember == null && members.IndexOf(card) == 0)
+                {
+                    SoundManager.Play(SoundID.SE_0007, false, 2);
+                    return;
+                }
                 SoundManager.Play(SoundID.SE_0006, false, 2);
                 selectId = card.Id;
                 var context = new PartyEditPvpSceneContext(mContext, mContext.Party, mContext.LimitCost, mContext.BonusCost);
