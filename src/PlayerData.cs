@@ -22,7 +22,7 @@ public static class PlayerData
 	/// <summary>Items by item id.</summary>
 	public static readonly Dictionary<int, Data.Player.Item> Item = new Dictionary<int, Data.Player.Item>();
 
-	/// <summary>Today's defense schedule; GetDefenseSchedule appends to it.</summary>
+	/// <summary>Today's defense schedule; GetDefenseSchedule replaces it.</summary>
 	public static readonly List<Data.Player.DefenseSchedule> DefenseSchedule = new List<Data.Player.DefenseSchedule>();
 
 	public static Data.Player.PvpParty PvpParty { get; private set; }

@@ -317,12 +317,13 @@ public static class PlayerDataManager {
 			request.checkCrossDateLine = false;
 			request.Call();
 			return request.ToObservable().Do(result => {
-				// Entries are sorted by start time before they are appended.
+				// Entries are sorted by start time and replace the schedule read before.
 				var list = result.defense_schedule.OrderBy(x => x.defense_start_date).Select(x => new Data.Player.DefenseSchedule() {
 					StartTime = x.defense_start_date,
 					EndTime = x.defense_end_date,
 				});
 
+				PlayerData.DefenseSchedule.Clear();
 				PlayerData.DefenseSchedule.AddRange(list);
 
 			}).Select(_ => Unit.Default);
