@@ -332,7 +332,10 @@ public class QuestAreaBanner : MonoBehaviour
 		{
 			this.Title.text = data.AreaName;
 			SetSprite(data, true);
-			this.Campaign.gameObject.SetActive(false);
+			if (this.Campaign != null)
+			{
+				this.Campaign.gameObject.SetActive(false);
+			}
 		}
 
 		// The animator stays off unless Raid or New below turns it back on.
