@@ -191,7 +191,7 @@ public class QuestEventButton : MonoBehaviour
 			var cateogry = this.eventAreaList.Contains(selectAreaData) 
 				? Quest.MenuCategory.Event : this.nagoyaAreaList.Contains(selectAreaData) ? Quest.MenuCategory.Nagoya : Quest.MenuCategory.Story;
 			this.Scene.SaveData.Category = cateogry;
-			this.Scene.SaveData.SetAreaID(cateogry, this.Scene.context.FirstViewAreaID);
+			this.Scene.SaveData.SetAreaID(cateogry, selectAreaData.AreaID);
 		}
 
 		// A saved category with no areas falls back to Story.
