@@ -44,6 +44,7 @@ public class QuestFieldEffectDialog : MonoBehaviour
 				continue;
 			}
 			
+			banner.DisplayRoot.gameObject.SetActive(true);
 			banner.NameLabel.text = fieldEffect.Text;
 			banner.TextLabel.text = fieldEffect.Description;
 			
