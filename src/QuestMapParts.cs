@@ -184,6 +184,7 @@ public class QuestMapParts : MonoBehaviour
 			switch ( state )
 			{
 				case Quest.QuestStageButtonState.Defense:
+					AbAreaData = DefenseAreaData;
 					SetDefenseColor();
 					mLightDark.Add( Mask );
 					break;
