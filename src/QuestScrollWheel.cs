@@ -319,9 +319,6 @@ public class QuestScrollWheel : MonoBehaviour
 									SoundManager.Play( SoundID.SE_0005, false, 2 );
 								}
 							}
-							// Moves this object slightly along z on every touch end, even when the
-							// touch was not tracked.
-							transform.localPosition += Vector3.forward * 0.01f;
 							break;
 						case TouchPhase.Canceled:
 							if ( mOldTouchY.ContainsKey( touch.fingerId ) )
