@@ -546,7 +546,7 @@ public class TitleScene : MonoBehaviour, IScene {
 			Observable.Start(() => DataStorage.Temp.Clear())
 				.ObserveOnMainThread()
 				.Do(_ => Caching.CleanCache())
-				.Subscribe(_ => {}, ex => error = ex, () => cacheClearComplete = true);
+				.Subscribe(_ => {}, ex => { error = ex; cacheClearComplete = true; }, () => cacheClearComplete = true);
 			while (!cacheClearComplete) {
 				yield return null;
 			}
