@@ -269,12 +269,17 @@ public static class TutorialController
 		{
 		});
 		
-		while ( !closed )
+		try
 		{
-			yield return null;
+			while ( !closed )
+			{
+				yield return null;
+			}
 		}
-
-		lockBack.Dispose();
+		finally
+		{
+			lockBack.Dispose();
+		}
 	}
 
 	/// <summary>
@@ -294,7 +299,7 @@ public static class TutorialController
 				dialog.Text.text = message;
 				return dialog;
 			})
-			.Subscribe(callback));
+			.Subscribe(d => { if ( callback != null ) callback(d); }));
 
 		token.Add(Disposable.Create(() =>
 		{
