@@ -143,6 +143,21 @@ public class PvpTests
 			Assert.DoesNotContain("LoginName", shown);
 		}
 	}
+
+	// The history while the server is in maintenance: GetPvpBattleHistory's error goes to the
+	// error handler, which leads to the maintenance screen.
+	[Fact]
+	public void TheHistoryInMaintenanceLeadsToTheMaintenanceScreen()
+	{
+		using (var game = AtHome(TutorialFlag.SlideshowPvpEntry))
+		{
+			Lobby(game);
+			game.Do("maintenance on");
+			game.Do("tap History");
+			game.WaitForScene("MaintenanceScene");
+		}
+	}
+
 	static string Rivals(Game game)
 	{
 		game.Do("tap Entry");
