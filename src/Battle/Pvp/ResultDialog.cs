@@ -187,10 +187,8 @@ namespace Battle.Pvp
             int opIndex = 0;
             float timer = 0.0f;
 
-            // The names cross over on purpose: the player's stars count opponents the player
-            // defeated, read from the opponent party.
-            int playerDefeatingCount = controller.OpponentParty.DefeatingCount;
-            int opponentDefeatingCount = controller.PlayerParty.DefeatingCount;
+            int playerDefeatingCount = controller.PlayerParty.DefeatingCount;
+            int opponentDefeatingCount = controller.OpponentParty.DefeatingCount;
             mStream = Observable.EveryUpdate()
                 .Subscribe(_ =>
                 {
@@ -208,20 +206,20 @@ namespace Battle.Pvp
                     {
                         // The stop check comes before the increments, so the stream ends one tick
                         // after the last star, keeping a half-second pause.
-                        if (plIndex >= opponentDefeatingCount && opIndex >= playerDefeatingCount && mStream != null)
+                        if (plIndex >= playerDefeatingCount && opIndex >= opponentDefeatingCount && mStream != null)
                         {
                             mStream.Dispose();
                             mStream = null;
                         }
 
-                        if (plIndex < opponentDefeatingCount)
+                        if (plIndex < playerDefeatingCount)
                         {
                             PlayerStar[plIndex].SetActive(true);
                             SoundManager.Play(SoundID.SE_0038, true, 1);
                             plIndex++;
                         }
 
-                        if (opIndex < playerDefeatingCount)
+                        if (opIndex < opponentDefeatingCount)
                         {
                             OpponentStar[opIndex].SetActive(true);
                             SoundManager.Play(SoundID.SE_0038, true, 1);
@@ -242,8 +240,8 @@ namespace Battle.Pvp
             {
                 SoundManager.Play(SoundID.SE_0038, false, 2);
 
-                for (int i = 0; i < opponentDefeatingCount; i++) { PlayerStar[i].SetActive(true); }
-                for (int i = 0; i < playerDefeatingCount; i++) { OpponentStar[i].SetActive(true); }
+                for (int i = 0; i < playerDefeatingCount; i++) { PlayerStar[i].SetActive(true); }
+                for (int i = 0; i < opponentDefeatingCount; i++) { OpponentStar[i].SetActive(true); }
             }
 
             /// 自分のparty総被ダメージ
