@@ -1061,9 +1061,9 @@ public partial class BattleMainScene : MonoBehaviour, IScene, IScene<BattleMainS
 			// reset roder skill
 			for(int i = 0; i < status.IsAffectedLeaderSkill.Length; i++)
 			{
-				// Effect 0 is treated as an HP multiplier, so HP is divided by EffectParam to
+				// HP_UP is treated as an HP multiplier, so HP is divided by EffectParam to
 				// reverse it.
-				if(mLeaderSkill.Effect[i] == 0)
+				if(mLeaderSkill.Effect[i] == (int)Battle.Const.LeaderSkillEffect.HP_UP)
 				{
 					if(status.IsHpIncreasingLeaderSkill)
 					{

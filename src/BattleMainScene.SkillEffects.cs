@@ -286,10 +286,10 @@ public partial class BattleMainScene : MonoBehaviour, IScene<BattleMainSceneCont
         // The break chance grows with the party size. For example, a base rate of 0.1 with 3
         // players gives 0.3 before any leader skill.
         breakRate *= mFieldPlayers.Count;
-        // For each leader skill entry with effect 12, the rate is multiplied once by its
+        // For each leader skill entry with BREAK_RATE_UP, the rate is multiplied once by its
         // EffectParam if at least one field player is affected by that entry.
         for (int i = 0; i < mLeaderSkill.Cond.Count(); i++) {
-            if (mLeaderSkill.Effect[i] == 12) {
+            if (mLeaderSkill.Effect[i] == (int)Battle.Const.LeaderSkillEffect.BREAK_RATE_UP) {
                 if (0 < players.Where(p => {
                     bool isLeaderSkillAffected = true;
                     return p.IsAffectedLeaderSkill[i] == isLeaderSkillAffected;

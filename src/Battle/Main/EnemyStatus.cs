@@ -59,7 +59,7 @@ namespace Battle.Main
             var max = from.IsAffectedLeaderSkill.Length;
             for (int i = 0; i < max; i++)
             {
-                if (from.IsAffectedLeaderSkill[i] && leaderSkill.Effect[i] == 1)
+                if (from.IsAffectedLeaderSkill[i] && leaderSkill.Effect[i] == (int)Const.LeaderSkillEffect.ATTACK_UP)
                 {
                     // The multiplier is applied once for each matching slot, so two slots with
                     // effect 1 stack: 1.2 and 1.5 give 1.8.

@@ -139,7 +139,7 @@ namespace Battle.Main
 
 					// リーダースキルの効果を反映.
 					for (int j = 0; j < leader.Cond.Count(); j++) {
-						if (leader.Effect [j] == 0 && player.IsAffectedLeaderSkill[j]) {
+						if (leader.Effect [j] == (int)Const.LeaderSkillEffect.HP_UP && player.IsAffectedLeaderSkill[j]) {
 							// The leader multiplier is applied once; IsHpIncreasingLeaderSkill is
 							// set below only when MaxHp actually changed, blocking repeat scaling.
 							if (!player.IsHpIncreasingLeaderSkill) {
@@ -158,7 +158,7 @@ namespace Battle.Main
 					if( supporter != null ) {
 						for (int j = 0; j < supporter.Cond.Count(); j++) {
 							// HPの増減の確認.
-							if (supporter.Effect [j] == 0) {
+							if (supporter.Effect [j] == (int)Const.LeaderSkillEffect.HP_UP) {
 								// The supporter bonus is applied when the flag turns on and undone
 								// by dividing by the same parameter when it turns off, so
 								// EffectParam must not be zero.

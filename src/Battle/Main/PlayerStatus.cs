@@ -257,7 +257,7 @@ namespace Battle.Main
                 for (int i = 0; i < max; ++i)
                 {
                     if (IsAffectedLeaderSkill[i]
-                        && leaderSkill.Effect[i] == 10)
+                        && leaderSkill.Effect[i] == (int)Const.LeaderSkillEffect.SORTIE_COST_DOWN)
                     {
                         cost = (int)(cost * leaderSkill.EffectParam[i]);
                     }
@@ -373,7 +373,7 @@ namespace Battle.Main
                     for (int i = 0; i < max; i++)
                     {
                         if (player.IsAffectedLeaderSkill[i]
-                            && leaderSkill.Effect[i] == 2)
+                            && leaderSkill.Effect[i] == (int)Const.LeaderSkillEffect.DEFFENSE_UP)
                         {
                             toDefence *= leaderSkill.EffectParam[i];
                         }

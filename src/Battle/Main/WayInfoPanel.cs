@@ -62,10 +62,10 @@ namespace Battle.Main {
             var playerData = main.PlayerStatusList;
 
             // The GoldUpValue badge is only shown when some player is affected by a leader skill
-            // effect equal to 8; its parameter is shown to one decimal.
+            // effect GOLD_UP; its parameter is shown to one decimal.
             for(var i = 0; i < leaderSkillInfo.Effect.Length; i++) {
 
-                if(leaderSkillInfo.Effect[i] == 8 )
+                if(leaderSkillInfo.Effect[i] == (int)Const.LeaderSkillEffect.GOLD_UP )
                 {
                     int numOfPlayerAffected = playerData.Where(p => p.IsAffectedLeaderSkill[i] == true).Count();
 

@@ -284,7 +284,7 @@ namespace Battle.Pvp
                         continue;
                     }
                     // 素早さ
-                    if (nowLeaderSkill.Effect[index] == 5)
+                    if (nowLeaderSkill.Effect[index] == (int)Const.LeaderSkillEffect.AGILITY_UP)
                     {
                         tap /= (Single)nowLeaderSkill.EffectParam[index];
                     }
@@ -419,7 +419,7 @@ namespace Battle.Pvp
                         continue;
                     }
                     // 倍率が設定されていた場合は、奮起ポイントにその値を掛け合わせて返す
-                    if (nowLeaderSkill.Effect[index] == 9)
+                    if (nowLeaderSkill.Effect[index] == (int)Const.LeaderSkillEffect.VITALITY_UP)
                     {
                         tap = (int)(tap * nowLeaderSkill.EffectParam[index]);
                     }
@@ -458,7 +458,7 @@ namespace Battle.Pvp
                         continue;
                     }
                     // 倍率が設定されていた場合は、攻撃力にその値を掛け合わせて返す
-                    if (nowLeaderSkill.Effect[index] == 1)
+                    if (nowLeaderSkill.Effect[index] == (int)Const.LeaderSkillEffect.ATTACK_UP)
                     {
                         tap = (int)(tap * nowLeaderSkill.EffectParam[index]);
                     }
@@ -506,7 +506,7 @@ namespace Battle.Pvp
                         continue;
                     }
                     // 倍率が設定されていた場合は、防御力にその値を掛け合わせて返す
-                    if (nowLeaderSkill.Effect[index] == 2)
+                    if (nowLeaderSkill.Effect[index] == (int)Const.LeaderSkillEffect.DEFFENSE_UP)
                     {
                         tap = (int)(tap * nowLeaderSkill.EffectParam[index]);
                     }
@@ -554,7 +554,7 @@ namespace Battle.Pvp
                         continue;
                     }
                     // 倍率が設定されていた場合はリカバーにその値を掛け合わせて返す
-                    if (nowLeaderSkill.Effect[index] == 3)
+                    if (nowLeaderSkill.Effect[index] == (int)Const.LeaderSkillEffect.RECOVER_UP)
                     {
                         tap = (int)(tap * nowLeaderSkill.EffectParam[index]);
                     }
@@ -597,7 +597,7 @@ namespace Battle.Pvp
                         continue;
                     }
                     // 倍率が設定されていた場合は、共闘確立にその値を掛け合わせて返す
-                    if (nowLeaderSkill.Effect[index] == 4)
+                    if (nowLeaderSkill.Effect[index] == (int)Const.LeaderSkillEffect.UNISON_UP)
                     {
                         tap = (int)(tap * nowLeaderSkill.EffectParam[index]);
                     }
@@ -1555,7 +1555,7 @@ namespace Battle.Pvp
                     mPrevHp = Hp;
                 }
                 // リーダースキル[HP増加]対策
-                if (leader.Effect[i] == 0 && mIsAffectedLeaderSkill[i] && !mIsHpIncreasingLeaderSkill)
+                if (leader.Effect[i] == (int)Const.LeaderSkillEffect.HP_UP && mIsAffectedLeaderSkill[i] && !mIsHpIncreasingLeaderSkill)
                 {
                     // Max HP and current HP are scaled together so the HP ratio is kept. For
                     // example, with param 1.2, 1000/500 becomes 1200/600.

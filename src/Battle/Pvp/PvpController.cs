@@ -1219,9 +1219,9 @@ namespace Battle.Pvp
                     var len = leaderSkill.Cond.Length;
 
                     for (var i = 0; i < len; ++i) {
-                        // Leader skill effect 12 raises the break chance when any attacker is
+                        // BREAK_RATE_UP raises the break chance when any attacker is
                         // affected by that skill slot.
-                        if (12 == leaderSkill.Effect[i]) {
+                        if ((int)Const.LeaderSkillEffect.BREAK_RATE_UP == leaderSkill.Effect[i]) {
                             var same = from.Where(c => c.IsAffectedLeaderSkill[i]).Count();
                             if (0 < same) rate *= leaderSkill.EffectParam[i];
                         }
