@@ -124,7 +124,7 @@ namespace Battle.Main
 							// HPの減少確認.
 							if (leader.Cond [j] == 0) {
 								// 体力を計算.
-								if (player.Hp / (int)player.MaxHp <= leader.CondParam [j]) {
+								if ((float)player.Hp / (int)player.MaxHp <= leader.CondParam [j]) {
 									player.IsAffectedLeaderSkill[j] = true;
 								} else {
 									player.IsAffectedLeaderSkill[j] = false;
@@ -135,11 +135,11 @@ namespace Battle.Main
 					// Stored before the effects below rescale HP, so a rescale counts as a change
 					// on the next frame.
 					player.PrevHp = player.Hp;
-					int prevMaxHp = (int)player.MaxHp;
+					var prevMaxHp = player.MaxHp;
 
 					// リーダースキルの効果を反映.
 					for (int j = 0; j < leader.Cond.Count(); j++) {
-						if (leader.Effect [j] == 0 && player.IsAffectedLeaderSkill[j]) {
+						if (leader.Effect [j] == (int)Const.LeaderSkillEffect.HP_UP && player.IsAffectedLeaderSkill[j]) {
 							// The leader multiplier is applied once; IsHpIncreasingLeaderSkill is
 							// set below only when MaxHp actually changed, blocking repeat scaling.
 							if (!player.IsHpIncreasingLeaderSkill) {
@@ -158,7 +158,7 @@ namespace Battle.Main
 					if( supporter != null ) {
 						for (int j = 0; j < supporter.Cond.Count(); j++) {
 							// HPの増減の確認.
-							if (supporter.Effect [j] == 0) {
+							if (supporter.Effect [j] == (int)Const.LeaderSkillEffect.HP_UP) {
 								// The supporter bonus is applied when the flag turns on and undone
 								// by dividing by the same parameter when it turns off, so
 								// EffectParam must not be zero.
