@@ -767,7 +767,7 @@ public class BattleMainSceneContext : ISceneContext
 	{
 		// サポーターのステータス情報を作成
 		var supporterStatus = new SupporterStatus();
-		// These fields read info only when it is present.
+		// サポーターデータから情報を作る
 		if (info != null)
 		{
 			supporterStatus.CardExp = info.card_exp;
@@ -781,11 +781,7 @@ public class BattleMainSceneContext : ISceneContext
 			supporterStatus.Name = info.player_name;
 			supporterStatus.PlayerId = info.player_id;
 			supporterStatus.Point = info.point;
-		}
 
-		// サポーターデータから情報を作る
-		if (info != null)
-		{
 			// この時点での表示用カード情報
 			var supporterCard = new Card();
 			supporterCard.CardId = info.leader_card_id.ToString();

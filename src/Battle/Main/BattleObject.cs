@@ -146,12 +146,8 @@ namespace Battle.Main
 		protected string GetMotionKeyName(int state, int param0 = 0, int param1 = 0)
 		{
 			string name = mKeyNameList[state];
-			// Each pass supplies both param0 and param1, so {0} and {1} are filled together.
-			if((-1 != name.IndexOf("{0}")))
-			{
-				name = string.Format(name, param0, param1);
-			}
-			if((-1 != name.IndexOf("{1}")))
+			// One pass fills {0} with param0 and {1} with param1.
+			if((-1 != name.IndexOf("{0}")) || (-1 != name.IndexOf("{1}")))
 			{
 				name = string.Format(name, param0, param1);
 			}
