@@ -32,7 +32,7 @@ public class AssetLoader : IDisposable
     /// <summary>フィルター</summary>
     private BinUtil.Filter mFilter;
     
-    /// <summary>読込済みアセットバンドル (UnloadAllLoadedAsset まで開いたまま)</summary>
+    /// <summary>読込済みアセットバンドル (UnloadAllLoadedAsset か Dispose まで開いたまま)</summary>
     private List<AssetBundle> mBundles = new List<AssetBundle>();
 
     /// <summary>
@@ -93,6 +93,7 @@ public class AssetLoader : IDisposable
         
         if (mProcessor != null) { mProcessor.Dispose(); }
         mProcessor = null;
+        UnloadAllLoadedAsset();
     }
     
     /// <summary>マニフェスト取得</summary>
@@ -341,7 +342,7 @@ public class AssetLoader : IDisposable
     
     /// <summary>読込済みアセットバンドルの解放</summary>
     /// <remarks>
-    /// The decoded bundles stay open after loading until this closes them. The assets already
+    /// The decoded bundles stay open after loading until this or Dispose closes them. The assets already
     /// taken from them stay in the cache, so Get still returns them.
     /// </remarks>
     public void UnloadAllLoadedAsset()

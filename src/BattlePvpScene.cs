@@ -400,7 +400,10 @@ public partial class BattlePvpScene : MonoBehaviour, IScene, IScene<BattlePvpSce
   //----------------------------------------------------------------------------
   public void OnApplicationPause(bool isPause)
   {
-    Pause();
+    if (isPause && null != mController)
+    {
+      Pause();
+    }
   }
 
   //----------------------------------------------------------------------------

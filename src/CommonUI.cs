@@ -101,7 +101,7 @@ public class CommonUI : MonoBehaviour
 				var particle = tapEffect.GetComponentInChildren<ParticleSystem>();
 				// The effect is destroyed on the first frame its particle time reaches the
 				// particle duration.
-				Observable.EveryUpdate().SkipWhile(__ => particle.time < particle.duration).Subscribe(__ => {
+				Observable.EveryUpdate().SkipWhile(__ => particle.time < particle.duration).Take(1).Subscribe(__ => {
 					GameObject.Destroy(tapEffect);
 				});
 			});

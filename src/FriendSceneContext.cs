@@ -18,9 +18,8 @@ public class FriendSceneContext : ISceneContext
         var generator = new WebAPI.Gen.GetFriendList();
         generator.Call();
         while (!generator.isDone) yield return null;
+        if (generator.error != null) throw generator.error;
 
-        // Stored without an error check, so on failure the list is whatever the generator leaves
-        // in its result.
         mFriendList = generator.result;
     }
 }

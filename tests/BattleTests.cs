@@ -103,14 +103,15 @@ public class BattleTests
 	// A win: two characters sent onto the field beat the stage's two enemies, the second coming on
 	// once the first is beaten; the battle ends on the server through EndBattle (the quest cleared,
 	// the enemies' gold, the stage's exp, grade points and drops given) and the result flow shows
-	// the player's rank before the battle, then counts the gold up to the server's total beside the
-	// dropped card (an SR) and items (2); the supporter, no friend, is offered a friend request,
-	// which reaches that player; its OK leads back to the quest screen. The card is in the card
-	// box, the items in the item list and the grade points in the grade table.
+	// the player's rank before the battle, fills the exp gauge past the next rank up to the total,
+	// then counts the gold up to the server's total beside the dropped card (an SR) and items (2);
+	// the supporter, no friend, is offered a friend request, which reaches that player; its OK
+	// leads back to the quest screen. The card is in the card box, the items in the item list and
+	// the grade points in the grade table.
 	[Fact]
 	public void SendingCharactersWinsTheBattle()
 	{
-		using (var game = Game.AtHome((server, id) => server.AddPlayer("グレン")))
+		using (var game = Game.AtHome((server, id) => { server.AddPlayer("グレン"); server.SetExp(id, 80); }))
 		{
 			ToBattle(game, 1, "グレン");
 			RunUntil(game, "button MenuButton");
@@ -122,6 +123,10 @@ public class BattleTests
 			Assert.Contains("label PartyCost1: 30\n", shown);
 			Assert.Contains("label Ap1: 20\n", shown);
 			Assert.Equal(0, Battle(game)[0]);
+			// The gauge, untouched, passes rank 2 (100) and stops at the total, 80 + 50 = 130.
+			shown = RunUntil(game, "label PlayerLevel2: Rank.2\n");
+			Run(game, 3);
+			Assert.Contains("label PlayerToNextLevelLabel: 170\n", game.Do("show"));
 
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!(shown = game.Do("show")).Contains("label TotalGoldLabel: 10200\n"))

@@ -4,7 +4,8 @@ using Xunit;
 public class FriendTests
 {
 	// The friend list: each friend with the leader's level and the last login, and the count out of
-	// the limit; a release ends the friendship on both sides, and the list reloads without them.
+	// the limit; a release ends the friendship on both sides, and the list reloads without them. In
+	// maintenance the list's request leads to the maintenance screen.
 	[Fact]
 	public void TheFriendListShowsTheFriendsAndAReleaseEndsAFriendshipOnBothSides()
 	{
@@ -33,6 +34,11 @@ public class FriendTests
 			Assert.DoesNotContain("error ", shown);
 			Assert.Equal(new[] { dave }, server.Player(me).Friends.ToArray());
 			Assert.Empty(server.Player(alice).Friends);
+
+			// In maintenance the list's error leads to the maintenance screen.
+			game.Do("maintenance on");
+			game.Do("tap onTapFriend");
+			game.WaitForScene("MaintenanceScene");
 		}
 	}
 

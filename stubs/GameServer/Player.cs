@@ -151,6 +151,16 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>For tests: sets the player's exp.</summary>
+		public void SetExp(string playerId, int exp)
+		{
+			lock (Lock)
+			{
+				Players[playerId].Exp = exp;
+				SaveState();
+			}
+		}
+
 		/// <summary>A one-time value that CreateUser must send back.</summary>
 		[Api("/player/get_nonce.php", Session = false)]
 		Dictionary<string, object> GetNonce(ApiRequest request)

@@ -264,8 +264,8 @@ namespace Battle.Main
 							e.StartTime += (currentTime - preTime);
 						}
 					}
-					preTime = Time.time;
 				});
+				preTime = Time.time;
 				mStatusEffectList.Where(a => a.IsComplete).ToList()
 				.ForEach(a => main.StatusEffectManager.FreeObject(a));
 

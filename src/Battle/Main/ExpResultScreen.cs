@@ -227,13 +227,11 @@ namespace Battle.Main
                 // 経験値が変更後のレベルに必要な経験値より大きかったら、超えている分を戻す
                 if (exp >= nextLevelInfo.mpl_exp)
                 {
-                    exp = (int)nextLevelInfo.mpl_exp; //必要経験値から超えている分引く
-                    // exp was just set to the threshold, so surplus is always 0 and the three
-                    // adjustments after it have no effect.
                     int surplus = exp - (int)nextLevelInfo.mpl_exp;
                     gainExp += surplus;
                     exp -= surplus;
                     addedExp -= surplus;
+                    exp = (int)nextLevelInfo.mpl_exp; //必要経験値から超えている分引く
 
                     FxPlayerLevelUp.Stop();
                     FxPlayerLevelUp.Play();

@@ -24,8 +24,8 @@ namespace Battle.Main {
                 if( null != posTrans ) {
                     Vector3 pos = posTrans.localPosition;
                     // Maps the value onto the sprite width measured from its centre, e.g. width
-                    // 200, current 25 of max 100 gives -50 + 100 = 50; max must not be zero.
-                    pos.x = mWidth * (mCurrent / mMax) - mOffset;
+                    // 200, current 25 of max 100 gives 50 - 100 = -50; max must not be zero.
+                    pos.x = mWidth * (mCurrent / mMax) + mOffset;
                     posTrans.localPosition = pos;
                 }
             }
@@ -35,7 +35,7 @@ namespace Battle.Main {
             UISprite si = gameObject.GetComponent<UISprite>();
             Vector2 s = si.localSize;
             mWidth = s.x;
-            // Half the width, held negative, so the subtraction above moves the origin to the left
+            // Half the width, held negative, so the addition above moves the origin to the left
             // edge.
             mOffset = -(mWidth / 2);
         }
