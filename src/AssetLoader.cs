@@ -342,8 +342,8 @@ public class AssetLoader : IDisposable
     
     /// <summary>読込済みアセットバンドルの解放</summary>
     /// <remarks>
-    /// The decoded bundles stay open after loading until this or Dispose closes them. The assets already
-    /// taken from them stay in the cache, so Get still returns them.
+    /// The decoded bundles stay open after loading until this or Dispose closes them. The assets
+    /// already taken from them stay in the cache, so Get still returns them.
     /// </remarks>
     public void UnloadAllLoadedAsset()
     {

@@ -124,7 +124,7 @@ public class BattleTests
 			Assert.Contains("label Ap1: 20\n", shown);
 			Assert.Equal(0, Battle(game)[0]);
 			// The gauge, untouched, passes rank 2 (100) and stops at the total, 80 + 50 = 130.
-			shown = RunUntil(game, "label PlayerLevel2: Rank.2\n");
+			RunUntil(game, "label PlayerLevel2: Rank.2\n");
 			Run(game, 3);
 			Assert.Contains("label PlayerToNextLevelLabel: 170\n", game.Do("show"));
 

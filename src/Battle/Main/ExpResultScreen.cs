@@ -228,10 +228,9 @@ namespace Battle.Main
                 if (exp >= nextLevelInfo.mpl_exp)
                 {
                     int surplus = exp - (int)nextLevelInfo.mpl_exp;
-                    gainExp += surplus;
-                    exp -= surplus;
-                    addedExp -= surplus;
                     exp = (int)nextLevelInfo.mpl_exp; //必要経験値から超えている分引く
+                    gainExp += surplus;
+                    addedExp -= surplus;
 
                     FxPlayerLevelUp.Stop();
                     FxPlayerLevelUp.Play();
